@@ -1,0 +1,19 @@
+using System.Runtime.CompilerServices;
+using GeoAPI.Geometries;
+
+namespace Geometry.Segments
+{
+	internal class Segment
+	{
+		public Coordinate Start;
+
+		public Coordinate End;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Segment(Coordinate start, Coordinate end)
+		{
+			this.Start = start;
+			this.End = end;
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace OptionSelection
+{
+	/// <summary>
+	/// Interaction logic for AccessDBView.xaml
+	/// </summary>
+	internal partial class OptionListWindow : Window
+	{
+		public OptionListWindow()
+		{
+			this.InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,656 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.GeometryExtension;
+using NetTopologySuite.Simplify;
+
+#nullable disable
+namespace CadGeometryConversion
+{
+  internal static partial class CadGeometryConverter
+  {
+    public static GeometryFactory GeometryFactory = new GeometryFactory();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static void SetPrecisionScale(int scale)
+    {
+      CadGeometryConverter.GeometryFactory = new GeometryFactory((IPrecisionModel) new PrecisionModel((double) scale));
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static void ConfigureFactoryForCoordinate(Coordinate coordinate)
+    {
+      if (GisClientUtilities.ClientHelpers.IsValidCoordinate(coordinate.X, coordinate.Y))
+      {
+        CadGeometryConverter.GeometryFactory = new GeometryFactory((IPrecisionModel) new PrecisionModel((double) Host.PluginSettings.MinThreshold));
+      }
+      else
+      {
+        CadGeometryConverter.GeometryFactory = new GeometryFactory((IPrecisionModel) new PrecisionModel((double) Host.PluginSettings.MaxThreshold));
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static IGeometry ToGeometry(
+      this Entity entity,
+      Database database = null,
+      bool closedAsPolygon = false,
+      double? SimplifyTolerance = null)
+    {
+      if (!closedAsPolygon)
+        closedAsPolygon = GIS4CAD.Settings.Default.IsClosedPolylineAsPolygon;
+      if ((DisposableWrapper) database == (DisposableWrapper) null)
+        database = Host.PluginSettings.GetWorkingDatabase();
+      if (entity is Hatch)
+        return CadGeometryConverter.HatchToGeometry(entity, database);
+      if (entity is DBPoint)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.DBPointToCoordinate((object) entity as DBPoint));
+      if (entity is BlockReference)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.BlockReferenceToCoordinate((object) entity as BlockReference));
+      if (entity is AttributeReference)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.AttributeToCoordinate((object) entity as AttributeReference));
+      if (entity is DBText)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.DBTextToCoordinate((object) entity as DBText));
+      if (entity is MText)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.MTextToCoordinate((object) entity as MText));
+      if (entity is Mline)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.MlineToCoordinates((object) (entity as Mline)));
+      if (entity is Leader)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.LeaderToCoordinates((object) entity as Leader));
+      if (entity is Solid)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.SolidToCoordinates(entity as Solid)));
+      if (entity is Face)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.FaceToCoordinates(entity as Face)));
+      if (entity is PolygonMesh)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.PolygonMeshToCoordinates(entity as PolygonMesh)));
+      if (entity is Line)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.CurveEndpointsToCoordinates((object) entity as Line));
+      if (entity is Xline)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.XlineToCoordinates((object) entity as Xline));
+      if (entity is Ray)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.RayToCoordinates((object) entity as Ray));
+      if (entity is Polyline)
+      {
+        if (closedAsPolygon && (entity as Polyline).Closed)
+          return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.PolylineToCoordinates(entity as Polyline, false)));
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.PolylineToCoordinates(entity as Polyline, false));
+      }
+      if (entity is Polyline2d)
+      {
+        if (closedAsPolygon && (entity as Polyline2d).Closed)
+          return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.Polyline2dToCoordinates(entity as Polyline2d, database)));
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.Polyline2dToCoordinates(entity as Polyline2d, database));
+      }
+      if (entity is Polyline3d)
+      {
+        if (closedAsPolygon && (entity as Polyline3d).Closed)
+          return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.Polyline3dToCoordinates(entity as Polyline3d, database)));
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.Polyline3dToCoordinates(entity as Polyline3d, database));
+      }
+      if (!(entity is Circle) && !(entity is Ellipse) && !(entity is Arc) && !(entity is Spline))
+        return (IGeometry) null;
+      if (closedAsPolygon && (entity as Curve).Closed)
+        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.CurveToCoordinates(entity as Curve, SimplifyTolerance)));
+      return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.CurveToCoordinates(entity as Curve, SimplifyTolerance));
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static List<IGeometry> ToGeometries(
+      this Entity entity,
+      Database database = null,
+      bool closedAsPolygon = false,
+      double? SimplifyTolerance = null)
+    {
+      if ((DisposableWrapper) database == (DisposableWrapper) null)
+        database = Host.PluginSettings.GetWorkingDatabase();
+      if (entity is BlockReference && !GIS4CAD.Settings.Default.ReadInsertAsPoint)
+        return CadGeometryConverter.BlockReferenceToGeometries(entity as BlockReference, database);
+      return new List<IGeometry>()
+      {
+        entity.ToGeometry(database, closedAsPolygon, SimplifyTolerance)
+      };
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate ToCoordinate(this Point3d point)
+    {
+      return new Coordinate(point.X, point.Y, point.Z);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate ToCoordinate2D(this Point2d point)
+    {
+      return new Coordinate(point.X, point.Y);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static IGeometry HatchToGeometry(Entity entity, Database database)
+    {
+      List<Coordinate[]> coordinatesList = CadGeometryConverter.GetHatchLoopCoordinates(entity as Hatch, database);
+      List<IPolygon> iPolygonList = new List<IPolygon>();
+      foreach (Coordinate[] coordinates in coordinatesList)
+      {
+        if (coordinates.Length > 3)
+          iPolygonList.Add((IPolygon) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
+      }
+      if (iPolygonList.Count == 1)
+        return (IGeometry) iPolygonList[0];
+      List<Polygon> polygonList = new List<Polygon>();
+      foreach (Polygon polygon1 in iPolygonList)
+      {
+        bool flag = true;
+        foreach (Polygon polygon2 in iPolygonList)
+        {
+          if (polygon1 != (IGeometry) polygon2 && polygon2.Contains((IGeometry) polygon1))
+          {
+            flag = false;
+            break;
+          }
+        }
+        if (flag)
+          polygonList.Add(polygon1);
+      }
+      if (polygonList.Count == 0)
+        return (IGeometry) new MultiPolygon(iPolygonList.ToArray());
+      if (polygonList.Count == 1)
+        return (IGeometry) CadGeometryConverter.BuildPolygonWithHoles(polygonList[0], iPolygonList);
+      List<IPolygon> iPolygonList1 = new List<IPolygon>();
+      foreach (Polygon polygon1 in polygonList)
+      {
+        List<IPolygon> iPolygonList2 = new List<IPolygon>();
+        foreach (IPolygon iPolygon in iPolygonList)
+        {
+          if (polygon1 != (IGeometry) iPolygon && polygon1.Contains((IGeometry) iPolygon))
+            iPolygonList2.Add(iPolygon);
+        }
+        iPolygonList1.Add((IPolygon) CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList2));
+      }
+      return (IGeometry) new MultiPolygon(iPolygonList1.ToArray());
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static IGeometry HatchToOuterGeometry(Entity entity, Database database)
+    {
+      List<Coordinate[]> coordinatesList = CadGeometryConverter.GetHatchLoopCoordinates(entity as Hatch, database);
+      List<IPolygon> iPolygonList = new List<IPolygon>();
+      foreach (Coordinate[] coordinates in coordinatesList)
+      {
+        if (coordinates.Length > 3)
+          iPolygonList.Add((IPolygon) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
+      }
+      if (iPolygonList.Count == 1)
+        return (IGeometry) iPolygonList[0];
+      Polygon polygon1 = (Polygon) null;
+      foreach (Polygon polygon2 in iPolygonList)
+      {
+        bool flag = true;
+        foreach (Polygon polygon3 in iPolygonList)
+        {
+          if (polygon2 != (IGeometry) polygon3 && !polygon2.Contains((IGeometry) polygon3))
+            flag = false;
+        }
+        if (flag)
+        {
+          polygon1 = polygon2;
+          break;
+        }
+      }
+      if (polygon1 != (IGeometry) null)
+        return (IGeometry) CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList);
+      return (IGeometry) new MultiPolygon(iPolygonList.ToArray());
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate DBPointToCoordinate(DBPoint point)
+    {
+      return new Coordinate(point.Position.X, point.Position.Y, point.Position.Z);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate BlockReferenceToCoordinate(BlockReference blockReference)
+    {
+      return new Coordinate(blockReference.Position.X, blockReference.Position.Y, blockReference.Position.Z);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static List<IGeometry> BlockReferenceToGeometries(BlockReference blockReference, Database database, int depth = 7)
+    {
+      List<IGeometry> iGeometryList = new List<IGeometry>();
+      List<Entity> entityList = new List<Entity>();
+      using (Transaction transaction = database.TransactionManager.StartTransaction())
+      {
+        BlockTableRecord blockTableRecord = transaction.GetObject(blockReference.BlockTableRecord, OpenMode.ForRead) as BlockTableRecord;
+        foreach (ObjectId entityId in blockTableRecord)
+          entityList.Add(transaction.GetObject(entityId, OpenMode.ForRead) as Entity);
+      }
+      foreach (Entity entity in entityList)
+      {
+        List<IGeometry> entityGeometries = entity.ToGeometries(null, false, null);
+        foreach (IGeometry geometry in entityGeometries)
+        {
+          if (geometry == null)
+            continue;
+          foreach (Coordinate coordinate in geometry.Coordinates)
+          {
+            coordinate.X = blockReference.Position.X + coordinate.X * blockReference.ScaleFactors.X;
+            coordinate.Y = blockReference.Position.Y + coordinate.Y * blockReference.ScaleFactors.Y;
+            Coordinate rotated = GeometryMath.TrigHelpers.EG9daCjn2I(blockReference.Position, coordinate, -blockReference.Rotation);
+            coordinate.X = rotated.X;
+            coordinate.Y = rotated.Y;
+          }
+        }
+        iGeometryList.AddRange(entityGeometries);
+      }
+      return iGeometryList;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate AttributeToCoordinate(AttributeReference attribute)
+    {
+      return new Coordinate(attribute.Position.X, attribute.Position.Y, attribute.Position.Z);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate DBTextToCoordinate(DBText text)
+    {
+      return new Coordinate(text.Position.X, text.Position.Y, text.Position.Z);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate MTextToCoordinate(MText text)
+    {
+      return new Coordinate(text.Location.X, text.Location.Y, text.Location.Z);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] XlineToCoordinates(Xline xline)
+    {
+      Point3d secondPoint = xline.SecondPoint;
+      return new Coordinate[]
+      {
+        new Coordinate(xline.BasePoint.X, xline.BasePoint.Y, xline.BasePoint.Z),
+        new Coordinate(secondPoint.X, secondPoint.Y, secondPoint.Z)
+      };
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] RayToCoordinates(Ray ray)
+    {
+      Point3d secondPoint = ray.SecondPoint;
+      return new Coordinate[]
+      {
+        new Coordinate(ray.BasePoint.X, ray.BasePoint.Y, ray.BasePoint.Z),
+        new Coordinate(secondPoint.X, secondPoint.Y, secondPoint.Z)
+      };
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] CurveEndpointsToCoordinates(Curve curve)
+    {
+      return new Coordinate[]
+      {
+        new Coordinate(curve.StartPoint.X, curve.StartPoint.Y, curve.StartPoint.Z),
+        new Coordinate(curve.EndPoint.X, curve.EndPoint.Y, curve.EndPoint.Z)
+      };
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] CurveToCoordinates(Curve curve, double? simplifyTolerance = null, Database database = null)
+    {
+      if (!simplifyTolerance.HasValue)
+        simplifyTolerance = CadGeometryConverter.GetDefaultTolerance(curve.StartPoint.ToCoordinate(), curve.EndPoint.ToCoordinate());
+      int segmentCount = CadGeometryConverter.GetSegmentCount(curve);
+      Coordinate[] coordinates = CadGeometryConverter.SampleCurve(curve, segmentCount, simplifyTolerance);
+      if (curve is Spline)
+      {
+        Spline spline = curve as Spline;
+        List<Coordinate> fitPoints = new List<Coordinate>();
+        for (int i = 1; i < spline.NumFitPoints - 1; i++)
+          fitPoints.Add(spline.GetFitPointAt(i).ToCoordinate());
+        coordinates = LineStringEx.InsertPoint(CadGeometryConverter.GeometryFactory.CreateLineString(coordinates), fitPoints).Coordinates;
+      }
+      else if (curve is Polyline)
+      {
+        Polyline polyline = curve as Polyline;
+        List<Coordinate> vertices = new List<Coordinate>();
+        for (int i = 0; i < polyline.NumberOfVertices; i++)
+          vertices.Add(polyline.GetPoint3dAt(i).ToCoordinate());
+        coordinates = LineStringEx.InsertPoint(CadGeometryConverter.GeometryFactory.CreateLineString(coordinates), vertices).Coordinates;
+      }
+      else if (curve is Polyline2d)
+      {
+        if (database != null)
+        {
+          Polyline2d polyline2d = curve as Polyline2d;
+          List<Coordinate> vertices = new List<Coordinate>();
+          using (Transaction transaction = database.TransactionManager.StartTransaction())
+          {
+            foreach (object item in polyline2d)
+            {
+              Vertex2d vertex = item is Vertex2d ? item as Vertex2d : transaction.GetObject((ObjectId) item, OpenMode.ForRead) as Vertex2d;
+              if (vertex != null)
+                vertices.Add(vertex.Position.ToCoordinate());
+            }
+            coordinates = LineStringEx.InsertPoint(CadGeometryConverter.GeometryFactory.CreateLineString(coordinates), vertices).Coordinates;
+          }
+        }
+      }
+      else if (curve is Polyline3d && database != null)
+      {
+        Polyline3d polyline3d = curve as Polyline3d;
+        List<Coordinate> vertices = new List<Coordinate>();
+        using (Transaction transaction = database.TransactionManager.StartTransaction())
+        {
+          foreach (object item in polyline3d)
+          {
+            PolylineVertex3d vertex = item is PolylineVertex3d ? item as PolylineVertex3d : transaction.GetObject((ObjectId) item, OpenMode.ForRead) as PolylineVertex3d;
+            if (vertex != null)
+              vertices.Add(vertex.Position.ToCoordinate());
+          }
+          coordinates = LineStringEx.InsertPoint(CadGeometryConverter.GeometryFactory.CreateLineString(coordinates), vertices).Coordinates;
+        }
+      }
+      return coordinates;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static int GetSegmentCount(Curve curve)
+    {
+      if (curve is Circle || curve is Ellipse)
+        return 120;
+      if (curve is Arc)
+      {
+        Arc arc = curve as Arc;
+        return Convert.ToInt32(Math.Abs(GeometryMath.TrigHelpers.xq8dwvgSIk(arc.EndAngle) - GeometryMath.TrigHelpers.xq8dwvgSIk(arc.StartAngle)) * 0.5);
+      }
+      double unit = 1.0;
+      double length = curve.GetDistanceAtParameter(curve.EndParam);
+      if (length <= unit * 40.0)
+        return 120;
+      return (int) (length * 3.0);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] PolylineToCoordinates(Polyline polyline, bool asPolygon = false, double? SimplifyTolerance = null)
+    {
+      if (!polyline.HasBulges)
+      {
+        List<Coordinate> coordinates = new List<Coordinate>();
+        for (int i = 0; i < polyline.NumberOfVertices; i++)
+        {
+          Point3d point = polyline.GetPoint3dAt(i);
+          coordinates.Add(new Coordinate(point.X, point.Y, point.Z));
+        }
+        if (polyline.Closed && !coordinates[0].Equals3D(coordinates[coordinates.Count - 1]))
+          coordinates.Add(coordinates[0]);
+        return coordinates.ToArray();
+      }
+      bool hasOtherSegments = false;
+      List<Coordinate> segmentCoordinates = new List<Coordinate>();
+      for (int i = 0; i < polyline.NumberOfVertices; i++)
+      {
+        SegmentType segmentType = polyline.GetSegmentType(i);
+        if (segmentType == SegmentType.Line)
+        {
+          LineSegment3d segment = polyline.GetLineSegmentAt(i);
+          segmentCoordinates.Add(segment.StartPoint.ToCoordinate());
+          segmentCoordinates.Add(segment.EndPoint.ToCoordinate());
+        }
+        else if (segmentType == SegmentType.Arc)
+        {
+          CircularArc3d arcSegment = polyline.GetArcSegmentAt(i);
+          int sampleCount = CadGeometryConverter.GetSegmentCount(new Arc(arcSegment.Center, arcSegment.Radius, arcSegment.StartAngle, arcSegment.EndAngle));
+          Curve3d arcCurve = polyline.GetArcSegmentAt(i);
+          foreach (PointOnCurve3d samplePoint in arcCurve.GetSamplePoints(sampleCount))
+            segmentCoordinates.Add(samplePoint.Point.ToCoordinate());
+        }
+        else
+        {
+          hasOtherSegments = true;
+          break;
+        }
+      }
+      if (hasOtherSegments)
+        return CadGeometryConverter.CurveToCoordinates(polyline, SimplifyTolerance);
+      if (polyline.Closed && !segmentCoordinates[0].Equals3D(segmentCoordinates[segmentCoordinates.Count - 1]))
+        segmentCoordinates.Add(segmentCoordinates[0]);
+      return segmentCoordinates.ToArray();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] Polyline2dToCoordinates(Polyline2d polyline, Database database, bool asPolygon = false, double? SimplifyTolerance = null)
+    {
+      if (polyline.PolyType != Poly2dType.SimplePoly)
+        return CadGeometryConverter.CurveToCoordinates(polyline, SimplifyTolerance, database);
+      Polyline lightweightPolyline = new Polyline();
+      lightweightPolyline.Closed = polyline.Closed;
+      using (Transaction transaction = database.TransactionManager.StartTransaction())
+      {
+        int index = 0;
+        foreach (object item in polyline)
+        {
+          Vertex2d vertex = item is Vertex2d ? item as Vertex2d : transaction.GetObject((ObjectId) item, OpenMode.ForRead) as Vertex2d;
+          if (vertex != null)
+            lightweightPolyline.AddVertexAt(index, new Point2d(vertex.Position.X, vertex.Position.Y), vertex.Bulge, 1.0, 1.0);
+          index++;
+        }
+        return CadGeometryConverter.PolylineToCoordinates(lightweightPolyline, false, null);
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] Polyline3dToCoordinates(Polyline3d polyline, Database database, bool asPolygon = false, double? SimplifyTolerance = null)
+    {
+      if (polyline.PolyType != Poly3dType.SimplePoly || database == null)
+        return CadGeometryConverter.CurveToCoordinates(polyline, SimplifyTolerance, database);
+      using (Transaction transaction = database.TransactionManager.StartTransaction())
+      {
+        List<Coordinate> coordinates = new List<Coordinate>();
+        foreach (object item in polyline)
+        {
+          PolylineVertex3d vertex = item is PolylineVertex3d ? item as PolylineVertex3d : transaction.GetObject((ObjectId) item, OpenMode.ForRead) as PolylineVertex3d;
+          if (vertex != null)
+            coordinates.Add(new Coordinate(vertex.Position.X, vertex.Position.Y, vertex.Position.Z));
+        }
+        if (polyline.Closed && !coordinates[0].Equals3D(coordinates[coordinates.Count - 1]))
+          coordinates.Add(coordinates[0]);
+        return coordinates.ToArray();
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] MlineToCoordinates(Mline mline)
+    {
+      List<Coordinate> coordinates = new List<Coordinate>();
+      for (int i = 0; i < mline.NumberOfVertices; i++)
+      {
+        Point3d vertex = mline.VertexAt(i);
+        coordinates.Add(new Coordinate(vertex.X, vertex.Y, vertex.Z));
+      }
+      return coordinates.ToArray();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] LeaderToCoordinates(Leader leader)
+    {
+      List<Coordinate> coordinates = new List<Coordinate>();
+      for (int i = 0; i < leader.NumVertices; i++)
+      {
+        Point3d vertex = leader.VertexAt(i);
+        coordinates.Add(new Coordinate(vertex.X, vertex.Y, vertex.Z));
+      }
+      return coordinates.ToArray();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] SolidToCoordinates(Solid solid)
+    {
+      List<Coordinate> coordinates = new List<Coordinate>();
+      for (short i = 0; i < 4; i++)
+      {
+        Point3d point = solid.GetPointAt(i);
+        coordinates.Add(new Coordinate(point.X, point.Y, point.Z));
+      }
+      if (!coordinates[0].Equals3D(coordinates[coordinates.Count - 1]))
+        coordinates.Add(coordinates[0]);
+      return coordinates.ToArray();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] FaceToCoordinates(Face face)
+    {
+      List<Coordinate> coordinates = new List<Coordinate>();
+      for (short i = 0; i < 4; i++)
+      {
+        Point3d vertex = face.GetVertexAt(i);
+        coordinates.Add(new Coordinate(vertex.X, vertex.Y, vertex.Z));
+      }
+      if (!coordinates[0].Equals3D(coordinates[coordinates.Count - 1]))
+        coordinates.Add(coordinates[0]);
+      return coordinates.ToArray();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static Coordinate[] PolygonMeshToCoordinates(PolygonMesh mesh)
+    {
+      List<Coordinate> coordinates = new List<Coordinate>();
+      foreach (ObjectId vertexId in mesh)
+      {
+        PolygonMeshVertex vertex = vertexId.GetObject(OpenMode.ForRead) as PolygonMeshVertex;
+        coordinates.Add(new Coordinate(vertex.Position.X, vertex.Position.Y, vertex.Position.Z));
+      }
+      if (!coordinates[0].Equals3D(coordinates[coordinates.Count - 1]))
+        coordinates.Add(coordinates[0]);
+      return coordinates.ToArray();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static List<Coordinate[]> GetHatchLoopCoordinates(Hatch hatch, Database database, double? SimplifyTolerance = null)
+    {
+      List<Coordinate[]> loops = new List<Coordinate[]>();
+      bool useAssociatedObjects = false;
+      if (hatch.Associative)
+      {
+        int associatedCount = 0;
+        for (int i = 0; i < hatch.NumberOfLoops; i++)
+          associatedCount += hatch.GetAssociatedObjectIdsAt(i).Count;
+        if (associatedCount > 0)
+          useAssociatedObjects = true;
+      }
+      if (useAssociatedObjects)
+      {
+        for (int i = 0; i < hatch.NumberOfLoops; i++)
+        {
+          List<Coordinate> loopCoordinates = new List<Coordinate>();
+          foreach (ObjectId objectId in hatch.GetAssociatedObjectIdsAt(i))
+          {
+            using (Transaction transaction = database.TransactionManager.StartTransaction())
+            {
+              IGeometry geometry = (transaction.GetObject(objectId, OpenMode.ForRead) as Entity).ToGeometry(null, false, null);
+              if (geometry is LineString || geometry is Polygon)
+                loopCoordinates.AddRange(geometry.Coordinates);
+            }
+          }
+          if (loopCoordinates.Count > 3)
+          {
+            if (!loopCoordinates[0].Equals3D(loopCoordinates[loopCoordinates.Count - 1]))
+              loopCoordinates.Add(loopCoordinates[0]);
+            loops.Add(loopCoordinates.ToArray());
+          }
+        }
+      }
+      else
+      {
+        for (int i = 0; i < hatch.NumberOfLoops; i++)
+        {
+          HatchLoop loop = hatch.GetLoopAt(i);
+          if (loop.IsPolyline)
+          {
+            if (loop.Polyline.Count > 0)
+            {
+              BulgeVertexCollection bulgeVertices = loop.Polyline;
+              Polyline loopPolyline = new Polyline(bulgeVertices.Count);
+              loopPolyline.Closed = true;
+              for (int j = 0; j < bulgeVertices.Count; j++)
+              {
+                BulgeVertex bulgeVertex = bulgeVertices[j];
+                loopPolyline.AddVertexAt(j, bulgeVertex.Vertex, bulgeVertex.Bulge, 1.0, 1.0);
+              }
+              IGeometry geometry = loopPolyline.ToGeometry(null, false, null);
+              loops.Add(geometry.Coordinates);
+            }
+          }
+          else
+          {
+            List<Coordinate> loopCoordinates = new List<Coordinate>();
+            for (int j = 0; j < loop.Curves.Count; j++)
+            {
+              if (loop.Curves[j] is LineSegment2d)
+              {
+                LineSegment2d segment = loop.Curves[j] as LineSegment2d;
+                loopCoordinates.Add(segment.StartPoint.ToCoordinate2D());
+                loopCoordinates.Add(segment.EndPoint.ToCoordinate2D());
+              }
+              else
+              {
+                Point2d[] samplePoints = loop.Curves[j].GetSamplePoints(120);
+                for (int k = 0; k < samplePoints.Length; k++)
+                  loopCoordinates.Add(samplePoints[k].ToCoordinate2D());
+              }
+            }
+            if (loopCoordinates.Count > 3)
+            {
+              if (!loopCoordinates[0].Equals3D(loopCoordinates[loopCoordinates.Count - 1]))
+                loopCoordinates.Add(loopCoordinates[0]);
+              loops.Add(loopCoordinates.ToArray());
+            }
+          }
+        }
+      }
+      return loops;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static Coordinate[] SampleCurve(Curve curve, int segmentCount, double? SimplifyTolerance = null)
+    {
+      List<Coordinate> coordinates = new List<Coordinate>();
+      double length = curve.GetDistanceAtParameter(curve.EndParam);
+      double step = length / segmentCount;
+      coordinates.Add(new Coordinate(curve.StartPoint.X, curve.StartPoint.Y, curve.StartPoint.Z));
+      for (double distance = step; distance < length; distance += step)
+      {
+        Point3d point = curve.GetPointAtDist(distance);
+        coordinates.Add(new Coordinate(point.X, point.Y, point.Z));
+      }
+      coordinates.Add(new Coordinate(curve.EndPoint.X, curve.EndPoint.Y, curve.EndPoint.Z));
+      if (curve.Closed)
+        coordinates.Add(new Coordinate(curve.StartPoint.X, curve.StartPoint.Y, curve.StartPoint.Z));
+      Coordinate[] result = coordinates.ToArray();
+      if (SimplifyTolerance.HasValue)
+        result = DouglasPeuckerLineSimplifier.Simplify(result, SimplifyTolerance.Value);
+      return result;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static bool IsGeographicCoordinate(Coordinate coordinate)
+    {
+      double x = coordinate.X;
+      double y = coordinate.Y;
+      return x >= -180.0 && x <= 180.0 && y >= -90.0 && y <= 90.0
+        || x >= -90.0 && x <= 90.0 && y >= -180.0 && y <= 180.0;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static double GetDefaultTolerance(Coordinate start, Coordinate end)
+    {
+      if (CadGeometryConverter.IsGeographicCoordinate(new Coordinate(start.X, start.Y)) && CadGeometryConverter.IsGeographicCoordinate(new Coordinate(end.X, end.Y)))
+        return 0.0001;
+      return 0.01;
+    }
+  }
+}

@@ -1,0 +1,1148 @@
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.Simplify;
+using ct42suSpC7EZf98q97v;
+using xjMicKSNXUSocyrKlqq;
+using CadGeometryConversion;
+using CadUtilities;
+using SpatialAlgorithms;
+using Host;
+
+namespace App.Geometry
+{
+    internal class GeometryConverter
+    {
+        private static double BufferDistance;
+
+        private static double SimplifyTolerance;
+
+        private static int RoundingDigits;
+
+        /// <summary>
+        /// <strong>CreateEntityOfSameType</strong> 根据Entity的类型创建一个同类型的新Entity
+        /// </summary>
+        public static Entity CreateEntityOfSameType(Entity a)
+        {
+            Entity result;
+            switch (a.GetType().Name)
+            {
+                case "DBText":    // 单行文本
+                    {
+                        result = new DBText();
+                        break;
+                    }
+                case "Line":      // 直线
+                    {
+                        result = new Line();
+                        break;
+                    }
+                case "Polyline":  // 多段线
+                    {
+                        result = new Polyline();
+                        break;
+                    }
+                case "Polyline2d":  // 多段线
+                    {
+                        result = new Polyline2d();
+                        break;
+                    }
+                case "DBPoint":  // 点
+                    {
+                        result = new DBPoint();
+                        break;
+                    }
+                case "Circle":  // 圆
+                    {
+                        result = new Circle();
+                        break;
+                    }
+                case "Arc":       // 弧
+                    {
+                        result = new Arc();
+                        break;
+                    }
+                case "Ellipse":   // 椭圆
+                    {
+                        result = new Ellipse();
+                        break;
+                    }
+                case "BlockReference":  // 块参照
+                    {
+                        result = new BlockReference(GeometryBridge.GeometryExtensions.GetCentroid(a), a.LayerId);
+                        break;
+                    }
+                case "Hatch":  // 填充
+                    {
+                        result = new Hatch();
+                        break;
+                    }
+                default:  // 无要求的类型，不返回任何东西
+                    {
+                        result = null;
+                        break;
+                    }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// <strong>ConvertPolyline2dToPolyline</strong> 提取Polyline2d中的顶点重新构建Polyline
+        /// </summary>
+        public static Polyline ConvertPolyline2dToPolyline(Polyline2d a, Transaction b)
+        {
+            Polyline result;
+            if (a != null)
+            {
+                Polyline polyline = new Polyline();
+                int num = 0;
+                foreach (object obj in a)
+                {
+                    if (a.PolyType != Poly2dType.SimplePoly)
+                    {
+                        break;
+                    }
+                    if (obj is Point2d)
+                    {
+                        Point2d point2d = (Point2d)obj;
+                        polyline.AddVertexAt(num, point2d, 0.0, 0.0, 0.0);
+                    }
+                    if (obj is ObjectId)
+                    {
+                        DBObject dBObject = b.GetObject((ObjectId)obj, OpenMode.ForRead);
+                        if (dBObject is Vertex2d)
+                        {
+                            Vertex2d vertex2d = (Vertex2d)dBObject;
+                            if (vertex2d != null)
+                            {
+                                polyline.AddVertexAt(num, new Point2d(vertex2d.Position.X, vertex2d.Position.Y), 0.0, 0.0, 0.0);
+                            }
+                        }
+                    }
+                    num++;
+                }
+                if (a.Closed)
+                {
+                    polyline.Closed = true;
+                }
+                result = polyline;            
+            }
+            else
+            {
+                result = null;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// <strong>ConvertEntityToGeometries</strong> 提取图形特征
+        /// </summary>
+        public static List<IGeometry> ConvertEntityToGeometries(Entity a, Database b, bool e = false, int m = 7)
+        {
+            IGeometry iGeometry = null;
+            List<IGeometry> list = new List<IGeometry>();
+            List<IGeometry> result;
+            switch (a.GetType().Name)
+            {
+                case "Line":
+                    {
+                        iGeometry = GeometryConverter.ConvertLine(a as Line, m);
+                        list.Add(iGeometry);
+                        break;
+                    }
+                case "Polyline":
+                    {
+                        iGeometry = GeometryConverter.ConvertPolyline(a as Polyline, e, m);
+                        list.Add(iGeometry);
+                        break;
+                    }
+                case "Polyline2d":
+                    {
+                        iGeometry = GeometryConverter.ConvertPolyline2d(a as Polyline2d, e, m);
+                        if (iGeometry != null)
+                        {
+                            list.Add(iGeometry);
+                        }
+                        break;
+                    }
+                case "DBPoint":
+                    {
+                        iGeometry = GeometryConverter.ConvertPoint(a as DBPoint, m);
+                        list.Add(iGeometry);
+                        break;
+                    }
+                case "Circle":
+                    {
+                        iGeometry = GeometryConverter.ConvertCircle(a as Circle);
+                        list.Add(iGeometry);
+                        break;
+                    }
+                case "Arc":
+                    {
+                        iGeometry = GeometryConverter.ConvertArc(a as Arc, 7);
+                        list.Add(iGeometry);
+                        break;
+                    }
+                case "Ellipse":
+                    {
+                        iGeometry = GeometryConverter.ConvertEllipse(a as Ellipse, m);
+                        list.Add(iGeometry);
+                        break;
+                    }
+                case "BlockReference":
+                    {
+                        List<IGeometry> collection = GeometryConverter.ConvertBlockReference(a as BlockReference, b, m);
+                        list.AddRange(collection);
+                        break;
+                    }
+                case "DBText":
+                    {
+                        iGeometry = GeometryConverter.ConvertText(a as DBText, m);
+                        list.Add(iGeometry);
+                        break;
+                    }
+                case "MText":
+                    {
+                        iGeometry = GeometryConverter.ConvertMText(a as MText, m);
+                        list.Add(iGeometry);
+                        break;
+                    }
+            }
+            result = list;
+            return result;
+        }
+
+        /// <summary>
+        /// <strong>ConvertBlockReference</strong> 用于提取图块参照的特征
+        /// </summary>
+        public static List<IGeometry> ConvertBlockReference(BlockReference a, Database b, int e = 7)
+        {
+            List<IGeometry> list = new List<IGeometry>();
+            List<Entity> list2 = new List<Entity>();
+            using (Transaction transaction = b.TransactionManager.StartTransaction())
+            {
+                foreach (object obj in ((BlockTableRecord)transaction.GetObject(a.BlockTableRecord, OpenMode.ForRead)))
+                {
+                    ObjectId oId = (ObjectId)obj;
+                    Entity entity = (Entity)transaction.GetObject(oId, OpenMode.ForRead);
+                    list2.Add(entity);
+                }
+            }
+            foreach (Entity entity2 in list2)
+            {
+                List<IGeometry> list3 = CadGeometryConverter.ToGeometries(entity2, null, false, null);
+                foreach (IGeometry geometry in list3)
+                {
+                    foreach (Coordinate coordinate in geometry.Coordinates)
+                    {
+                        coordinate.X = System.Math.Round(a.Position.X + coordinate.X, e);
+                        coordinate.Y = System.Math.Round(a.Position.Y + coordinate.Y, e);
+                    }
+                }
+                list.AddRange(list3);
+            }
+            return list;
+        }
+
+        private static LineString ConvertLine(Line a, int b = 7)
+        {
+            Coordinate c = new Coordinate(System.Math.Round(a.StartPoint.X, b), System.Math.Round(a.StartPoint.Y, b));
+            Coordinate e = new Coordinate(System.Math.Round(a.EndPoint.X, b), System.Math.Round(a.EndPoint.Y, b));
+            return new LineString(new List<Coordinate>
+            {
+                c,
+                e
+            }.ToArray());
+        }
+
+        private static NetTopologySuite.Geometries.Point ConvertPoint(DBPoint a, int b = 7)
+        {
+            return new NetTopologySuite.Geometries.Point(new Coordinate(System.Math.Round(a.Position.X, b), System.Math.Round(a.Position.Y, b)));
+        }
+
+        private static IGeometry ConvertCircle(Circle a)
+        {
+            return new NetTopologySuite.Geometries.Point(new Coordinate(a.Center.X, a.Center.Y)).Buffer(a.Radius);
+        }
+
+        /// <summary>
+        /// <strong>ConvertPolyline</strong> 提取Polyline中的信息构建Geometry
+        /// </summary>
+        public static IGeometry ConvertPolyline(Polyline a, bool b = false, int e = 7)
+        {
+            IGeometry result;
+            try
+            {
+                List<Coordinate> list = new List<Coordinate>();
+                if (a.HasBulges)
+                {
+                    for (int i = 0; i < a.NumberOfVertices; i++)
+                    {
+                        if (a.GetSegmentType(i) == SegmentType.Arc)
+                        {
+                            Polyline polyline = GeometryConverter.ArcToPolyline(a.GetArcSegment2dAt(i), 7);
+                            for (int j = 0; j < polyline.NumberOfVertices; j++)
+                            {
+                                Point2d point2dAt = polyline.GetPoint2dAt(j);
+                                list.Add(new Coordinate(System.Math.Round(point2dAt.X, e), System.Math.Round(point2dAt.Y, e)));
+                            }
+                        }
+                        else
+                        {
+                            try
+                            {
+                                LineSegment2d lineSegment2dAt = a.GetLineSegment2dAt(i);
+                                Polyline polyline2 = new Polyline();
+                                polyline2.AddVertexAt(0, new Point2d(lineSegment2dAt.StartPoint.X, lineSegment2dAt.StartPoint.Y), 0.0, 0.0, 0.0);
+                                polyline2.AddVertexAt(1, new Point2d(lineSegment2dAt.EndPoint.X, lineSegment2dAt.EndPoint.Y), 0.0, 0.0, 0.0);
+                                for (int k = 0; k < polyline2.NumberOfVertices; k++)
+                                {
+                                    Point2d point2dAt2 = polyline2.GetPoint2dAt(k);
+                                    list.Add(new Coordinate(System.Math.Round(point2dAt2.X, e), System.Math.Round(point2dAt2.Y, e)));
+                                }
+                            }
+                            catch (System.Exception)
+                            {
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    for (int l = 0; l < a.NumberOfVertices; l++)
+                    {
+                        Point2d point2dAt3 = a.GetPoint2dAt(l);
+                        list.Add(new Coordinate(System.Math.Round(point2dAt3.X, e), System.Math.Round(point2dAt3.Y, e)));
+                    }
+                }
+                bool flag = false;
+                if (a.Closed)
+                {
+                    if (a.NumberOfVertices > 2 || a.HasBulges)
+                    {
+                        flag = true;
+                        Coordinate item = new Coordinate(System.Math.Round(list[0].X, e), System.Math.Round(list[0].Y, e));
+                        list.Add(item);
+                    }
+                }
+                if (flag)
+                {
+                    if (!b)
+                    {
+                        result = new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
+                    }
+                    else
+                    {
+                        result = new LineString(list.ToArray());
+                    }
+                }
+                else
+                {
+                    result = new LineString(list.ToArray());
+                }
+            }
+            catch
+            {
+                result = null;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// <strong>ConvertPolyline2d</strong> 提取Polyline2d中的信息构建Geometry
+        /// </summary>
+        public static IGeometry ConvertPolyline2d(Polyline2d a, bool b = false, int e = 7)
+        {
+            int num = 1;
+            int num2 = (int)a.EndParam;
+            List<Coordinate> list = new List<Coordinate>();
+            bool flag = false;
+            foreach (object obj in a)
+            {
+                if (a.PolyType != Poly2dType.SimplePoly && num > num2 && num2 > 1)
+                {
+                    flag = true;
+                    break;
+                }
+                if (obj is Point2d)
+                {
+                    Point2d point2d = (Point2d)obj;
+                    if (obj != null)
+                    {
+                        list.Add(new Coordinate(System.Math.Round(point2d.X, e), System.Math.Round(point2d.Y, e)));
+                    }
+                }
+                if (obj is ObjectId)
+                {
+                    DBObject dBObject = CadToolkit.GetDBObject((ObjectId)obj, OpenMode.ForRead);
+                    if (dBObject is Vertex2d)
+                    {
+                        Vertex2d vertex2d = (Vertex2d)dBObject;
+                        if (obj != null)
+                        {
+                            list.Add(new Coordinate(System.Math.Round(vertex2d.Position.X, e), System.Math.Round(vertex2d.Position.Y, e)));
+                        }
+                    }
+                }
+                num++;
+            }
+            if (flag)
+            {
+                return new LineString(list.ToArray());
+            }
+            if (a.Closed)
+            {
+                Coordinate item = new Coordinate(System.Math.Round(list[0].X, e), System.Math.Round(list[0].Y, e));
+                list.Add(item);
+            }
+            if (!list.First<Coordinate>().Equals(list.Last<Coordinate>()))
+            {
+                return new LineString(list.ToArray());
+            }
+            if (!b && list.Count > 3)
+            {
+                return new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
+            }
+            return new LineString(list.ToArray());
+        }
+
+        /// <summary>
+        /// <strong>ConvertPolyline3d</strong> 提取Polyline3d中的信息构建Geometry
+        /// </summary>
+        public static IGeometry ConvertPolyline3d(Polyline3d a, bool b = false, int e = 7)
+        {
+            int num = 1;
+            int num2 = (int)a.EndParam;
+            List<Coordinate> list = new List<Coordinate>();
+            bool flag = false;
+            foreach (object obj in a)
+            {
+                if (a.PolyType != Poly3dType.SimplePoly && num > num2 && num2 > 1)
+                {
+                    flag = true;
+                    break;
+                }
+                if (obj is Point3d)
+                {
+                    Point3d point3d = (Point3d)obj;
+                    if (obj != null)
+                    {
+                        list.Add(new Coordinate(System.Math.Round(point3d.X, e), System.Math.Round(point3d.Y, e), System.Math.Round(point3d.Z, e)));
+                    }
+                }
+                if (obj is ObjectId)
+                {
+                    DBObject dBObject = CadToolkit.GetDBObject((ObjectId)obj, OpenMode.ForRead);
+                    if (dBObject is PolylineVertex3d)
+                    {
+                        PolylineVertex3d vertex3d = (PolylineVertex3d)dBObject;
+                        if (obj != null)
+                        {
+                            list.Add(new Coordinate(System.Math.Round(vertex3d.Position.X, e), System.Math.Round(vertex3d.Position.Y, e), System.Math.Round(vertex3d.Position.Z, e)));
+                        }
+                    }
+                }
+                num++;
+            }
+            if (flag)
+            {
+                return new LineString(list.ToArray());
+            }
+            if (a.Closed)
+            {
+                Coordinate item = new Coordinate(System.Math.Round(list[0].X, e), System.Math.Round(list[0].Y, e), System.Math.Round(list[0].Z, e));
+                list.Add(item);
+            }
+            if (!list.First<Coordinate>().Equals(list.Last<Coordinate>()))
+            {
+                return new LineString(list.ToArray());
+            }
+            if (!b && list.Count > 3)
+            {
+                return new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
+            }
+            return new LineString(list.ToArray());
+        }
+
+        private static IGeometry ConvertArc(Arc a, int b = 7)
+        {
+            ArcApproximator arcApproximator = new ArcApproximator(a.Center, (float)a.Radius, (float)a.StartAngle, (float)a.EndAngle);
+            List<Coordinate> list = new List<Coordinate>();
+            foreach (Coordinate coordinate in arcApproximator.thIXIVVAOI(72))
+            {
+                list.Add(new Coordinate(System.Math.Round(coordinate.X, b), System.Math.Round(coordinate.Y, b)));
+            }
+            return new LineString(list.ToArray());
+        }
+
+        private static IGeometry ConvertEllipse(Ellipse a, int b = 7)
+        {
+            EllipseApproximator ellipseApproximator = new EllipseApproximator(a.Center, a.MajorAxis, a.MinorAxis);
+            List<Coordinate> list = new List<Coordinate>();
+            foreach (Coordinate coordinate in ellipseApproximator.vHgXxKjlhY(72))
+            {
+                list.Add(new Coordinate(System.Math.Round(coordinate.X, b), System.Math.Round(coordinate.Y, b)));
+            }
+            if (System.Math.Round(System.Math.Abs(a.EndAngle - a.StartAngle), 5) == System.Math.Round(6.2831852000000002, 5))
+            {
+                list.Add(list.FirstOrDefault<Coordinate>());
+            }
+            if (list.First<Coordinate>() != list.Last<Coordinate>())
+            {
+                return new LineString(list.ToArray());
+            }
+            return new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
+        }
+
+        /// <summary>
+        /// <strong>ConvertText</strong> 提取DBText的信息
+        /// </summary>
+        public static NetTopologySuite.Geometries.Point ConvertText(DBText a, int b = 7)
+        {
+            return new NetTopologySuite.Geometries.Point(new Coordinate(System.Math.Round(a.Position.X, b), System.Math.Round(a.Position.Y, b)));
+        }
+
+        /// <summary>
+        /// <strong>ConvertMText</strong> 提取MText的信息
+        /// </summary>
+        public static NetTopologySuite.Geometries.Point ConvertMText(MText a, int b = 7)
+        {
+            return new NetTopologySuite.Geometries.Point(new Coordinate(System.Math.Round(a.Location.X, b), System.Math.Round(a.Location.Y, b)));
+        }
+
+        /// <summary>
+        /// <strong>ConvertSolid</strong>  提取Solid的信息构建Geometry
+        /// </summary>
+        public static NetTopologySuite.Geometries.Polygon ConvertSolid(Solid a, int b = 7)
+        {
+            Point3d pointAt = a.GetPointAt(0);
+            Point3d pointAt2 = a.GetPointAt(1);
+            Point3d pointAt3 = a.GetPointAt(2);
+            Point3d pointAt4 = a.GetPointAt(3);
+            List<Coordinate> list = new List<Coordinate>();
+            list.Add(new Coordinate(pointAt.X, pointAt.Y, pointAt.Z));
+            list.Add(new Coordinate(pointAt2.X, pointAt2.Y, pointAt2.Z));
+            list.Add(new Coordinate(pointAt3.X, pointAt3.Y, pointAt3.Z));
+            if (pointAt4 != pointAt3)
+            {
+                list.Add(new Coordinate(pointAt4.X, pointAt4.Y, pointAt4.Z));
+            }
+            if (!list[0].Equals(list[list.Count - 1]))
+            {
+                list.Add(new Coordinate(list[0].X, list[0].Y, list[0].Z));
+            }
+            return new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
+        }
+
+        /// <summary>
+        /// <strong>ConvertFace</strong> 提取Face的信息构建Geometry
+        /// <para>该函数返回构建的Polygon</para>
+        /// </summary>
+        public static NetTopologySuite.Geometries.Polygon ConvertFace(Face a, int b = 7)
+        {
+            Point3d vertexAt = a.GetVertexAt(0);
+            Point3d vertexAt2 = a.GetVertexAt(1);
+            Point3d vertexAt3 = a.GetVertexAt(2);
+            Point3d vertexAt4 = a.GetVertexAt(3);
+            List<Coordinate> list = new List<Coordinate>();
+            list.Add(new Coordinate(vertexAt.X, vertexAt.Y, vertexAt.Z));
+            list.Add(new Coordinate(vertexAt2.X, vertexAt2.Y, vertexAt2.Z));
+            list.Add(new Coordinate(vertexAt3.X, vertexAt3.Y, vertexAt3.Z));
+            if (vertexAt4 != vertexAt3)
+            {
+                list.Add(new Coordinate(vertexAt4.X, vertexAt4.Y, vertexAt4.Z));
+            }
+            if (!list[0].Equals(list[list.Count - 1]))
+            {
+                list.Add(new Coordinate(list[0].X, list[0].Y, list[0].Z));
+            }
+            return new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
+        }
+
+        /// <summary>
+        /// <strong>ConvertXline</strong> 提取Xline的信息构建Geometry
+        /// <para>该函数返回构建的LineString</para>
+        /// </summary>
+        public static LineString ConvertXline(Xline a, int b = 7)
+        {
+            List<Coordinate> list = new List<Coordinate>();
+            list.Add(new Coordinate(a.StartPoint.X, a.StartPoint.Y, a.StartPoint.Z));
+            list.Add(new Coordinate(a.SecondPoint.X, a.SecondPoint.Y, a.SecondPoint.Z));
+            return new LineString(list.ToArray());
+        }
+
+        /// <summary>
+        /// <strong>ConvertRay</strong> 提取Ray的信息构建Geometry
+        /// <para>该函数返回构建的LineString</para>
+        /// </summary>
+        public static LineString ConvertRay(Ray a, int b = 7)
+        {
+            List<Coordinate> list = new List<Coordinate>();
+            list.Add(new Coordinate(a.StartPoint.X, a.StartPoint.Y, a.StartPoint.Z));
+            list.Add(new Coordinate(a.SecondPoint.X, a.SecondPoint.Y, a.SecondPoint.Z));
+            return new LineString(list.ToArray());
+        }
+
+        /// <summary>
+        /// <strong>ConvertMline</strong> 提取Mline的信息构建Geometry
+        /// <para>该函数返回构建的Geometry</para>
+        /// </summary>
+        public static NetTopologySuite.Geometries.Geometry ConvertMline(Mline a, int b = 7)
+        {
+            List<Coordinate> list = new List<Coordinate>();
+            for (int i = 0; i < a.NumberOfVertices; i++)
+            {
+                Point3d vertex = a.VertexAt(i);
+                list.Add(new Coordinate(vertex.X, vertex.Y, vertex.Z));
+            }
+            NetTopologySuite.Geometries.Geometry result;
+            if (list.Count > 2 && a.IsClosed)
+            {
+                list.Add(new Coordinate(list[0].X, list[0].Y, list[0].Z));
+                result = new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
+            }
+            else
+            {
+                result = new LineString(list.ToArray());
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// <strong>ConvertLeader</strong> 提取leader信息
+        /// </summary>
+        public static LineString ConvertLeader(Leader a, int b = 7)
+        {
+            List<Coordinate> list = new List<Coordinate>();
+            for (int i = 0; i < a.NumVertices; i++)
+            {
+                Point3d vertex = a.VertexAt(i);
+                list.Add(new Coordinate(vertex.X, vertex.Y, vertex.Z));
+            }
+            return new LineString(list.ToArray());
+        }
+
+        /// <summary>
+        /// <strong>ComputeTrimCoordinates</strong> 选取的两个曲线实体的求交计算
+        /// </summary>
+        public static Coordinate[] ComputeTrimCoordinates(Entity a, Entity b, ref bool e)
+        {
+            e = false;
+            LineString geometry = (CadGeometryConverter.ToGeometry(a, null, false, null) as LineString);
+            var geometry_ = (CadGeometryConverter.ToGeometry(b, null, false, null) as NetTopologySuite.Geometries.Polygon);
+            IGeometry bufferPolygonb = geometry_.Buffer(GeometryConverter.BufferDistance);
+            bufferPolygonb = DouglasPeuckerSimplifier.Simplify(bufferPolygonb, GeometryConverter.SimplifyTolerance);
+            geometry = (DouglasPeuckerSimplifier.Simplify(geometry, GeometryConverter.SimplifyTolerance) as LineString);
+            if (geometry.Intersects(bufferPolygonb) && geometry.GeometryType == "LineString" && (b as Polyline).Closed)
+            {
+                var lineb = geometry;
+                var poly_exta = geometry_.Shell as LineString;
+                var mul = lineb.Intersection(poly_exta);
+                if (!(mul is MultiPoint))
+                {
+                    e = true;
+                    var coors = new List<Coordinate>(bufferPolygonb.Coordinates);
+                    var lineTmp = new LineString(coors.ToArray());
+                    mul = geometry.Intersection(lineTmp);
+                }
+
+                if (mul is MultiPoint && mul.Coordinates.Length == 2)
+                {
+                    Coordinate[] coor = null;
+                    bool isClkW = (GeometryAlgorithms.EuclideanDistance(lineb.Coordinates[0], mul.Coordinates[0]) < 0.05 && GeometryAlgorithms.EuclideanDistance(lineb.Coordinates[lineb.Coordinates.Length - 1], mul.Coordinates[mul.Coordinates.Length - 1]) < 0.05);
+                    bool isACL = (GeometryAlgorithms.EuclideanDistance(lineb.Coordinates[0], mul.Coordinates[mul.Coordinates.Length - 1]) < 0.05 && GeometryAlgorithms.EuclideanDistance(lineb.Coordinates[lineb.Coordinates.Length - 1], mul.Coordinates[0]) < 0.05);
+                    if (isClkW || isACL)
+                    {
+                        int lineINbrwIndex = -1;
+                        int linEndIndex = -1;
+                        var mulIndex = GeometryConverter.FindSegmentIndex(geometry_.Coordinates, mul.Coordinates[0], ref lineINbrwIndex);
+
+                        var mulLastIndex = GeometryConverter.FindSegmentIndex(geometry_.Coordinates, mul.Coordinates[mul.Coordinates.Length - 1], ref linEndIndex);
+
+                        bool sameLineBrw = mulIndex == mulLastIndex;
+                        List<Coordinate> re1 = new List<Coordinate>();
+                        List<Coordinate> re2 = new List<Coordinate>();
+                        if (mulIndex >= 0 && mulLastIndex >= 0)
+                        {
+                            if (mulIndex == mulLastIndex)
+                            {
+                                coor = new Coordinate[lineb.Coordinates.Length + 1];
+                                int xin = 0;
+                                foreach (var cc in (lineb.Coordinates))
+                                {
+                                    coor[xin] = cc;
+                                    xin++;
+                                }
+                                coor[xin] = coor[0];
+                            }
+                            if (sameLineBrw)
+                            {
+                                return coor;
+                            }
+                            else
+                            {
+                                if (isClkW)
+                                {
+                                    re1.AddRange(lineb.Coordinates);
+                                }
+                                else
+                                {
+                                    foreach (var vv in lineb.Coordinates)
+                                    {
+                                        re1.Insert(0, vv);
+                                    }
+                                }
+                                for (int j = mulLastIndex + 1; j <= geometry_.Coordinates.Length + mulIndex; j++)
+                                {
+                                    var ii = j % geometry_.Coordinates.Length;
+                                    if (linEndIndex > 0 && j == mulLastIndex + 1)
+                                    {
+                                        continue;
+                                    }
+                                    re1.Add(geometry_.Coordinates[ii]);
+                                }
+                                if (GeometryConverter.IsValidRingOutside(re1, geometry_))
+                                {
+                                    return re1.ToArray();
+                                }
+                                else
+                                {
+                                    if (isClkW)
+                                    {
+                                        re2.AddRange(lineb.Coordinates);
+                                    }
+                                    else
+                                    {
+                                        foreach (var vv in lineb.Coordinates)
+                                        {
+                                            re2.Insert(0, vv);
+                                        }
+                                    }
+                                    for (int j = mulLastIndex + 1; j <= mulIndex; j++)
+                                    {
+                                        var ii = j % geometry_.Coordinates.Length;
+                                        if (linEndIndex > 0 && j == mulLastIndex + 1)
+                                        {
+                                            continue;
+                                        }
+                                        re2.Add(geometry_.Coordinates[ii]);
+                                    }
+                                    if (GeometryConverter.IsValidRingOutside(re2, geometry_))
+                                    {
+                                        return re2.ToArray();
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            return null;
+                        }
+                    }
+                }
+            }
+            return null;
+        }
+
+        public static bool IsValidRingOutside(List<Coordinate> coors, IGeometry a)
+        {
+            if (!coors[0].Equals(coors[coors.Count - 1]))
+            {
+                coors.Add(coors[0]);
+            }
+            if (coors.Count <= 3)
+            {
+                return false;
+            }
+            IGeometry b2 = new NetTopologySuite.Geometries.Polygon(new LinearRing(coors.ToArray()));
+            return !b2.Intersects(a.Buffer(-0.001));
+        }
+
+        /// <summary>
+        /// <strong>CreateTrimmedPolyline</strong> 切割Entity
+        /// </summary>
+        public static Entity CreateTrimmedPolyline(Entity a, Entity b, ref bool e)
+        {
+            Coordinate[] array = GeometryConverter.ComputeTrimCoordinates(a, b, ref e);
+            Entity result;
+            if (array != null)
+            {
+                Polyline polyline = new Polyline();
+                for (int i = 0; i < array.Length - 1; i++)
+                {
+                    polyline.AddVertexAt(i, new Point2d(array[i].X, array[i].Y), 0.0, 0.0, 0.0);
+                }
+                polyline.Thickness = 0.3;
+                if (array.Length > 2)
+                {
+                    polyline.Closed = true;
+                }
+                result = polyline;
+            }
+            else
+            {
+                result = null;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// <strong>FindIntersectingBoundary</strong> 根据闭合曲线切合实体
+        /// </summary>
+        public static Entity FindIntersectingBoundary(Entity a, List<Entity> closedLines)
+        {
+            List<Entity> list = GeometryConverter.UnionClosedPolygons(closedLines, false);
+            Entity entity = a;
+            foreach (Entity entity2 in list)
+            {
+                bool flag = false;
+                Entity entity3 = GeometryConverter.CreateTrimmedPolyline(a, entity2, ref flag);
+                if (entity3 != null)
+                {
+                    entity = entity3;
+                    break;
+                }
+            }
+            return entity;
+        }
+
+        /// <summary>
+        /// <strong>MergeEntities</strong> 融合边线和闭合线，并进行融合
+        /// </summary>
+        public static List<Entity> MergeEntities(List<Entity> entities)
+        {
+            List<Entity> list = new List<Entity>();
+            List<Entity> list2 = new List<Entity>();
+            using (Transaction transaction = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
+            {
+                foreach (Entity entity in entities)
+                {                
+                    Curve curve = entity as Curve;
+                    Polyline polyline;
+                    if (entity is Polyline2d)
+                    {
+                        polyline = GeometryConverter.ConvertPolyline2dToPolyline(entity as Polyline2d, transaction);
+                    }
+                    else
+                    {
+                        polyline = (entity as Polyline);
+                    }
+                    if (polyline != null && !polyline.IsOnlyLines)
+                    {
+                        bool isArc = false;
+                        List<Entity> list3 = new List<Entity>();
+                        for (int i = 0; i < polyline.NumberOfVertices - 1; i++)
+                        {
+                            if (polyline.GetSegmentType(i) == SegmentType.Arc)
+                            {
+                                Polyline polyline2 = GeometryConverter.ArcToPolyline(polyline.GetArcSegment2dAt(i), 7);
+                                list3.Add(polyline2);
+                                isArc = true;
+                            }
+                            else
+                            {
+                                LineSegment2d lineSegment2dAt = polyline.GetLineSegment2dAt(i);
+                                Polyline polyline3 = new Polyline();
+                                polyline3.AddVertexAt(0, new Point2d(lineSegment2dAt.StartPoint.X, lineSegment2dAt.StartPoint.Y), 0.0, 0.0, 0.0);
+                                polyline3.AddVertexAt(1, new Point2d(lineSegment2dAt.EndPoint.X, lineSegment2dAt.EndPoint.Y), 0.0, 0.0, 0.0);
+                                list3.Add(polyline3);
+                            }
+                        }
+                        Polyline polyline4 = GeometryConverter.JoinPolylines(list3, polyline.Closed);
+                        if (isArc)
+                        {
+                            if (polyline4.NumberOfVertices > 0)
+                            {
+                                if (polyline4.Closed)
+                                {
+                                    list2.Add(polyline4);
+                                }
+                                else
+                                {
+                                    list.Add(polyline4);
+                                }
+                            }
+                            continue;
+                        }
+                    }
+                    if (curve.Closed)
+                    {
+                        list2.Add(curve);
+                    }
+                    else
+                    {
+                        list.Add(curve);
+                    }
+                }
+            }          
+            List<Entity> list4 = GeometryConverter.UnionClosedPolygons(list2, false);
+            bool flag = false;
+            bool flag2 = false;
+            List<Entity> list5 = null;
+            foreach (Entity entity2 in list)
+            {
+                foreach (Entity entity3 in list4)
+                {
+                    bool flag3 = false;
+                    Entity entity4 = GeometryConverter.CreateTrimmedPolyline(entity2, entity3, ref flag3);
+                    if (flag3)
+                    {
+                        flag2 = true;
+                    }
+                    if (entity4 != null)
+                    {
+                        list4.Add(entity4);
+                        flag = true;
+                        break;
+                    }
+                    if (list5 == null)
+                    {
+                        list5 = new List<Entity>();
+                        list5.Add(entity2);
+                    }
+                }
+            }
+            List<Entity> result;
+            if (flag)
+            {
+                result = GeometryConverter.MergeOpenLines(GeometryConverter.UnionClosedPolygons(list4, flag2), list5);
+            }
+            else
+            {
+                result = list4;
+            }
+            return result;
+        }
+
+        private static Polyline JoinPolylines(List<Entity> multiLines, bool a = false)
+        {
+            Polyline polyline = new Polyline();
+            int num = 0;
+            foreach (Entity entity in multiLines)
+            {
+                Polyline polyline2 = entity as Polyline;
+                if (polyline2 != null)
+                {
+                    for (int i = 0; i < polyline2.NumberOfVertices; i++)
+                    {
+                        Point2d point2dAt = polyline2.GetPoint2dAt(i);
+                        polyline.AddVertexAt(num, point2dAt, 0.0, 0.0, 0.0);
+                        num++;
+                    }
+                }
+            }
+            if (polyline.NumberOfVertices >= 3 && a)
+            {
+                polyline.Closed = a;
+            }
+            return polyline;
+        }
+
+        private static Polyline ArcToPolyline(CircularArc2d a, int b = 7)
+        {
+            double startAngle = 0.0;
+            double startAngle2 = 0.0;
+            if (a.IsClockWise)
+            {
+                startAngle = a.ReferenceVector.Angle - a.StartAngle;
+                startAngle2 = a.ReferenceVector.Angle - a.EndAngle;
+            }
+            else
+            {
+                startAngle = a.ReferenceVector.Angle + a.StartAngle;
+                startAngle2 = a.ReferenceVector.Angle + a.EndAngle;
+            }
+            if (a.IsClockWise)
+            {
+                double startAngle3 = startAngle;
+                startAngle = startAngle2;
+                startAngle2 = startAngle3;
+            }
+            ArcApproximator arcApproximator = new ArcApproximator(new Point3d(a.Center.X, a.Center.Y, 0.0), a.Radius, startAngle, startAngle2);
+            Polyline polyline = new Polyline();
+            List<Coordinate> list2 = arcApproximator.thIXIVVAOI(48);
+            if (a.IsClockWise)
+            {
+                list2.Reverse();
+            }
+            foreach (Coordinate coordinate in list2)
+            {
+                int index = list2.IndexOf(coordinate);
+                polyline.AddVertexAt(index, new Point2d(System.Math.Round(coordinate.X, b), System.Math.Round(coordinate.Y, b)), 0.0, 0.0, 0.0);
+            }
+            return polyline;
+        }
+
+        private static List<Entity> MergeOpenLines(List<Entity> fwxs, List<Entity> noClosedLines)
+        {
+            List<Entity> result;
+            if (noClosedLines == null)
+            {
+                result = fwxs;
+            }
+            else
+            {
+                bool flag = false;
+                bool flag2 = false;
+                foreach (Entity entity in noClosedLines)
+                {
+                    foreach (Entity entity2 in fwxs)
+                    {
+                        bool flag3 = false;
+                        Entity entity3 = GeometryConverter.CreateTrimmedPolyline(entity, entity2, ref flag3);
+                        if (flag3)
+                        {
+                            flag2 = true;
+                        }
+                        if (entity3 != null)
+                        {
+                            fwxs.Add(entity3);
+                            flag = true;
+                            break;
+                        }
+                    }
+                }
+                if (flag)
+                {
+                    result = GeometryConverter.UnionClosedPolygons(fwxs, flag2);
+                }
+                else
+                {
+                    result = fwxs;
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// <strong>UnionClosedPolygons</strong> 将单个的闭合曲线融合为一个，并进行简化
+        /// </summary>
+        public static List<Entity> UnionClosedPolygons(List<Entity> closedLine, bool a = false)
+        {
+            if (closedLine.Count == 1 || closedLine.Count == 0)
+            {
+                return closedLine;
+            }
+            int num = GeometryConverter.RoundingDigits;
+            Stack<IGeometry> stack = new Stack<IGeometry>();
+            Stack<IGeometry> stack2 = new Stack<IGeometry>();
+            List<IGeometry> list = new List<IGeometry>();
+            foreach (Entity entity in closedLine)
+            {
+                IGeometry geometry = null;
+                if (a)
+                {                   
+                     geometry = CadGeometryConverter.ToGeometry(entity, null, false, null);
+                     if (closedLine.IndexOf(entity) == 0)
+                     {
+                         geometry= geometry.Buffer(GeometryConverter.BufferDistance);
+                     }                     
+                     GeometryRounding.GeometryExtensions.RoundCoordinates(geometry, num);
+                }
+                else
+                {
+                    geometry= CadGeometryConverter.ToGeometry(entity, PluginSettings.GetWorkingDatabase(), false, null);
+                }
+                geometry = DouglasPeuckerSimplifier.Simplify(geometry, GeometryConverter.SimplifyTolerance);
+                stack2.Push(geometry);
+            }
+            while (stack2.Count > 0 || stack.Count > 0)
+            {
+                bool flag = false;
+                IGeometry geometry2 = stack2.Pop();
+                if (list.Count == 0)
+                {
+                    list.Add(geometry2);
+                }
+                else
+                {
+                    int num2 = 0;
+                    foreach (IGeometry geometry3 in list)
+                    {
+                        if (geometry2.Intersects(geometry3) || geometry2.Contains(geometry3))
+                        {
+                            flag = true;
+                            break;
+                        }
+                        num2++;
+                    }
+                    if (!flag)
+                    {
+                        stack.Push(geometry2);
+                        if (stack2.Count == 0)
+                        {
+                            IGeometry item = stack.Pop();
+                            list.Add(item);
+                            foreach (IGeometry item2 in stack)
+                            {
+                                stack2.Push(item2);
+                            }
+                            stack.Clear();
+                        }
+                    }
+                    else
+                    {
+                        list[num2] = list[num2].Union(geometry2);
+                        foreach (IGeometry item3 in stack)
+                        {
+                            stack2.Push(item3);
+                        }
+                        stack.Clear();
+                    }
+                }
+            }
+            List<Entity> list2 = new List<Entity>();
+            foreach (IGeometry geometry4 in list)
+            {
+                IGeometry geometry5 = NetTopologySuite.Simplify.DouglasPeuckerSimplifier.Simplify(geometry4, GeometryConverter.SimplifyTolerance);
+                Polyline polyline = new Polyline();
+                for (int i = 0; i < geometry5.Coordinates.Length - 1; i++)
+                {
+                    polyline.AddVertexAt(i, new Point2d(geometry5.Coordinates[i].X, geometry5.Coordinates[i].Y), 0.0, 0.0, 0.0);
+                }
+                polyline.Thickness = 0.3;
+                if (geometry5.Coordinates.Length > 2)
+                {
+                    polyline.Closed = true;
+                }
+                list2.Add(polyline);
+            }
+            return list2;
+        }
+
+        private static int FindSegmentIndex(Coordinate[] a, Coordinate b, ref int e)
+        {
+            int result = -1;
+            e = -1;
+            for (int i = 0; i < a.Length - 1; i++)
+            {
+                if (GeometryAlgorithms.IsPointWithinTolerance(a[i], a[i + 1], b, 0.02f))
+                {
+                    result = i;
+                    if (a[i].Equals(b))
+                    {
+                        e = i;
+                    }
+                    if (!a[i + 1].Equals(b))
+                    {
+                        break;
+                    }
+                    e = i + 1;
+                    break;
+                }
+            }
+            return result;
+        }
+
+        static GeometryConverter()
+        {
+            GeometryConverter.BufferDistance = 0.001;
+            GeometryConverter.SimplifyTolerance = 0.001;
+            GeometryConverter.RoundingDigits = 3;
+        }
+    }
+}

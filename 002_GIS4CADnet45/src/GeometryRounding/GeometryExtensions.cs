@@ -1,0 +1,40 @@
+using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace GeometryRounding
+{
+    internal static class GeometryExtensions
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static IGeometry RoundCoordinates(this IGeometry geometry, int digits = 7)
+        {
+            if (geometry is Point)
+            {
+                Point point = geometry as Point;
+                geometry = new Point(Math.Round(point.X, digits), Math.Round(point.Y, digits));
+            }
+            else if (geometry is LineString)
+            {
+                List<Coordinate> list = new List<Coordinate>();
+                foreach (Coordinate coordinate in (geometry as LineString).Coordinates)
+                {
+                    list.Add(new Coordinate(Math.Round(coordinate.X, digits), Math.Round(coordinate.Y, digits)));
+                }
+                geometry = new LineString(list.ToArray());
+            }
+            else if (geometry is Polygon)
+            {
+                List<Coordinate> list2 = new List<Coordinate>();
+                foreach (Coordinate coordinate2 in (geometry as Polygon).Shell.Coordinates)
+                {
+                    list2.Add(new Coordinate(Math.Round(coordinate2.X, digits), Math.Round(coordinate2.Y, digits)));
+                }
+                geometry = new Polygon(new LinearRing(list2.ToArray()));
+            }
+            return geometry;
+        }
+    }
+}

@@ -1,0 +1,380 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows;
+using System.Windows.Forms;
+using System.Drawing;
+using System.Runtime.InteropServices;
+
+
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using Autodesk.AutoCAD.ApplicationServices;
+using GISSaaS.Client.Common;
+
+namespace GisClientUtilities
+{
+    static class ClientHelpers
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void DisposeActiveSession()
+        {
+            if (Host.PluginSettings.InfoPalette != null && Host.PluginSettings.InfoPalette.Count > 0)
+            {
+                if (Host.PluginSettings.Settings != null)
+                {
+                    Host.PluginSettings.Settings.CFbL7DkVUK();
+                }
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static bool CheckCurrentUserLicense()
+        {
+            return ValidateUserMachine(ClientCommon.GetUser(ProductName.GISSaaSForAutoCAD, Host.PluginSettings.GetProductVersion().ToString()));
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static bool ValidateUserMachine(UserModel userModel)
+        {
+            if (userModel == null)
+            {
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(new LoginViews.LoginWindow());
+            }
+
+            if (userModel == null) { return true; }
+
+            if (string.IsNullOrWhiteSpace(userModel.GIS4CADMachineCode))
+            {
+                return false;
+            }
+
+            if (userModel.GIS4CADMachineCode != MachineInfo.MachineCode)
+            {
+                System.Windows.Forms.MessageBox.Show(StringResources.StringResources.keRtjbXjaG(11562), ClientCommon.GetSoftCnName(ProductName.GISSaaSForAutoCAD));
+
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(new LoginViews.LoginWindow());
+
+                return ClientCommon.IsLoginOnOtherDevice(ProductName.GISSaaSForAutoCAD);
+            }
+            return false;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static bool HasActiveVip()
+        {
+            if (Host.PluginSettings.IsVisibleByDefault)
+            {
+                var user = ClientCommon.GetUser(ProductName.GISSaaSForAutoCAD, Host.PluginSettings.GetProductVersion().ToString());
+
+                if (user != null)
+                {
+                    if (user.GIS4CADVIPExpireDate == null)
+                    {
+                        return false;
+                    }
+
+                    DateTime? sTime = ClientCommon.GetServerTime();
+                    if (sTime == null)
+                    {
+                        sTime = (DateTime?)DateTime.Now;
+                    }
+
+                    if (user.GIS4CADVIPExpireDate.Value.Date < sTime.Value.Date)
+                    {
+                        return false;
+                    }
+
+                    return true;
+                }
+                else
+                {
+                    Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(new LoginViews.LoginWindow());
+                    return false;
+                }
+            }
+            return true;
+        }
+        //根据entity创建对象
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static object CreateEntityDataObject(Entity entity)
+        {
+            List<string[]> propertyList = new List<string[]>();
+            List<string> nameList = EntityDataAccess.XDataExtensions.GetXDataAppNames(entity);
+
+            if (nameList == null)
+            {
+                return null;
+            }
+
+            var noFieldVal = EntityDataAccess.XDataExtensions.GetXDataValue(entity.LayerId, Host.PluginSettings.TitleText);
+
+
+            foreach (string name in nameList)
+            {
+                if (noFieldVal != null && name == noFieldVal.ToString()) { continue; }
+
+                var val = EntityDataAccess.XDataExtensions.GetXDataValueParsed(entity, name);
+
+                var valType = val.GetType().ToString();
+
+                if (valType == StringResources.StringResources.keRtjbXjaG(11600))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12074), name, StringResources.StringResources.keRtjbXjaG(12086) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11632))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12100), name, StringResources.StringResources.keRtjbXjaG(12112) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11658))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12118), name, StringResources.StringResources.keRtjbXjaG(12132) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11686))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12138), name, StringResources.StringResources.keRtjbXjaG(12154) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11716))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12166), name, StringResources.StringResources.keRtjbXjaG(12184) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11748))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12196), name, StringResources.StringResources.keRtjbXjaG(12210) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11776))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12216), name, StringResources.StringResources.keRtjbXjaG(12232) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11806))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12238), name, StringResources.StringResources.keRtjbXjaG(12248) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11834))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12254), name, StringResources.StringResources.keRtjbXjaG(12266) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11864))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12272), name, StringResources.StringResources.keRtjbXjaG(12284) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11892))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12290), name, StringResources.StringResources.keRtjbXjaG(12304) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11922))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12310), name, StringResources.StringResources.keRtjbXjaG(12328) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11954))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12334), name, StringResources.StringResources.keRtjbXjaG(12350) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(11984))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12356), name, StringResources.StringResources.keRtjbXjaG(12370) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(12014))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12376), name, StringResources.StringResources.keRtjbXjaG(12388) });
+                else if (valType == StringResources.StringResources.keRtjbXjaG(12040))
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12396), name, StringResources.StringResources.keRtjbXjaG(12416) });
+                else
+                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12448), name, StringResources.StringResources.keRtjbXjaG(12464) });
+            }
+
+            var tyname = StringResources.StringResources.keRtjbXjaG(12472);
+            var obj = DynamicCompilation.DynamicTypeBuilder.CompileDynamicAssembly(tyname, propertyList).CreateInstance(tyname);
+
+            foreach (string name in nameList)
+            {
+                var val = EntityDataAccess.XDataExtensions.GetXDataValueParsed(entity, name);
+                DynamicCompilation.DynamicTypeBuilder.SetPropertyValue(obj, name, val);
+            }
+
+            return obj;
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static IList<string> GetEnumNames<T>()
+        {
+            IList<string> list = new List<string>();
+            foreach (var item in Enum.GetValues(typeof(T)))
+            {
+                list.Add(item.ToString());
+            }
+            return list;
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static Color GenerateColorInLuminanceRange(int lighting, int darkness)
+        {
+            if (lighting < 0 || lighting > 255)
+                throw new System.Exception(StringResources.StringResources.keRtjbXjaG(12486));
+            if (darkness < 0 || darkness > 255)
+                throw new System.Exception(StringResources.StringResources.keRtjbXjaG(12524));
+            if (lighting > darkness)
+                throw new System.Exception(StringResources.StringResources.keRtjbXjaG(12562));
+
+            Random ran = new Random(Guid.NewGuid().GetHashCode());
+            int red;
+            int green;
+            int blue;
+            double grayleve;
+
+            do
+            {
+                red = ran.Next(0, 255);
+                green = ran.Next(0, 255);
+                blue = ran.Next(0, 255);
+
+                grayleve = red * 0.299 + green * 0.587 + blue * 0.114;
+
+            } while (!(grayleve >= lighting && grayleve <= darkness));
+
+            return Color.FromArgb(red, green, blue);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static bool IsIntegerType(this Type T)
+        {
+            return T.Equals(typeof(System.Int16)) ||
+                T.Equals(typeof(System.Int32)) ||
+                T.Equals(typeof(System.Int64)) ||
+                T.Equals(typeof(System.UInt16)) ||
+                T.Equals(typeof(System.UInt32)) ||
+                T.Equals(typeof(System.UInt64));
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static bool IsFloatingType(this Type T)
+        {
+            return T.Equals(typeof(System.Single)) ||
+                T.Equals(typeof(System.Double)) ||
+                T.Equals(typeof(System.Decimal));
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static int GetDecimalPlaces(double doubleValue)
+        {
+            return CountDecimalDigits(doubleValue.ToString());
+        }
+        /// <summary>
+        /// 小数位数，字符串的优先，科学计数次之
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static int CountDecimalDigits(string strVal)
+        {
+            int i = 0;
+            string[] arrayStrs = strVal.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+            // xx.xx
+            if (arrayStrs.Length == 2 && arrayStrs[1].Length > 0 && !arrayStrs[1].ToUpper().Contains(StringResources.StringResources.keRtjbXjaG(12590)))
+            {
+                int iEnd;
+                for (iEnd = arrayStrs[1].Length - 1; iEnd >= 0; iEnd--)
+                {
+                    if (arrayStrs[1][iEnd] == '0')
+                    {
+                        continue;
+                    }
+                    else
+                    {
+                        break;
+                    }
+                }
+                i = iEnd + 1;
+            }
+            else
+            {
+
+                //科学计数 X.XXe-xx
+                arrayStrs = strVal.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+                if (arrayStrs.Length == 2 && arrayStrs[1].Length > 0)
+                {
+                    i = int.Parse(arrayStrs[1]);
+                }
+                // x.xe
+                arrayStrs = arrayStrs[0].Substring(0, arrayStrs[0].Length - 1).Split(new char[] { '.' });
+
+                if (arrayStrs.Length == 2 && arrayStrs[1].Length > 0)
+                {
+                    int iEnd;
+                    for (iEnd = arrayStrs[1].Length - 1; iEnd >= 0; iEnd--)
+                    {
+                        if (arrayStrs[1][iEnd] == '0')
+                        {
+                            continue;
+                        }
+                        else
+                        {
+                            break;
+                        }
+                    }
+                    i += (iEnd + 1);
+                }
+            }
+            return i;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        //经度(-180到 180),纬度(-90到90)
+        public static bool IsValidCoordinate(double X, double Y)
+        {
+            return (X >= -180 && X <= 180 && Y >= -90 && Y <= 90) || (X >= -90 && X <= 90 && Y >= -180 && Y <= 180);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        //获取文件及其同名的关联文件
+        public static List<string> GetRelatedFiles(string fileName)
+        {
+            if (!File.Exists(fileName))
+            {
+                return null;
+            }
+
+            List<string> fileNames = new List<string>();
+            fileNames.Add(fileName);
+
+            string sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12596));
+            if (File.Exists(sNewFileName))
+            {
+                fileNames.Add(sNewFileName);
+            }
+            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12608));
+            if (File.Exists(sNewFileName))
+            {
+                fileNames.Add(sNewFileName);
+            }
+            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12620));
+            if (File.Exists(sNewFileName))
+            {
+                fileNames.Add(sNewFileName);
+            }
+            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12632));
+            if (File.Exists(sNewFileName))
+            {
+                fileNames.Add(sNewFileName);
+            }
+            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12644));
+            if (File.Exists(sNewFileName))
+            {
+                fileNames.Add(sNewFileName);
+            }
+            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12656));
+            if (File.Exists(sNewFileName))
+            {
+                fileNames.Add(sNewFileName);
+            }
+            return fileNames;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static void CreateZipArchive(List<string> fileNames, int? compresssionLevel, string zipFileName, string pwdString = "", string comment = "")
+        {
+            using (ICSharpCode.SharpZipLib.Zip.ZipOutputStream vInStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Open(zipFileName, FileMode.Create)))
+            {
+                if (compresssionLevel != null)
+                {
+                    vInStream.SetLevel((int)compresssionLevel);
+                }
+
+                if (!string.IsNullOrEmpty(pwdString))
+                {
+                    vInStream.Password = pwdString;
+                }
+
+                if (!string.IsNullOrEmpty(comment))
+                {
+                    vInStream.SetComment(comment);
+                }
+
+                foreach (var fileName in fileNames)
+                {
+                    if (File.Exists(fileName))
+                    {
+                        FileInfo fi = new FileInfo(fileName);
+                        FileStream fs = File.OpenRead(fi.FullName);
+                        byte[] b = new byte[fs.Length];
+                        fs.Read(b, 0, b.Length);
+
+                        ICSharpCode.SharpZipLib.Zip.ZipEntry ze = new ICSharpCode.SharpZipLib.Zip.ZipEntry(fi.Name);
+                        vInStream.PutNextEntry(ze);
+                        vInStream.Write(b, 0, b.Length);
+                        fs.Close();
+                    }
+                }
+                vInStream.Close();
+            }
+        }
+    }
+}

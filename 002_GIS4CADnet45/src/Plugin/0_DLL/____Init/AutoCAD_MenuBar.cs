@@ -1,0 +1,38 @@
+using System;
+using System.Runtime.CompilerServices;
+using Autodesk.AutoCAD.Windows;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Runtime;
+
+namespace AutoCadMenu
+{
+    class ContextMenuRegistrar
+    {
+        static ContextMenuExtension cm;
+
+
+        [MethodImplAttribute(MethodImplOptions.NoInlining)]
+        public static void RegisterContextMenu()
+        {
+            cm = new Autodesk.AutoCAD.Windows.ContextMenuExtension();
+            Autodesk.AutoCAD.Windows.MenuItem MI_DivideGournd = new Autodesk.AutoCAD.Windows.MenuItem("类型设置");
+            MI_DivideGournd.Click += new EventHandler(MT_EntitySetting_Fun);
+            cm.MenuItems.Add(MI_DivideGournd);
+            Autodesk.AutoCAD.ApplicationServices.Application.AddObjectContextMenuExtension(RXObject.GetClass(typeof(Autodesk.AutoCAD.DatabaseServices.Entity)), cm);
+        }
+        [MethodImplAttribute(MethodImplOptions.NoInlining)]
+        public static void UnregisterContextMenu()
+        {
+            Autodesk.AutoCAD.ApplicationServices.Application.RemoveObjectContextMenuExtension(RXObject.GetClass(typeof(Autodesk.AutoCAD.DatabaseServices.Entity)), cm);
+        }
+
+
+
+        //菜单_类型设置
+        [MethodImplAttribute(MethodImplOptions.NoInlining)]
+        static void MT_EntitySetting_Fun(object s, EventArgs args)
+        {
+            Application.DocumentManager.MdiActiveDocument.SendStringToExecute("DuyKtdYnar ", true, false, false);
+        }
+    }
+}

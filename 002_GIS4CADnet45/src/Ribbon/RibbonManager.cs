@@ -1,0 +1,314 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using Autodesk.Windows;
+using CadTools;
+using Host;
+using Ribbon;
+
+namespace RibbonExtension
+{
+	internal class RibbonBootstrap
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void DispatchCommand(string command)
+		{
+			if (command == StringResources.StringResources.keRtjbXjaG(13092))
+			{
+				RibbonBootstrap.LoadRibbon();
+				return;
+			}
+			if (command == StringResources.StringResources.keRtjbXjaG(13106))
+			{
+				RibbonBootstrap.RunMenuCommand();
+				return;
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void LoadRibbon()
+		{
+			try {
+				if (Autodesk.AutoCAD.Ribbon.RibbonServices.RibbonPaletteSet == null) {
+					return;
+				}
+				RibbonBootstrap.AddTab(Autodesk.AutoCAD.Ribbon.RibbonServices.RibbonPaletteSet.RibbonControl);
+			} catch {
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void AddTab(Autodesk.Windows.RibbonControl ribbonControl)
+		{
+			RibbonTab ribbonTab = new RibbonTab();
+			ribbonTab.Title = StringResources.StringResources.keRtjbXjaG(13130);
+			ribbonTab.Id = StringResources.StringResources.keRtjbXjaG(13148);
+			bool flag = false;
+			foreach (RibbonTab ribbonTab2 in ribbonControl.Tabs) {
+				if (ribbonTab2.Id == StringResources.StringResources.keRtjbXjaG(13172)) {
+					flag = true;
+					break;
+				}
+			}
+			if (!flag) {
+				ribbonControl.Tabs.Add(ribbonTab);
+				RibbonBootstrap.AddPanels(ribbonTab);
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void AddPanels(RibbonTab tab)
+		{
+			RibbonPanelSource ribbonPanelSource = RibbonBootstrap.AddPanel(tab, StringResources.StringResources.keRtjbXjaG(13196));
+			RibbonPanelSource ribbonPanelSource2 = RibbonBootstrap.AddPanel(tab, StringResources.StringResources.keRtjbXjaG(13208));
+			RibbonPanelSource ribbonPanelSource3 = RibbonBootstrap.AddPanel(tab, StringResources.StringResources.keRtjbXjaG(13220));
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13232), StringResources.StringResources.keRtjbXjaG(13244), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13266), StringResources.StringResources.keRtjbXjaG(13278), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13322), StringResources.StringResources.keRtjbXjaG(13336), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13368), StringResources.StringResources.keRtjbXjaG(13376), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13398), StringResources.StringResources.keRtjbXjaG(13410), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13434), StringResources.StringResources.keRtjbXjaG(13446), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13464), StringResources.StringResources.keRtjbXjaG(13476), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13496), StringResources.StringResources.keRtjbXjaG(13508), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13540), StringResources.StringResources.keRtjbXjaG(13548), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource2, StringResources.StringResources.keRtjbXjaG(13572), StringResources.StringResources.keRtjbXjaG(13584), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource2, StringResources.StringResources.keRtjbXjaG(13628), StringResources.StringResources.keRtjbXjaG(13640), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource3, StringResources.StringResources.keRtjbXjaG(13674), StringResources.StringResources.keRtjbXjaG(13682), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource3, StringResources.StringResources.keRtjbXjaG(13710), StringResources.StringResources.keRtjbXjaG(13718), null, null);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static RibbonPanelSource AddPanel(RibbonTab tab, string title)
+		{
+			RibbonPanelSource ribbonPanelSource = new RibbonPanelSource();
+			ribbonPanelSource.Title = title;
+			RibbonPanel ribbonPanel = new RibbonPanel();
+			ribbonPanel.Source = ribbonPanelSource;
+			ribbonPanel.CanToggleOrientation = true;
+			tab.Panels.Add(ribbonPanel);
+			return ribbonPanelSource;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void AddButton(RibbonPanelSource panelSource, string text, string command, string description = null, string imageName = null)
+		{
+			RibbonButton ribbonButton = new RibbonButton();
+			((RibbonItem)ribbonButton).Text = text;
+			((RibbonItem)ribbonButton).ShowText = true;
+			try {
+				if (string.IsNullOrEmpty(imageName)) {
+					((RibbonItem)ribbonButton).LargeImage = RibbonBootstrap.LoadImage(command, 32, 32);
+				} else {
+					((RibbonItem)ribbonButton).LargeImage = RibbonBootstrap.LoadImage(imageName, 32, 32);
+				}
+				if (string.IsNullOrEmpty(imageName)) {
+					((RibbonItem)ribbonButton).Image = RibbonBootstrap.LoadImage(command, 32, 32);
+				} else {
+					((RibbonItem)ribbonButton).Image = RibbonBootstrap.LoadImage(imageName, 32, 32);
+				}
+			} catch {
+			}
+			((RibbonItem)ribbonButton).ShowImage = true;
+			((RibbonItem)ribbonButton).Size = RibbonItemSize.Large;
+			ribbonButton.Orientation = System.Windows.Controls.Orientation.Vertical;
+			((RibbonItem)ribbonButton).Description = description;
+			ribbonButton.CommandParameter = command + StringResources.StringResources.keRtjbXjaG(13746);
+			ribbonButton.CommandHandler = new RibbonCommand();
+			panelSource.Items.Add(ribbonButton);
+			if (command == StringResources.StringResources.keRtjbXjaG(13752)) {
+				PluginSettings.RibbonButton = ribbonButton;
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static ImageSource LoadImage(string name, int height = 32, int width = 32)
+		{
+			string path = Path.Combine(PluginSettings.GetCallingDirectory(), StringResources.StringResources.keRtjbXjaG(13780), name + StringResources.StringResources.keRtjbXjaG(13794));
+			string path2 = Path.Combine(PluginSettings.GetCallingDirectory(), StringResources.StringResources.keRtjbXjaG(13806), StringResources.StringResources.keRtjbXjaG(13820));
+			if (File.Exists(path)) {
+				return RibbonBootstrap.LoadBitmap(path, height, width);
+			}
+			if (File.Exists(path2)) {
+				return RibbonBootstrap.LoadBitmap(path2, height, width);
+			}
+			return null;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static BitmapImage LoadBitmap(string path, int height, int width)
+		{
+			BitmapImage bitmapImage = new BitmapImage();
+			bitmapImage.BeginInit();
+			bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+			bitmapImage.StreamSource = new MemoryStream(File.ReadAllBytes(path));
+			bitmapImage.DecodePixelHeight = height;
+			bitmapImage.DecodePixelWidth = width;
+			bitmapImage.EndInit();
+			bitmapImage.Freeze();
+			return bitmapImage;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void RunMenuCommand()
+		{
+			RibbonBootstrap.InvokeMenuItem();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void InvokeMenuItem()
+		{
+			RibbonBootstrap.GetPopupMenu().GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13840), BindingFlags.InvokeMethod, null, RibbonBootstrap.GetPopupMenu(), new object[] {
+				RibbonBootstrap.GetMenuBarCount() - 2
+			});
+			RibbonBootstrap.MenuInvoked = true;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static int GetMenuBarCount()
+		{
+			if (PluginSettings.nucaDDfM7x() == null) {
+				AcadHelpers.CreateAndActivateDocument();
+			}
+			object acadApplication = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
+			object obj = acadApplication.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13874), BindingFlags.GetProperty, null, acadApplication, null);
+			return (int)obj.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13892), BindingFlags.GetProperty, null, obj, null);
+		}
+
+		private static object Menus
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get
+			{
+				if (RibbonBootstrap.menus == null) {
+					object acadApplication = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
+					object obj = acadApplication.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13906), BindingFlags.GetProperty, null, acadApplication, null);
+					object obj2 = obj.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13930), BindingFlags.InvokeMethod, null, obj, new object[] {
+						0
+					});
+					RibbonBootstrap.menus = obj2.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13942), BindingFlags.GetProperty, null, obj2, null);
+				}
+				return RibbonBootstrap.menus;
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static object GetPopupMenu()
+		{
+			if (RibbonBootstrap.popupMenu == null) {
+				RibbonBootstrap.popupMenu = RibbonBootstrap.Menus.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13956), BindingFlags.InvokeMethod, null, RibbonBootstrap.Menus, new object[] {
+					StringResources.StringResources.keRtjbXjaG(13966)
+				});
+				Type type = RibbonBootstrap.popupMenu.GetType();
+				int num = 0;
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(13984), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14010),
+					StringResources.StringResources.keRtjbXjaG(14022)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14046), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14072),
+					StringResources.StringResources.keRtjbXjaG(14084)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14130), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14156),
+					StringResources.StringResources.keRtjbXjaG(14170)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14204), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14230),
+					StringResources.StringResources.keRtjbXjaG(14238)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14262), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14288),
+					StringResources.StringResources.keRtjbXjaG(14300)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14326), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14352),
+					StringResources.StringResources.keRtjbXjaG(14364)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14384), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14410),
+					StringResources.StringResources.keRtjbXjaG(14422)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14444), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14470),
+					StringResources.StringResources.keRtjbXjaG(14482)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14516), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14542),
+					StringResources.StringResources.keRtjbXjaG(14550)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14576), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14604), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14630),
+					StringResources.StringResources.keRtjbXjaG(14642)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14688), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14714),
+					StringResources.StringResources.keRtjbXjaG(14726)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14762), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14790), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14816),
+					StringResources.StringResources.keRtjbXjaG(14824)
+				});
+				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14854), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+					num++,
+					StringResources.StringResources.keRtjbXjaG(14880),
+					StringResources.StringResources.keRtjbXjaG(14888)
+				});
+			}
+			return RibbonBootstrap.popupMenu;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void AddContextMenu()
+		{
+			if (RibbonBootstrap.ContextMenuAdded) {
+				return;
+			}
+			RibbonBootstrap.ContextMenu = new Autodesk.AutoCAD.Windows.ContextMenuExtension();
+			RibbonBootstrap.ContextMenu.Title = StringResources.StringResources.keRtjbXjaG(14918);
+			Autodesk.AutoCAD.Windows.MenuItem menuItem = new Autodesk.AutoCAD.Windows.MenuItem(StringResources.StringResources.keRtjbXjaG(14930));
+			try {
+				RibbonBootstrap.ContextMenu.MenuItems.Add(menuItem);
+				menuItem.Click += RibbonBootstrap.OnMenuItemClick;
+				Autodesk.AutoCAD.ApplicationServices.Application.AddDefaultContextMenuExtension(RibbonBootstrap.ContextMenu);
+				RibbonBootstrap.ContextMenuAdded = true;
+			} catch {
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void OnMenuItemClick(object sender, EventArgs e)
+		{
+		}
+
+		public static bool MenuInvoked;
+
+		private static object menus;
+
+		private static object popupMenu;
+
+		public static Autodesk.AutoCAD.Windows.ContextMenuExtension ContextMenu;
+
+		public static bool ContextMenuAdded;
+	}
+}

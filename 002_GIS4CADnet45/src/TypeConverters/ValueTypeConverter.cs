@@ -1,0 +1,31 @@
+using System;
+using System.ComponentModel;
+using System.Globalization;
+using System.Runtime.CompilerServices;
+using aPtH986fbcCFQB5oDIQ;
+
+namespace TypeConverters
+{
+    internal class ValueTypeConverter<T> : ExpandableObjectConverter where T : vHDhYB60BDqUVYyZ6iZ
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
+        {
+            if (destinationType == typeof(T))
+            {
+                return true;
+            }
+            return base.CanConvertTo(context, destinationType);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+        {
+            if (destinationType == typeof(string) && value is T)
+            {
+                return (value as vHDhYB60BDqUVYyZ6iZ).o4gwruLMdu();
+            }
+            return base.ConvertTo(context, culture, value, destinationType);
+        }
+    }
+}

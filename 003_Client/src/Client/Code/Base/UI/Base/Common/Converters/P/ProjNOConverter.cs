@@ -1,0 +1,46 @@
+using System;
+using System.Globalization;
+using System.Runtime.CompilerServices;
+using System.Windows.Data;
+
+namespace GIS4CAD;
+
+internal class ProjNOConverter : IValueConverter
+{
+    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        if (value == null)
+            return null;
+
+        if (double.TryParse(value.ToString(), out var no))
+        {
+            if (no == 1.5) return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5216));
+
+            if (no == 3) return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5230));
+
+            if (no == 6) return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5244));
+        }
+
+        return null;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        if (value == null)
+            return null;
+
+        switch (value.ToString())
+        {
+            case "1.5带分度":
+                return 1.5;
+            case "3带分度":
+                return 3;
+            case "6带":
+                return 6;
+        }
+
+        return null;
+    }
+}

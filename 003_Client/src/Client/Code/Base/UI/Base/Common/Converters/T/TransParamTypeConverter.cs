@@ -1,0 +1,44 @@
+using System;
+using System.Globalization;
+using System.Runtime.CompilerServices;
+using System.Windows.Data;
+using GISSaaS.Coord;
+
+namespace GIS4CAD;
+
+internal class TransParamTypeConverter : IValueConverter
+{
+    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        if (value == null)
+            return null;
+
+        if (Enum.TryParse(value.ToString(), out CoordTransParamType type))
+        {
+            if (type == CoordTransParamType.CTPT_BursaWolf)
+                return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5300));
+
+            if (type == CoordTransParamType.CTPT_Molodensky) return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5310));
+        }
+
+        return null;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        if (value == null)
+            return null;
+
+        switch (value.ToString())
+        {
+            case "七参数":
+                return CoordTransParamType.CTPT_BursaWolf;
+            case "三参数":
+                return CoordTransParamType.CTPT_Molodensky;
+        }
+
+        return CoordTransParamType.CTPT_None;
+    }
+}

@@ -1,0 +1,5 @@
+namespace App.Display {
+    internal interface IDisplayNamed {
+        string GetDisplayName();
+    }
+}

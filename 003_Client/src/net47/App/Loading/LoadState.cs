@@ -1,0 +1,5 @@
+namespace App.Loading {
+    internal enum LoadState {
+        None = 0x00000000
+    }
+}

@@ -1,0 +1,5 @@
+namespace App.Statuses {
+    internal enum OperationStatus {
+        None = 0x00000000
+    }
+}
