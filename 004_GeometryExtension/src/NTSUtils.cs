@@ -1,4 +1,4 @@
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using NetTopologySuite.Operation.Polygonize;
@@ -44,7 +44,7 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="geometry">几何对象</param>
         /// <returns>被检查后的几何对象</returns>
-        public IGeometry Validate(IGeometry geometry)
+        public Geometry Validate(Geometry geometry)
         {
             Polygonizer polygonizer = null;
 
@@ -131,7 +131,7 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>  
         /// <param name="lineString">线串对象</param>  
         /// <param name="polygonizer">Polygonizer对象</param>  
-        private void AddLineString(ILineString lineString, Polygonizer polygonizer)
+        private void AddLineString(LineString lineString, Polygonizer polygonizer)
         {
             if (lineString is LinearRing)
             {
@@ -152,7 +152,7 @@ namespace NetTopologySuite.GeometryExtension
         /// <param name="polygons">Polygonizer对象中的多边形</param>  
         /// <param name="factory">工厂对象</param>  
         /// <returns>几何对象</returns>  
-        private IGeometry ToPolygonGeometry(ICollection<IGeometry> polygons, IGeometryFactory factory)
+        private Geometry ToPolygonGeometry(ICollection<Geometry> polygons, GeometryFactory factory)
         {
             int count = polygons.Count();
 
@@ -176,9 +176,9 @@ namespace NetTopologySuite.GeometryExtension
                         if (item == null || item.Equals(maxPolygon))
                             continue;
 
-                        if (result is IPolygon)
+                        if (result is Polygon)
                         {
-                            var polygon = result as IPolygon;
+                            var polygon = result as Polygon;
 
                             if (polygon != null && polygon.NumInteriorRings > 0)
                             {
@@ -242,7 +242,7 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="wkt">表示几何对象的text</param>
         /// <returns>几何对象</returns>
-        public IGeometry WktToGeometry(string wkt)
+        public Geometry WktToGeometry(string wkt)
         {
             WKTReader reader = new WKTReader();
             return reader.Read(wkt);

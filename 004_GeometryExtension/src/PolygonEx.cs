@@ -1,4 +1,4 @@
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using NetTopologySuite.Algorithm;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.GeometriesGraph;
@@ -17,14 +17,14 @@ namespace NetTopologySuite.GeometryExtension
         /// <param name="lineStrings">线串集合</param>  
         /// <param name="geometryFactory">Geometry工厂对象<param>  
         /// <returns>面集合</returns>  
-        public static IList<IGeometry> GetPolygons(List<ILineString> lineStrings, IGeometryFactory geometryFactory = null)
+        public static IList<Geometry> GetPolygons(List<LineString> lineStrings, GeometryFactory geometryFactory = null)
         {
             if (geometryFactory == null)
             {
                 geometryFactory = GeometryFactory.Default;
             }
             //首先，打断相交的线段  
-            var simpleLineStrings = new List<ILineString>();
+            var simpleLineStrings = new List<LineString>();
             foreach (var item in lineStrings)
             {
                 var list = new List<LineSegment>();
@@ -37,7 +37,7 @@ namespace NetTopologySuite.GeometryExtension
 
             //将线串间距很小的顶点进行重合  
             //思路：每次取一条线段和其它线段相对比，求取该线段上与之相交的点。  
-            var insertPoints = new Dictionary<ILineString, List<Coordinate>>();
+            var insertPoints = new Dictionary<LineString, List<Coordinate>>();
             for (int i = 0; i < simpleLineStrings.Count; i++)
             {
                 var line = simpleLineStrings[i];
@@ -89,7 +89,7 @@ namespace NetTopologySuite.GeometryExtension
             }
 
             //开始进行线串分割  
-            var splitLineStrings = new List<ILineString>();
+            var splitLineStrings = new List<LineString>();
             foreach (var item in simpleLineStrings)
             {
                 var list = new List<LineSegment>();
@@ -100,7 +100,7 @@ namespace NetTopologySuite.GeometryExtension
                 });
             }
 
-            var geom = splitLineStrings[0];
+            Geometry geom = splitLineStrings[0];
             for (int i = 1; i < splitLineStrings.Count; i++)
             {
                 geom = geom.Union(splitLineStrings[i]);
@@ -110,7 +110,7 @@ namespace NetTopologySuite.GeometryExtension
             var polygonizer = new Polygonizer();
             polygonizer.Add(geom);
 
-            return polygonizer.GetPolygons() as IList<IGeometry>;
+            return polygonizer.GetPolygons() as IList<Geometry>;
         }
 
         /// <summary>  
@@ -120,7 +120,7 @@ namespace NetTopologySuite.GeometryExtension
         /// <param name="point">点</param>  
         /// <param name="lineString">线段</param>  
         /// <returns>插入点</returns>  
-        private static Coordinate GetFootPoint(Dictionary<ILineString, List<Coordinate>> insertPoints, Coordinate point, ILineString lineString
+        private static Coordinate GetFootPoint(Dictionary<LineString, List<Coordinate>> insertPoints, Coordinate point, LineString lineString
             )
         {
             Coordinate insertPoint = null;
@@ -171,7 +171,7 @@ namespace NetTopologySuite.GeometryExtension
             var u = (pt.X - begin.X) * (begin.X - end.X) + (pt.Y - begin.Y) * (begin.Y - end.Y);
             u = u / (dx * dx + dy * dy);
 
-            return new Coordinate(begin.X + u * dx, begin.Y + u * dy, 0);
+            return new CoordinateZ(begin.X + u * dx, begin.Y + u * dy, 0);
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="geometry">几何对象</param>
         /// <returns>被检查后的几何对象</returns>
-        public static IGeometry Validate(this IGeometry geometry)
+        public static Geometry Validate(this Geometry geometry)
         {
             return NTSUtils.Instance.Validate(geometry);
         }
@@ -213,13 +213,13 @@ namespace NetTopologySuite.GeometryExtension
             }
 
             var temp = stack.Pop();
-            var results = new List<IGeometry>();
+            var results = new List<Geometry>();
             results.Add(temp);
 
             while (stack.Count > 0)
             {
                 temp = stack.Pop();
-                var curResults = new List<IGeometry>(results);
+                var curResults = new List<Geometry>(results);
 
                 foreach (var item in results)
                 {
@@ -306,7 +306,7 @@ namespace NetTopologySuite.GeometryExtension
             var shell = GetSelfIntersections(mp.Shell);
 
             //检查内圈是否自身相交,无自身相交的存在子面，退化面  
-            var holes = new List<ILinearRing>();
+            var holes = new List<LinearRing>();
             foreach (var hole in mp.Holes)
             {
                 var intersectRings = GetSelfIntersections(hole);
@@ -349,9 +349,9 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="ring">线环</param>
         /// <returns>线环集合</returns>
-        private static List<ILinearRing> GetSelfIntersections(ILinearRing ring)
+        private static List<LinearRing> GetSelfIntersections(LinearRing ring)
         {
-            var result = new List<ILinearRing>();
+            var result = new List<LinearRing>();
 
             if (ring.IsValid)
             {
@@ -382,9 +382,9 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="simplifyList">简化坐标队列</param>
         /// <returns>线环队列</returns>
-        private static List<ILinearRing> GetRingList(this Queue<Coordinate> simplifyList)
+        private static List<LinearRing> GetRingList(this Queue<Coordinate> simplifyList)
         {
-            var result = new List<ILinearRing>();
+            var result = new List<LinearRing>();
             Stack<Coordinate> stack = new Stack<Coordinate>();
             while (simplifyList.Count > 0)
             {

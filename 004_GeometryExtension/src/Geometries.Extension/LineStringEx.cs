@@ -9,7 +9,7 @@ namespace NetTopologySuite.GeometryExtension
     using NetTopologySuite;
     using NetTopologySuite.Geometries.Utilities;
     using NetTopologySuite.LinearReferencing;
-    using GeoAPI.Geometries;
+    using NetTopologySuite.Geometries;
     using NetTopologySuite.Operation.Linemerge;
     using NetTopologySuite.Algorithm;
     using NetTopologySuite.GeometriesGraph;
@@ -23,29 +23,29 @@ namespace NetTopologySuite.GeometryExtension
     {
         #region 线与线串(切割(部分重合或者相交),自相交面要素切割自身边界)
         /// 线与线串(切割(部分重合或者相交))
-        public static IGeometry Split(this ILineString ls, ILineString spliter)
+        public static Geometry Split(this LineString ls, LineString spliter)
         {
-            IGeometry ig = ls.Intersection(spliter);
+            Geometry ig = ls.Intersection(spliter);
             if (ig is Point || ig is MultiPoint)
             {
-                ICollection<IGeometry> pts1 = PointExtracter.GetPoints(ig);
-                List<IPoint> pts = new List<IPoint>();
-                foreach (IGeometry item in pts1)
+                ICollection<Geometry> pts1 = PointExtracter.GetPoints(ig);
+                List<Point> pts = new List<Point>();
+                foreach (Geometry item in pts1)
                 {
-                    pts.Add(item as IPoint);
+                    pts.Add(item as Point);
                 }
-                List<IGeometry> geoms = new List<IGeometry>();
-                ls.Split(pts).ForEach(l => geoms.Add(l as ILineString));
+                List<Geometry> geoms = new List<Geometry>();
+                ls.Split(pts).ForEach(l => geoms.Add(l as LineString));
                 return new GeometryFactory().BuildGeometry(geoms);
             }
             return ls;
         }
 
         /// 线与线串切割(相交或者被相交)
-        public static List<ILineString> Split(this ILineString ls, List<IPoint> pts)
+        public static List<LineString> Split(this LineString ls, List<Point> pts)
         {
             List<Coordinate> cs = new List<Coordinate>();
-            foreach (IPoint item in pts)
+            foreach (Point item in pts)
             {
                 cs.Add(item.Coordinate);
             }
@@ -53,7 +53,7 @@ namespace NetTopologySuite.GeometryExtension
         }
 
         /// 线与线串切割(相交或者被相交)
-        public static List<ILineString> Split(this ILineString ls, IList<Point> pts)
+        public static List<LineString> Split(this LineString ls, IList<Point> pts)
         {
             List<Coordinate> cs = new List<Coordinate>();
             foreach (Point item in pts)
@@ -64,13 +64,13 @@ namespace NetTopologySuite.GeometryExtension
         }
 
         /// 线与线串切割(线与线相交)
-        public static List<ILineString> Split(this ILineString ls, IList<Coordinate> pts)
+        public static List<LineString> Split(this LineString ls, IList<Coordinate> pts)
         {
             LengthLocationMap llmap = new LengthLocationMap(ls);
             LengthIndexedLine lil = new LengthIndexedLine(ls);
             ExtractLineByLocation straightTree = new ExtractLineByLocation(ls);
 
-            List<ILineString> results = new List<ILineString>();
+            List<LineString> results = new List<LineString>();
             LinearLocation start = null;
             LinearLocation end = null;
             SortedList<double, LinearLocation> sorts = new SortedList<double, LinearLocation>();
@@ -95,7 +95,7 @@ namespace NetTopologySuite.GeometryExtension
             {
                 if (start != null)
                 {
-                    results.Add((ILineString)(LineString)straightTree.Extract(start, item));
+                    results.Add((LineString)(LineString)straightTree.Extract(start, item));
                 }
                 start = item;
             }
@@ -108,14 +108,14 @@ namespace NetTopologySuite.GeometryExtension
         /// <param name="ls">原始线串</param>
         /// <param name="pts">待打断点</param>
         /// <returns>打断成功返回单线串,打断失败返回null</returns>
-        public static ILineString InsertPoint(this ILineString ls, List<IPoint> pts)
+        public static LineString InsertPoint(this LineString ls, List<Point> pts)
         {
             NetTopologySuite.Operation.Linemerge.LineMerger mergers = new LineMerger();
-            foreach (ILineString item in ls.Split(pts))
+            foreach (LineString item in ls.Split(pts))
             {
                 mergers.Add(item);
             }
-            IList<IGeometry> IGeos = mergers.GetMergedLineStrings();
+            IList<Geometry> IGeos = mergers.GetMergedLineStrings();
             if (IGeos.Count == 0)
             {
                 return null;
@@ -129,14 +129,14 @@ namespace NetTopologySuite.GeometryExtension
         /// <param name="ls">原始线串</param>
         /// <param name="pts">待打断点</param>
         /// <returns>打断成功返回单线串,打断失败返回null</returns>
-        public static ILineString InsertPoint(this ILineString ls, List<Coordinate> pts)
+        public static LineString InsertPoint(this LineString ls, List<Coordinate> pts)
         {
             NetTopologySuite.Operation.Linemerge.LineMerger mergers = new LineMerger();
-            foreach (ILineString item in ls.Split(pts))
+            foreach (LineString item in ls.Split(pts))
             {
                 mergers.Add(item);
             }
-            IList<IGeometry> IGeos = mergers.GetMergedLineStrings();
+            IList<Geometry> IGeos = mergers.GetMergedLineStrings();
             if (IGeos.Count == 0)
             {
                 return null;
@@ -150,14 +150,14 @@ namespace NetTopologySuite.GeometryExtension
         /// <param name="ls1">线1</param>
         /// <param name="ls2">线2</param>
         /// <returns>合并成功返回单线串,合并失败返回null</returns>
-        public static ILineString Merge(this ILineString ls1, ILineString ls2)
+        public static LineString Merge(this LineString ls1, LineString ls2)
         {
             if (ls1.Touches(ls2))
             {
                 NetTopologySuite.Operation.Linemerge.LineMerger miner = new LineMerger();
                 miner.Add(ls1);
                 miner.Add(ls2);
-                IList<IGeometry> IGeos = miner.GetMergedLineStrings();
+                IList<Geometry> IGeos = miner.GetMergedLineStrings();
                 if (IGeos.Count == 1)
                 {
                     return IGeos[0] as LineString;
@@ -165,14 +165,14 @@ namespace NetTopologySuite.GeometryExtension
             }
             else if (ls1.Overlaps(ls2))
             {
-                IGeometry misGeo = ls1.Intersection(ls2);
-                IGeometry ls1Part = ls1.Difference(misGeo);
-                IGeometry ls2Part = ls2.Difference(misGeo);
+                Geometry misGeo = ls1.Intersection(ls2);
+                Geometry ls1Part = ls1.Difference(misGeo);
+                Geometry ls2Part = ls2.Difference(misGeo);
                 LineMerger miner = new LineMerger();
                 miner.Add(ls1Part);
                 miner.Add(misGeo);
                 miner.Add(ls2Part);
-                IList<IGeometry> IGeos = miner.GetMergedLineStrings();
+                IList<Geometry> IGeos = miner.GetMergedLineStrings();
                 if (IGeos.Count == 1)
                 {
                     return IGeos[0] as LineString;
@@ -188,7 +188,7 @@ namespace NetTopologySuite.GeometryExtension
         /// <param name="trimer">延长线串</param>
         /// <param name="startExtendPoint">被延长线的起始延长点</param>
         /// <param name="endExtendPoint">被延长线的结束延长点</param>
-        public static void GetExtendPoint(this ILineString target, ILineString trimer, out Coordinate startExtendPoint, out Coordinate endExtendPoint)
+        public static void GetExtendPoint(this LineString target, LineString trimer, out Coordinate startExtendPoint, out Coordinate endExtendPoint)
         {
             startExtendPoint = null;
             endExtendPoint = null;
@@ -238,7 +238,7 @@ namespace NetTopologySuite.GeometryExtension
         /// <param name="trimer">延长线段</param>
         /// <param name="startExtendPoint">被延长线的起始延长点</param>
         /// <param name="endExtendPoint">被延长线的结束延长点</param>
-        public static void GetExtendPoint(this ILineString target, LineSegment trimer, out Coordinate startExtendPoint, out Coordinate endExtendPoint)
+        public static void GetExtendPoint(this LineString target, LineSegment trimer, out Coordinate startExtendPoint, out Coordinate endExtendPoint)
         {
             LineSegment leftlineSeg = new LineSegment(target.Coordinates[1], target.Coordinates[0]);
             LineSegment rightlineSeg = new LineSegment(target.Coordinates[target.Coordinates.Length - 2], target.Coordinates[target.Coordinates.Length - 1]);
@@ -317,7 +317,7 @@ namespace NetTopologySuite.GeometryExtension
         /// <param name="line"></param>
         /// <param name="geometryFactory"></param>
         /// <returns></returns>
-        public static List<ILineString> Simplify(this ILineString line, IGeometryFactory geometryFactory = null)
+        public static List<LineString> Simplify(this LineString line, GeometryFactory geometryFactory = null)
         {
             if (geometryFactory == null)
             {
@@ -330,18 +330,18 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="lines">线串集合</param>
         /// <returns></returns>
-        public static List<ILineString> Simplify(this List<ILineString> lines)
+        public static List<LineString> Simplify(this List<LineString> lines)
         {
             lines = lines.Merge();
             lines = SimplifySelfIntersectionLine(lines);
             return LineSimplify(lines);
         }
-        private static List<ILineString> LineSimplify(List<ILineString> lines)
+        private static List<LineString> LineSimplify(List<LineString> lines)
         {
-            List<ILineString> output = new List<ILineString>();
-            foreach (ILineString line in lines)
+            List<LineString> output = new List<LineString>();
+            foreach (LineString line in lines)
             {
-                IEnumerable<ILineString> lsEnum = lines.Where(m => (m.Intersects(line)) && (!m.Equals(line)) && (
+                IEnumerable<LineString> lsEnum = lines.Where(m => (m.Intersects(line)) && (!m.Equals(line)) && (
                         !((m.StartPoint).Coordinate).Round(3).Equals2D((line.StartPoint).Coordinate.Round(3))
                       && !((m.StartPoint).Coordinate).Round(3).Equals2D((line.EndPoint).Coordinate.Round(3))
                       && !((m.EndPoint).Coordinate).Round(3).Equals2D((line.StartPoint).Coordinate.Round(3))
@@ -349,15 +349,15 @@ namespace NetTopologySuite.GeometryExtension
                 if (lsEnum.Any())
                 {
                     List<Point> Points = new List<Point>();
-                    foreach (ILineString item in lsEnum)
+                    foreach (LineString item in lsEnum)
                     {
-                        IGeometry igeo = line.Intersection(item);
-                        foreach (IGeometry ig in PointExtracter.GetPoints(igeo))
+                        Geometry igeo = line.Intersection(item);
+                        foreach (Geometry ig in PointExtracter.GetPoints(igeo))
                         {
                             Points.Add(ig as Point);
                         }
                     }
-                    line.Split(Points).ForEach(l => output.Add(l as ILineString));
+                    line.Split(Points).ForEach(l => output.Add(l as LineString));
                 }
                 else
                 {
@@ -371,13 +371,13 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="lss">线串集合</param>
         /// <returns></returns>
-        private static List<ILineString> SimplifySelfIntersectionLine(List<ILineString> lss)
+        private static List<LineString> SimplifySelfIntersectionLine(List<LineString> lss)
         {
-            List<ILineString> lines = new List<ILineString>();
+            List<LineString> lines = new List<LineString>();
             lss.ForEach(ls => lines.AddRange(SimplifySelfIntersectionLine(ls)));
             return lines;
         }
-        private static List<ILineString> SimplifySelfIntersectionLine(ILineString ls, IGeometryFactory geometryFactory = null)
+        private static List<LineString> SimplifySelfIntersectionLine(LineString ls, GeometryFactory geometryFactory = null)
         {
             if (geometryFactory == null)
             {
@@ -385,10 +385,10 @@ namespace NetTopologySuite.GeometryExtension
             }
             if (ls.IsSimple)
             {
-                return new List<ILineString>() { ls };
+                return new List<LineString>() { ls };
             }
             Dictionary<int, List<Coordinate>> selfIntersectionSegPoints = GetSelfIntersectionSegPoints(ls);
-            List<ILineString> singleSegments = new List<ILineString>();
+            List<LineString> singleSegments = new List<LineString>();
             TaggedLineString taggedLines = new TaggedLineString(ls);
             foreach (TaggedLineSegment item in taggedLines.Segments)
             {
@@ -414,11 +414,11 @@ namespace NetTopologySuite.GeometryExtension
                     });
             }
             List<Coordinate> mergePoints = GetMergePoints(ls, intersectionPoints);
-            List<ILineString> result = MergeSegment(singleSegments, mergePoints, geometryFactory);
+            List<LineString> result = MergeSegment(singleSegments, mergePoints, geometryFactory);
             while (true)
             {
                 //合并该合并的线
-                List<ILineString> temp = MergeSegment(result, mergePoints, geometryFactory);
+                List<LineString> temp = MergeSegment(result, mergePoints, geometryFactory);
                 if (temp.Count == result.Count)
                 {
                     break;
@@ -434,7 +434,7 @@ namespace NetTopologySuite.GeometryExtension
         /// <param name="ls"></param>
         /// <param name="intersectionPoints"></param>
         /// <returns></returns>
-        private static List<Coordinate> GetMergePoints(ILineString ls, List<Coordinate> intersectionPoints)
+        private static List<Coordinate> GetMergePoints(LineString ls, List<Coordinate> intersectionPoints)
         {
             List<Coordinate> pts = ls.Coordinates.ToList();
             pts.RemoveAt(0);
@@ -458,7 +458,7 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="ls"></param>
         /// <returns></returns>
-        private static Dictionary<int, List<Coordinate>> GetSelfIntersectionSegPoints(ILineString ls)
+        private static Dictionary<int, List<Coordinate>> GetSelfIntersectionSegPoints(LineString ls)
         {
             Dictionary<int, List<Coordinate>> selfIntersectionSegPoints = new Dictionary<int, List<Coordinate>>();
             GeometryGraph geometryGraph = new GeometryGraph(0, ls);
@@ -479,23 +479,23 @@ namespace NetTopologySuite.GeometryExtension
             }
             return selfIntersectionSegPoints;
         }
-        private static List<ILineString> MergeSegment(List<ILineString> lss, List<Coordinate> mergePoints, IGeometryFactory geometryFactory = null)
+        private static List<LineString> MergeSegment(List<LineString> lss, List<Coordinate> mergePoints, GeometryFactory geometryFactory = null)
         {
             if (geometryFactory == null)
             {
                 geometryFactory = GeometryFactory.Default;
             }
-            List<ILineString> result = new List<ILineString>();
+            List<LineString> result = new List<LineString>();
             for (int i = 0; i < lss.Count; i++)
             {
-                ILineString ls1 = lss[i];
+                LineString ls1 = lss[i];
                 if (i == lss.Count - 1)
                 {
                     result.Add(ls1);
                 }
                 else
                 {
-                    ILineString ls2 = lss[i + 1];
+                    LineString ls2 = lss[i + 1];
                     Coordinate mergePoint = null;
                     foreach (Coordinate item in ls1.Coordinates)
                     {
@@ -513,10 +513,10 @@ namespace NetTopologySuite.GeometryExtension
                         LineMerger miner = new LineMerger();
                         miner.Add(ls1);
                         miner.Add(ls2);
-                        IList<IGeometry> IGeos = miner.GetMergedLineStrings();
+                        IList<Geometry> IGeos = miner.GetMergedLineStrings();
                         if (IGeos.Count == 1)
                         {
-                            ILineString newLs = IGeos[0] as LineString;
+                            LineString newLs = IGeos[0] as LineString;
                             if (!newLs.StartPoint.Coordinate.Equals2D(ls1.StartPoint.Coordinate))
                             {
                                 if (newLs.IsClosed)

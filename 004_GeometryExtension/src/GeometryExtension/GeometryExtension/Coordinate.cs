@@ -6,9 +6,7 @@ using NetTopologySuite.Geometries;
 using NetTopologySuite.Algorithm;
 using NetTopologySuite.Operation.Union;
 
-using GeoAPI.CoordinateSystems;
-using GeoAPI.CoordinateSystems.Transformations;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace NetTopologySuite.GeometryExtension
 {
@@ -22,7 +20,7 @@ namespace NetTopologySuite.GeometryExtension
         /// <returns></returns>
         public static Coordinate Round(this Coordinate c, int decimals)
         {
-            return new Coordinate(Math.Round(c.X, decimals), Math.Round(c.Y, decimals), Math.Round(c.Z, decimals));
+            return new CoordinateZ(Math.Round(c.X, decimals), Math.Round(c.Y, decimals), Math.Round(c.Z, decimals));
         }
         /// <summary>
         /// 坐标数组三维，四舍五入

@@ -9,9 +9,7 @@ using NetTopologySuite.Algorithm;
 using NetTopologySuite.Index.Strtree;
 using NetTopologySuite.Operation.Union;
 
-using GeoAPI.CoordinateSystems;
-using GeoAPI.CoordinateSystems.Transformations;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 using NetTopologySuite.Operation.Linemerge;
 
@@ -28,13 +26,13 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="geometries"></param>
         /// <returns></returns>
-        public static IGeometry Union(this List<IGeometry> geometries)
+        public static Geometry Union(this List<Geometry> geometries)
         {
             if (geometries.Count == 0)
                 return null;
             if (geometries.Count == 1)
                 return geometries[0];
-            IGeometry union = geometries[0].Union(geometries[1]);
+            Geometry union = geometries[0].Union(geometries[1]);
             if (geometries.Count > 2)
             {
                 for (int i = 2; i < geometries.Count; i++)
@@ -49,13 +47,13 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="geometries"></param>
         /// <returns></returns>
-        public static IGeometry Intersect(this List<IGeometry> geometries)
+        public static Geometry Intersect(this List<Geometry> geometries)
         {
             if (geometries.Count == 0)
                 return null;
             if (geometries.Count == 1)
                 return geometries[0];
-            IGeometry intersect = geometries[0].Intersection(geometries[1]);
+            Geometry intersect = geometries[0].Intersection(geometries[1]);
             if (geometries.Count > 2)
             {
                 for (int i = 2; i < geometries.Count; i++)
@@ -72,13 +70,13 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="geometries"></param>
         /// <returns></returns>
-        public static IGeometry Difference(this List<IGeometry> geometries)
+        public static Geometry Difference(this List<Geometry> geometries)
         {
             if (geometries.Count == 0)
                 return null;
             if (geometries.Count == 1)
                 return geometries[0];
-            IGeometry diff = geometries[0].Difference(geometries[1]);
+            Geometry diff = geometries[0].Difference(geometries[1]);
             if (geometries.Count > 2)
             {
                 for (int i = 2; i < geometries.Count; i++)
@@ -96,9 +94,9 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="lss"></param>
         /// <returns></returns>
-        public static List<ILineString> Merge(this List<ILineString> lss)
+        public static List<LineString> Merge(this List<LineString> lss)
         {
-            List<ILineString> lStrs = lss;
+            List<LineString> lStrs = lss;
             while (IsAnyIntersect(lStrs))
             {
                 lStrs = LinesMerge(lStrs);
@@ -106,18 +104,18 @@ namespace NetTopologySuite.GeometryExtension
             return lStrs;
         }
 
-        private static List<ILineString> LinesMerge(List<ILineString> lss)
+        private static List<LineString> LinesMerge(List<LineString> lss)
         {
-            List<ILineString> lStrs = new List<ILineString>();
+            List<LineString> lStrs = new List<LineString>();
             while (lss.Count != 0)
             {
-                ILineString ls = lss[0];
+                LineString ls = lss[0];
                 lss.Remove(ls);
-                IEnumerable<ILineString> ldrs = lss.Where(m => IsAdjacent(m, ls));
+                IEnumerable<LineString> ldrs = lss.Where(m => IsAdjacent(m, ls));
                 if (ldrs.Any())
                 {
-                    ILineString ldr = ldrs.First();
-                    ILineString nLd = LineStringEx.Merge(ls, ldr);
+                    LineString ldr = ldrs.First();
+                    LineString nLd = LineStringEx.Merge(ls, ldr);
                     if (nLd != null)
                     {
                         lStrs.Add(nLd);
@@ -136,9 +134,9 @@ namespace NetTopologySuite.GeometryExtension
             return lStrs;
         }
 
-        private static Boolean IsAnyIntersect(List<ILineString> lss)
+        private static Boolean IsAnyIntersect(List<LineString> lss)
         {
-            foreach (ILineString ls in lss)
+            foreach (LineString ls in lss)
             {
                 if (lss.Any(m => !m.Equals(ls) && IsAdjacent(m, ls)))
                 {
@@ -148,7 +146,7 @@ namespace NetTopologySuite.GeometryExtension
             return false;
         }
 
-        private static Boolean IsAdjacent(ILineString ls1, ILineString ls2)
+        private static Boolean IsAdjacent(LineString ls1, LineString ls2)
         {
             if (ls1.Overlaps(ls2))
                 return true;

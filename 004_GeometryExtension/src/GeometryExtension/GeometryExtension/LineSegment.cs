@@ -2,20 +2,20 @@ using System;
 using System.Collections.Generic;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Algorithm;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace NetTopologySuite.GeometryExtension
 {
     public static class LineSegmentEx
     {
-        public static ILineString ToGeometry(this LineSegment seg, IGeometryFactory geometryFactory = null)
+        public static LineString ToGeometry(this LineSegment seg, GeometryFactory geometryFactory = null)
         {
             if (geometryFactory == null)
                 geometryFactory = NetTopologySuite.Geometries.GeometryFactory.Default;
             return geometryFactory.CreateLineString(new Coordinate[2] { seg.P0, seg.P1 });
         }
 
-        public static ILineString ToGeometry(this LineSegment seg, int digit)
+        public static LineString ToGeometry(this LineSegment seg, int digit)
         {
             Coordinate coord0 = new Coordinate(Math.Round(seg.P0.X, digit), Math.Round(seg.P0.Y, digit));
             Coordinate coord1 = new Coordinate(Math.Round(seg.P1.X, digit), Math.Round(seg.P1.Y, digit));
@@ -27,7 +27,7 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="geom"></param>
         /// <param name="ls"></param>
-        public static void ConvertGeomToLineSegment(IGeometry geom, List<LineSegment> ls, IGeometryFactory geometryFactory = null)
+        public static void ConvertGeomToLineSegment(Geometry geom, List<LineSegment> ls, GeometryFactory geometryFactory = null)
         {
             if (geometryFactory == null)
                 geometryFactory = NetTopologySuite.Geometries.GeometryFactory.Default;
@@ -49,9 +49,9 @@ namespace NetTopologySuite.GeometryExtension
             }
             else
             {
-                List<ILineString> lss = new List<ILineString>();
+                List<LineString> lss = new List<LineString>();
                 ConvertGeomToLineString(geom, lss, geometryFactory);
-                foreach (ILineString l in lss)
+                foreach (LineString l in lss)
                 {
                     ConvertGeomToLineSegment(l, ls);
                 }
@@ -63,15 +63,15 @@ namespace NetTopologySuite.GeometryExtension
         /// </summary>
         /// <param name="geom"></param>
         /// <param name="ls"></param>
-        public static void ConvertGeomToLineString(IGeometry geom, List<ILineString> ls, IGeometryFactory geometryFactory = null)
+        public static void ConvertGeomToLineString(Geometry geom, List<LineString> ls, GeometryFactory geometryFactory = null)
         {
             if (geometryFactory == null)
                 geometryFactory = NetTopologySuite.Geometries.GeometryFactory.Default;
             if (ls == null)
-                ls = new List<ILineString>();
-            if (geom is LineSegment)
+                ls = new List<LineString>();
+            if ((object)geom is LineSegment)
             {
-                ls.Add((geom as LineSegment).ToGeometry(geometryFactory));
+                ls.Add(((object)geom as LineSegment).ToGeometry(geometryFactory));
             }
             else if (geom is LinearRing)
             {
@@ -79,12 +79,12 @@ namespace NetTopologySuite.GeometryExtension
             }
             else if (geom is LineString)
             {
-                ls.Add(geom as LineString as ILineString);
+                ls.Add(geom as LineString as LineString);
             }
             else if (geom is Polygon)
             {
                 ConvertGeomToLineString((geom as Polygon).Shell, ls);
-                foreach (ILinearRing r in (geom as Polygon).Holes)
+                foreach (LinearRing r in (geom as Polygon).Holes)
                     ConvertGeomToLineString((r as LineString), ls);
             }
         }
