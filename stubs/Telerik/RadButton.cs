@@ -1,0 +1,9 @@
+// Stand-in for Telerik's RadButton: a plain WPF button.
+using System.Windows.Controls;
+
+namespace Telerik.Windows.Controls
+{
+    public class RadButton : Button
+    {
+    }
+}
