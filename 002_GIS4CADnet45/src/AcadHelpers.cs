@@ -274,7 +274,7 @@ namespace CadTools
             // 如果选择成功
             if (psr.Status == PromptStatus.OK)
             {
-                var docLock = Host.PluginSettings.nucaDDfM7x().LockDocument();
+                var docLock = Host.PluginSettings.GetActiveDocument().LockDocument();
                 // 开启事务
                 using (Transaction transaction = Host.PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
                 {
@@ -360,14 +360,14 @@ namespace CadTools
         public static string GetWindowTitle()
         {
             var textBuilder = new StringBuilder(1256);
-            GetWindowText(Host.PluginSettings.nucaDDfM7x().Window.Handle, textBuilder, 1257);
+            GetWindowText(Host.PluginSettings.GetActiveDocument().Window.Handle, textBuilder, 1257);
 
             return textBuilder.ToString();
         }
 
         public static void SetWindowTitle(String show)
         {
-            SetWindowText(Host.PluginSettings.nucaDDfM7x().Window.Handle, show);
+            SetWindowText(Host.PluginSettings.GetActiveDocument().Window.Handle, show);
         }
 
         public static string GetMainWindowTitle()

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using GISSaaS.IO;
@@ -68,7 +68,7 @@ namespace CadImport
                         {
                             break;
                         }
-                        layerName = layerName + i.ToString();
+                        layerName = layer.LayerName + i.ToString();
                         i++;
                     }
                     System.Drawing.Color color1 = ClientHelpers.GenerateColorInLuminanceRange(150, 255);
@@ -183,7 +183,7 @@ namespace CadImport
                     string fieldName = GIS4CAD.Settings.Default.TextStringFieldName;
                     if (Settings.Default.WritePointAsText && feat.Attributes.Exists(fieldName))
                     {
-                        en = ConvertTextFeature(feat.Geometry as GeoAPI.Geometries.IPoint, feat.Attributes[fieldName].ToString());
+                        en = ConvertTextFeature(feat.Geometry as NetTopologySuite.Geometries.Point, feat.Attributes[fieldName]?.ToString());
                         if (en != null) entities.Add(en);
                     }
                     else
@@ -233,18 +233,18 @@ namespace CadImport
 
         Entity ConvertPoint(IFeature feat)
         {
-            return ConvertPointGeometry(feat.Geometry as GeoAPI.Geometries.IPoint);
+            return ConvertPointGeometry(feat.Geometry as NetTopologySuite.Geometries.Point);
         }
 
         List<Entity> ConvertMultiPoint(IFeature feat)
         {
-            GeoAPI.Geometries.IMultiPoint mp = feat.Geometry as GeoAPI.Geometries.IMultiPoint;
+            NetTopologySuite.Geometries.MultiPoint mp = feat.Geometry as NetTopologySuite.Geometries.MultiPoint;
             if (mp==null)
             {
                 return null;
             }
             List<Entity> entities = new List<Entity>();
-            foreach (GeoAPI.Geometries.IPoint p in mp.Geometries)
+            foreach (NetTopologySuite.Geometries.Point p in mp.Geometries)
             {
                var en = ConvertPointGeometry(p);
                if (en != null)
@@ -255,7 +255,7 @@ namespace CadImport
             return entities;
         }
 
-        Entity ConvertPointGeometry(GeoAPI.Geometries.IPoint p)
+        Entity ConvertPointGeometry(NetTopologySuite.Geometries.Point p)
         {
             if (p==null)
             {
@@ -269,7 +269,7 @@ namespace CadImport
             return new DBPoint(point);
         }
 
-        Entity ConvertTextFeature(GeoAPI.Geometries.IPoint p, string s)
+        Entity ConvertTextFeature(NetTopologySuite.Geometries.Point p, string s)
         {
             if (p == null||string.IsNullOrEmpty(s))
             {
@@ -300,7 +300,7 @@ namespace CadImport
         Entity ConvertLine(IFeature feat)
         {
             double? elevation = GetElevation(feat);
-            return ConvertLineGeometry(feat.Geometry as GeoAPI.Geometries.ILineString, elevation);
+            return ConvertLineGeometry(feat.Geometry as NetTopologySuite.Geometries.LineString, elevation);
         }
 
         private static double? GetElevation(IFeature feat)
@@ -319,7 +319,7 @@ namespace CadImport
 
         List<Entity> ConvertMultiLine(IFeature feat)
         {
-            GeoAPI.Geometries.IMultiLineString ml = feat.Geometry as GeoAPI.Geometries.IMultiLineString;
+            NetTopologySuite.Geometries.MultiLineString ml = feat.Geometry as NetTopologySuite.Geometries.MultiLineString;
             if (ml==null)
             {
                 return null;
@@ -327,7 +327,7 @@ namespace CadImport
             double? elevation = GetElevation(feat);
 
             List<Entity> entities = new List<Entity>();
-            foreach (GeoAPI.Geometries.ILineString l in ml.Geometries)
+            foreach (NetTopologySuite.Geometries.LineString l in ml.Geometries)
             {
                 var en = ConvertLineGeometry(l, elevation);
                 if (en != null)
@@ -337,7 +337,7 @@ namespace CadImport
             }
             return entities;
         }
-        Entity ConvertLineGeometry(GeoAPI.Geometries.ILineString l, double? elevation = null)
+        Entity ConvertLineGeometry(NetTopologySuite.Geometries.LineString l, double? elevation = null)
         {
             if (l==null)
             {
@@ -372,12 +372,12 @@ namespace CadImport
         List<Entity> ConvertPolygon(IFeature feat)
         {
             double? elevation = GetElevation(feat);
-            return ConvertPolygonGeometry(feat.Geometry as GeoAPI.Geometries.IPolygon, elevation);
+            return ConvertPolygonGeometry(feat.Geometry as NetTopologySuite.Geometries.Polygon, elevation);
         }
 
         List<Entity> ConvertMultiPolygon(IFeature feat)
         {
-            GeoAPI.Geometries.IMultiPolygon mp = feat.Geometry as GeoAPI.Geometries.IMultiPolygon;
+            NetTopologySuite.Geometries.MultiPolygon mp = feat.Geometry as NetTopologySuite.Geometries.MultiPolygon;
             if (mp==null)
             {
                 return null;
@@ -396,7 +396,7 @@ namespace CadImport
             return entities;
         }
 
-        List<Entity> ConvertPolygonGeometry(GeoAPI.Geometries.IPolygon p, double? elevation = null)
+        List<Entity> ConvertPolygonGeometry(NetTopologySuite.Geometries.Polygon p, double? elevation = null)
         {
             if (p==null)
             {
@@ -414,7 +414,7 @@ namespace CadImport
             }
             if (p.Holes!=null)
             {
-                foreach (ILinearRing r in p.Holes)
+                foreach (LinearRing r in p.Holes)
                 {
                     if (r!=null)
                     {

@@ -114,18 +114,18 @@ namespace AutoCadGisExport
 
             if (format is DatabaseFormatModel)
             {
-                DatabaseType dbType = DatabaseType.SqlServer;
+                DatabaseType dbType = DatabaseType.SQLServer;
                 if (format is SqlServerFormatModel)
                 {
-                    dbType = DatabaseType.SqlServer;
+                    dbType = DatabaseType.SQLServer;
                 }
                 else if (format is MySqlFormatModel)
                 {
-                    dbType = DatabaseType.MySQL;
+                    dbType = DatabaseType.MySql;
                 }
                 else if (format is PostgreSqlFormatModel)
                 {
-                    dbType = DatabaseType.PostgreSQL;
+                    dbType = DatabaseType.PostgreSql;
                 }
 
                 ConnectionViewModel connectionVm = new ConnectionViewModel(dbType, false);
@@ -344,7 +344,7 @@ namespace AutoCadGisExport
                 foreach (var name in names)
                 {
                     var value = XDataExtensions.GetXDataValueParsed(entity, name);
-                    attTbl.AddAttribute(name, value);
+                    attTbl.Add(name, value);
                 }
             }
             var textAtt = "TEXT";
@@ -352,23 +352,23 @@ namespace AutoCadGisExport
             {
                 if (entity is DBText)
                 {
-                    attTbl.AddAttribute(textAtt, (entity as DBText).TextString);
+                    attTbl.Add(textAtt, (entity as DBText).TextString);
                 }
                 else if (entity is MText)
                 {
-                    attTbl.AddAttribute(textAtt, (entity as MText).Text);
+                    attTbl.Add(textAtt, (entity as MText).Text);
                 }
                 else if (entity is AttributeDefinition)
                 {
-                    attTbl.AddAttribute(textAtt, (entity as AttributeDefinition).TextString);
+                    attTbl.Add(textAtt, (entity as AttributeDefinition).TextString);
                 }
             }
             if (entity is Polyline)
             {
                 string elevation = "mHeight";
-                attTbl.AddAttribute(elevation, (entity as Polyline).Elevation);
+                attTbl.Add(elevation, (entity as Polyline).Elevation);
             }
-            attTbl.AddAttribute("图层", entity.Layer);
+            attTbl.Add("图层", entity.Layer);
             return attTbl;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]

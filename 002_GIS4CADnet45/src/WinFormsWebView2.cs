@@ -20,7 +20,7 @@ namespace WebViewHost
                 await webView.EnsureCoreWebView2Async(null, null);
             }
             webView.NavigationCompleted += WebView_NavigationCompleted;
-            webView.Source = new Uri(StringResources.StringResources.keRtjbXjaG(29610));
+            webView.Source = new Uri(System.IO.Path.Combine(Host.PluginSettings.GetCallingDirectory(), StringResources.StringResources.keRtjbXjaG(29610)));
             Host.PluginSettings.WebView = webView;
         }
 

@@ -12,6 +12,7 @@ using Autodesk.AutoCAD.Windows;
 using AcException = Autodesk.AutoCAD.Runtime.Exception;
 
 [assembly: InternalsVisibleTo("acad")]
+[assembly: InternalsVisibleTo("GIS4CAD.Tests")]
 
 namespace Autodesk.AutoCAD.ApplicationServices.Core
 {
@@ -167,7 +168,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
         internal Point2d ViewCenter = new Point2d(6, 4.5);
         internal double ViewHeight = 9;
 
-        public DocumentLock LockDocument() { return new DocumentLock(); }
+        private int locks;
+        public DocumentLock LockDocument() { locks++; return new DocumentLock(() => locks--); }
+        public DocumentLockMode LockMode() { return locks > 0 ? DocumentLockMode.Write : DocumentLockMode.NotLocked; }
 
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand)
         {
@@ -217,8 +220,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
         }
     }
 
+    public enum DocumentLockMode { NotLocked = 0, Write = 4 }
+
     public sealed class DocumentLock : IDisposable
     {
-        public void Dispose() { }
+        private Action unlock;
+        internal DocumentLock(Action unlock) { this.unlock = unlock; }
+        public void Dispose() { if (unlock != null) unlock(); unlock = null; }
     }
 }

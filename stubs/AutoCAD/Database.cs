@@ -20,6 +20,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum DwgVersion { AC1027 = 31 }
 
+    public delegate void ObjectErasedEventHandler(object sender, ObjectErasedEventArgs e);
+
+    public class ObjectErasedEventArgs : EventArgs
+    {
+        public ObjectErasedEventArgs(DBObject dbo, bool erased) { DBObject = dbo; Erased = erased; }
+        public DBObject DBObject { get; }
+        public bool Erased { get; }
+    }
+
     public struct Handle
     {
         public Handle(long value) { Value = value; }
@@ -108,6 +117,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public TransactionManager TransactionManager { get; }
+        public event ObjectErasedEventHandler ObjectErased;
         public string Filename { get; } = "";
         public ObjectId BlockTableId { get; }
         public ObjectId LayerTableId { get; }
@@ -141,6 +151,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
             TransactionManager.Added(o);
             foreach (DBObject child in o.Children()) AddObject(child, o.ObjectId);
             return o.ObjectId;
+        }
+
+        internal void OnObjectErased(DBObject o, bool erased)
+        {
+            if (ObjectErased != null) ObjectErased(this, new ObjectErasedEventArgs(o, erased));
         }
 
         internal void RemoveObject(DBObject o)
@@ -425,6 +440,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             AssertWriteEnabled();
             erased = erasing;
+            if (Database != null) Database.OnObjectErased(this, erasing);
         }
 
         // XData as AutoCAD keeps it: one group per registered application, each starting with (1001, name)
@@ -445,9 +461,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     int end = i + 1;
                     while (end < values.Length && values[end].TypeCode != (short)DxfCode.ExtendedDataRegAppName) end++;
                     RemoveXData(app);
-                    if (end > i + 1) xdata.AddRange(values.Skip(i).Take(end - i));
+                    if (end > i + 1) xdata.AddRange(values.Skip(i).Take(end - i).Select(Stored));
                     i = end;
                 }
+            }
+        }
+
+        // a value left empty is kept as its group code's empty value, as AutoCAD reads it back
+        private static TypedValue Stored(TypedValue v)
+        {
+            if (v.Value != null) return v;
+            switch ((DxfCode)v.TypeCode)
+            {
+                case DxfCode.ExtendedDataAsciiString: return new TypedValue(v.TypeCode, "");
+                case DxfCode.ExtendedDataReal: return new TypedValue(v.TypeCode, 0.0);
+                case DxfCode.ExtendedDataInteger16: return new TypedValue(v.TypeCode, (short)0);
+                case DxfCode.ExtendedDataInteger32: return new TypedValue(v.TypeCode, 0);
+                default: return v;
             }
         }
 

@@ -98,7 +98,7 @@ namespace Acad
                         Gesture(doc, line.Trim());
                         continue;
                     }
-                    doc.Pending = line + "\n";
+                    doc.Pending += line + "\n";
                     item = doc.TakePending();
                 }
                 string name = item.TrimStart('_', '.').ToUpperInvariant();

@@ -6,6 +6,8 @@ using Xunit;
 
 namespace GIS4CAD.Tests
 {
+    using Geometry = NetTopologySuite.Geometries.Geometry;
+
     // The public calls of NetTopologySuite.GeometryExtension, one test a job, then the branches they rest on.
     public class GeometryExtensionTests
     {

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using GIS4CAD;
 using GISSaaS.Coord;
 using Newtonsoft.Json;

@@ -24,7 +24,7 @@ namespace SimpleDialogs
                 return;
             }
             _contentLoaded = true;
-            Uri resourceLocator = new Uri("/GIS4CAD_net45;component/AboutWindow.xaml", UriKind.Relative);
+            Uri resourceLocator = new Uri("/GIS4CAD;component/src/SimpleDialogs/StatusWindow.xaml", UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
         }
 

@@ -43,9 +43,9 @@ namespace ServerLogin
 		public LoginWindow()
 		{
 			this.InitializeComponent();
-			PluginSettings.FormWindow = this;
+			PluginSettings.MainWindow = this;
 			base.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(this.FocusIpComboBox));
-			Messenger.Default.Register<string>(this, Messages.FillPasswordMessage, new Action<string>(this.MessageReceivedHandler), false);
+			Messenger.Default.Register<string>(this, Messages.UpdatePWDEvent, new Action<string>(this.MessageReceivedHandler), false);
 		}
 
 		private void OnhyperNavigate(object sender, RequestNavigateEventArgs e)
@@ -60,7 +60,7 @@ namespace ServerLogin
 
 		private void HandlerFormClose(object sender, EventArgs e)
 		{
-			Messenger.Default.Unregister<string>(this, Messages.FillPasswordMessage);
+			Messenger.Default.Unregister<string>(this, Messages.UpdatePWDEvent);
 		}
 
 		private void pb_PasswordChanged(object sender, RoutedEventArgs e)

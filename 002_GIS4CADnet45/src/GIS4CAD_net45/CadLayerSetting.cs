@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using CadModels;
 using System.Linq;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using CadLayers;
 using Host;
 using DictionaryStorage;

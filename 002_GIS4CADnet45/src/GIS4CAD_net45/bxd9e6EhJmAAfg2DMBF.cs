@@ -91,9 +91,9 @@ namespace LayerExport
                     this.outputFormatOptions = new ObservableCollection<IFileFormat>(FileFormatModel.FileFormats.Where(m =>
                         m.IsOutputEnabled
                         && !m.IsRasterFile
-                        && m.Extension != StringResources.GetString(29798)
-                        && m.Extension != StringResources.GetString(29810)
-                        && m.Extension != StringResources.GetString(29822)
+                        && m.Extension != StringResources.StringResources.GetString(29798)
+                        && m.Extension != StringResources.StringResources.GetString(29810)
+                        && m.Extension != StringResources.StringResources.GetString(29822)
                         && !(m is ImageFormatModel)));
                 }
                 return this.outputFormatOptions;

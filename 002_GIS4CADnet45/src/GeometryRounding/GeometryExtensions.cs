@@ -1,4 +1,3 @@
-using GeoAPI.Geometries;
 using NetTopologySuite.Geometries;
 using System;
 using System.Collections.Generic;
@@ -9,7 +8,7 @@ namespace GeometryRounding
     internal static class GeometryExtensions
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static IGeometry RoundCoordinates(this IGeometry geometry, int digits = 7)
+        public static NetTopologySuite.Geometries.Geometry RoundCoordinates(this NetTopologySuite.Geometries.Geometry geometry, int digits = 7)
         {
             if (geometry is Point)
             {

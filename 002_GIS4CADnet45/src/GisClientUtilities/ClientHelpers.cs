@@ -24,7 +24,7 @@ namespace GisClientUtilities
             {
                 if (Host.PluginSettings.Settings != null)
                 {
-                    Host.PluginSettings.Settings.CFbL7DkVUK();
+                    Host.PluginSettings.Settings.RefreshLayers();
                 }
             }
         }

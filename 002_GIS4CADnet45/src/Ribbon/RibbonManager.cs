@@ -169,7 +169,7 @@ namespace RibbonExtension
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static int GetMenuBarCount()
 		{
-			if (PluginSettings.nucaDDfM7x() == null) {
+			if (PluginSettings.GetActiveDocument() == null) {
 				AcadHelpers.CreateAndActivateDocument();
 			}
 			object acadApplication = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;

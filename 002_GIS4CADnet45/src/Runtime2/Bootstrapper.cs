@@ -204,11 +204,11 @@ namespace FilterBuilder {
             string fieldName = cbField.SelectedItem.ToString();
             if (((op == "IS") 
                         || (op == "IS NOT"))) {
-                expression = string.Format("\"{0}\" {1} NULL", fieldName, op);
+                expression = string.Format("[{0}] {1} NULL", fieldName, op);
             }
             else {
-                string quotedFormat = "\"{0}\" {1} \'{2}\'";
-                string plainFormat = "\"{0}\" {1} {2}";
+                string quotedFormat = "[{0}] {1} \'{2}\'";
+                string plainFormat = "[{0}] {1} {2}";
                 string value = tbValue.Text;
                 string columnName = cbField.SelectedItem.ToString();
                 System.Data.DataColumn column = table.Columns[columnName];
@@ -219,8 +219,8 @@ namespace FilterBuilder {
                         value = value.Replace("'", "''");
                     }
                     if ((op == "LIKE")) {
-                        value = ("%" 
-                                    + (value + "%"));
+                        value = ((cbCondition.SelectedItem.ToString() == "Starts With" ? "" : "%") 
+                                    + (value + (cbCondition.SelectedItem.ToString() == "Ends With" ? "" : "%")));
                     }
                     expression = string.Format(quotedFormat, fieldName, op, value);
                 }
@@ -230,7 +230,7 @@ namespace FilterBuilder {
             }
             if ((cbAndOr.Visibility == System.Windows.Visibility.Visible)) {
                 expression = (expression + (" " 
-                                + GetOperatorMap()[cbAndOr.SelectedItem.ToString()]));
+                                + cbAndOr.SelectedItem.ToString()));
             }
             return expression;
         }

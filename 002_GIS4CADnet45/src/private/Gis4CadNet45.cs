@@ -1917,7 +1917,7 @@ namespace CadUtilities
         public static ObjectId AddToDatabaseModelSpace(Database database, Entity entity)
         {
             var result = ObjectId.Null;
-            var documentLock = Host.PluginSettings.nucaDDfM7x().LockDocument();
+            var documentLock = Host.PluginSettings.GetActiveDocument().LockDocument();
             using (var transaction = database.TransactionManager.StartTransaction())
             {
                 var obj = (BlockTable)transaction.GetObject(database.BlockTableId, OpenMode.ForRead);

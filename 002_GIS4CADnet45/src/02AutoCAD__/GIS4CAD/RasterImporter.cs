@@ -76,7 +76,7 @@ string worldFilePath = GetWorldFilePath(filePath);
 if (!File.Exists(worldFilePath))
 {
 editor.WriteMessage(StringResources.StringResources.GetString(15140));
-return null;
+documentLock.Dispose(); return null;
 }
 double[] worldValues = ReadWorldFileValues(worldFilePath);
 double pixelSizeX = worldValues[0];
@@ -88,7 +88,7 @@ double originY = worldValues[5];
 Point2d point2d = new Point2d(0.0, rasterImage.ImageHeight);
 Point3d point3d = new Point3d(point2d.X * pixelSizeX + point2d.Y * rotationX + originX, point2d.X * rotationY + point2d.Y * pixelSizeY + originY, 0.0);
 Vector3d vector3d = new Vector3d(rasterImage.ImageWidth * pixelSizeX, 0.0, 0.0);
-Vector3d vector3d2 = new Vector3d(0.0, rasterImage.ImageHeight * pixelSizeY, 0.0);
+Vector3d vector3d2 = new Vector3d(0.0, rasterImage.ImageHeight * -pixelSizeY, 0.0);
 CoordinateSystem3d orientation = new CoordinateSystem3d(point3d, vector3d, vector3d2);
 rasterImage.Orientation = orientation;
 rasterImage.Rotation = 0.0;
@@ -301,6 +301,59 @@ drawOrderTable.MoveToTop(objectIds);
 transaction.Commit();
 }
 documentLock.Dispose();
+}
+// the grey copies of colour images, by grey copy
+private static readonly Dictionary<string, string> colourFiles = new Dictionary<string, string>();
+internal static void SetGrayscale(bool gray)
+{
+ObjectId[] imageIds = CadLayers.LayerCommands.SelectEntitiesOnLayer(StringResources.StringResources.GetString(15476));
+if (imageIds == null || imageIds.Length == 0)
+{
+return;
+}
+DocumentLock documentLock = Host.PluginSettings.GetActiveDocument().LockDocument();
+using (Transaction transaction = Host.PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
+{
+foreach (ObjectId objectId in imageIds)
+{
+RasterImage rasterImage = transaction.GetObject(objectId, OpenMode.ForRead) as RasterImage;
+RasterImageDef rasterImageDef = transaction.GetObject(rasterImage.ImageDefId, OpenMode.ForWrite) as RasterImageDef;
+string colourFile;
+bool isGray = colourFiles.TryGetValue(rasterImageDef.SourceFileName, out colourFile);
+if (gray && !isGray)
+{
+string grayFile = SaveGrayscaleCopy(rasterImageDef.SourceFileName);
+colourFiles.Add(grayFile, rasterImageDef.SourceFileName);
+rasterImageDef.SourceFileName = grayFile;
+}
+else if (!gray && isGray)
+{
+rasterImageDef.SourceFileName = colourFile;
+}
+rasterImageDef.Load();
+}
+transaction.Commit();
+}
+documentLock.Dispose();
+}
+private static string SaveGrayscaleCopy(string filePath)
+{
+string grayFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".png");
+using (System.Drawing.Image image = System.Drawing.Image.FromFile(filePath))
+using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(image))
+{
+for (int x = 0; x < bitmap.Width; x++)
+{
+for (int y = 0; y < bitmap.Height; y++)
+{
+System.Drawing.Color pixel = bitmap.GetPixel(x, y);
+int grey = (pixel.R * 299 + pixel.G * 587 + pixel.B * 114) / 1000;
+bitmap.SetPixel(x, y, System.Drawing.Color.FromArgb(pixel.A, grey, grey, grey));
+}
+}
+bitmap.Save(grayFile, System.Drawing.Imaging.ImageFormat.Png);
+}
+return grayFile;
 }
 internal static void ImportImagesFromDialog()
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace Geometry.Polygons
 {
@@ -125,7 +125,7 @@ namespace Geometry.Polygons
 			}
 			double ratio = (point.X - lineStart.X) * (lineStart.X - lineEnd.X) + (point.Y - lineStart.Y) * (lineStart.Y - lineEnd.Y);
 			ratio /= dx * dx + dy * dy;
-			return new Coordinate(lineStart.X + ratio * dx, lineStart.Y + ratio * dy, 0.0);
+			return new CoordinateZ(lineStart.X + ratio * dx, lineStart.Y + ratio * dy, 0.0);
 		}
 
 		/// <summary>

@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace Geometry.Segments
 {

@@ -31,7 +31,7 @@ namespace FilterDialogs
             {
                 FilterRowControl cond = con as FilterRowControl;
                 if (!string.IsNullOrWhiteSpace(cond.BuildFilterExpression()))
-                    whereSql += cond.BuildFilterExpression() + " AND ";
+                    whereSql += cond.BuildFilterExpression() + " ";
             }
             return whereSql;
         }
@@ -51,7 +51,7 @@ namespace FilterDialogs
 
         private void ConditionUserControl1_RemoveClicked(object sender, EventArgs e)
         {
-            spConditions.Children.Remove(((sender as Button).Parent as StackPanel).Parent as FilterRowControl);
+            spConditions.Children.Remove(((sender as Button).Parent as Grid).Parent as FilterRowControl);
         }
 
         private void btnOK_Click(object sender, RoutedEventArgs e)

@@ -3,7 +3,6 @@ using Autodesk.AutoCAD.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GeoAPI.Geometries;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Simplify;
 using ct42suSpC7EZf98q97v;
@@ -141,11 +140,11 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertEntityToGeometries</strong> 提取图形特征
         /// </summary>
-        public static List<IGeometry> ConvertEntityToGeometries(Entity a, Database b, bool e = false, int m = 7)
+        public static List<NetTopologySuite.Geometries.Geometry> ConvertEntityToGeometries(Entity a, Database b, bool e = false, int m = 7)
         {
-            IGeometry iGeometry = null;
-            List<IGeometry> list = new List<IGeometry>();
-            List<IGeometry> result;
+            NetTopologySuite.Geometries.Geometry iGeometry = null;
+            List<NetTopologySuite.Geometries.Geometry> list = new List<NetTopologySuite.Geometries.Geometry>();
+            List<NetTopologySuite.Geometries.Geometry> result;
             switch (a.GetType().Name)
             {
                 case "Line":
@@ -195,7 +194,7 @@ namespace App.Geometry
                     }
                 case "BlockReference":
                     {
-                        List<IGeometry> collection = GeometryConverter.ConvertBlockReference(a as BlockReference, b, m);
+                        List<NetTopologySuite.Geometries.Geometry> collection = GeometryConverter.ConvertBlockReference(a as BlockReference, b, m);
                         list.AddRange(collection);
                         break;
                     }
@@ -219,9 +218,9 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertBlockReference</strong> 用于提取图块参照的特征
         /// </summary>
-        public static List<IGeometry> ConvertBlockReference(BlockReference a, Database b, int e = 7)
+        public static List<NetTopologySuite.Geometries.Geometry> ConvertBlockReference(BlockReference a, Database b, int e = 7)
         {
-            List<IGeometry> list = new List<IGeometry>();
+            List<NetTopologySuite.Geometries.Geometry> list = new List<NetTopologySuite.Geometries.Geometry>();
             List<Entity> list2 = new List<Entity>();
             using (Transaction transaction = b.TransactionManager.StartTransaction())
             {
@@ -234,8 +233,8 @@ namespace App.Geometry
             }
             foreach (Entity entity2 in list2)
             {
-                List<IGeometry> list3 = CadGeometryConverter.ToGeometries(entity2, null, false, null);
-                foreach (IGeometry geometry in list3)
+                List<NetTopologySuite.Geometries.Geometry> list3 = CadGeometryConverter.ToGeometries(entity2, null, false, null);
+                foreach (NetTopologySuite.Geometries.Geometry geometry in list3)
                 {
                     foreach (Coordinate coordinate in geometry.Coordinates)
                     {
@@ -264,7 +263,7 @@ namespace App.Geometry
             return new NetTopologySuite.Geometries.Point(new Coordinate(System.Math.Round(a.Position.X, b), System.Math.Round(a.Position.Y, b)));
         }
 
-        private static IGeometry ConvertCircle(Circle a)
+        private static NetTopologySuite.Geometries.Geometry ConvertCircle(Circle a)
         {
             return new NetTopologySuite.Geometries.Point(new Coordinate(a.Center.X, a.Center.Y)).Buffer(a.Radius);
         }
@@ -272,9 +271,9 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertPolyline</strong> 提取Polyline中的信息构建Geometry
         /// </summary>
-        public static IGeometry ConvertPolyline(Polyline a, bool b = false, int e = 7)
+        public static NetTopologySuite.Geometries.Geometry ConvertPolyline(Polyline a, bool b = false, int e = 7)
         {
-            IGeometry result;
+            NetTopologySuite.Geometries.Geometry result;
             try
             {
                 List<Coordinate> list = new List<Coordinate>();
@@ -355,7 +354,7 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertPolyline2d</strong> 提取Polyline2d中的信息构建Geometry
         /// </summary>
-        public static IGeometry ConvertPolyline2d(Polyline2d a, bool b = false, int e = 7)
+        public static NetTopologySuite.Geometries.Geometry ConvertPolyline2d(Polyline2d a, bool b = false, int e = 7)
         {
             int num = 1;
             int num2 = (int)a.EndParam;
@@ -413,7 +412,7 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertPolyline3d</strong> 提取Polyline3d中的信息构建Geometry
         /// </summary>
-        public static IGeometry ConvertPolyline3d(Polyline3d a, bool b = false, int e = 7)
+        public static NetTopologySuite.Geometries.Geometry ConvertPolyline3d(Polyline3d a, bool b = false, int e = 7)
         {
             int num = 1;
             int num2 = (int)a.EndParam;
@@ -431,7 +430,7 @@ namespace App.Geometry
                     Point3d point3d = (Point3d)obj;
                     if (obj != null)
                     {
-                        list.Add(new Coordinate(System.Math.Round(point3d.X, e), System.Math.Round(point3d.Y, e), System.Math.Round(point3d.Z, e)));
+                        list.Add(new CoordinateZ(System.Math.Round(point3d.X, e), System.Math.Round(point3d.Y, e), System.Math.Round(point3d.Z, e)));
                     }
                 }
                 if (obj is ObjectId)
@@ -442,7 +441,7 @@ namespace App.Geometry
                         PolylineVertex3d vertex3d = (PolylineVertex3d)dBObject;
                         if (obj != null)
                         {
-                            list.Add(new Coordinate(System.Math.Round(vertex3d.Position.X, e), System.Math.Round(vertex3d.Position.Y, e), System.Math.Round(vertex3d.Position.Z, e)));
+                            list.Add(new CoordinateZ(System.Math.Round(vertex3d.Position.X, e), System.Math.Round(vertex3d.Position.Y, e), System.Math.Round(vertex3d.Position.Z, e)));
                         }
                     }
                 }
@@ -454,7 +453,7 @@ namespace App.Geometry
             }
             if (a.Closed)
             {
-                Coordinate item = new Coordinate(System.Math.Round(list[0].X, e), System.Math.Round(list[0].Y, e), System.Math.Round(list[0].Z, e));
+                Coordinate item = new CoordinateZ(System.Math.Round(list[0].X, e), System.Math.Round(list[0].Y, e), System.Math.Round(list[0].Z, e));
                 list.Add(item);
             }
             if (!list.First<Coordinate>().Equals(list.Last<Coordinate>()))
@@ -468,7 +467,7 @@ namespace App.Geometry
             return new LineString(list.ToArray());
         }
 
-        private static IGeometry ConvertArc(Arc a, int b = 7)
+        private static NetTopologySuite.Geometries.Geometry ConvertArc(Arc a, int b = 7)
         {
             ArcApproximator arcApproximator = new ArcApproximator(a.Center, (float)a.Radius, (float)a.StartAngle, (float)a.EndAngle);
             List<Coordinate> list = new List<Coordinate>();
@@ -479,7 +478,7 @@ namespace App.Geometry
             return new LineString(list.ToArray());
         }
 
-        private static IGeometry ConvertEllipse(Ellipse a, int b = 7)
+        private static NetTopologySuite.Geometries.Geometry ConvertEllipse(Ellipse a, int b = 7)
         {
             EllipseApproximator ellipseApproximator = new EllipseApproximator(a.Center, a.MajorAxis, a.MinorAxis);
             List<Coordinate> list = new List<Coordinate>();
@@ -524,16 +523,16 @@ namespace App.Geometry
             Point3d pointAt3 = a.GetPointAt(2);
             Point3d pointAt4 = a.GetPointAt(3);
             List<Coordinate> list = new List<Coordinate>();
-            list.Add(new Coordinate(pointAt.X, pointAt.Y, pointAt.Z));
-            list.Add(new Coordinate(pointAt2.X, pointAt2.Y, pointAt2.Z));
-            list.Add(new Coordinate(pointAt3.X, pointAt3.Y, pointAt3.Z));
+            list.Add(new CoordinateZ(pointAt.X, pointAt.Y, pointAt.Z));
+            list.Add(new CoordinateZ(pointAt2.X, pointAt2.Y, pointAt2.Z));
+            list.Add(new CoordinateZ(pointAt3.X, pointAt3.Y, pointAt3.Z));
             if (pointAt4 != pointAt3)
             {
-                list.Add(new Coordinate(pointAt4.X, pointAt4.Y, pointAt4.Z));
+                list.Add(new CoordinateZ(pointAt4.X, pointAt4.Y, pointAt4.Z));
             }
             if (!list[0].Equals(list[list.Count - 1]))
             {
-                list.Add(new Coordinate(list[0].X, list[0].Y, list[0].Z));
+                list.Add(new CoordinateZ(list[0].X, list[0].Y, list[0].Z));
             }
             return new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
         }
@@ -549,16 +548,16 @@ namespace App.Geometry
             Point3d vertexAt3 = a.GetVertexAt(2);
             Point3d vertexAt4 = a.GetVertexAt(3);
             List<Coordinate> list = new List<Coordinate>();
-            list.Add(new Coordinate(vertexAt.X, vertexAt.Y, vertexAt.Z));
-            list.Add(new Coordinate(vertexAt2.X, vertexAt2.Y, vertexAt2.Z));
-            list.Add(new Coordinate(vertexAt3.X, vertexAt3.Y, vertexAt3.Z));
+            list.Add(new CoordinateZ(vertexAt.X, vertexAt.Y, vertexAt.Z));
+            list.Add(new CoordinateZ(vertexAt2.X, vertexAt2.Y, vertexAt2.Z));
+            list.Add(new CoordinateZ(vertexAt3.X, vertexAt3.Y, vertexAt3.Z));
             if (vertexAt4 != vertexAt3)
             {
-                list.Add(new Coordinate(vertexAt4.X, vertexAt4.Y, vertexAt4.Z));
+                list.Add(new CoordinateZ(vertexAt4.X, vertexAt4.Y, vertexAt4.Z));
             }
             if (!list[0].Equals(list[list.Count - 1]))
             {
-                list.Add(new Coordinate(list[0].X, list[0].Y, list[0].Z));
+                list.Add(new CoordinateZ(list[0].X, list[0].Y, list[0].Z));
             }
             return new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
         }
@@ -570,8 +569,8 @@ namespace App.Geometry
         public static LineString ConvertXline(Xline a, int b = 7)
         {
             List<Coordinate> list = new List<Coordinate>();
-            list.Add(new Coordinate(a.StartPoint.X, a.StartPoint.Y, a.StartPoint.Z));
-            list.Add(new Coordinate(a.SecondPoint.X, a.SecondPoint.Y, a.SecondPoint.Z));
+            list.Add(new CoordinateZ(a.StartPoint.X, a.StartPoint.Y, a.StartPoint.Z));
+            list.Add(new CoordinateZ(a.SecondPoint.X, a.SecondPoint.Y, a.SecondPoint.Z));
             return new LineString(list.ToArray());
         }
 
@@ -582,8 +581,8 @@ namespace App.Geometry
         public static LineString ConvertRay(Ray a, int b = 7)
         {
             List<Coordinate> list = new List<Coordinate>();
-            list.Add(new Coordinate(a.StartPoint.X, a.StartPoint.Y, a.StartPoint.Z));
-            list.Add(new Coordinate(a.SecondPoint.X, a.SecondPoint.Y, a.SecondPoint.Z));
+            list.Add(new CoordinateZ(a.StartPoint.X, a.StartPoint.Y, a.StartPoint.Z));
+            list.Add(new CoordinateZ(a.SecondPoint.X, a.SecondPoint.Y, a.SecondPoint.Z));
             return new LineString(list.ToArray());
         }
 
@@ -597,12 +596,12 @@ namespace App.Geometry
             for (int i = 0; i < a.NumberOfVertices; i++)
             {
                 Point3d vertex = a.VertexAt(i);
-                list.Add(new Coordinate(vertex.X, vertex.Y, vertex.Z));
+                list.Add(new CoordinateZ(vertex.X, vertex.Y, vertex.Z));
             }
             NetTopologySuite.Geometries.Geometry result;
             if (list.Count > 2 && a.IsClosed)
             {
-                list.Add(new Coordinate(list[0].X, list[0].Y, list[0].Z));
+                list.Add(new CoordinateZ(list[0].X, list[0].Y, list[0].Z));
                 result = new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
             }
             else
@@ -621,7 +620,7 @@ namespace App.Geometry
             for (int i = 0; i < a.NumVertices; i++)
             {
                 Point3d vertex = a.VertexAt(i);
-                list.Add(new Coordinate(vertex.X, vertex.Y, vertex.Z));
+                list.Add(new CoordinateZ(vertex.X, vertex.Y, vertex.Z));
             }
             return new LineString(list.ToArray());
         }
@@ -634,7 +633,7 @@ namespace App.Geometry
             e = false;
             LineString geometry = (CadGeometryConverter.ToGeometry(a, null, false, null) as LineString);
             var geometry_ = (CadGeometryConverter.ToGeometry(b, null, false, null) as NetTopologySuite.Geometries.Polygon);
-            IGeometry bufferPolygonb = geometry_.Buffer(GeometryConverter.BufferDistance);
+            NetTopologySuite.Geometries.Geometry bufferPolygonb = geometry_.Buffer(GeometryConverter.BufferDistance);
             bufferPolygonb = DouglasPeuckerSimplifier.Simplify(bufferPolygonb, GeometryConverter.SimplifyTolerance);
             geometry = (DouglasPeuckerSimplifier.Simplify(geometry, GeometryConverter.SimplifyTolerance) as LineString);
             if (geometry.Intersects(bufferPolygonb) && geometry.GeometryType == "LineString" && (b as Polyline).Closed)
@@ -748,7 +747,7 @@ namespace App.Geometry
             return null;
         }
 
-        public static bool IsValidRingOutside(List<Coordinate> coors, IGeometry a)
+        public static bool IsValidRingOutside(List<Coordinate> coors, NetTopologySuite.Geometries.Geometry a)
         {
             if (!coors[0].Equals(coors[coors.Count - 1]))
             {
@@ -758,7 +757,7 @@ namespace App.Geometry
             {
                 return false;
             }
-            IGeometry b2 = new NetTopologySuite.Geometries.Polygon(new LinearRing(coors.ToArray()));
+            NetTopologySuite.Geometries.Geometry b2 = new NetTopologySuite.Geometries.Polygon(new LinearRing(coors.ToArray()));
             return !b2.Intersects(a.Buffer(-0.001));
         }
 
@@ -1028,12 +1027,12 @@ namespace App.Geometry
                 return closedLine;
             }
             int num = GeometryConverter.RoundingDigits;
-            Stack<IGeometry> stack = new Stack<IGeometry>();
-            Stack<IGeometry> stack2 = new Stack<IGeometry>();
-            List<IGeometry> list = new List<IGeometry>();
+            Stack<NetTopologySuite.Geometries.Geometry> stack = new Stack<NetTopologySuite.Geometries.Geometry>();
+            Stack<NetTopologySuite.Geometries.Geometry> stack2 = new Stack<NetTopologySuite.Geometries.Geometry>();
+            List<NetTopologySuite.Geometries.Geometry> list = new List<NetTopologySuite.Geometries.Geometry>();
             foreach (Entity entity in closedLine)
             {
-                IGeometry geometry = null;
+                NetTopologySuite.Geometries.Geometry geometry = null;
                 if (a)
                 {                   
                      geometry = CadGeometryConverter.ToGeometry(entity, null, false, null);
@@ -1053,7 +1052,7 @@ namespace App.Geometry
             while (stack2.Count > 0 || stack.Count > 0)
             {
                 bool flag = false;
-                IGeometry geometry2 = stack2.Pop();
+                NetTopologySuite.Geometries.Geometry geometry2 = stack2.Pop();
                 if (list.Count == 0)
                 {
                     list.Add(geometry2);
@@ -1061,7 +1060,7 @@ namespace App.Geometry
                 else
                 {
                     int num2 = 0;
-                    foreach (IGeometry geometry3 in list)
+                    foreach (NetTopologySuite.Geometries.Geometry geometry3 in list)
                     {
                         if (geometry2.Intersects(geometry3) || geometry2.Contains(geometry3))
                         {
@@ -1075,9 +1074,9 @@ namespace App.Geometry
                         stack.Push(geometry2);
                         if (stack2.Count == 0)
                         {
-                            IGeometry item = stack.Pop();
+                            NetTopologySuite.Geometries.Geometry item = stack.Pop();
                             list.Add(item);
-                            foreach (IGeometry item2 in stack)
+                            foreach (NetTopologySuite.Geometries.Geometry item2 in stack)
                             {
                                 stack2.Push(item2);
                             }
@@ -1087,7 +1086,7 @@ namespace App.Geometry
                     else
                     {
                         list[num2] = list[num2].Union(geometry2);
-                        foreach (IGeometry item3 in stack)
+                        foreach (NetTopologySuite.Geometries.Geometry item3 in stack)
                         {
                             stack2.Push(item3);
                         }
@@ -1096,9 +1095,9 @@ namespace App.Geometry
                 }
             }
             List<Entity> list2 = new List<Entity>();
-            foreach (IGeometry geometry4 in list)
+            foreach (NetTopologySuite.Geometries.Geometry geometry4 in list)
             {
-                IGeometry geometry5 = NetTopologySuite.Simplify.DouglasPeuckerSimplifier.Simplify(geometry4, GeometryConverter.SimplifyTolerance);
+                NetTopologySuite.Geometries.Geometry geometry5 = NetTopologySuite.Simplify.DouglasPeuckerSimplifier.Simplify(geometry4, GeometryConverter.SimplifyTolerance);
                 Polyline polyline = new Polyline();
                 for (int i = 0; i < geometry5.Coordinates.Length - 1; i++)
                 {

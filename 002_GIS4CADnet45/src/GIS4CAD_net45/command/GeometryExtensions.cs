@@ -6,7 +6,6 @@ using Acgi = Autodesk.AutoCAD.GraphicsInterface;
 using Actrans = Autodesk.AutoCAD.DatabaseServices.TransactionManager;
 using Acge = Autodesk.AutoCAD.Geometry;
 using NetTopologySuite.Geometries;
-using GeoAPI.Geometries;
 using App.Geometry;
 using CadGeometryConversion;
 using Host;
@@ -17,7 +16,7 @@ namespace GeometryBridge
 {
     static class GeometryExtensions
     {
-        public static IGeometry GetGeometry(this Acdb.Entity that, Acdb.Database db = null, int digits = 7)
+        public static NetTopologySuite.Geometries.Geometry GetGeometry(this Acdb.Entity that, Acdb.Database db = null, int digits = 7)
         {
             if (db == null)
             {
@@ -31,7 +30,7 @@ namespace GeometryBridge
             return geoms[0];
         }
 
-        public static List<IGeometry> GetGeometries(this Acdb.Entity that, Acdb.Database db = null, int digits = 7)
+        public static List<NetTopologySuite.Geometries.Geometry> GetGeometries(this Acdb.Entity that, Acdb.Database db = null, int digits = 7)
         {
             if (db == null)
             {
@@ -51,7 +50,7 @@ namespace GeometryBridge
             that.TransformBy(matrix);
         }
 
-        public static Acdb.Entity ToEntity(this IGeometry that)
+        public static Acdb.Entity ToEntity(this NetTopologySuite.Geometries.Geometry that)
         {
            return null;
         }
@@ -71,7 +70,7 @@ namespace GeometryBridge
             return CadGeometryConverter.ToGeometry(that, null, false, null).Area;
         }
 
-        static public Envelope Merge(this IEnumerable<IGeometry> entities)
+        static public Envelope Merge(this IEnumerable<NetTopologySuite.Geometries.Geometry> entities)
         {
             if (entities == null || entities.Count() == 0)
             {
@@ -304,7 +303,7 @@ namespace GeometryBridge
             }
         }
 
-        static public IGeometry BufferGeometry(this Acdb.Entity that, double distance)
+        static public NetTopologySuite.Geometries.Geometry BufferGeometry(this Acdb.Entity that, double distance)
         {
             var geom = CadGeometryConverter.ToGeometry(that, null, false, null);
             if(geom==null)
@@ -314,38 +313,38 @@ namespace GeometryBridge
             return geom.Buffer(distance);
         }
 
-        static public IGeometry ThrowNotImplementedBuffer(this Acdb.Entity that, double distance,int quadrantSegments)
+        static public NetTopologySuite.Geometries.Geometry ThrowNotImplementedBuffer(this Acdb.Entity that, double distance,int quadrantSegments)
         {
             throw new Exception();
         }
 
-        static public IGeometry ThrowNotImplementedGeometry(this Acdb.Entity that)
+        static public NetTopologySuite.Geometries.Geometry ThrowNotImplementedGeometry(this Acdb.Entity that)
         {
             throw new Exception();
         }
 
-        static public IGeometry DifferenceGeometry(this Acdb.Entity that,Acdb.Entity entity)
+        static public NetTopologySuite.Geometries.Geometry DifferenceGeometry(this Acdb.Entity that,Acdb.Entity entity)
         {
             var geo1 = CadGeometryConverter.ToGeometry(that, null, false, null);
             var geo2 = CadGeometryConverter.ToGeometry(entity, null, false, null);
             return geo1.Difference(geo2);
         }
 
-        static public IGeometry IntersectionOf(this Acdb.Entity that, Acdb.Entity entity)
+        static public NetTopologySuite.Geometries.Geometry IntersectionOf(this Acdb.Entity that, Acdb.Entity entity)
         {
             var geo1 = CadGeometryConverter.ToGeometry(that, null, false, null);
             var geo2 = CadGeometryConverter.ToGeometry(entity, null, false, null);
             return geo1.Intersection(geo2);
         }
 
-        static public IGeometry IntersectionGeometry(this Acdb.Entity that, Acdb.Entity entity)
+        static public NetTopologySuite.Geometries.Geometry IntersectionGeometry(this Acdb.Entity that, Acdb.Entity entity)
         {
             var geo1 = CadGeometryConverter.ToGeometry(that, null, false, null);
             var geo2 = CadGeometryConverter.ToGeometry(entity, null, false, null);
             return geo1.Intersection(geo2);
         }
 
-        static public IGeometry ThrowNotImplementedUnion(this Acdb.Entity that, Acdb.Entity entity)
+        static public NetTopologySuite.Geometries.Geometry ThrowNotImplementedUnion(this Acdb.Entity that, Acdb.Entity entity)
         {
             throw new Exception();
         }
@@ -377,7 +376,7 @@ namespace GeometryBridge
             double xcenter = (c2.X + c1.X) / 2;
             double ycenter = (c2.Y + c1.Y) / 2;
             double zcenter = (c2.Z + c1.Z) / 2;
-            return new Coordinate(xcenter, ycenter, zcenter);
+            return new CoordinateZ(xcenter, ycenter, zcenter);
         }
 
         public static List<Acdb.Polyline> DifferenceAsPolylines(this Acdb.Polyline that, Acdb.Polyline entity)

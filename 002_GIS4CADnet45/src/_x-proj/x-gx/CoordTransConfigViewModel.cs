@@ -242,12 +242,12 @@ namespace CoordTransConfiguration
                         if (coordTrans != null)
                         {
                             coordTrans.CoordTransParamType = coordTransSystemScheme.CoordTransParamType;
-                            if (coordTrans.CoordTransParamType == CoordTransParamType.Four && !coordTransSystemScheme.FourParameter.IsNull())
+                            if (coordTrans.CoordTransParamType == CoordTransParamType.四参数 && !coordTransSystemScheme.FourParameter.IsNull())
                                 coordTrans.CoordTransParam = coordTransSystemScheme.FourParameter;
-                            else if (coordTrans.CoordTransParamType == CoordTransParamType.Seven && !coordTransSystemScheme.SevenParameter.IsNull())
+                            else if (coordTrans.CoordTransParamType == CoordTransParamType.七参数 && !coordTransSystemScheme.SevenParameter.IsNull())
                                 coordTrans.CoordTransParam = coordTransSystemScheme.SevenParameter;
 
-                            coordTrans.SamePoints = coordTransSystemScheme.GetSamePoints();
+                            coordTrans.SamePoints = coordTransSystemScheme.GetSamePointPairs();
                         }
                     }
                     if (coordTrans == null)

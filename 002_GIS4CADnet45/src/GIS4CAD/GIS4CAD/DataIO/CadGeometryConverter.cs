@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using GeoAPI.Geometries;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.GeometryExtension;
 using NetTopologySuite.Simplify;
@@ -19,7 +18,7 @@ namespace CadGeometryConversion
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void SetPrecisionScale(int scale)
     {
-      CadGeometryConverter.GeometryFactory = new GeometryFactory((IPrecisionModel) new PrecisionModel((double) scale));
+      CadGeometryConverter.GeometryFactory = new GeometryFactory((PrecisionModel) new PrecisionModel((double) scale));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -27,16 +26,16 @@ namespace CadGeometryConversion
     {
       if (GisClientUtilities.ClientHelpers.IsValidCoordinate(coordinate.X, coordinate.Y))
       {
-        CadGeometryConverter.GeometryFactory = new GeometryFactory((IPrecisionModel) new PrecisionModel((double) Host.PluginSettings.MinThreshold));
+        CadGeometryConverter.GeometryFactory = new GeometryFactory((PrecisionModel) new PrecisionModel((double) Host.PluginSettings.MinThreshold));
       }
       else
       {
-        CadGeometryConverter.GeometryFactory = new GeometryFactory((IPrecisionModel) new PrecisionModel((double) Host.PluginSettings.MaxThreshold));
+        CadGeometryConverter.GeometryFactory = new GeometryFactory((PrecisionModel) new PrecisionModel((double) Host.PluginSettings.MaxThreshold));
       }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static IGeometry ToGeometry(
+    public static NetTopologySuite.Geometries.Geometry ToGeometry(
       this Entity entity,
       Database database = null,
       bool closedAsPolygon = false,
@@ -49,58 +48,58 @@ namespace CadGeometryConversion
       if (entity is Hatch)
         return CadGeometryConverter.HatchToGeometry(entity, database);
       if (entity is DBPoint)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.DBPointToCoordinate((object) entity as DBPoint));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.DBPointToCoordinate((object) entity as DBPoint));
       if (entity is BlockReference)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.BlockReferenceToCoordinate((object) entity as BlockReference));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.BlockReferenceToCoordinate((object) entity as BlockReference));
       if (entity is AttributeReference)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.AttributeToCoordinate((object) entity as AttributeReference));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.AttributeToCoordinate((object) entity as AttributeReference));
       if (entity is DBText)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.DBTextToCoordinate((object) entity as DBText));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.DBTextToCoordinate((object) entity as DBText));
       if (entity is MText)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.MTextToCoordinate((object) entity as MText));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.MTextToCoordinate((object) entity as MText));
       if (entity is Mline)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.MlineToCoordinates((object) (entity as Mline)));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.MlineToCoordinates(entity as Mline));
       if (entity is Leader)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.LeaderToCoordinates((object) entity as Leader));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.LeaderToCoordinates((object) entity as Leader));
       if (entity is Solid)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.SolidToCoordinates(entity as Solid)));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.SolidToCoordinates(entity as Solid)));
       if (entity is Face)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.FaceToCoordinates(entity as Face)));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.FaceToCoordinates(entity as Face)));
       if (entity is PolygonMesh)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.PolygonMeshToCoordinates(entity as PolygonMesh)));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.PolygonMeshToCoordinates(entity as PolygonMesh)));
       if (entity is Line)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.CurveEndpointsToCoordinates((object) entity as Line));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.CurveEndpointsToCoordinates((object) entity as Line));
       if (entity is Xline)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.XlineToCoordinates((object) entity as Xline));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.XlineToCoordinates((object) entity as Xline));
       if (entity is Ray)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.RayToCoordinates((object) entity as Ray));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.RayToCoordinates((object) entity as Ray));
       if (entity is Polyline)
       {
         if (closedAsPolygon && (entity as Polyline).Closed)
-          return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.PolylineToCoordinates(entity as Polyline, false)));
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.PolylineToCoordinates(entity as Polyline, false));
+          return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.PolylineToCoordinates(entity as Polyline, false)));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.PolylineToCoordinates(entity as Polyline, false));
       }
       if (entity is Polyline2d)
       {
         if (closedAsPolygon && (entity as Polyline2d).Closed)
-          return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.Polyline2dToCoordinates(entity as Polyline2d, database)));
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.Polyline2dToCoordinates(entity as Polyline2d, database));
+          return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.Polyline2dToCoordinates(entity as Polyline2d, database)));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.Polyline2dToCoordinates(entity as Polyline2d, database));
       }
       if (entity is Polyline3d)
       {
         if (closedAsPolygon && (entity as Polyline3d).Closed)
-          return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.Polyline3dToCoordinates(entity as Polyline3d, database)));
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.Polyline3dToCoordinates(entity as Polyline3d, database));
+          return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.Polyline3dToCoordinates(entity as Polyline3d, database)));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.Polyline3dToCoordinates(entity as Polyline3d, database));
       }
       if (!(entity is Circle) && !(entity is Ellipse) && !(entity is Arc) && !(entity is Spline))
-        return (IGeometry) null;
+        return (NetTopologySuite.Geometries.Geometry) null;
       if (closedAsPolygon && (entity as Curve).Closed)
-        return (IGeometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.CurveToCoordinates(entity as Curve, SimplifyTolerance)));
-      return (IGeometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.CurveToCoordinates(entity as Curve, SimplifyTolerance));
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.CurveToCoordinates(entity as Curve, SimplifyTolerance)));
+      return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.CurveToCoordinates(entity as Curve, SimplifyTolerance));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static List<IGeometry> ToGeometries(
+    public static List<NetTopologySuite.Geometries.Geometry> ToGeometries(
       this Entity entity,
       Database database = null,
       bool closedAsPolygon = false,
@@ -110,7 +109,7 @@ namespace CadGeometryConversion
         database = Host.PluginSettings.GetWorkingDatabase();
       if (entity is BlockReference && !GIS4CAD.Settings.Default.ReadInsertAsPoint)
         return CadGeometryConverter.BlockReferenceToGeometries(entity as BlockReference, database);
-      return new List<IGeometry>()
+      return new List<NetTopologySuite.Geometries.Geometry>()
       {
         entity.ToGeometry(database, closedAsPolygon, SimplifyTolerance)
       };
@@ -119,7 +118,7 @@ namespace CadGeometryConversion
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate ToCoordinate(this Point3d point)
     {
-      return new Coordinate(point.X, point.Y, point.Z);
+      return new CoordinateZ(point.X, point.Y, point.Z);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -129,24 +128,24 @@ namespace CadGeometryConversion
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static IGeometry HatchToGeometry(Entity entity, Database database)
+    public static NetTopologySuite.Geometries.Geometry HatchToGeometry(Entity entity, Database database)
     {
       List<Coordinate[]> coordinatesList = CadGeometryConverter.GetHatchLoopCoordinates(entity as Hatch, database);
-      List<IPolygon> iPolygonList = new List<IPolygon>();
+      List<Polygon> iPolygonList = new List<Polygon>();
       foreach (Coordinate[] coordinates in coordinatesList)
       {
         if (coordinates.Length > 3)
-          iPolygonList.Add((IPolygon) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
+          iPolygonList.Add((Polygon) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
       }
       if (iPolygonList.Count == 1)
-        return (IGeometry) iPolygonList[0];
+        return (NetTopologySuite.Geometries.Geometry) iPolygonList[0];
       List<Polygon> polygonList = new List<Polygon>();
       foreach (Polygon polygon1 in iPolygonList)
       {
         bool flag = true;
         foreach (Polygon polygon2 in iPolygonList)
         {
-          if (polygon1 != (IGeometry) polygon2 && polygon2.Contains((IGeometry) polygon1))
+          if (polygon1 != (NetTopologySuite.Geometries.Geometry) polygon2 && polygon2.Contains((NetTopologySuite.Geometries.Geometry) polygon1))
           {
             flag = false;
             break;
@@ -156,42 +155,42 @@ namespace CadGeometryConversion
           polygonList.Add(polygon1);
       }
       if (polygonList.Count == 0)
-        return (IGeometry) new MultiPolygon(iPolygonList.ToArray());
+        return (NetTopologySuite.Geometries.Geometry) new MultiPolygon(iPolygonList.ToArray());
       if (polygonList.Count == 1)
-        return (IGeometry) CadGeometryConverter.BuildPolygonWithHoles(polygonList[0], iPolygonList);
-      List<IPolygon> iPolygonList1 = new List<IPolygon>();
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.BuildPolygonWithHoles(polygonList[0], iPolygonList);
+      List<Polygon> iPolygonList1 = new List<Polygon>();
       foreach (Polygon polygon1 in polygonList)
       {
-        List<IPolygon> iPolygonList2 = new List<IPolygon>();
-        foreach (IPolygon iPolygon in iPolygonList)
+        List<Polygon> iPolygonList2 = new List<Polygon>();
+        foreach (Polygon iPolygon in iPolygonList)
         {
-          if (polygon1 != (IGeometry) iPolygon && polygon1.Contains((IGeometry) iPolygon))
+          if (polygon1 != (NetTopologySuite.Geometries.Geometry) iPolygon && polygon1.Contains((NetTopologySuite.Geometries.Geometry) iPolygon))
             iPolygonList2.Add(iPolygon);
         }
-        iPolygonList1.Add((IPolygon) CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList2));
+        iPolygonList1.Add((Polygon) CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList2));
       }
-      return (IGeometry) new MultiPolygon(iPolygonList1.ToArray());
+      return (NetTopologySuite.Geometries.Geometry) new MultiPolygon(iPolygonList1.ToArray());
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static IGeometry HatchToOuterGeometry(Entity entity, Database database)
+    public static NetTopologySuite.Geometries.Geometry HatchToOuterGeometry(Entity entity, Database database)
     {
       List<Coordinate[]> coordinatesList = CadGeometryConverter.GetHatchLoopCoordinates(entity as Hatch, database);
-      List<IPolygon> iPolygonList = new List<IPolygon>();
+      List<Polygon> iPolygonList = new List<Polygon>();
       foreach (Coordinate[] coordinates in coordinatesList)
       {
         if (coordinates.Length > 3)
-          iPolygonList.Add((IPolygon) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
+          iPolygonList.Add((Polygon) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
       }
       if (iPolygonList.Count == 1)
-        return (IGeometry) iPolygonList[0];
+        return (NetTopologySuite.Geometries.Geometry) iPolygonList[0];
       Polygon polygon1 = (Polygon) null;
       foreach (Polygon polygon2 in iPolygonList)
       {
         bool flag = true;
         foreach (Polygon polygon3 in iPolygonList)
         {
-          if (polygon2 != (IGeometry) polygon3 && !polygon2.Contains((IGeometry) polygon3))
+          if (polygon2 != (NetTopologySuite.Geometries.Geometry) polygon3 && !polygon2.Contains((NetTopologySuite.Geometries.Geometry) polygon3))
             flag = false;
         }
         if (flag)
@@ -200,27 +199,27 @@ namespace CadGeometryConversion
           break;
         }
       }
-      if (polygon1 != (IGeometry) null)
-        return (IGeometry) CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList);
-      return (IGeometry) new MultiPolygon(iPolygonList.ToArray());
+      if (polygon1 != (NetTopologySuite.Geometries.Geometry) null)
+        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList);
+      return (NetTopologySuite.Geometries.Geometry) new MultiPolygon(iPolygonList.ToArray());
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate DBPointToCoordinate(DBPoint point)
     {
-      return new Coordinate(point.Position.X, point.Position.Y, point.Position.Z);
+      return new CoordinateZ(point.Position.X, point.Position.Y, point.Position.Z);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate BlockReferenceToCoordinate(BlockReference blockReference)
     {
-      return new Coordinate(blockReference.Position.X, blockReference.Position.Y, blockReference.Position.Z);
+      return new CoordinateZ(blockReference.Position.X, blockReference.Position.Y, blockReference.Position.Z);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static List<IGeometry> BlockReferenceToGeometries(BlockReference blockReference, Database database, int depth = 7)
+    public static List<NetTopologySuite.Geometries.Geometry> BlockReferenceToGeometries(BlockReference blockReference, Database database, int depth = 7)
     {
-      List<IGeometry> iGeometryList = new List<IGeometry>();
+      List<NetTopologySuite.Geometries.Geometry> iGeometryList = new List<NetTopologySuite.Geometries.Geometry>();
       List<Entity> entityList = new List<Entity>();
       using (Transaction transaction = database.TransactionManager.StartTransaction())
       {
@@ -230,8 +229,8 @@ namespace CadGeometryConversion
       }
       foreach (Entity entity in entityList)
       {
-        List<IGeometry> entityGeometries = entity.ToGeometries(null, false, null);
-        foreach (IGeometry geometry in entityGeometries)
+        List<NetTopologySuite.Geometries.Geometry> entityGeometries = entity.ToGeometries(null, false, null);
+        foreach (NetTopologySuite.Geometries.Geometry geometry in entityGeometries)
         {
           if (geometry == null)
             continue;
@@ -252,19 +251,19 @@ namespace CadGeometryConversion
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate AttributeToCoordinate(AttributeReference attribute)
     {
-      return new Coordinate(attribute.Position.X, attribute.Position.Y, attribute.Position.Z);
+      return new CoordinateZ(attribute.Position.X, attribute.Position.Y, attribute.Position.Z);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate DBTextToCoordinate(DBText text)
     {
-      return new Coordinate(text.Position.X, text.Position.Y, text.Position.Z);
+      return new CoordinateZ(text.Position.X, text.Position.Y, text.Position.Z);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate MTextToCoordinate(MText text)
     {
-      return new Coordinate(text.Location.X, text.Location.Y, text.Location.Z);
+      return new CoordinateZ(text.Location.X, text.Location.Y, text.Location.Z);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -273,8 +272,8 @@ namespace CadGeometryConversion
       Point3d secondPoint = xline.SecondPoint;
       return new Coordinate[]
       {
-        new Coordinate(xline.BasePoint.X, xline.BasePoint.Y, xline.BasePoint.Z),
-        new Coordinate(secondPoint.X, secondPoint.Y, secondPoint.Z)
+        new CoordinateZ(xline.BasePoint.X, xline.BasePoint.Y, xline.BasePoint.Z),
+        new CoordinateZ(secondPoint.X, secondPoint.Y, secondPoint.Z)
       };
     }
 
@@ -284,8 +283,8 @@ namespace CadGeometryConversion
       Point3d secondPoint = ray.SecondPoint;
       return new Coordinate[]
       {
-        new Coordinate(ray.BasePoint.X, ray.BasePoint.Y, ray.BasePoint.Z),
-        new Coordinate(secondPoint.X, secondPoint.Y, secondPoint.Z)
+        new CoordinateZ(ray.BasePoint.X, ray.BasePoint.Y, ray.BasePoint.Z),
+        new CoordinateZ(secondPoint.X, secondPoint.Y, secondPoint.Z)
       };
     }
 
@@ -294,8 +293,8 @@ namespace CadGeometryConversion
     {
       return new Coordinate[]
       {
-        new Coordinate(curve.StartPoint.X, curve.StartPoint.Y, curve.StartPoint.Z),
-        new Coordinate(curve.EndPoint.X, curve.EndPoint.Y, curve.EndPoint.Z)
+        new CoordinateZ(curve.StartPoint.X, curve.StartPoint.Y, curve.StartPoint.Z),
+        new CoordinateZ(curve.EndPoint.X, curve.EndPoint.Y, curve.EndPoint.Z)
       };
     }
 
@@ -384,9 +383,9 @@ namespace CadGeometryConversion
         for (int i = 0; i < polyline.NumberOfVertices; i++)
         {
           Point3d point = polyline.GetPoint3dAt(i);
-          coordinates.Add(new Coordinate(point.X, point.Y, point.Z));
+          coordinates.Add(new CoordinateZ(point.X, point.Y, point.Z));
         }
-        if (polyline.Closed && !coordinates[0].Equals3D(coordinates[coordinates.Count - 1]))
+        if (polyline.Closed && !coordinates[0].Equals2D(coordinates[coordinates.Count - 1]))
           coordinates.Add(coordinates[0]);
         return coordinates.ToArray();
       }
@@ -417,7 +416,7 @@ namespace CadGeometryConversion
       }
       if (hasOtherSegments)
         return CadGeometryConverter.CurveToCoordinates(polyline, SimplifyTolerance);
-      if (polyline.Closed && !segmentCoordinates[0].Equals3D(segmentCoordinates[segmentCoordinates.Count - 1]))
+      if (polyline.Closed && !segmentCoordinates[0].Equals2D(segmentCoordinates[segmentCoordinates.Count - 1]))
         segmentCoordinates.Add(segmentCoordinates[0]);
       return segmentCoordinates.ToArray();
     }
@@ -455,9 +454,9 @@ namespace CadGeometryConversion
         {
           PolylineVertex3d vertex = item is PolylineVertex3d ? item as PolylineVertex3d : transaction.GetObject((ObjectId) item, OpenMode.ForRead) as PolylineVertex3d;
           if (vertex != null)
-            coordinates.Add(new Coordinate(vertex.Position.X, vertex.Position.Y, vertex.Position.Z));
+            coordinates.Add(new CoordinateZ(vertex.Position.X, vertex.Position.Y, vertex.Position.Z));
         }
-        if (polyline.Closed && !coordinates[0].Equals3D(coordinates[coordinates.Count - 1]))
+        if (polyline.Closed && !coordinates[0].Equals2D(coordinates[coordinates.Count - 1]))
           coordinates.Add(coordinates[0]);
         return coordinates.ToArray();
       }
@@ -470,7 +469,7 @@ namespace CadGeometryConversion
       for (int i = 0; i < mline.NumberOfVertices; i++)
       {
         Point3d vertex = mline.VertexAt(i);
-        coordinates.Add(new Coordinate(vertex.X, vertex.Y, vertex.Z));
+        coordinates.Add(new CoordinateZ(vertex.X, vertex.Y, vertex.Z));
       }
       return coordinates.ToArray();
     }
@@ -482,7 +481,7 @@ namespace CadGeometryConversion
       for (int i = 0; i < leader.NumVertices; i++)
       {
         Point3d vertex = leader.VertexAt(i);
-        coordinates.Add(new Coordinate(vertex.X, vertex.Y, vertex.Z));
+        coordinates.Add(new CoordinateZ(vertex.X, vertex.Y, vertex.Z));
       }
       return coordinates.ToArray();
     }
@@ -494,9 +493,9 @@ namespace CadGeometryConversion
       for (short i = 0; i < 4; i++)
       {
         Point3d point = solid.GetPointAt(i);
-        coordinates.Add(new Coordinate(point.X, point.Y, point.Z));
+        coordinates.Add(new CoordinateZ(point.X, point.Y, point.Z));
       }
-      if (!coordinates[0].Equals3D(coordinates[coordinates.Count - 1]))
+      if (!coordinates[0].Equals2D(coordinates[coordinates.Count - 1]))
         coordinates.Add(coordinates[0]);
       return coordinates.ToArray();
     }
@@ -508,9 +507,9 @@ namespace CadGeometryConversion
       for (short i = 0; i < 4; i++)
       {
         Point3d vertex = face.GetVertexAt(i);
-        coordinates.Add(new Coordinate(vertex.X, vertex.Y, vertex.Z));
+        coordinates.Add(new CoordinateZ(vertex.X, vertex.Y, vertex.Z));
       }
-      if (!coordinates[0].Equals3D(coordinates[coordinates.Count - 1]))
+      if (!coordinates[0].Equals2D(coordinates[coordinates.Count - 1]))
         coordinates.Add(coordinates[0]);
       return coordinates.ToArray();
     }
@@ -522,9 +521,9 @@ namespace CadGeometryConversion
       foreach (ObjectId vertexId in mesh)
       {
         PolygonMeshVertex vertex = vertexId.GetObject(OpenMode.ForRead) as PolygonMeshVertex;
-        coordinates.Add(new Coordinate(vertex.Position.X, vertex.Position.Y, vertex.Position.Z));
+        coordinates.Add(new CoordinateZ(vertex.Position.X, vertex.Position.Y, vertex.Position.Z));
       }
-      if (!coordinates[0].Equals3D(coordinates[coordinates.Count - 1]))
+      if (!coordinates[0].Equals2D(coordinates[coordinates.Count - 1]))
         coordinates.Add(coordinates[0]);
       return coordinates.ToArray();
     }
@@ -551,14 +550,14 @@ namespace CadGeometryConversion
           {
             using (Transaction transaction = database.TransactionManager.StartTransaction())
             {
-              IGeometry geometry = (transaction.GetObject(objectId, OpenMode.ForRead) as Entity).ToGeometry(null, false, null);
+              NetTopologySuite.Geometries.Geometry geometry = (transaction.GetObject(objectId, OpenMode.ForRead) as Entity).ToGeometry(null, false, null);
               if (geometry is LineString || geometry is Polygon)
                 loopCoordinates.AddRange(geometry.Coordinates);
             }
           }
           if (loopCoordinates.Count > 3)
           {
-            if (!loopCoordinates[0].Equals3D(loopCoordinates[loopCoordinates.Count - 1]))
+            if (!loopCoordinates[0].Equals2D(loopCoordinates[loopCoordinates.Count - 1]))
               loopCoordinates.Add(loopCoordinates[0]);
             loops.Add(loopCoordinates.ToArray());
           }
@@ -581,7 +580,7 @@ namespace CadGeometryConversion
                 BulgeVertex bulgeVertex = bulgeVertices[j];
                 loopPolyline.AddVertexAt(j, bulgeVertex.Vertex, bulgeVertex.Bulge, 1.0, 1.0);
               }
-              IGeometry geometry = loopPolyline.ToGeometry(null, false, null);
+              NetTopologySuite.Geometries.Geometry geometry = loopPolyline.ToGeometry(null, false, null);
               loops.Add(geometry.Coordinates);
             }
           }
@@ -605,7 +604,7 @@ namespace CadGeometryConversion
             }
             if (loopCoordinates.Count > 3)
             {
-              if (!loopCoordinates[0].Equals3D(loopCoordinates[loopCoordinates.Count - 1]))
+              if (!loopCoordinates[0].Equals2D(loopCoordinates[loopCoordinates.Count - 1]))
                 loopCoordinates.Add(loopCoordinates[0]);
               loops.Add(loopCoordinates.ToArray());
             }
@@ -621,15 +620,15 @@ namespace CadGeometryConversion
       List<Coordinate> coordinates = new List<Coordinate>();
       double length = curve.GetDistanceAtParameter(curve.EndParam);
       double step = length / segmentCount;
-      coordinates.Add(new Coordinate(curve.StartPoint.X, curve.StartPoint.Y, curve.StartPoint.Z));
+      coordinates.Add(new CoordinateZ(curve.StartPoint.X, curve.StartPoint.Y, curve.StartPoint.Z));
       for (double distance = step; distance < length; distance += step)
       {
         Point3d point = curve.GetPointAtDist(distance);
-        coordinates.Add(new Coordinate(point.X, point.Y, point.Z));
+        coordinates.Add(new CoordinateZ(point.X, point.Y, point.Z));
       }
-      coordinates.Add(new Coordinate(curve.EndPoint.X, curve.EndPoint.Y, curve.EndPoint.Z));
+      coordinates.Add(new CoordinateZ(curve.EndPoint.X, curve.EndPoint.Y, curve.EndPoint.Z));
       if (curve.Closed)
-        coordinates.Add(new Coordinate(curve.StartPoint.X, curve.StartPoint.Y, curve.StartPoint.Z));
+        coordinates.Add(new CoordinateZ(curve.StartPoint.X, curve.StartPoint.Y, curve.StartPoint.Z));
       Coordinate[] result = coordinates.ToArray();
       if (SimplifyTolerance.HasValue)
         result = DouglasPeuckerLineSimplifier.Simplify(result, SimplifyTolerance.Value);

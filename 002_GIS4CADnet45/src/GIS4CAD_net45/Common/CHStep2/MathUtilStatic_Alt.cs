@@ -1,11 +1,9 @@
 using System;
 using System.Drawing;
 using System.Collections.Generic;
-using GeoAPI.Geometries;
 using NetTopologySuite.Algorithm;
 using NetTopologySuite.Simplify;
 using NetTopologySuite.Geometries;
-using qLJPaMSYrKXpiJ4vusK;
 using LineString = NetTopologySuite.Geometries.LineString;
 using Geometry.Segments;
 using System.Runtime.CompilerServices;
@@ -81,7 +79,7 @@ public static bool SegmentsIntersect(Coordinate a, Coordinate b, Coordinate c, C
 public static bool EndSegmentsIntersect(LineString line1, LineString line2)
         {
 
-            if (CGAlgorithms.IsCCW(line1.Coordinates) != CGAlgorithms.IsCCW(line2.Coordinates))
+            if (Orientation.IsCCW(line1.Coordinates) != Orientation.IsCCW(line2.Coordinates))
             {
                 line2 = line2.Reverse() as LineString;
             }

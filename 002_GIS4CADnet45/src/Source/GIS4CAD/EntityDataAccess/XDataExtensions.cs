@@ -545,7 +545,7 @@ namespace EntityDataAccess
                         }
                     }
                 }
-                row[dataTable.Columns.Count - 1] = (object)((DBObject)entity).ObjectId;
+                row[dataTable.Columns.Count - 1] = ((DBObject)entity).Handle.Value;
                 dataTable.Rows.Add(row);
             }
             PluginSettings.ProgressMeter.Stop();

@@ -2,7 +2,7 @@ using System.Text;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using System.Runtime.CompilerServices;
 namespace AutoCadExtensions
 {
@@ -87,7 +87,7 @@ namespace AutoCadExtensions
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Point3d IPointToPoint3d(this IPoint point)
+        public static Point3d IPointToPoint3d(this Point point)
         {
             if (double.IsNaN(point.Z))
             {
@@ -107,7 +107,7 @@ namespace AutoCadExtensions
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Point2d IPointToPoint2d(this IPoint point)
+        public static Point2d IPointToPoint2d(this Point point)
         {
             return new Point2d(point.X, point.Y);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using NetTopologySuite.Geometries;
 
 namespace PolygonOverlay
 {
@@ -183,7 +184,7 @@ namespace PolygonOverlay
             Geometry.Segments.Segment dP = null;
             RingNode stV = new RingNode();
             RingNode dPD = new RingNode();
-            GeoAPI.Geometries.Coordinate op = new GeoAPI.Geometries.Coordinate();
+            NetTopologySuite.Geometries.Coordinate op = new NetTopologySuite.Geometries.Coordinate();
             double num1 = 0, num2 = 0;
             System.Collections.Generic.List<RingNode> iss = new System.Collections.Generic.List<RingNode>();
             for (int i = 0; i < legth; i++)
@@ -281,7 +282,7 @@ namespace PolygonOverlay
                                 dPD.GetLocation() != 2)
                             {
                                 SpatialAlgorithms.GeometryAlgorithms.ComputeLineIntersection(st.Start, st.End, dP.Start, dP.End, ref num1, ref num2, false, false);
-                                op = new GeoAPI.Geometries.Coordinate(num1, num2);
+                                op = new NetTopologySuite.Geometries.Coordinate(num1, num2);
                                 if (Math.Abs(st.Start.X - st.End.X) < 0.0001)
                                 {
                                     if (op.Y >= st.Start.Y && op.Y <= st.End.Y)
@@ -316,10 +317,10 @@ namespace PolygonOverlay
         /// <param name="ls">Target list.</param>
         /// <param name="e">Index of the subject segment.</param>
         /// <param name="m">Index of the clip segment.</param>
-        private void AddIntersection(int a, GeoAPI.Geometries.Coordinate b, System.Collections.Generic.IList<RingNode> ls, int e, int m)
+        private void AddIntersection(int a, NetTopologySuite.Geometries.Coordinate b, System.Collections.Generic.IList<RingNode> ls, int e, int m)
         {
             RingNode ss = new RingNode();
-            ss.SetCoordinate(new GeoAPI.Geometries.Coordinate(b.X, b.Y));
+            ss.SetCoordinate(new NetTopologySuite.Geometries.Coordinate(b.X, b.Y));
             ss.SetLocation(3);
             ss.SetSubjectIndex(e);
             ss.SetClipIndex(m);
@@ -756,7 +757,7 @@ namespace PolygonOverlay
         private class RingNode
         {
             /// <summary>Coordinate.</summary>
-            private GeoAPI.Geometries.Coordinate coordinate;
+            private NetTopologySuite.Geometries.Coordinate coordinate;
 
             /// <summary>Location relative to the other ring.</summary>
             private int location;
@@ -774,7 +775,7 @@ namespace PolygonOverlay
             /// Gets the coordinate.
             /// </summary>
             /// <returns>The coordinate.</returns>
-            public GeoAPI.Geometries.Coordinate GetCoordinate()
+            public NetTopologySuite.Geometries.Coordinate GetCoordinate()
             {
                 return this.coordinate;
             }
@@ -782,7 +783,7 @@ namespace PolygonOverlay
             /// <summary>
             /// Sets the coordinate.
             /// </summary>
-            public void SetCoordinate(GeoAPI.Geometries.Coordinate a)
+            public void SetCoordinate(NetTopologySuite.Geometries.Coordinate a)
             {
                 this.coordinate = a;
             }

@@ -16,10 +16,10 @@ internal class TransParamTypeConverter : IValueConverter
 
         if (Enum.TryParse(value.ToString(), out CoordTransParamType type))
         {
-            if (type == CoordTransParamType.CTPT_BursaWolf)
+            if (type == CoordTransParamType.七参数)
                 return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5300));
 
-            if (type == CoordTransParamType.CTPT_Molodensky) return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5310));
+            if (type == CoordTransParamType.四参数) return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5310));
         }
 
         return null;
@@ -34,11 +34,11 @@ internal class TransParamTypeConverter : IValueConverter
         switch (value.ToString())
         {
             case "七参数":
-                return CoordTransParamType.CTPT_BursaWolf;
+                return CoordTransParamType.七参数;
             case "三参数":
-                return CoordTransParamType.CTPT_Molodensky;
+                return CoordTransParamType.四参数;
         }
 
-        return CoordTransParamType.CTPT_None;
+        return CoordTransParamType.七参数;
     }
 }

@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 
-namespace MessageDialogs;
+namespace Dialogs;
 
 internal class MessageBoxHelper
 {

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Runtime;
+using Autodesk.AutoCAD.Windows;
+
+namespace Host
+{
+    // The plug-in's static state and settings, shared by its commands, palettes and dialogs.
+    internal static class PluginSettings
+    {
+        // The paid model: VIP and licence checks are in force.
+        internal static bool IsVisibleByDefault = true;
+        // Features that may be exported without an active VIP.
+        internal static int PendingCount = 1000;
+        // Scales of the precision model: geographic and projected coordinates.
+        internal static int MinThreshold = 100000000;
+        internal static int MaxThreshold = 10000;
+
+        // Named-objects dictionary and Xrecord key of the layer settings.
+        internal static string PromptText = "GIS4CAD";
+        internal static string HintText = "LayerSettings";
+        // RegApp whose value on a layer record is the layer's key field.
+        internal static string TitleText = "GIS4CAD_KEYFIELD";
+        // The "all layers" entry of the layer lists.
+        internal static string FooterText = "全部图层";
+        // What CheckOnline asks the service about.
+        internal static string DisplayName = "GIS4CAD";
+
+        internal static bool IsAutoLoad;
+        // False while the web map drives the drawing's view.
+        internal static bool IsReady = true;
+
+        internal static List<TypedValue> FilterValues;
+        internal static ProgressMeter ProgressMeter;
+
+        // Palettes: the layer palette (InfoPalette with its LayerPanel) and the attribute tables at the bottom.
+        internal static PaletteSet InfoPalette;
+        internal static LayerPanels.LayerPanel Settings;
+        internal static PaletteSet SearchPalette;
+        internal static LayerTabs.LayerTabsControl ActiveState;
+        private static object ribbonButton;
+        internal static Autodesk.Windows.RibbonButton RibbonButton { get { return (Autodesk.Windows.RibbonButton)ribbonButton; } set { ribbonButton = value; } }
+        internal static Microsoft.Web.WebView2.WinForms.WebView2 WebView;
+
+        // Open dialogs, each set by its window and used as the owner of its messages. The WPF types stay out of
+        // the fields, so that the class also loads where WPF is missing.
+        private static object aboutWindow;
+        internal static System.Windows.Window AboutWindow { get { return (System.Windows.Window)aboutWindow; } set { aboutWindow = value; } }
+        private static object settingsWindow;
+        internal static System.Windows.Window SettingsWindow { get { return (System.Windows.Window)settingsWindow; } set { settingsWindow = value; } }
+        private static object errorWindow;
+        internal static System.Windows.Window ErrorWindow { get { return (System.Windows.Window)errorWindow; } set { errorWindow = value; } }
+        private static object helpWindow;
+        internal static System.Windows.Window HelpWindow { get { return (System.Windows.Window)helpWindow; } set { helpWindow = value; } }
+        private static object progressWindow;
+        internal static System.Windows.Window ProgressWindow { get { return (System.Windows.Window)progressWindow; } set { progressWindow = value; } }
+        private static object previewWindow;
+        internal static System.Windows.Window PreviewWindow { get { return (System.Windows.Window)previewWindow; } set { previewWindow = value; } }
+        private static object mainWindow;
+        internal static System.Windows.Window MainWindow { get { return (System.Windows.Window)mainWindow; } set { mainWindow = value; } }
+        private static object formWindow;
+        internal static System.Windows.Window FormWindow { get { return (System.Windows.Window)formWindow; } set { formWindow = value; } }
+        private static object loadingWindow;
+        internal static System.Windows.Window LoadingWindow { get { return (System.Windows.Window)loadingWindow; } set { loadingWindow = value; } }
+        private static object resultWindow;
+        internal static System.Windows.Window ResultWindow { get { return (System.Windows.Window)resultWindow; } set { resultWindow = value; } }
+
+        internal static Document GetActiveDocument()
+        {
+            return Application.DocumentManager.MdiActiveDocument;
+        }
+
+        internal static DocumentCollection GetDocumentManager()
+        {
+            return Application.DocumentManager;
+        }
+
+        internal static Editor GetActiveEditor()
+        {
+            return GetActiveDocument().Editor;
+        }
+
+        internal static Database GetWorkingDatabase()
+        {
+            return HostApplicationServices.WorkingDatabase;
+        }
+
+        internal static string GetCallingDirectory()
+        {
+            return Path.GetDirectoryName(typeof(PluginSettings).Assembly.Location);
+        }
+
+        internal static Version GetProductVersion()
+        {
+            return typeof(PluginSettings).Assembly.GetName().Version;
+        }
+    }
+}

@@ -1,0 +1,200 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using CadGeometryConversion;
+using CadLayers;
+using DictionaryStorage;
+using EntityDataAccess;
+using NetTopologySuite.Geometries;
+using Xunit;
+using AcColor = Autodesk.AutoCAD.Colors.Color;
+using AcPolyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
+
+namespace GIS4CAD.Tests
+{
+    // The plug-in's start and the shared CAD code every job rests on, on the AutoCAD stand-in.
+    [Collection("AutoCAD")]
+    public class PluginCoreTests
+    {
+        static Document NewDrawing()
+        {
+            Document doc = Application.DocumentManager.Add(null);
+            Application.DocumentManager.MdiActiveDocument = doc;
+            return doc;
+        }
+
+        static ObjectId Add(Entity entity)
+        {
+            Database db = HostApplicationServices.WorkingDatabase;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
+                var space = (BlockTableRecord)tr.GetObject(blocks[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+                ObjectId id = space.AppendEntity(entity);
+                tr.AddNewlyCreatedDBObject(entity, true);
+                tr.Commit();
+                return id;
+            }
+        }
+
+        static object Com(object target, string member, BindingFlags flags, params object[] args)
+        {
+            return target.GetType().InvokeMember(member, flags, null, target, args);
+        }
+
+        [Fact]
+        public void InitializeAddsThePullDownMenuAndTheEntityContextMenu()
+        {
+            Document doc = NewDrawing();
+            var app = new Commands.PluginApplication();
+            app.Initialize();
+
+            object menuBar = Com(Application.AcadApplication, "MenuBar", BindingFlags.GetProperty);
+            int count = (int)Com(menuBar, "Count", BindingFlags.GetProperty);
+            object menu = Enumerable.Range(0, count).Select(i => Com(menuBar, "Item", BindingFlags.InvokeMethod, i))
+                .Single(m => (string)Com(m, "Name", BindingFlags.GetProperty) == "GIS4CAD");
+            var items = Enumerable.Range(0, (int)Com(menu, "Count", BindingFlags.GetProperty))
+                .Select(i => Com(menu, "Item", BindingFlags.InvokeMethod, i)).ToList();
+            var macros = items.Select(i => (string)Com(i, "Macro", BindingFlags.GetProperty)).Where(m => m != "").ToArray();
+            Assert.Equal(new[] { "GISIMPORT ", "GIS4CAD_EXPORTLAYERS ", "GIS4CAD_COORDS ", "GISOPTION ", "DuyKtdYnar ", "GISLYRS ",
+                "LOADIMGS ", "GISTILEBROWSER ", "LABELFIELD ", "GIS4CAD_ONLINEWEBMAP ", "GIS4CAD_GRIDMAP ", "GIS4CAD_USER ", "GIS4CAD_INFO " }, macros);
+            Assert.Equal(15, items.Count);
+            // every macro names a command of the plug-in
+            var commands = typeof(Commands.PluginCommands).GetMethods()
+                .SelectMany(m => m.GetCustomAttributes<Autodesk.AutoCAD.Runtime.CommandMethodAttribute>()).Select(a => a.GlobalName);
+            Assert.Empty(macros.Select(m => m.Trim()).Except(commands));
+
+            var line = new Line(new Point3d(0, 0, 0), new Point3d(1, 1, 0));
+            Add(line);
+            var settings = Application.ContextMenuItems(line).Single(i => i.Text == "类型设置");
+            doc.Pending = "";
+            settings.OnClick();
+            Assert.Equal("DuyKtdYnar ", doc.Pending);
+
+            app.Terminate();
+            Assert.DoesNotContain(Application.ContextMenuItems(line), i => i.Text == "类型设置");
+        }
+
+        [Fact]
+        public void CadGeometryConverterTurnsEntitiesIntoGeometries()
+        {
+            NewDrawing();
+            Assert.IsType<LineString>(new Line(new Point3d(0, 0, 0), new Point3d(3, 4, 0)).ToGeometry());
+            Assert.Equal(new Coordinate(2, 3), new DBPoint(new Point3d(2, 3, 0)).ToGeometry().Coordinate);
+            Assert.Equal(new Coordinate(5, 6), new DBText { Position = new Point3d(5, 6, 0), TextString = "a" }.ToGeometry().Coordinate);
+
+            var bulged = new AcPolyline();
+            bulged.AddVertexAt(0, new Point2d(0, 0), 1, 0, 0);
+            bulged.AddVertexAt(1, new Point2d(2, 0), 0, 0, 0);
+            var arcLine = (LineString)bulged.ToGeometry();
+            Assert.True(arcLine.NumPoints > 3);
+            Assert.Equal(Math.PI, arcLine.Length, 1);
+
+            var square = new AcPolyline();
+            foreach (var p in new[] { new Point2d(0, 0), new Point2d(4, 0), new Point2d(4, 4), new Point2d(0, 4) })
+                square.AddVertexAt(square.NumberOfVertices, p, 0, 0, 0);
+            Assert.IsType<LineString>(square.ToGeometry());
+            square.Closed = true;
+            Assert.Equal(16, Assert.IsType<Polygon>(square.ToGeometry()).Area, 6);
+
+            Assert.Equal(Math.PI * 4, new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, 2).ToGeometry().Area, 1);
+            var arc = (LineString)new Arc(new Point3d(0, 0, 0), 1, 0, Math.PI / 2).ToGeometry();
+            Assert.Equal(Math.PI / 2, arc.Length, 2);
+            Assert.Equal(1, arc.EndPoint.Y, 6);
+
+            ObjectId outer = Add(Rectangle(0, 0, 10, 10)), inner = Add(Rectangle(2, 2, 4, 4));
+            var hatch = new Hatch();
+            Add(hatch);
+            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
+            {
+                hatch = (Hatch)tr.GetObject(hatch.ObjectId, OpenMode.ForWrite);
+                hatch.AppendLoop(HatchLoopTypes.Outermost, new ObjectIdCollection(new[] { outer }));
+                hatch.AppendLoop(HatchLoopTypes.Default, new ObjectIdCollection(new[] { inner }));
+                tr.Commit();
+            }
+            var polygon = Assert.IsType<Polygon>(hatch.ToGeometry());
+            Assert.Equal(1, polygon.NumInteriorRings);
+            Assert.Equal(96, polygon.Area, 6);
+        }
+
+        static AcPolyline Rectangle(double x0, double y0, double x1, double y1)
+        {
+            var pl = new AcPolyline();
+            foreach (var p in new[] { new Point2d(x0, y0), new Point2d(x1, y0), new Point2d(x1, y1), new Point2d(x0, y1) })
+                pl.AddVertexAt(pl.NumberOfVertices, p, 0, 0, 0);
+            pl.Closed = true;
+            return pl;
+        }
+
+        [Fact]
+        public void XDataIsWrittenPerRegAppAndReadBackTyped()
+        {
+            NewDrawing();
+            ObjectId id = Add(new Line(new Point3d(0, 0, 0), new Point3d(1, 0, 0)));
+            id.SetXDataValue("名称", "河流");
+            id.SetXDataValue("宽度", 12.5);
+            id.SetXDataValue("等级", 3);
+            Assert.Equal("河流", id.GetXDataValue("名称"));
+            Assert.Equal(12.5, id.GetXDataValue("宽度"));
+            Assert.Equal(3, id.GetXDataValue("等级"));
+            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
+            {
+                var line = tr.GetObject(id, OpenMode.ForRead);
+                Assert.Equal(new[] { "名称", "宽度", "等级" }, line.GetXDataAppNames());
+            }
+            // an app the entity doesn't carry reads as nothing; removing an app leaves the others
+            Assert.Null(id.GetXDataValue("未注册"));
+            Assert.False(id.HasXDataApp("未注册"));
+            id.RemoveXDataApp("宽度");
+            Assert.False(id.HasXDataApp("宽度"));
+            Assert.Equal(3, id.GetXDataValue("等级"));
+        }
+
+        [Fact]
+        public void LayerCommandsCreateColourSwitchAndListLayers()
+        {
+            NewDrawing();
+            Assert.False(LayerCommands.HasLayer("道路"));
+            ObjectId layerId = LayerCommands.EnsureLayer("道路", AcColor.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci, 3));
+            Assert.Equal(layerId, LayerCommands.EnsureLayer("道路"));
+            Assert.Equal(3, LayerCommands.GetLayerColorIndex("道路"));
+            LayerCommands.SetLayerColor("道路", AcColor.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci, 5));
+            Assert.Equal(5, LayerCommands.GetLayerColorIndex("道路"));
+            Assert.Equal(7, LayerCommands.GetLayerColorIndex("没有"));
+
+            LayerCommands.SetLayerVisibility("道路", false);
+            Assert.DoesNotContain("道路", LayerCommands.GetLayerNames(null, false));
+            LayerCommands.SetLayerVisibility("道路", true);
+            Assert.Contains("道路", LayerCommands.GetLayerNames(null, false));
+
+            // an empty layer has no entities and is dropped from the non-empty list
+            Assert.Empty(LayerCommands.SelectEntitiesOnLayer("道路"));
+            Assert.DoesNotContain("道路", LayerCommands.GetLayerNames(null, true, false));
+            var line = new Line(new Point3d(0, 0, 0), new Point3d(1, 0, 0)) { Layer = "道路" };
+            ObjectId id = Add(line);
+            Assert.Equal(new[] { id }, LayerCommands.SelectEntitiesOnLayer("道路"));
+            Assert.Contains("道路", LayerCommands.GetLayerNames(null, true, false));
+        }
+
+        [Fact]
+        public void XrecordStoreWritesReadsAndUpdatesOneValuePerKey()
+        {
+            NewDrawing();
+            Assert.False(XrecordStore.EntryExists("GIS4CAD", "LayerSettings"));
+            Assert.Null(XrecordStore.ReadValue("GIS4CAD", "LayerSettings"));
+            XrecordStore.UpdateValue("GIS4CAD", "LayerSettings", "ignored");
+            Assert.False(XrecordStore.EntryExists("GIS4CAD", "LayerSettings"));
+
+            XrecordStore.WriteValue("GIS4CAD", "LayerSettings", "[1]");
+            Assert.True(XrecordStore.EntryExists("GIS4CAD", "LayerSettings"));
+            XrecordStore.WriteValue("GIS4CAD", "LayerSettings", "[2]");
+            Assert.Equal("[1]", XrecordStore.ReadValue("GIS4CAD", "LayerSettings"));
+            XrecordStore.UpdateValue("GIS4CAD", "LayerSettings", "[3]");
+            Assert.Equal("[3]", XrecordStore.ReadValue("GIS4CAD", "LayerSettings"));
+            Assert.Equal(DocumentLockMode.NotLocked, Application.DocumentManager.MdiActiveDocument.LockMode());
+        }
+    }
+}
