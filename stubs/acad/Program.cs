@@ -106,6 +106,8 @@ namespace Acad
                 if (name.Length == 0) continue;
                 if (name == "QUIT") return;
                 if (name == "LIST") List(doc);
+                else if (name == "LINE") Line(doc);
+                else if (name == "-LAYER") Layer(doc);
                 else if (commands.TryGetValue(name, out command)) Run(doc, command.Item1, command.Item2);
                 else Console.WriteLine("Unknown command \"" + name + "\".  Press F1 for help.");
             }
@@ -123,6 +125,48 @@ namespace Acad
                 method.Invoke(target, null);
             });
             doc.PickFirst = new ObjectId[0];
+        }
+
+        // AutoCAD's LINE: a line from each point to the next, on the current layer, until an empty answer
+        private static void Line(Document doc)
+        {
+            PromptPointResult from = doc.Editor.GetPoint("\nSpecify first point: ");
+            for (PromptPointResult to; from.Status == PromptStatus.OK; from = to)
+            {
+                to = doc.Editor.GetPoint("\nSpecify next point: ");
+                if (to.Status != PromptStatus.OK) return;
+                using (Transaction tr = doc.TransactionManager.StartTransaction())
+                {
+                    var space = (BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite);
+                    var line = new Line(from.Value, to.Value);
+                    space.AppendEntity(line);
+                    tr.AddNewlyCreatedDBObject(line, true);
+                    tr.Commit();
+                }
+            }
+        }
+
+        // AutoCAD's -LAYER, its Make option: creates the layer if it is missing and makes it current
+        private static void Layer(Document doc)
+        {
+            PromptResult option;
+            while ((option = doc.Editor.GetKeywords("\nEnter an option [Make]: ", "Make")).Status == PromptStatus.OK)
+            {
+                PromptResult name = doc.Editor.GetString("\nEnter name for new layer (becomes the current layer): ");
+                if (name.Status != PromptStatus.OK) return;
+                using (Transaction tr = doc.TransactionManager.StartTransaction())
+                {
+                    var layers = (LayerTable)tr.GetObject(doc.Database.LayerTableId, OpenMode.ForWrite);
+                    if (!layers.Has(name.StringResult))
+                    {
+                        var layer = new LayerTableRecord { Name = name.StringResult };
+                        layers.Add(layer);
+                        tr.AddNewlyCreatedDBObject(layer, true);
+                    }
+                    doc.Database.Clayer = layers[name.StringResult];
+                    tr.Commit();
+                }
+            }
         }
 
         // AutoCAD's LIST over all of model space, with each entity's XData
