@@ -1,4 +1,12 @@
+using System;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
+using Autodesk.AutoCAD.Windows;
+using CadUtilities;
+using GISSaaS.Client.Common;
+using Host;
+using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace Commands
 {
@@ -6,35 +14,35 @@ namespace Commands
     public class PluginCommands
     {
         // The XData editor's palette: one for the session, showing the entity of the last call.
-        private static Autodesk.AutoCAD.Windows.PaletteSet xdataPalette;
+        private static PaletteSet xdataPalette;
 
         // 类型设置: the XData editor on the pick-first entity, or on one picked at the prompt.
         [CommandMethod("DuyKtdYnar", CommandFlags.UsePickSet)]
         public void EditEntityXData()
         {
-            var doc = Host.PluginSettings.GetActiveDocument();
-            Autodesk.AutoCAD.DatabaseServices.ObjectId id;
+            var doc = PluginSettings.GetActiveDocument();
+            ObjectId id;
             var implied = doc.Editor.SelectImplied();
-            if (implied.Status == Autodesk.AutoCAD.EditorInput.PromptStatus.OK)
+            if (implied.Status == PromptStatus.OK)
             {
                 id = implied.Value.GetObjectIds()[0];
             }
             else
             {
                 var picked = doc.Editor.GetEntity("\n选择实体: ");
-                if (picked.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK) return;
+                if (picked.Status != PromptStatus.OK) return;
                 id = picked.ObjectId;
             }
-            Autodesk.AutoCAD.DatabaseServices.Entity entity;
+            Entity entity;
             using (var tr = doc.TransactionManager.StartTransaction())
             {
-                entity = (Autodesk.AutoCAD.DatabaseServices.Entity)tr.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                entity = (Entity)tr.GetObject(id, OpenMode.ForRead);
                 tr.Commit();
             }
             var editor = new XDataPropertyEditor.XDataEditorControl(entity);
             if (xdataPalette == null)
             {
-                xdataPalette = CadUtilities.CadToolkit.CreatePaletteSet("类型设置", System.Guid.NewGuid(), editor, true, 100, Autodesk.AutoCAD.Windows.PaletteSetTitleBarLocation.Left, Autodesk.AutoCAD.Windows.DockSides.Left).PaletteSet;
+                xdataPalette = CadToolkit.CreatePaletteSet("类型设置", Guid.NewGuid(), editor, true, 100, PaletteSetTitleBarLocation.Left, DockSides.Left).PaletteSet;
             }
             else
             {
@@ -45,16 +53,16 @@ namespace Commands
         }
 
         // The web map's and the grid map's palettes: each made once for the session, shown again on later calls.
-        private static Autodesk.AutoCAD.Windows.Palette webMapPalette;
-        private static Autodesk.AutoCAD.Windows.Palette gridMapPalette;
+        private static Palette webMapPalette;
+        private static Palette gridMapPalette;
 
         // 在线地图: the web map page in a WebView2.
         [CommandMethod("GIS4CAD_ONLINEWEBMAP")]
         public void ShowOnlineWebMap()
         {
-            if (!CadUtilities.CadToolkit.ShowPalette(webMapPalette, true))
+            if (!CadToolkit.ShowPalette(webMapPalette, true))
             {
-                webMapPalette = CadUtilities.CadToolkit.CreatePaletteSet("在线地图", System.Guid.NewGuid(), new WebViewHost.WebViewHostPanel(), true, 100, Autodesk.AutoCAD.Windows.PaletteSetTitleBarLocation.Left, Autodesk.AutoCAD.Windows.DockSides.None);
+                webMapPalette = CadToolkit.CreatePaletteSet("在线地图", Guid.NewGuid(), new WebViewHost.WebViewHostPanel(), true, 100, PaletteSetTitleBarLocation.Left, DockSides.None);
             }
         }
 
@@ -62,9 +70,9 @@ namespace Commands
         [CommandMethod("GIS4CAD_GRIDMAP")]
         public void ShowGridMap()
         {
-            if (!CadUtilities.CadToolkit.ShowPalette(gridMapPalette, true))
+            if (!CadToolkit.ShowPalette(gridMapPalette, true))
             {
-                gridMapPalette = CadUtilities.CadToolkit.CreatePaletteSet("地图浏览", System.Guid.NewGuid(), new MapHost.MapHostControl(), true, 100, Autodesk.AutoCAD.Windows.PaletteSetTitleBarLocation.Left, Autodesk.AutoCAD.Windows.DockSides.None);
+                gridMapPalette = CadToolkit.CreatePaletteSet("地图浏览", Guid.NewGuid(), new MapHost.MapHostControl(), true, 100, PaletteSetTitleBarLocation.Left, DockSides.None);
             }
         }
 
@@ -72,14 +80,14 @@ namespace Commands
         [CommandMethod("GIS4CAD_USER")]
         public void ShowUserAccount()
         {
-            var user = GISSaaS.Client.Common.ClientCommon.GetUser(GISSaaS.Client.Common.ProductName.GIS4CAD, Host.PluginSettings.GetProductVersion().ToString());
+            var user = ClientCommon.GetUser(ProductName.GIS4CAD, PluginSettings.GetProductVersion().ToString());
             if (user != null)
             {
-                Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(new UserAccount.AccountWindow());
+                AcadApp.ShowModalWindow(new UserAccount.AccountWindow());
             }
-            else if (Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(new LoginViews.LoginWindow()) == true && Host.PluginSettings.RibbonButton != null)
+            else if (AcadApp.ShowModalWindow(new LoginViews.LoginWindow()) == true && PluginSettings.RibbonButton != null)
             {
-                Host.PluginSettings.RibbonButton.Text = GISSaaS.Client.Common.UserModel.Default.Email;
+                PluginSettings.RibbonButton.Text = UserModel.Default.Email;
             }
         }
 
@@ -87,15 +95,15 @@ namespace Commands
         [CommandMethod("GISLYRS")]
         public void ShowLayerPalette()
         {
-            if (Host.PluginSettings.InfoPalette == null)
+            if (PluginSettings.InfoPalette == null)
             {
-                Host.PluginSettings.Settings = new LayerPanels.LayerPanel();
-                Host.PluginSettings.InfoPalette = CadUtilities.CadToolkit.CreatePaletteSet("图层管理", System.Guid.NewGuid(), Host.PluginSettings.Settings, true, 100, Autodesk.AutoCAD.Windows.PaletteSetTitleBarLocation.Left, Autodesk.AutoCAD.Windows.DockSides.Left).PaletteSet;
+                PluginSettings.Settings = new LayerPanels.LayerPanel();
+                PluginSettings.InfoPalette = CadToolkit.CreatePaletteSet("图层管理", Guid.NewGuid(), PluginSettings.Settings, true, 100, PaletteSetTitleBarLocation.Left, DockSides.Left).PaletteSet;
             }
             else
             {
-                Host.PluginSettings.Settings.RefreshLayers();
-                Host.PluginSettings.InfoPalette.Visible = true;
+                PluginSettings.Settings.RefreshLayers();
+                PluginSettings.InfoPalette.Visible = true;
             }
         }
 
@@ -110,7 +118,7 @@ namespace Commands
         [CommandMethod("GISOPTION")]
         public void ShowSettings()
         {
-            Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(new SettingsViews.SettingsWindow { DataContext = new SettingsViewModel() });
+            AcadApp.ShowModalWindow(new SettingsViews.SettingsWindow { DataContext = new SettingsViewModel() });
         }
 
         // 影像加载: images with world files, picked in a file dialog.
@@ -121,15 +129,15 @@ namespace Commands
         }
 
         // The tile browser's palette: made once for the session, shown again on later calls.
-        private static Autodesk.AutoCAD.Windows.Palette tileBrowserPalette;
+        private static Palette tileBrowserPalette;
 
         // 瓦片浏览: the tile folder's tree; ticked tiles are placed as images.
         [CommandMethod("GISTILEBROWSER")]
         public void ShowTileBrowser()
         {
-            if (!CadUtilities.CadToolkit.ShowPalette(tileBrowserPalette, true))
+            if (!CadToolkit.ShowPalette(tileBrowserPalette, true))
             {
-                tileBrowserPalette = CadUtilities.CadToolkit.CreatePaletteSet("瓦片浏览", System.Guid.NewGuid(), new TileBrowser.TileBrowserPanel(), true, 100, Autodesk.AutoCAD.Windows.PaletteSetTitleBarLocation.Left, Autodesk.AutoCAD.Windows.DockSides.Left);
+                tileBrowserPalette = CadToolkit.CreatePaletteSet("瓦片浏览", Guid.NewGuid(), new TileBrowser.TileBrowserPanel(), true, 100, PaletteSetTitleBarLocation.Left, DockSides.Left);
             }
         }
 
@@ -140,7 +148,7 @@ namespace Commands
             var window = new ImageViews.ImageWindow();
             var viewModel = new CoordTransConfiguration.CoordTransConfigViewModel();
             window.DataContext = viewModel;
-            Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(window);
+            AcadApp.ShowModalWindow(window);
             if (viewModel.DialogResult != true) return;
             var trans = viewModel.CoordTrans;
             if (trans == null) return;
@@ -150,25 +158,25 @@ namespace Commands
         // The entities of a layer (of every layer for PluginSettings.FooterText), or those selected among them, reprojected in one transaction.
         internal static void ReprojectEntities(GISSaaS.Coord.CoordTrans trans, string layerName, bool onlySelected)
         {
-            var doc = Host.PluginSettings.GetActiveDocument();
-            Autodesk.AutoCAD.EditorInput.PromptSelectionResult selection;
-            if (layerName == Host.PluginSettings.FooterText)
+            var doc = PluginSettings.GetActiveDocument();
+            PromptSelectionResult selection;
+            if (layerName == PluginSettings.FooterText)
             {
                 selection = onlySelected ? doc.Editor.GetSelection() : doc.Editor.SelectAll();
             }
             else
             {
-                var filter = new Autodesk.AutoCAD.EditorInput.SelectionFilter(new[] { new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.DxfCode.LayerName, layerName) });
+                var filter = new SelectionFilter(new[] { new TypedValue((int)DxfCode.LayerName, layerName) });
                 selection = onlySelected ? doc.Editor.GetSelection(filter) : doc.Editor.SelectAll(filter);
             }
-            if (selection.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK) return;
+            if (selection.Status != PromptStatus.OK) return;
             using (doc.LockDocument())
             using (var tr = doc.TransactionManager.StartTransaction())
             {
                 var reprojector = new DrawingReprojection.EntityReprojector(trans);
                 foreach (var id in selection.Value.GetObjectIds())
                 {
-                    reprojector.ReprojectEntity((Autodesk.AutoCAD.DatabaseServices.Entity)tr.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite), tr);
+                    reprojector.ReprojectEntity((Entity)tr.GetObject(id, OpenMode.ForWrite), tr);
                 }
                 tr.Commit();
             }
@@ -180,7 +188,7 @@ namespace Commands
         public void ImportGisFile()
         {
             var viewModel = new InputFormatPicker.InputFormatViewModel();
-            Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(new InputFormatPicker.InputFormatWindow { DataContext = viewModel });
+            AcadApp.ShowModalWindow(new InputFormatPicker.InputFormatWindow { DataContext = viewModel });
             var format = viewModel.InputFormat as GISSaaS.IO.Format.FileFormatModel;
             if (viewModel.DialogResult != true || format == null) return;
             var dialog = new System.Windows.Forms.OpenFileDialog { Filter = GISSaaS.IO.Format.FileFormatModel.GetFilterString(format) };
@@ -199,7 +207,7 @@ namespace Commands
         [CommandMethod("GIS4CAD_INFO")]
         public void ShowAbout()
         {
-            Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(new AboutDialog.AboutWindow());
+            AcadApp.ShowModalWindow(new AboutDialog.AboutWindow());
         }
     }
 }
