@@ -20,7 +20,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
     {
         private static readonly Dictionary<string, object> systemVariables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
         {
-            { "ACADVER", "24.1s (LMS Tech)" },
+            { "ACADVER", "23.1s (LMS Tech)" },
             { "SCREENSIZE", new Point2d(1024, 768) }
         };
 
