@@ -44,7 +44,13 @@ namespace XDataPropertyEditor {
         }
 
         private void new_Load(object sender, EventArgs e) {
-            if (!ClientHelpers.HasActiveVip()) {
+            bool vip = false;
+            try {
+                vip = ClientHelpers.HasActiveVip();
+            } catch (Exception) {
+                // the sign-in window can't open: no VIP is known
+            }
+            if (!vip) {
                 this.Enabled = false;
             }
 
