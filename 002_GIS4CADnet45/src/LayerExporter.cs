@@ -366,6 +366,10 @@ namespace AutoCadGisExport
             if (entity is Polyline)
             {
                 string elevation = "mHeight";
+                if (attTbl.Exists(elevation))
+                {
+                    attTbl.DeleteAttribute(elevation);
+                }
                 attTbl.Add(elevation, (entity as Polyline).Elevation);
             }
             attTbl.Add("图层", entity.Layer);

@@ -117,6 +117,8 @@ namespace GIS4CAD.Tests
             var merged = new List<LineString> { Line("0 0, 1 1, 2 2"), Line("1 1, 2 2, 3 3"), Line("5 5, 6 6") }.Merge();
             Assert.Equal(2, merged.Count);
             Assert.Contains(merged, l => l.Coordinates.First().Equals2D(C(0, 0)) && l.Coordinates.Last().Equals2D(C(3, 3)));
+            // the doc comment's case: a line that covers the other is their merge
+            Assert.Equal("LINESTRING (0 0, 1 1, 2 2)", new List<LineString> { Line("0 0, 1 1, 2 2"), Line("1 1, 2 2") }.Merge().Single().ToText());
         }
 
         [Fact]

@@ -133,6 +133,15 @@ namespace GIS4CAD.Tests
                 Assert.Equal("lot 1", r.GetXDataValueParsed("name"));
                 Assert.Equal(2487.5, r.GetXDataValueParsed("area"));
             });
+
+            // a 2D point Shapefile: its point, as a text and as a point, lands at Z 0
+            string wells = Path.Combine(Folder, "wells.shp");
+            Shapefile.WriteAllFeatures(new[] { new Feature(factory.CreatePoint(new Coordinate(500100.5, 3400200.25)), new AttributesTable { { "TextString", "W1" } }) }, wells);
+            foreach (bool asText in new[] { true, false })
+            {
+                Entity well = WithSettings(() => { Document d = NewDrawing(); Import(new ShapefileFormatModel(), wells); return Entities(d, "wells").Single(); }, asText, false);
+                Assert.Equal(new Point3d(500100.5, 3400200.25, 0), asText ? ((DBText)well).Position : ((DBPoint)well).Position);
+            }
         }
 
         [Fact]

@@ -127,6 +127,13 @@ namespace GIS4CAD.Tests
             Assert.Equal("B", features[1].Attributes["name"]);
             Assert.Equal("LINESTRING (0 10, 80 10)", features[1].Geometry.AsText());
             Assert.Equal("POINT (1 2)", features[2].Geometry.AsText());
+
+            // imported (GISIMPORT), then exported again: the same features
+            Application.DocumentManager.MdiActiveDocument = Application.DocumentManager.Add(null);
+            new CadImport.FeatureImporter(new GeoJsonFormatModel(), string.Empty).ImportLayers(new GeoJsonFormatModel().Read(path));
+            string again = Path.Combine(Folder, "again.geojson");
+            new GeoJsonFormatModel().Write(again, new LayerExporter().ReadFeatureLayers(new List<string> { "roads", "mixed" }));
+            Assert.Equal(File.ReadAllText(path), File.ReadAllText(again));
         }
 
         [Fact]

@@ -178,6 +178,10 @@ namespace NetTopologySuite.GeometryExtension
                     return IGeos[0] as LineString;
                 }
             }
+            else if (ls1.Covers(ls2) || ls2.Covers(ls1))
+            {
+                return ls1.Covers(ls2) ? ls1 : ls2;
+            }
             return null;
         }
 

@@ -62,7 +62,7 @@ namespace UserAccount
                 if (this.User.GIS4CADVIPExpireDate != null)
                 {
                     this.VIPExpireDate = this.User.GIS4CADVIPExpireDate.Value.Date.ToString("");
-                    if (this.User.GIS4CADVIPExpireDate.Value.Date < (ClientCommon.GetServerTime() ?? DateTime.Now).Date)
+                    if (this.User.GIS4CADVIPExpireDate.Value.Date >= (ClientCommon.GetServerTime() ?? DateTime.Now).Date)
                     {
                         this.VIPExpireDate += "（尊享）";
                     }
@@ -93,8 +93,8 @@ namespace UserAccount
             {
                 return new ActionCommand(() =>
                 {
-                    ClientContext.TokenID = null;
                     ClientCommon.PostDataAddToken(new StringBuilder().ToString(), ClientContext.LogoutURL, null);
+                    ClientContext.TokenID = null;
                     UserModel.Default = new UserModel() { Email = UserModel.Default.Email, Password = null };
                     if (PluginSettings.RibbonButton != null)
                     {
