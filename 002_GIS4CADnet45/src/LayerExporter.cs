@@ -368,9 +368,12 @@ namespace AutoCadGisExport
                 string elevation = "mHeight";
                 if (attTbl.Exists(elevation))
                 {
-                    attTbl.DeleteAttribute(elevation);
+                    attTbl[elevation] = (entity as Polyline).Elevation;
                 }
-                attTbl.Add(elevation, (entity as Polyline).Elevation);
+                else
+                {
+                    attTbl.Add(elevation, (entity as Polyline).Elevation);
+                }
             }
             attTbl.Add("图层", entity.Layer);
             return attTbl;
