@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NetTopologySuite.Geometries;
-using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using GISSaaS.IO;
 

@@ -30,7 +30,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
 
         public static Window MainWindow { get; } = new Window();
 
-        public static Version Version { get { return new Version(24, 1); } }
+        public static Version Version { get { return new Version(23, 1); } }
 
         public static object GetSystemVariable(string name)
         {

@@ -1,4 +1,4 @@
-// The other half of CadGeometryConverter: a hatch's outer loop with its inner loops as holes (missing in the first commit).
+// The other half of CadGeometryConverter: a hatch's outer loop with its inner loops as holes.
 using System.Collections.Generic;
 using NetTopologySuite.Geometries;
 

@@ -1,4 +1,4 @@
-// The overlay operations of PolygonOverlay.RingOverlay (missing in the first commit).
+// The overlay operations of PolygonOverlay.RingOverlay.
 namespace Geometry.Boolean
 {
     internal enum BooleanOperation

@@ -1,4 +1,4 @@
-// Angle helpers of CadGeometryConversion.CadGeometryConverter (missing in the first commit).
+// Angle helpers of CadGeometryConversion.CadGeometryConverter.
 using System;
 using Autodesk.AutoCAD.Geometry;
 using NetTopologySuite.Geometries;

@@ -62,8 +62,6 @@ namespace Host
         internal static System.Windows.Window PreviewWindow { get { return (System.Windows.Window)previewWindow; } set { previewWindow = value; } }
         private static object mainWindow;
         internal static System.Windows.Window MainWindow { get { return (System.Windows.Window)mainWindow; } set { mainWindow = value; } }
-        private static object formWindow;
-        internal static System.Windows.Window FormWindow { get { return (System.Windows.Window)formWindow; } set { formWindow = value; } }
         private static object loadingWindow;
         internal static System.Windows.Window LoadingWindow { get { return (System.Windows.Window)loadingWindow; } set { loadingWindow = value; } }
         private static object resultWindow;

@@ -1,4 +1,4 @@
-// The plug-in's string table: the obfuscator moved the literals of 002 into this id -> string lookup.
+// The plug-in's string table: the literals of 002, looked up by id.
 using System.Collections.Generic;
 
 namespace StringResources

@@ -1,4 +1,4 @@
-// Zooms the drawing's view to a window or to entities (missing in the first commit).
+// Zooms the drawing's view to a window or to entities.
 using System;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;

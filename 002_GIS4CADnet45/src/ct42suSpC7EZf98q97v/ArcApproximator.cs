@@ -1,4 +1,4 @@
-// Points along a circular arc, for App.Geometry.GeometryConverter (missing in the first commit).
+// Points along a circular arc, for App.Geometry.GeometryConverter.
 using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.Geometry;

@@ -1,4 +1,4 @@
-// Points along an ellipse, for App.Geometry.GeometryConverter (missing in the first commit).
+// Points along an ellipse, for App.Geometry.GeometryConverter.
 using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.Geometry;

@@ -1,4 +1,4 @@
-// The string table of part 003: the obfuscator moved the literals of its converters into this id -> string lookup.
+// The string table of part 003: the literals of its converters, looked up by id.
 using System.Collections.Generic;
 
 namespace GIS4CAD;

@@ -9,7 +9,6 @@ namespace NetTopologySuite.GeometryExtension
     using NetTopologySuite;
     using NetTopologySuite.Geometries.Utilities;
     using NetTopologySuite.LinearReferencing;
-    using NetTopologySuite.Geometries;
     using NetTopologySuite.Operation.Linemerge;
     using NetTopologySuite.Algorithm;
     using NetTopologySuite.GeometriesGraph;

@@ -6,7 +6,6 @@ using NetTopologySuite.Geometries;
 using NetTopologySuite.Algorithm;
 using NetTopologySuite.Operation.Union;
 
-using NetTopologySuite.Geometries;
 
 namespace NetTopologySuite.GeometryExtension
 {

@@ -9,7 +9,6 @@ using NetTopologySuite.Algorithm;
 using NetTopologySuite.Index.Strtree;
 using NetTopologySuite.Operation.Union;
 
-using NetTopologySuite.Geometries;
 
 using NetTopologySuite.Operation.Linemerge;
 
