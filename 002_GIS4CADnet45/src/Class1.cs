@@ -260,10 +260,6 @@ namespace CadImport
             {
                 return null;
             }
-            if (double.IsNaN(p.Z))
-            {
-                p.Z = 0d;
-            }
             Point3d point = new Point3d(p.X, p.Y, double.IsNaN(p.Z) ? 0d : p.Z);
             return new DBPoint(point);
         }
@@ -273,10 +269,6 @@ namespace CadImport
             if (p == null||string.IsNullOrEmpty(s))
             {
                 return null;
-            }
-            if (double.IsNaN(p.Z))
-            {
-                p.Z = 0d;
             }
             double double_1 = 1d;
             if (Math.Abs(p.X) <= 360.0 && Math.Abs(p.Y) <= 90.0 || Math.Abs(p.Y) <= 360.0 &&

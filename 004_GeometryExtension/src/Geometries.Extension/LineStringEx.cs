@@ -177,9 +177,13 @@ namespace NetTopologySuite.GeometryExtension
                     return IGeos[0] as LineString;
                 }
             }
-            else if (ls1.Covers(ls2) || ls2.Covers(ls1))
+            else if (ls1.Covers(ls2))
             {
-                return ls1.Covers(ls2) ? ls1 : ls2;
+                return ls1;
+            }
+            else if (ls2.Covers(ls1))
+            {
+                return ls2;
             }
             return null;
         }
