@@ -454,9 +454,9 @@ namespace AutoCadGisExport
                             fld = CreateField(name, value, type);
                             flayer.AddField(fld);
                         }
-                        catch
+                        catch (System.Exception ex)
                         {
-
+                            PluginSettings.GetActiveEditor().WriteMessage(string.Format("\n添加字段{0}失败：{1}", name, ex.Message));
                         }
                     }
                     else

@@ -92,14 +92,13 @@ namespace XDataPropertyEditor {
             if (isAppLayer) {
                 var ids = LayerCommands.SelectEntitiesOnLayer(TargetEntity.Layer);
                 Document doc = PluginSettings.GetActiveDocument();
-                DocumentLock docLock = doc.LockDocument();
+                using (DocumentLock docLock = doc.LockDocument())
                 using (Transaction trans = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction()) {
                     foreach (var id in ids) {
                         XDataExtensions.SetXDataCodeInTransaction(id, fieldName, dxfCode, trans);
                     }
                     trans.Commit();
                 }
-                docLock.Dispose();
             } else {
                 XDataExtensions.SetXDataCode(TargetEntity.Id, fieldName, dxfCode);
             }
@@ -127,7 +126,7 @@ namespace XDataPropertyEditor {
             if (true) {
                 var ids = LayerCommands.SelectEntitiesOnLayer(TargetEntity.Layer);
                 Document doc = PluginSettings.GetActiveDocument();
-                DocumentLock docLock = doc.LockDocument();
+                using (DocumentLock docLock = doc.LockDocument())
                 using (Transaction trans = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction()) {
                     foreach (var id in ids) {
                         if (!XDataExtensions.HasXDataAppInTransaction(id, atts, trans)) {
@@ -145,7 +144,6 @@ namespace XDataPropertyEditor {
                     }
                     trans.Commit();
                 }
-                docLock.Dispose();
             } else {
                 if (XDataExtensions.HasXDataAppName(TargetEntity, atts) == false) {
                     var eDatas = XDataExtensions.GetXData(TargetEntity.Id, fdn);
@@ -188,14 +186,13 @@ namespace XDataPropertyEditor {
             }
 
             Document doc = PluginSettings.GetActiveDocument();
-            DocumentLock docLock = doc.LockDocument();
+            using (DocumentLock docLock = doc.LockDocument())
             using (Transaction trans = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction()) {
                 foreach (var item in PluginSettings.FilterValues) {
                     XDataExtensions.SetXDataCodeInTransaction(TargetEntity.Id, item.Value.ToString(), (Autodesk.AutoCAD.DatabaseServices.DxfCode)item.TypeCode, trans);
                 }
                 trans.Commit();
             }
-            docLock.Dispose();
             LoadEntityInfo();
         }
         /// <summary>

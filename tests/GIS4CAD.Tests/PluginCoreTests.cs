@@ -180,6 +180,15 @@ namespace GIS4CAD.Tests
         }
 
         [Fact]
+        public void NonEmptyLayersOfAnotherDatabaseAreThoseOfThatDatabase()
+        {
+            NewDrawing();
+            var other = new Database(true, true);
+            LayerCommands.CreateOrUpdateLayer("水系", other);
+            Assert.DoesNotContain("水系", LayerCommands.GetLayerNames(other, true, false));
+        }
+
+        [Fact]
         public void XrecordStoreWritesReadsAndUpdatesOneValuePerKey()
         {
             NewDrawing();

@@ -67,6 +67,10 @@ namespace LayerPanels
 
 		public void RefreshLayers()
 		{
+			foreach (Control control in GetLayerListPanel().Controls.Cast<Control>().ToList())
+			{
+				control.Dispose();
+			}
 			GetLayerListPanel().Controls.Clear();
 			LoadLayers();
 		}

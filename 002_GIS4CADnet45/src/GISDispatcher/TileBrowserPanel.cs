@@ -188,7 +188,7 @@ namespace TileBrowser
                     EntityTreeNode oMapInfo = e.Node as EntityTreeNode;
                     if (oMapInfo.GetEntityId() != ObjectId.Null)
                     {
-                        Autodesk.AutoCAD.ApplicationServices.DocumentLock dMyDl = Host.PluginSettings.GetActiveDocument().LockDocument();
+                        using (Autodesk.AutoCAD.ApplicationServices.DocumentLock dMyDl = Host.PluginSettings.GetActiveDocument().LockDocument())
                         using (Transaction pTrans = Host.PluginSettings.GetActiveDocument().TransactionManager.StartTransaction())
                         {
                             Entity oEntity = pTrans.GetObject(oMapInfo.GetEntityId(), OpenMode.ForWrite, true) as Entity;
@@ -198,7 +198,6 @@ namespace TileBrowser
                             }
                             pTrans.Commit();
                         }
-                        dMyDl.Dispose();
                         Host.PluginSettings.GetActiveEditor().UpdateScreen();
                     }
                     else
@@ -238,7 +237,7 @@ namespace TileBrowser
                 if (e.Node is EntityTreeNode)
                 {
                     EntityTreeNode oMapInfo = e.Node as EntityTreeNode;
-                    Autodesk.AutoCAD.ApplicationServices.DocumentLock dMyDl = Host.PluginSettings.GetActiveDocument().LockDocument();
+                    using (Autodesk.AutoCAD.ApplicationServices.DocumentLock dMyDl = Host.PluginSettings.GetActiveDocument().LockDocument())
                     using (Transaction pTrans = Host.PluginSettings.GetActiveDocument().TransactionManager.StartTransaction())
                     {
                         if (oMapInfo.GetEntityId() != ObjectId.Null)
@@ -256,7 +255,6 @@ namespace TileBrowser
                             pTrans.Commit();
                         }
                     }
-                    dMyDl.Dispose();
                     Host.PluginSettings.GetActiveEditor().UpdateScreen();
                 }
 

@@ -201,9 +201,9 @@ namespace GisClientUtilities
 
             do
             {
-                red = ran.Next(0, 255);
-                green = ran.Next(0, 255);
-                blue = ran.Next(0, 255);
+                red = ran.Next(0, 256);
+                green = ran.Next(0, 256);
+                blue = ran.Next(0, 256);
 
                 grayleve = red * 0.299 + green * 0.587 + blue * 0.114;
 

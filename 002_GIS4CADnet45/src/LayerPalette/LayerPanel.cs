@@ -75,6 +75,7 @@ namespace LayerPalette
             {
                 LayerPanel.SetCursorPos(Control.MousePosition.X, Control.MousePosition.Y);
                 LayerPanel.MouseEvent(2, 0, 0, 0, 0);
+                LayerPanel.MouseEvent(4, 0, 0, 0, 0);
                 this.layerContextMenu.Show(this.layerListBox, new System.Drawing.Point(e.X, e.Y));
             }
         }

@@ -42,6 +42,10 @@ namespace LayerTextImport
                 PromptSelectionResult result = PluginSettings.GetActiveEditor().GetSelection(new SelectionFilter(new TypedValue[] { new TypedValue((int)DxfCode.LayerName, viewModel.Layer) }));
                 ids = result.Status == PromptStatus.OK ? result.Value.GetObjectIds() : new ObjectId[0];
             }
+            if (ids.Length == 0)
+            {
+                return;
+            }
             List<KeyValuePair<Point3d, string>> labels = new List<KeyValuePair<Point3d, string>>();
             double height;
             using (Transaction transaction = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())

@@ -225,7 +225,7 @@ namespace FilterBuilder {
                     expression = string.Format(quotedFormat, fieldName, op, value);
                 }
                 else {
-                    expression = string.Format(plainFormat, fieldName, op, value);
+                    expression = string.Format(System.Globalization.CultureInfo.InvariantCulture, plainFormat, fieldName, op, decimal.Parse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
             if ((cbAndOr.Visibility == System.Windows.Visibility.Visible)) {

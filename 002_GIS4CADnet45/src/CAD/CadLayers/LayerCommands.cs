@@ -37,7 +37,7 @@ namespace CadLayers
         {
             ObjectId result = ObjectId.Null;
 
-            DocumentLock docLock = AcadApp.DocumentManager.MdiActiveDocument.LockDocument();
+            using (DocumentLock docLock = AcadApp.DocumentManager.MdiActiveDocument.LockDocument())
             using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 LayerTable lt = trans.GetObject(HostApplicationServices.WorkingDatabase.LayerTableId, OpenMode.ForWrite) as LayerTable;
@@ -60,7 +60,6 @@ namespace CadLayers
                     result = lt[layerName];
                 }
             }
-            docLock.Dispose();
             return result;
         }
 
@@ -305,7 +304,7 @@ namespace CadLayers
             List<string> layersNotEmpty = new List<string>();
             foreach (var layer in allLayers)
             {
-                if (!IsLayerUnused(layer))
+                if (!IsLayerUnused(layer, database))
                 {
                     layersNotEmpty.Add(layer);
                 }
@@ -416,24 +415,28 @@ namespace CadLayers
         /// 图层是否为空
         /// </summary>
         /// <param name="layerName"></param>
+        /// <param name="database"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static public bool IsLayerUnused(string layerName)
+        static public bool IsLayerUnused(string layerName, Database database = null)
         {
+            if (database == null)
+                database = HostApplicationServices.WorkingDatabase;
+
             if (layerName == StringResources.StringResources.GetString(26242))
             {
                 return SelectEntitiesOnLayer(StringResources.StringResources.GetString(26248)).Length == 0;
             }
 
-            using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
+            using (Transaction trans = database.TransactionManager.StartTransaction())
             {
-                LayerTable lt = trans.GetObject(HostApplicationServices.WorkingDatabase.LayerTableId, OpenMode.ForRead) as LayerTable;
+                LayerTable lt = trans.GetObject(database.LayerTableId, OpenMode.ForRead) as LayerTable;
                 if (lt.Has(layerName))
                 {
                     LayerTableRecord nameLayerTableRecord = trans.GetObject(lt[layerName], OpenMode.ForRead) as LayerTableRecord;
                     ObjectIdCollection layerCollection = new ObjectIdCollection();
                     layerCollection.Add(nameLayerTableRecord.ObjectId);
-                    HostApplicationServices.WorkingDatabase.Purge(layerCollection);
+                    database.Purge(layerCollection);
                     if (layerCollection.Count > 0)
                     {
                         return true;
