@@ -16,7 +16,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public enum OpenMode { ForRead = 0, ForWrite = 1, ForNotify = 2 }
 
-    public enum DuplicateRecordCloning { Replace = 2, MangleName = 4 }
+    public enum DuplicateRecordCloning { Ignore = 1, Replace = 2, MangleName = 4 }
 
     public enum DwgVersion { AC1027 = 31 }
 
@@ -246,6 +246,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (block != null)
             {
                 target.CopyEntities(ids.Select(id => id.Object).OfType<Entity>(), block, Matrix3d.Identity);
+                return;
+            }
+            // records of another symbol table are copied by name
+            if (!(owner.Object is BlockTable))
+            {
+                var table = target.Get<SymbolTable>(owner);
+                foreach (SymbolTableRecord source in ids.Select(id => id.Object).OfType<SymbolTableRecord>())
+                    if (!table.Has(source.Name)) table.AddRecord((SymbolTableRecord)source.Clone());
                 return;
             }
             var blocks = target.Get<BlockTable>(owner);

@@ -6,6 +6,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using CadGeometryConversion;
 using CadLayers;
+using CadUtilities;
 using DictionaryStorage;
 using EntityDataAccess;
 using NetTopologySuite.Geometries;
@@ -204,6 +205,83 @@ namespace GIS4CAD.Tests
             XrecordStore.UpdateValue("GIS4CAD", "LayerSettings", "[3]");
             Assert.Equal("[3]", XrecordStore.ReadValue("GIS4CAD", "LayerSettings"));
             Assert.Equal(DocumentLockMode.NotLocked, Application.DocumentManager.MdiActiveDocument.LockMode());
+        }
+
+        static object XrecordValue(ObjectId dictionaryId, string key)
+        {
+            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
+            {
+                var dictionary = (DBDictionary)tr.GetObject(dictionaryId, OpenMode.ForRead);
+                return ((Xrecord)tr.GetObject(dictionary.GetAt(key), OpenMode.ForRead)).Data.AsArray()[0].Value;
+            }
+        }
+
+        static int ModelSpaceCount(Database db)
+        {
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
+                return ((BlockTableRecord)tr.GetObject(blocks[BlockTableRecord.ModelSpace], OpenMode.ForRead)).Count();
+            }
+        }
+
+        [Fact]
+        public void CadToolkitSetsAnExistingXrecordToTheNewValue()
+        {
+            NewDrawing();
+            ObjectId nod = HostApplicationServices.WorkingDatabase.NamedObjectsDictionaryId;
+            CadToolkit.SetNamedXrecordValue("图层", "[1]");
+            CadToolkit.SetNamedXrecordValue("图层", "[2]");
+            Assert.Equal("[2]", XrecordValue(nod, "图层"));
+            CadToolkit.SetXrecordValueInDictionary("图层", "[3]", null);
+            Assert.Equal("[3]", XrecordValue(nod, "图层"));
+        }
+
+        [Fact]
+        public void CadToolkitDictionaryGotByNameTakesSubDictionariesAndRecords()
+        {
+            NewDrawing();
+            CadToolkit.EnsureNamedDictionary("GIS4CAD");
+            DBDictionary parent = CadToolkit.GetNamedDictionary("GIS4CAD", OpenMode.ForWrite);
+            CadToolkit.EnsureSubDictionary("图层", parent);
+            Assert.NotNull(CadToolkit.GetSubDictionary("图层", OpenMode.ForRead, parent));
+            CadToolkit.SetXrecordValueInDictionary("道路", "[1]", parent);
+            Assert.Equal("[1]", XrecordValue(parent.ObjectId, "道路"));
+        }
+
+        [Fact]
+        public void CadToolkitClonesAreAddedToModelSpaceForTheirIds()
+        {
+            NewDrawing();
+            var line = new Line(new Point3d(0, 0, 0), new Point3d(1, 0, 0));
+            ObjectId id = Add(line);
+            var axis = new Line(new Point3d(0, 0, 0), new Point3d(0, 1, 0));
+            var ids = CadToolkit.CloneEntityIds(new Entity[] { line })
+                .Concat(CadToolkit.CloneRotatedEntityIds(new Entity[] { line }, axis))
+                .Concat(CadToolkit.CloneRotatedIdsToIds(new[] { id }, axis)).ToList();
+            Assert.Equal(3, ids.Count);
+            Assert.All(ids, c => Assert.True(c.IsValid && c != id));
+            Assert.Equal(4, ModelSpaceCount(HostApplicationServices.WorkingDatabase));
+        }
+
+        [Fact]
+        public void CadToolkitCopiesEntitiesByIdIntoADatabase()
+        {
+            NewDrawing();
+            var ids = new ObjectIdCollection(new[] { Add(new Line(new Point3d(0, 0, 0), new Point3d(1, 0, 0))) });
+            Assert.True(CadToolkit.AppendEntityIdsToModelSpace(HostApplicationServices.WorkingDatabase, ids));
+            Assert.Equal(2, ModelSpaceCount(HostApplicationServices.WorkingDatabase));
+            Assert.Equal(1, ModelSpaceCount(CadToolkit.CreateDatabaseFromIds(ids)));
+        }
+
+        [Fact]
+        public void CadToolkitImportsATextStyleIntoADatabaseThatLacksIt()
+        {
+            NewDrawing();
+            var side = new Database(true, true);
+            ObjectId style = CadToolkit.GetOrImportTextStyle(side, "GIS4CAD", "simsun.ttf", "", 2.5, 1.0);
+            Assert.Equal(side, style.Database);
+            Assert.Equal(style, CadToolkit.FindTextStyleId(side, "GIS4CAD"));
         }
     }
 }
