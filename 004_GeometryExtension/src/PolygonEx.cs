@@ -54,9 +54,9 @@ namespace NetTopologySuite.GeometryExtension
                         continue;
 
                     //先求插入点，后插入，防止集合被修改抛异常  
-                    startInsertPoint = GetFootPoint(insertPoints, fpt, item);
+                    startInsertPoint = GetFootPoint(insertPoints, fpt, item) ?? startInsertPoint;
 
-                    endInsertPoint = GetFootPoint(insertPoints, spt, item);
+                    endInsertPoint = GetFootPoint(insertPoints, spt, item) ?? endInsertPoint;
                 }
 
                 if (startInsertPoint != null)
@@ -219,30 +219,25 @@ namespace NetTopologySuite.GeometryExtension
             {
                 temp = stack.Pop();
                 var curResults = new List<Geometry>(results);
+                Geometry g = temp;
 
                 foreach (var item in results)
                 {
-                    if (temp.Intersection(item) == null)
+                    if (!g.Intersection(item).IsEmpty)
                     {
-                        curResults.Add(temp);
+                        g = g.Difference(item);
                     }
-                    else
-                    {
-                        var g = temp.Difference(item);
+                }
 
-                        if (g is Polygon)
-                        {
-                            curResults.Remove(item);
-                            curResults.Add(g as Polygon);
-                        }
-                        else if (g is MultiPolygon)
-                        {
-                            curResults.Remove(item);
-                            foreach (var p in (g as MultiPolygon).Geometries)
-                            {
-                                curResults.Add(p);
-                            }
-                        }
+                if (g is Polygon && !g.IsEmpty)
+                {
+                    curResults.Add(g as Polygon);
+                }
+                else if (g is MultiPolygon)
+                {
+                    foreach (var p in (g as MultiPolygon).Geometries)
+                    {
+                        curResults.Add(p);
                     }
                 }
 
@@ -327,7 +322,7 @@ namespace NetTopologySuite.GeometryExtension
 
             foreach (var item in shell)
             {
-                var temp = holes.Where(o => o.Within(item));
+                var temp = holes.Where(o => o.Within(new Polygon(item)));
                 if (temp.Count() > 0)
                 {
                     var p = new Polygon(item, temp.ToArray());

@@ -41,6 +41,12 @@ namespace GIS4CAD.Tests
         }
 
         [Fact]
+        public void SplitByPartlyOverlappingLine()
+        {
+            Assert.Equal("MULTILINESTRING ((0 0, 5 0), (5 0, 10 0))", Line("0 0, 10 0").Split(Line("5 0, 15 0")).AsText());
+        }
+
+        [Fact]
         public void SplitLeavesLineWhenSplitterIsDisjointAndIgnoresEndPoints()
         {
             var line = Line("0 0, 10 0");
@@ -122,6 +128,14 @@ namespace GIS4CAD.Tests
         }
 
         [Fact]
+        public void MergeOfLinesLeavesTheCallersList()
+        {
+            var lines = new List<LineString> { Line("0 0, 10 0"), Line("10 0, 20 0") };
+            Assert.Single(lines.Merge());
+            Assert.Equal(2, lines.Count);
+        }
+
+        [Fact]
         public void LineSegmentToGeometryAndConversions()
         {
             var seg = new LineSegment(C(0.123, 0.456), C(1.987, 2));
@@ -167,6 +181,26 @@ namespace GIS4CAD.Tests
             Assert.Equal(50, bowTie.Sum(p => p.Area), 6);
             var withHole = Wkt<Polygon>("POLYGON ((0 0, 10 0, 10 10, 0 10, 0 0), (2 2, 8 2, 8 8, 2 8, 2 2))");
             Assert.Same(withHole, Assert.Single(withHole.Simplify()));
+        }
+
+        [Fact]
+        public void SimplifyPolygonKeepsTheHoleInThePartThatHoldsIt()
+        {
+            var parts = Wkt<Polygon>("POLYGON ((0 0, 10 10, 10 0, 0 10, 0 0), (8 4, 9 4, 9 6, 8 6, 8 4))").Simplify();
+            Assert.Equal(48, parts.Sum(p => p.Area), 6);
+        }
+
+        [Fact]
+        public void SimplifyListKeepsTheAreaOfEveryPolygonOnce()
+        {
+            var parts = new List<Polygon>
+            {
+                Wkt<Polygon>("POLYGON ((0 0, 10 0, 10 10, 0 10, 0 0))"),
+                Wkt<Polygon>("POLYGON ((5 0, 15 0, 15 10, 5 10, 5 0))"),
+                Wkt<Polygon>("POLYGON ((20 0, 30 0, 30 10, 20 10, 20 0))"),
+            }.Simplify();
+            Assert.Equal(250, parts.Sum(p => p.Area), 6);
+            Assert.Equal(250, parts.Cast<Geometry>().ToList().Union().Area, 6);
         }
     }
 }

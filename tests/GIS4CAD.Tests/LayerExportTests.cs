@@ -155,6 +155,34 @@ namespace GIS4CAD.Tests
         }
 
         [Fact]
+        public void ALayerNamedWithAPathSeparatorIsWrittenInsideTheFolder()
+        {
+            FeatureLayerCollection collection = Read("roads");
+            collection.FeatureLayers[0].LayerName = "道路/桥梁";
+            new ShapefileFormatModel().Write(Folder, collection);
+
+            Assert.Equal(2, Shapefile.ReadAllFeatures(Path.Combine(Folder, "道路_桥梁.shp")).Length);
+        }
+
+        [Fact]
+        public void FieldsWhoseNamesShareTheirFirstTenBytesAreWrittenApart()
+        {
+            var layer = new FeatureLayer("census");
+            foreach (string name in new[] { "population2010", "population2020", "道路名称一", "道路名称二" })
+            {
+                layer.AddField(DbaseFieldDescriptor.GetDbaseField(name, typeof(string)));
+            }
+            layer.AddFeature(new Feature(new NetTopologySuite.Geometries.Point(1, 2),
+                new AttributesTable { { "population2010", "1" }, { "population2020", "2" }, { "道路名称一", "3" }, { "道路名称二", "4" } }));
+            var collection = new FeatureLayerCollection();
+            collection.FeatureLayers.Add(layer);
+            new ShapefileFormatModel().Write(Folder, collection);
+
+            IAttributesTable attributes = Shapefile.ReadAllFeatures(Path.Combine(Folder, "census.shp")).Single().Attributes;
+            Assert.Equal(new[] { "1", "2", "3", "4" }, attributes.GetNames().Select(n => attributes[n]));
+        }
+
+        [Fact]
         public void LayerWrittenToPostgisReadsBackWithSql()
         {
             var format = (PostgreSqlFormatModel)FileFormatModel.GetFormat(DatabaseType.PostgreSql.ToString());

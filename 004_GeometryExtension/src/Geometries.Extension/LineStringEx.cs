@@ -25,13 +25,20 @@ namespace NetTopologySuite.GeometryExtension
         public static Geometry Split(this LineString ls, LineString spliter)
         {
             Geometry ig = ls.Intersection(spliter);
-            if (ig is Point || ig is MultiPoint)
+            if (!ig.IsEmpty)
             {
                 ICollection<Geometry> pts1 = PointExtracter.GetPoints(ig);
                 List<Point> pts = new List<Point>();
                 foreach (Geometry item in pts1)
                 {
                     pts.Add(item as Point);
+                }
+                LineMerger merger = new LineMerger();
+                merger.Add(ig);
+                foreach (LineString item in merger.GetMergedLineStrings())
+                {
+                    pts.Add(item.StartPoint);
+                    pts.Add(item.EndPoint);
                 }
                 List<Geometry> geoms = new List<Geometry>();
                 ls.Split(pts).ForEach(l => geoms.Add(l as LineString));

@@ -95,7 +95,7 @@ namespace NetTopologySuite.GeometryExtension
         /// <returns></returns>
         public static List<LineString> Merge(this List<LineString> lss)
         {
-            List<LineString> lStrs = lss;
+            List<LineString> lStrs = new List<LineString>(lss);
             while (IsAnyIntersect(lStrs))
             {
                 lStrs = LinesMerge(lStrs);
