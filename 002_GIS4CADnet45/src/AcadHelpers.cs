@@ -304,28 +304,24 @@ namespace CadTools
                             var transPoint = GetBlockCenter(firstBlockRef, transaction);
 
                             // 将对象移动到指定位置
-                            GeometryBridge.GeometryExtensions.DisplaceEntity(
-                                firstBlockRef,
-                                new Point3d(0, 0, 0),
-                                new Point3d(transPoint.X, transPoint.Y, 0));
+                            firstBlockRef.Position = firstBlockRef.Position.Add(
+                                new Vector3d(transPoint.X, transPoint.Y, 0).TransformBy(firstBlockRef.BlockTransform));
 
                             for (int i = 1; i < blkrefs.Count; i++)
                             {
-                                GeometryBridge.GeometryExtensions.DisplaceEntity(
-                               blkrefs[i],
-                               new Point3d(0, 0, 0),
-                               new Point3d(transPoint.X, transPoint.Y, 0));
+                                blkrefs[i].Position = blkrefs[i].Position.Add(
+                               new Vector3d(transPoint.X, transPoint.Y, 0).TransformBy(blkrefs[i].BlockTransform));
                             }
 
                         }
+
+                        // 提交事务
+                        transaction.Commit();
                     }
                     catch (Exception e)
                     {
                         Host.PluginSettings.GetActiveEditor().WriteMessage(StringResources.StringResources.keRtjbXjaG(26200) + e.Message + StringResources.StringResources.keRtjbXjaG(26218));
                     }
-
-                    // 提交事务
-                    transaction.Commit();
                 }
 
                 docLock.Dispose();

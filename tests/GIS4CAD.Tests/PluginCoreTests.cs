@@ -4,6 +4,7 @@ using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
+using AutoCadExtensions;
 using CadGeometryConversion;
 using CadLayers;
 using CadUtilities;
@@ -282,6 +283,75 @@ namespace GIS4CAD.Tests
             ObjectId style = CadToolkit.GetOrImportTextStyle(side, "GIS4CAD", "simsun.ttf", "", 2.5, 1.0);
             Assert.Equal(side, style.Database);
             Assert.Equal(style, CadToolkit.FindTextStyleId(side, "GIS4CAD"));
+        }
+
+        [Fact]
+        public void XrecordStoreFindsAndUpdatesARecordWhoseNameHasAComma()
+        {
+            NewDrawing();
+            XrecordStore.WriteValue("GIS4CAD", "道路,河流", "[1]");
+            Assert.True(XrecordStore.EntryExists("GIS4CAD", "道路,河流"));
+            XrecordStore.UpdateValue("GIS4CAD", "道路,河流", "[2]");
+            Assert.Equal("[2]", XrecordStore.ReadValue("GIS4CAD", "道路,河流"));
+        }
+
+        [Fact]
+        public void SetEntityLayerToAnUnknownLayerLeavesTheDocumentUnlocked()
+        {
+            Document doc = NewDrawing();
+            var line = new Line(new Point3d(0, 0, 0), new Point3d(1, 0, 0));
+            Add(line);
+            Assert.ThrowsAny<Exception>(() => line.SetEntityLayer(doc, "没有"));
+            Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
+        }
+
+        // a block of the given entities and a reference to it, inserted at (100,0) and turned by the given angle
+        static ObjectId AddBlockReference(string name, double rotation, params Entity[] entities)
+        {
+            Database db = HostApplicationServices.WorkingDatabase;
+            var block = new BlockTableRecord { Name = name };
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                ((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite)).Add(block);
+                tr.AddNewlyCreatedDBObject(block, true);
+                foreach (Entity e in entities) { block.AppendEntity(e); tr.AddNewlyCreatedDBObject(e, true); }
+                tr.Commit();
+            }
+            return Add(new BlockReference(new Point3d(100, 0, 0), block.ObjectId) { Rotation = rotation });
+        }
+
+        static Extents3d ExtentsOf(ObjectId id)
+        {
+            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
+                return ((Entity)tr.GetObject(id, OpenMode.ForRead)).GeometricExtents;
+        }
+
+        [Fact]
+        public void AlignDuplicateBlocksKeepsARotatedReferenceAndItsAttributeInPlace()
+        {
+            NewDrawing();
+            ObjectId id = AddBlockReference("B", Math.PI / 2, new Line(new Point3d(10, 10, 0), new Point3d(20, 10, 0)));
+            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
+            {
+                var attribute = new AttributeReference { Position = new Point3d(80, 40, 0), TextString = "B1" };
+                ((BlockReference)tr.GetObject(id, OpenMode.ForWrite)).AttributeCollection.AppendAttribute(attribute);
+                tr.AddNewlyCreatedDBObject(attribute, true);
+                tr.Commit();
+            }
+            Extents3d before = ExtentsOf(id);
+            CadTools.AcadHelpers.AlignDuplicateBlocks();
+            Assert.Equal(new[] { before.MinPoint, before.MaxPoint }, new[] { ExtentsOf(id).MinPoint, ExtentsOf(id).MaxPoint });
+        }
+
+        [Fact]
+        public void AlignDuplicateBlocksChangesNothingWhenABlockFails()
+        {
+            NewDrawing();
+            var line = new Line(new Point3d(10, 10, 0), new Point3d(20, 10, 0));
+            AddBlockReference("A", 0, line);
+            AddBlockReference("Empty", 0);
+            CadTools.AcadHelpers.AlignDuplicateBlocks();
+            Assert.Equal(new Point3d(10, 10, 0), line.StartPoint);
         }
     }
 }

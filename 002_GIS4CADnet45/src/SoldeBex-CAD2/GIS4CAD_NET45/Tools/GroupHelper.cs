@@ -265,10 +265,10 @@ namespace AcadGroups
                         }
                     }
                 }
-            }
-            if (CFT != null)
-            {
-                return CFT.Id;
+                if (CFT != null)
+                {
+                    return CFT.Id;
+                }
             }
             return ObjectId.Null;
         }
@@ -524,10 +524,10 @@ namespace AcadGroups
                         }
                     }
                 }
-            }
-            if (group != null)
-            {
-                return group.Name;
+                if (group != null)
+                {
+                    return group.Name;
+                }
             }
             return string.Empty;
         }
@@ -575,11 +575,11 @@ namespace AcadGroups
                             break;
                         }
                     }
+                    if (group != null)
+                    {
+                        resultids = group.GetAllEntityIds();
+                    }
                 }
-            }
-            if (group != null)
-            {
-                resultids = group.GetAllEntityIds();
             }
             return resultids;
         }

@@ -343,7 +343,7 @@ namespace EntityDataAccess
                 {
                     try
                     {
-                        DBObject dbObject2 = transaction.GetObject(dbObject1.Id, OpenMode.ForWrite);
+                        DBObject dbObject2 = transaction.GetObject(dbObject1.Id, OpenMode.ForRead);
                         if (dbObject2 != null && dbObject2.XData != null)
                         {
                             foreach (TypedValue typedValue in dbObject2.XData.AsArray().Where(tv => tv.TypeCode == 1001))
@@ -513,7 +513,7 @@ namespace EntityDataAccess
                             if (!dataTable.Columns.Contains(str))
                             {
                                 object obj = GetXDataValueParsed(entity, str);
-                                dataTable.Columns.Add(str, obj.GetType());
+                                dataTable.Columns.Add(str, obj != null ? obj.GetType() : GetDxfCodeType((DxfCode)entity.GetXDataForApplication(str).AsArray().FirstOrDefault(tv => tv.TypeCode != 1001).TypeCode));
                             }
                         }
                     }

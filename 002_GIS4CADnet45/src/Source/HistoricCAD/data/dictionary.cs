@@ -14,6 +14,7 @@ namespace DictionaryStorage
         public static bool EntryExists(string DictionaryName, string RecordName)
         {
             DBDictionary dbDictObj;
+            RecordName = RecordName.Replace(@",", "|");
             try
             {
                 using (DocumentLock docLock = DocumentManager.MdiActiveDocument.LockDocument())
@@ -21,16 +22,16 @@ namespace DictionaryStorage
                 {
                     DBDictionary NOD = (DBDictionary)tr.GetObject(HostApplicationServices.WorkingDatabase.NamedObjectsDictionaryId, OpenMode.ForRead);
                     dbDictObj = (DBDictionary)tr.GetObject(NOD.GetAt(DictionaryName), OpenMode.ForRead);
-                }
-            }
-            catch
-            {
-                return false;
-            }
 
-            try
-            {
-                dbDictObj.GetAt(RecordName);
+                    try
+                    {
+                        dbDictObj.GetAt(RecordName);
+                    }
+                    catch
+                    {
+                        return false;
+                    }
+                }
             }
             catch
             {
@@ -44,6 +45,7 @@ namespace DictionaryStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ReadValue(string DictionaryName, string RecordName)
         {
+            RecordName = RecordName.Replace(@",", "|");
             try
             {
                 string value = null;
@@ -107,9 +109,9 @@ namespace DictionaryStorage
         public static void UpdateValue(string DictionaryName, string RecordName, string Value)
         {
             if (!EntryExists(DictionaryName, RecordName)) { return; }
+            RecordName = RecordName.Replace(@",", "|");
 
-
-            DocumentLock docLock = DocumentManager.MdiActiveDocument.LockDocument();
+            using (DocumentLock docLock = DocumentManager.MdiActiveDocument.LockDocument())
             using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 DBDictionary NOD = (DBDictionary)tr.GetObject(HostApplicationServices.WorkingDatabase.NamedObjectsDictionaryId, OpenMode.ForWrite);
@@ -134,7 +136,6 @@ namespace DictionaryStorage
                 
                 tr.Commit();
             }
-            docLock.Dispose();
         }
     }
 }

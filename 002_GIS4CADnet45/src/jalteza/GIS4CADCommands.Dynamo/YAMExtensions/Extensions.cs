@@ -77,12 +77,11 @@ namespace AutoCadExtensions
         public static void SetEntityLayer(this Entity entity, Document document, string layerName)
         {
             using (Transaction transaction = document.Database.TransactionManager.StartTransaction())
+            using (DocumentLock value = document.LockDocument())
             {
-                DocumentLock value = document.LockDocument();
                 transaction.GetObject(entity.ObjectId, OpenMode.ForWrite);
                 entity.Layer = layerName;
                 transaction.Commit();
-                value.Dispose();
             }
         }
 
