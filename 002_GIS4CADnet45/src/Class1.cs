@@ -41,7 +41,7 @@ namespace CadImport
 
         public void ImportLayers(FeatureLayerCollection vector)
         {
-            DocumentLock dLock = PluginSettings.GetActiveDocument().LockDocument();
+            using (DocumentLock dLock = PluginSettings.GetActiveDocument().LockDocument())
             using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 _textStyleId = AcadHelpers.GetOrCreateTextStyleInTransaction(PluginSettings.GetWorkingDatabase(), trans, StringResources.StringResources.GetString(25664));
@@ -57,68 +57,73 @@ namespace CadImport
                 PluginSettings.ProgressMeter = new ProgressMeter();
                 PluginSettings.ProgressMeter.Start(GISSaaS.Client.Common.DataTypeResources.DataTypeResources.appendingFile.Remove(GISSaaS.Client.Common.DataTypeResources.DataTypeResources.appendingFile.Length - 3) + fileName);
                 PluginSettings.ProgressMeter.SetLimit(iProgress);
-                foreach (var layer in vector.FeatureLayers)
+                try
                 {
-                    string layerName = layer.LayerName;
-                    int i = 1;
-                    while (LayerCommands.HasLayer(layerName))
+                    foreach (var layer in vector.FeatureLayers)
                     {
-                        if (LayerCommands.IsLayerUnused(layerName))
+                        string layerName = layer.LayerName;
+                        int i = 1;
+                        while (LayerCommands.HasLayer(layerName))
                         {
-                            break;
+                            if (LayerCommands.IsLayerUnused(layerName))
+                            {
+                                break;
+                            }
+                            layerName = layer.LayerName + i.ToString();
+                            i++;
                         }
-                        layerName = layer.LayerName + i.ToString();
-                        i++;
-                    }
-                    System.Drawing.Color color1 = ClientHelpers.GenerateColorInLuminanceRange(150, 255);
-                    ObjectId layerId = LayerCommands.EnsureLayer(layerName, Autodesk.AutoCAD.Colors.Color.FromColor(color1));
-                    DbaseFieldDescriptor descriptor = layer.Fields.FirstOrDefault(it => it.IsPrimaryKey);
-                    if (descriptor != null)
-                    {
-                        XDataExtensions.SetXDataValue(layerId, PluginSettings.TitleText, descriptor.Name);
-                    }
-
-
-                    foreach (IFeature feat in layer.Features)
-                    {
-                        List<Entity> entities = ConvertGeometry(feat);
-                        if (entities!=null)
+                        System.Drawing.Color color1 = ClientHelpers.GenerateColorInLuminanceRange(150, 255);
+                        ObjectId layerId = LayerCommands.EnsureLayer(layerName, Autodesk.AutoCAD.Colors.Color.FromColor(color1));
+                        DbaseFieldDescriptor descriptor = layer.Fields.FirstOrDefault(it => it.IsPrimaryKey);
+                        if (descriptor != null)
                         {
-                            //添加文字和属性数据
-                            foreach (Entity en in entities)
+                            XDataExtensions.SetXDataValue(layerId, PluginSettings.TitleText, descriptor.Name);
+                        }
+
+
+                        foreach (IFeature feat in layer.Features)
+                        {
+                            List<Entity> entities = ConvertGeometry(feat);
+                            if (entities!=null)
                             {
-                                en.Layer = layerName;
-                                btr.AppendEntity(en);
-                                trans.AddNewlyCreatedDBObject(en, true);
-                            }
-                            foreach (Entity en in entities)
-                            {
-                                AddAttributes(feat, en, trans);
-                            }
-                            //创建多边形
-                            if (Settings.Default.IsCreateWhenImportPolygon && feat.Geometry is IPolygonal && entities.Count > 0)
-                            {
-                                Hatch polyHatch = CreatePolygons(entities);
-                                if (polyHatch!=null)
+                                //添加文字和属性数据
+                                foreach (Entity en in entities)
                                 {
-                                    polyHatch.Layer = layerName;
-                                    btr.AppendEntity(polyHatch);
-                                    trans.AddNewlyCreatedDBObject(polyHatch, true);
-                                    AddAttributes(feat,polyHatch, trans);
+                                    en.Layer = layerName;
+                                    btr.AppendEntity(en);
+                                    trans.AddNewlyCreatedDBObject(en, true);
                                 }
-                               
-                            }
+                                foreach (Entity en in entities)
+                                {
+                                    AddAttributes(feat, en, trans);
+                                }
+                                //创建多边形
+                                if (Settings.Default.IsCreateWhenImportPolygon && feat.Geometry is IPolygonal && entities.Count > 0)
+                                {
+                                    Hatch polyHatch = CreatePolygons(entities);
+                                    if (polyHatch!=null)
+                                    {
+                                        polyHatch.Layer = layerName;
+                                        btr.AppendEntity(polyHatch);
+                                        trans.AddNewlyCreatedDBObject(polyHatch, true);
+                                        AddAttributes(feat,polyHatch, trans);
+                                    }
+                                   
+                                }
 
+                            }
+                            PluginSettings.ProgressMeter.MeterProgress();
+                            System.Windows.Forms.Application.DoEvents();
                         }
-                        PluginSettings.ProgressMeter.MeterProgress();
-                        System.Windows.Forms.Application.DoEvents();
                     }
                 }
-                PluginSettings.ProgressMeter.Stop();
+                finally
+                {
+                    PluginSettings.ProgressMeter.Stop();
+                }
 
                 trans.Commit();
             }
-            dLock.Dispose();
             if (vector.FeatureLayers.Count > 0)
             {
                 ClientHelpers.DisposeActiveSession();

@@ -210,10 +210,10 @@ namespace Autodesk.AutoCAD.ApplicationServices
             ViewHeight = Math.Max(height, width * ScreenSize.Y / ScreenSize.X);
         }
 
-        // AutoCAD's ZoomExtents: the view shows all of model space
+        // AutoCAD's ZoomExtents: the view shows all of model space; rays and construction lines, endless, don't count
         internal void ZoomExtents()
         {
-            List<Entity> entities = Database.ModelSpace().Entities().ToList();
+            List<Entity> entities = Database.ModelSpace().Entities().Where(x => !(x is Xline)).ToList();
             if (entities.Count == 0) return;
             Extents3d e = Extents3d.Of(entities.SelectMany(x => x.ExtentPoints()));
             SetView(new Point2d((e.MinPoint.X + e.MaxPoint.X) / 2, (e.MinPoint.Y + e.MaxPoint.Y) / 2), e.MaxPoint.X - e.MinPoint.X, e.MaxPoint.Y - e.MinPoint.Y);

@@ -104,6 +104,45 @@ namespace GIS4CAD.Tests
         }
 
         [Fact]
+        public void ReprojectEntities_MovesARayByItsBasePointAndDirection()
+        {
+            Dictionary<string, ObjectId> ids = GeographicDrawing();
+            ObjectId rayId;
+            using (Transaction tr = Application.DocumentManager.MdiActiveDocument.TransactionManager.StartTransaction())
+            {
+                var blocks = (BlockTable)tr.GetObject(ids["line"].Database.BlockTableId, OpenMode.ForRead);
+                var space = (BlockTableRecord)tr.GetObject(blocks[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+                rayId = Add(tr, space, new Ray { BasePoint = new Point3d(114.5, 30.5, 0), SecondPoint = new Point3d(115.5, 30.5, 0) }, "roads");
+                tr.Commit();
+            }
+            var trans = new CoordTrans(CoordinateSystemName.Geographic, CoordinateSystemName.CGCS2000GaoSiZone3Degree);
+
+            Commands.PluginCommands.ReprojectEntities(trans, "roads", false);
+
+            var ray = Get<Ray>(rayId);
+            Assert.Equal(ZoneX, ray.BasePoint.X, 0.001);
+            Assert.Equal(GaussY, ray.BasePoint.Y, 0.001);
+            Point second = trans.TransCoord(new Point(115.5, 30.5));
+            Assert.Equal(0, ray.BasePoint.GetVectorTo(ray.SecondPoint).GetAngleTo(new Vector3d(second.X - ZoneX, second.Y - GaussY, 0)), 6);
+        }
+
+        // a block reference inside another block: its position is local to the enclosing block's position and scale
+        [Fact]
+        public void ReprojectEntity_PlacesANestedBlockThroughItsEnclosingBlock()
+        {
+            Dictionary<string, ObjectId> ids = GeographicDrawing();
+            var trans = new CoordTrans(CoordinateSystemName.Geographic, CoordinateSystemName.CGCS2000GaoSiZone3Degree);
+            using (Transaction tr = Application.DocumentManager.MdiActiveDocument.TransactionManager.StartTransaction())
+            {
+                var block = (BlockReference)tr.GetObject(ids["block"], OpenMode.ForWrite);
+                block.Position = new Point3d(0.25, 0.25, 0);
+                new DrawingReprojection.EntityReprojector(trans).ReprojectEntity(block, tr, new Point3d(114, 30, 0), new Scale3d(2));
+                Assert.Equal(ZoneX, block.Position.X, 0.001);
+                Assert.Equal(GaussY, block.Position.Y, 0.001);
+            }
+        }
+
+        [Fact]
         public void ReprojectEntities_OnlySelected_MovesTheSelectionOnAnyLayer()
         {
             Dictionary<string, ObjectId> ids = GeographicDrawing();

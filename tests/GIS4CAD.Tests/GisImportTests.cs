@@ -168,6 +168,18 @@ namespace GIS4CAD.Tests
         }
 
         [Fact]
+        public void AnImportThatFailsLeavesTheDocumentUnlocked()
+        {
+            Document doc = NewDrawing();
+            Directory.CreateDirectory(Folder);
+            string path = Path.Combine(Folder, "slopes.geojson");
+            File.WriteAllText(path, @"{""type"":""FeatureCollection"",""features"":[{""type"":""Feature"",""geometry"":{""type"":""Point"",""coordinates"":[1,2]},""properties"":{""rise/run"":0.5}}]}");
+
+            Assert.ThrowsAny<Exception>(() => WithSettings(() => { Import(new GeoJsonFormatModel(), path); return 0; }, false, false));
+            Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
+        }
+
+        [Fact]
         public void AnEmptyLayerIsReusedAndAnOccupiedOneGetsTheNextNumber()
         {
             Document doc = NewDrawing();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -7,6 +8,8 @@ using Autodesk.AutoCAD.Geometry;
 using AutoCadExtensions;
 using CadGeometryConversion;
 using CadLayers;
+using CadLayerSync;
+using CadModels;
 using CadUtilities;
 using DictionaryStorage;
 using EntityDataAccess;
@@ -352,6 +355,24 @@ namespace GIS4CAD.Tests
             AddBlockReference("Empty", 0);
             CadTools.AcadHelpers.AlignDuplicateBlocks();
             Assert.Equal(new Point3d(10, 10, 0), line.StartPoint);
+        }
+
+        [Fact]
+        public void LayerModelsAndSourceLayerNamesAreSavedApartAndReadBackWhole()
+        {
+            NewDrawing();
+            var model = new CadLayerModel("roads", "Roads", "Traffic");
+            model.AddDetailedFeature(OgcGeometryType.LineString, "centre line", "roads", "red");
+            CadLayerModel.SaveLayerModels(new List<CadLayerModel> { model });
+            CadLayerModel.SaveLayerNames(new List<string> { "parks" });
+
+            CadLayerModel loaded = CadLayerModel.LoadLayerModels().Single();
+            Assert.Equal("roads", loaded.GetLayerName());
+            Assert.Equal("Traffic", loaded.GetCategory());
+            LayerFeature feature = loaded.GetFeatures().Single();
+            Assert.Equal(OgcGeometryType.LineString, feature.GetGeometryType());
+            Assert.Equal("centre line", feature.GetName());
+            Assert.Equal(new[] { "parks" }, CadLayerModel.LoadLayerNames());
         }
     }
 }

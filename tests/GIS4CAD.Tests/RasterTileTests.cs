@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -65,6 +67,24 @@ namespace GIS4CAD.Tests
                 Assert.Equal(new Point3d(1080, 500, 0), images[1].GeometricExtents.MaxPoint);
             }
             Assert.Equal(DocumentLockMode.NotLocked, doc.LockMode());
+        }
+
+        [Fact]
+        public void ImportImagesReadsTheWorldFileAlikeUnderACommaCulture()
+        {
+            string tile = Tile("d.png", 1000.5, 500.25);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                RasterImport.RasterImporter.ImportImages(tile);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            using (Transaction tr = doc.TransactionManager.StartTransaction())
+                Assert.Equal(new Point3d(1000.5, 480.25, 0), Images(tr).Single().GeometricExtents.MinPoint);
         }
 
         [Fact]

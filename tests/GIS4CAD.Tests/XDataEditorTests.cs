@@ -98,6 +98,21 @@ namespace GIS4CAD.Tests
             Assert.Equal(new[] { "LANES", "NAME", "SPEED" }, Grid(lines[0]).Cast<PropertyDescriptor>().Select(p => p.Name).OrderBy(n => n));
         }
 
+        public class Parcel
+        {
+            [ReadOnly(true)]
+            public int ID { get; set; }
+            public string OWNER { get; set; }
+        }
+
+        [Fact]
+        public void AReadOnlyPropertyIsReadOnlyInTheGrid()
+        {
+            var grid = TypeDescriptor.GetProperties(PropertyCollector.CollectEntityProperties(Roads()[1], new Parcel()));
+            Assert.True(grid["ID"].IsReadOnly);
+            Assert.False(grid["OWNER"].IsReadOnly);
+        }
+
         // DuyKtdYnar on the pick-first entity: the palette's editor, after its Load
         private static XDataEditorControl EditPickFirst(Entity e)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -856,12 +857,12 @@ namespace CoordSchemeEditor
                             SamePointItem o = new SamePointItem
                             {
                                 PointNumber = (SelectedScheme.SamePoints.Count + 1),
-                                X1 = double.Parse(array2[0]),
-                                Y1 = double.Parse(array2[1]),
-                                H1 = double.Parse(array2[2]),
-                                X2 = double.Parse(array3[0]),
-                                Y2 = double.Parse(array3[1]),
-                                H2 = double.Parse(array3[2])
+                                X1 = double.Parse(array2[0], CultureInfo.InvariantCulture),
+                                Y1 = double.Parse(array2[1], CultureInfo.InvariantCulture),
+                                H1 = double.Parse(array2[2], CultureInfo.InvariantCulture),
+                                X2 = double.Parse(array3[0], CultureInfo.InvariantCulture),
+                                Y2 = double.Parse(array3[1], CultureInfo.InvariantCulture),
+                                H2 = double.Parse(array3[2], CultureInfo.InvariantCulture)
                             };
                             SelectedScheme.SamePoints.Add(o);
                         }
@@ -886,7 +887,7 @@ namespace CoordSchemeEditor
                 {
                     foreach (var v in SelectedScheme.SamePoints)
                     {
-                        streamWriter.WriteLine(v.X1.ToString() + ',' + v.Y1.ToString() + ',' + v.H1.ToString() + ':' + v.X2.ToString() + ',' + v.Y2.ToString() + ',' + v.H2.ToString());
+                        streamWriter.WriteLine(v.X1.ToString(CultureInfo.InvariantCulture) + ',' + v.Y1.ToString(CultureInfo.InvariantCulture) + ',' + v.H1.ToString(CultureInfo.InvariantCulture) + ':' + v.X2.ToString(CultureInfo.InvariantCulture) + ',' + v.Y2.ToString(CultureInfo.InvariantCulture) + ',' + v.H2.ToString(CultureInfo.InvariantCulture));
                     }
                     streamWriter.Close();
                     return;

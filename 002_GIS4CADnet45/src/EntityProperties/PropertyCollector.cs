@@ -50,7 +50,10 @@ namespace EntityProperties
                     {
                         item.SetReadOnly((customAttributes2[0] as ReadOnlyAttribute).IsReadOnly);
                     }
-                    item.SetReadOnly(false);
+                    else
+                    {
+                        item.SetReadOnly(false);
+                    }
                     propertySet.Add(item);
                 }
             }

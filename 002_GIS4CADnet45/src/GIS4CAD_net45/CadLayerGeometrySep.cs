@@ -2,6 +2,7 @@ using NetTopologySuite.Geometries;
 
 namespace CadModels
 {
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     class LayerFeature
     {
         private OgcGeometryType? geometryType;

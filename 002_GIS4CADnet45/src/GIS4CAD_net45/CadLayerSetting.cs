@@ -10,6 +10,7 @@ using DictionaryStorage;
 
 namespace CadLayerSync
 {
+    [JsonObject(MemberSerialization.Fields)]
     class CadLayerModel
     {
         private string layerName;
@@ -241,18 +242,23 @@ namespace CadLayerSync
         #region 存储数据源图层设置
 
         /// <summary>
+        /// 数据源图层设置的记录名称（与CAD图层设置分开存储）
+        /// </summary>
+        private const string SourceLayerNamesKey = "SourceLayerSettings";
+
+        /// <summary>
         /// 保存数据源图层设置
         /// </summary>
         public static void SaveLayerNames(List<string> cadLayerNames)
         {
             var cadLayerNamesJson = JsonConvert.SerializeObject(cadLayerNames);
-            if (XrecordStore.EntryExists(PluginSettings.PromptText, PluginSettings.HintText))
+            if (XrecordStore.EntryExists(PluginSettings.PromptText, SourceLayerNamesKey))
             {
-                XrecordStore.UpdateValue(PluginSettings.PromptText, PluginSettings.HintText, cadLayerNamesJson);
+                XrecordStore.UpdateValue(PluginSettings.PromptText, SourceLayerNamesKey, cadLayerNamesJson);
             }
             else
             {
-                XrecordStore.WriteValue(PluginSettings.PromptText, PluginSettings.HintText, cadLayerNamesJson);
+                XrecordStore.WriteValue(PluginSettings.PromptText, SourceLayerNamesKey, cadLayerNamesJson);
             }
         }
 
@@ -262,7 +268,7 @@ namespace CadLayerSync
         /// <returns></returns>
         public static List<string> LoadLayerNames()
         {
-            var cadLayerNamesJson = XrecordStore.ReadValue(PluginSettings.PromptText, PluginSettings.HintText);
+            var cadLayerNamesJson = XrecordStore.ReadValue(PluginSettings.PromptText, SourceLayerNamesKey);
             if (string.IsNullOrWhiteSpace(cadLayerNamesJson))
             {
                 return null;
@@ -277,7 +283,7 @@ namespace CadLayerSync
         public static void MergeLayerNames(List<string> cadLayerNames)
         {
             var cadLayerNamesJson = JsonConvert.SerializeObject(cadLayerNames);
-            if (XrecordStore.EntryExists(PluginSettings.PromptText, PluginSettings.HintText))
+            if (XrecordStore.EntryExists(PluginSettings.PromptText, SourceLayerNamesKey))
             {
                 var currentSourceCadLayerNames = LoadLayerNames();
                 if (currentSourceCadLayerNames != null)
@@ -295,11 +301,11 @@ namespace CadLayerSync
                     cadLayerNamesJson = JsonConvert.SerializeObject(currentSourceCadLayerNames);
                 }
                
-                XrecordStore.UpdateValue(PluginSettings.PromptText, PluginSettings.HintText, cadLayerNamesJson);
+                XrecordStore.UpdateValue(PluginSettings.PromptText, SourceLayerNamesKey, cadLayerNamesJson);
             }
             else
             {
-                XrecordStore.WriteValue(PluginSettings.PromptText, PluginSettings.HintText, cadLayerNamesJson);
+                XrecordStore.WriteValue(PluginSettings.PromptText, SourceLayerNamesKey, cadLayerNamesJson);
             }
         }
 

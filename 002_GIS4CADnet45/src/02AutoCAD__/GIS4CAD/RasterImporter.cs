@@ -36,7 +36,7 @@ if (File.Exists(filePath))
 {
 Database database = Host.PluginSettings.GetWorkingDatabase();
 Editor editor = Host.PluginSettings.GetActiveEditor();
-DocumentLock documentLock = Host.PluginSettings.GetActiveDocument().LockDocument();
+using (DocumentLock documentLock = Host.PluginSettings.GetActiveDocument().LockDocument())
 using (Transaction transaction = database.TransactionManager.StartTransaction())
 {
 ObjectId imageDictionary = RasterImageDef.GetImageDictionary(database);
@@ -76,7 +76,7 @@ string worldFilePath = GetWorldFilePath(filePath);
 if (!File.Exists(worldFilePath))
 {
 editor.WriteMessage(StringResources.StringResources.GetString(15140));
-documentLock.Dispose(); return null;
+return null;
 }
 double[] worldValues = ReadWorldFileValues(worldFilePath);
 double pixelSizeX = worldValues[0];
@@ -112,8 +112,8 @@ string[] parts = line.Split(new string[1]
 {
 StringResources.StringResources.GetString(15206)
 }, StringSplitOptions.RemoveEmptyEntries);
-double x = double.Parse(parts[0]);
-double y = double.Parse(parts[1]);
+double x = double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture);
+double y = double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
 Point3d boundaryPoint = new Point3d(x, y, 0.0);
 boundaryPoints.Add(boundaryPoint);
 }
@@ -160,7 +160,6 @@ list.Add(imageId);
 }
 transaction.Commit();
 }
-documentLock.Dispose();
 }
 }
 Utils.RestoreApplicationStatusBar();
@@ -210,7 +209,7 @@ result = Array.ConvertAll(streamReader.ReadToEnd().Split(new string[3]
 StringResources.StringResources.GetString(15408),
 StringResources.StringResources.GetString(15416),
 StringResources.StringResources.GetString(15422)
-}, StringSplitOptions.RemoveEmptyEntries), new Converter<string, double>(double.Parse));
+}, StringSplitOptions.RemoveEmptyEntries), new Converter<string, double>(value => double.Parse(value, System.Globalization.CultureInfo.InvariantCulture)));
 }
 return result;
 }

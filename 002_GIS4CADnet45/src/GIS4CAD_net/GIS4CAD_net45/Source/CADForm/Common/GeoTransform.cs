@@ -56,6 +56,7 @@ namespace DrawingReprojection
             if (ent is PolyFaceMesh) { this.TransformPolyFaceMesh(ent as PolyFaceMesh, blockReferencePosition, blockReferenceScale); return; }
             if (ent is Line) { this.TransformLine(ent as Line, blockReferencePosition, blockReferenceScale); return; }
             if (ent is Ray) { this.TransformRay(ent as Ray, blockReferencePosition, blockReferenceScale); return; }
+            if (ent is Xline) { this.TransformXline(ent as Xline, blockReferencePosition, blockReferenceScale); return; }
             if (ent is Polyline) { this.TransformPolyline(ent as Polyline, blockReferencePosition, blockReferenceScale); return; }
             if (ent is Polyline2d) { this.TransformPolyline2d(ent as Polyline2d, tr, blockReferencePosition, blockReferenceScale); return; }
             if (ent is Polyline3d) { this.TransformPolyline3d(ent as Polyline3d, tr, blockReferencePosition, blockReferenceScale); return; }
@@ -180,7 +181,7 @@ namespace DrawingReprojection
                     }
                 }
             }
-            blk.Position = this.TransCoord(blk.Position);
+            blk.Position = this.TransCoord(blk.Position, blockReferencePosition, blockReferenceScale);
             foreach (ObjectId id in blk.AttributeCollection)
             {
                 AttributeReference aref = tr.GetObject(id, OpenMode.ForWrite) as AttributeReference;
@@ -327,15 +328,17 @@ namespace DrawingReprojection
         private void TransformXline(Xline xline,
             Point3d? blockReferencePosition = null, Scale3d? blockReferenceScale = null)
         {
-            xline.BasePoint = this.TransCoord(xline.StartPoint, blockReferencePosition, blockReferenceScale);
-            xline.SecondPoint = this.TransCoord(xline.EndPoint, blockReferencePosition, blockReferenceScale);
+            Point3d secondPoint = xline.SecondPoint;
+            xline.BasePoint = this.TransCoord(xline.BasePoint, blockReferencePosition, blockReferenceScale);
+            xline.SecondPoint = this.TransCoord(secondPoint, blockReferencePosition, blockReferenceScale);
         }
 
         private void TransformRay(Ray ray,
             Point3d? blockReferencePosition = null, Scale3d? blockReferenceScale = null)
         {
-            ray.BasePoint = this.TransCoord(ray.StartPoint, blockReferencePosition, blockReferenceScale);
-            ray.SecondPoint = this.TransCoord(ray.EndPoint, blockReferencePosition, blockReferenceScale);
+            Point3d secondPoint = ray.SecondPoint;
+            ray.BasePoint = this.TransCoord(ray.BasePoint, blockReferencePosition, blockReferenceScale);
+            ray.SecondPoint = this.TransCoord(secondPoint, blockReferencePosition, blockReferenceScale);
         }
 
         private void TransformPolyline(Polyline polyline,
