@@ -86,6 +86,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private double textHeight = 2.5, width, rotation;
         private string contents = "";
         private AttachmentPoint attachment = AttachmentPoint.TopLeft;
+        private ObjectId textStyleId;
 
         internal override string DxfName { get { return "MTEXT"; } }
         public Point3d Location { get { return location; } set { AssertWriteEnabled(); location = value; } }
@@ -94,6 +95,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double Rotation { get { return rotation; } set { AssertWriteEnabled(); rotation = value; } }
         public AttachmentPoint Attachment { get { return attachment; } set { AssertWriteEnabled(); attachment = value; } }
         public string Contents { get { return contents; } set { AssertWriteEnabled(); contents = value ?? ""; } }
+        public ObjectId TextStyleId { get { return textStyleId.IsNull && Database != null ? Database.Textstyle : textStyleId; } set { AssertWriteEnabled(); textStyleId = value; } }
 
         // the contents without formatting codes
         public string Text

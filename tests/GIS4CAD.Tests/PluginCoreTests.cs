@@ -6,6 +6,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using AutoCadExtensions;
+using CadEntityFactory;
 using CadGeometryConversion;
 using CadLayers;
 using CadLayerSync;
@@ -13,6 +14,8 @@ using CadModels;
 using CadUtilities;
 using DictionaryStorage;
 using EntityDataAccess;
+using Geometry.Polygons;
+using GeometryBridge;
 using NetTopologySuite.Geometries;
 using Xunit;
 using AcColor = Autodesk.AutoCAD.Colors.Color;
@@ -125,6 +128,67 @@ namespace GIS4CAD.Tests
             Assert.Equal(96, polygon.Area, 6);
         }
 
+        [Fact]
+        public void ArcsAndSolidsBecomeTheirShapes()
+        {
+            NewDrawing();
+            // an arc through 0 degrees, nearly a full circle
+            var arc = (LineString)new Arc(new Point3d(0, 0, 0), 1, 3.15, 3.14).ToGeometry();
+            Assert.Equal(2 * Math.PI - 0.01, arc.Length, 3);
+
+            // AutoCAD keeps a 2D solid's corners in Z order
+            var solid = new Solid();
+            solid.SetPointAt(0, new Point3d(0, 0, 0));
+            solid.SetPointAt(1, new Point3d(4, 0, 0));
+            solid.SetPointAt(2, new Point3d(0, 4, 0));
+            solid.SetPointAt(3, new Point3d(4, 4, 0));
+            var square = Assert.IsType<Polygon>(solid.ToGeometry());
+            Assert.True(square.IsValid);
+            Assert.Equal(16, square.Area, 6);
+        }
+
+        [Fact]
+        public void ABlockIsReadAsItsMembersPlacedByItsBasePoint()
+        {
+            Document doc = NewDrawing();
+            ObjectId blockId;
+            using (Transaction tr = doc.TransactionManager.StartTransaction())
+            {
+                var blocks = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForWrite);
+                var block = new BlockTableRecord { Name = "parcel", Origin = new Point3d(5, 5, 0) };
+                blockId = blocks.Add(block);
+                tr.AddNewlyCreatedDBObject(block, true);
+                var outline = Rectangle(5, 5, 7, 7);
+                var inner = Rectangle(5.5, 5.5, 6, 6);
+                var hatch = new Hatch();
+                foreach (Entity member in new Entity[] { outline, inner, hatch })
+                {
+                    block.AppendEntity(member);
+                    tr.AddNewlyCreatedDBObject(member, true);
+                }
+                hatch.AppendLoop(HatchLoopTypes.Outermost, new ObjectIdCollection(new[] { outline.ObjectId }));
+                hatch.AppendLoop(HatchLoopTypes.Default, new ObjectIdCollection(new[] { inner.ObjectId }));
+                tr.Commit();
+            }
+            var reference = new BlockReference(new Point3d(100, 0, 0), blockId);
+            Add(reference);
+            bool asPoint = GIS4CAD.Settings.Default.ReadInsertAsPoint;
+            GIS4CAD.Settings.Default.ReadInsertAsPoint = false;
+            try
+            {
+                var geometries = reference.ToGeometries();
+                Assert.Equal(new Envelope(100, 102, 0, 2), geometries[0].EnvelopeInternal);
+                Assert.Equal(4, geometries[0].Area, 6);
+                // the hatch's envelope, taken while its loops were sorted, follows the move
+                Assert.Equal(new Envelope(100, 102, 0, 2), geometries[2].EnvelopeInternal);
+                Assert.Equal(3.75, geometries[2].Area, 6);
+            }
+            finally
+            {
+                GIS4CAD.Settings.Default.ReadInsertAsPoint = asPoint;
+            }
+        }
+
         static AcPolyline Rectangle(double x0, double y0, double x1, double y1)
         {
             var pl = new AcPolyline();
@@ -132,6 +196,56 @@ namespace GIS4CAD.Tests
                 pl.AddVertexAt(pl.NumberOfVertices, p, 0, 0, 0);
             pl.Closed = true;
             return pl;
+        }
+
+        static Vector3d V(double x, double y) { return new Vector3d(x, y, 0); }
+
+        [Fact]
+        public void PolygonGeometryTellsInsideOverlapHullAndOnSegment()
+        {
+            // a U: the segment from arm to arm crosses the gap between them
+            var u = new List<Vector3d> { V(0, 0), V(30, 0), V(30, 30), V(20, 30), V(20, 10), V(10, 10), V(10, 30), V(0, 30) };
+            Assert.False(PolygonGeometry.IsSegmentInside(V(5, 20), V(25, 20), u));
+            Assert.True(PolygonGeometry.IsSegmentInside(V(5, 5), V(25, 5), u));
+            Assert.True(PolygonGeometry.PolygonsOverlap(u, new List<Vector3d> { V(2, 2), V(4, 2), V(4, 4), V(2, 4) }));
+            Assert.Equal(2, PolygonGeometry.ConvexHull(new List<Vector3d> { V(0, 0), V(1, 1) }).Count);
+            Assert.True(PolygonGeometry.IsPointOnSegment(V(0.1, 0.2), V(0, 0), V(0.3, 0.6), 0.001f));
+        }
+
+        [Fact]
+        public void StyledTextAndMTextTakeTheirTextStyle()
+        {
+            Document doc = NewDrawing();
+            ObjectId styleId;
+            using (Transaction tr = doc.TransactionManager.StartTransaction())
+            {
+                var styles = (TextStyleTable)tr.GetObject(doc.Database.TextStyleTableId, OpenMode.ForWrite);
+                var style = new TextStyleTableRecord { Name = "宋体" };
+                styleId = styles.Add(style);
+                tr.AddNewlyCreatedDBObject(style, true);
+                tr.Commit();
+            }
+            ObjectId text = EntityBuilder.DrawTextWithStyle(Point3d.Origin, "河流", styleId, 2.5, 0, 0);
+            ObjectId mtext = EntityBuilder.DrawMTextWithAttachment(Point3d.Origin, "河流", styleId, AttachmentPoint.MiddleCenter, 2.5, 10);
+            using (Transaction tr = doc.TransactionManager.StartTransaction())
+            {
+                Assert.Equal(styleId, ((DBText)tr.GetObject(text, OpenMode.ForRead)).TextStyleId);
+                Assert.Equal(styleId, ((MText)tr.GetObject(mtext, OpenMode.ForRead)).TextStyleId);
+            }
+        }
+
+        [Fact]
+        public void UnionAsPolylineIsTheOutlineOfOnePolygon()
+        {
+            NewDrawing();
+            // a U closed by a bar: the union has a hole, the polyline is its outline
+            var u = new AcPolyline();
+            foreach (var p in new[] { new Point2d(0, 0), new Point2d(30, 0), new Point2d(30, 30), new Point2d(20, 30), new Point2d(20, 10), new Point2d(10, 10), new Point2d(10, 30), new Point2d(0, 30) })
+                u.AddVertexAt(u.NumberOfVertices, p, 0, 0, 0);
+            u.Closed = true;
+            var outline = (AcPolyline)u.UnionAsPolyline(Rectangle(0, 25, 30, 35));
+            Assert.Equal(30 * 35, outline.ToGeometry().Area, 6);
+            Assert.Null(Rectangle(0, 0, 1, 1).UnionAsPolyline(Rectangle(5, 5, 6, 6)));
         }
 
         [Fact]

@@ -138,7 +138,8 @@ namespace CadEntityFactory
                     TextString = content,
                     Height = height,
                     Oblique=oblique,
-                    Rotation = rotation
+                    Rotation = rotation,
+                    TextStyleId = textStyleId
                 };
                 return CadUtilities.CadToolkit.AddToModelSpace(text);
             }
@@ -182,7 +183,8 @@ namespace CadEntityFactory
                     Contents = contents,
                     Attachment = attachment,
                     TextHeight = textHeight,
-                    Width = width
+                    Width = width,
+                    TextStyleId = textStyleId
                 };
                 return CadUtilities.CadToolkit.AddToModelSpace(mtext);
             }
@@ -264,6 +266,7 @@ namespace CadEntityFactory
                 Entity ent;
 
                 DBObjectCollection curves = new DBObjectCollection();
+                DBObjectCollection regions;
                 using (Transaction trans = db.TransactionManager.StartTransaction())
                 {
                     for (int i = 0; i < curveIds.Count; i++)
@@ -271,9 +274,8 @@ namespace CadEntityFactory
                         ent = (Entity)trans.GetObject(curveIds[i], OpenMode.ForWrite);
                         curves.Add(ent);
                     }
+                    regions = Region.CreateFromCurves(curves);
                 }
-
-                DBObjectCollection regions = Region.CreateFromCurves(curves);
 
                 ObjectIdCollection result = new ObjectIdCollection();
                 for (int i = 0; i < regions.Count; i++)

@@ -90,7 +90,7 @@ namespace Geometry.Polygons
 			double lengthToEnd = PolygonGeometry.Distance2D(point, lineEnd);
 			double baseLength = PolygonGeometry.Distance2D(lineStart, lineEnd);
 			double halfPerimeter = (lengthToStart + lengthToEnd + baseLength) / 2.0;
-			return Math.Sqrt(halfPerimeter * (halfPerimeter - lengthToStart) * (halfPerimeter - lengthToEnd) * (halfPerimeter - baseLength)) * 2.0 / baseLength;
+			return Math.Sqrt(Math.Max(0.0, halfPerimeter * (halfPerimeter - lengthToStart) * (halfPerimeter - lengthToEnd) * (halfPerimeter - baseLength))) * 2.0 / baseLength;
 		}
 
 		/// <summary>
@@ -250,8 +250,7 @@ namespace Geometry.Polygons
 				res.Add(points[0]);
 				points.RemoveAt(0);
 				PolygonGeometry.SortByAngle(res[0], ref points);
-				res.Add(points[0]);
-				res.Add(points[1]);
+				res.AddRange(points.GetRange(0, Math.Min(2, points.Count)));
 				int i = 2;
 				while (i < points.Count)
 				{
@@ -326,12 +325,12 @@ namespace Geometry.Polygons
 		{
 			if (PolygonGeometry.IsPointInPolygon(vectorOne, PolygonEdge) && PolygonGeometry.IsPointInPolygon(vectorTwo, PolygonEdge))
 			{
-				bool flag = false;
+				bool flag = true;
 				for (int i = 1; i < PolygonEdge.Count; i++)
 				{
-					if (!PolygonGeometry.SegmentsIntersect(vectorOne, vectorTwo, PolygonEdge[i - 1], PolygonEdge[i]))
+					if (PolygonGeometry.SegmentsIntersect(vectorOne, vectorTwo, PolygonEdge[i - 1], PolygonEdge[i]))
 					{
-						flag = true;
+						flag = false;
 						break;
 					}
 				}
@@ -422,7 +421,7 @@ namespace Geometry.Polygons
 			{
 				return false;
 			}
-			bool result = false;
+			bool result = PolygonEdge2.Count > 0 && PolygonGeometry.IsPointInPolygon(PolygonEdge2[0], PolygonEdge1);
 			for (int i = 1; i < PolygonEdge1.Count; i++)
 			{
 				if (PolygonGeometry.SegmentTouchesPolygon(PolygonEdge1[i - 1], PolygonEdge1[i], PolygonEdge2))

@@ -353,8 +353,8 @@ namespace GeometryBridge
         {
             var geo1 = CadGeometryConverter.ToGeometry(that, null, false, null);
             var geo2 = CadGeometryConverter.ToGeometry(entity, null, false, null);
-            var linearRing1 = geo1.Union(geo2);
-            List<Coordinate> Coords = linearRing1.Coordinates.ToList();
+            var linearRing1 = geo1.Union(geo2) as Polygon;
+            List<Coordinate> Coords = linearRing1 == null ? new List<Coordinate>() : linearRing1.Shell.Coordinates.ToList();
             if (Coords.Count <= 1)
             {
                 return null;

@@ -226,24 +226,26 @@ namespace CadGeometryConversion
         BlockTableRecord blockTableRecord = transaction.GetObject(blockReference.BlockTableRecord, OpenMode.ForRead) as BlockTableRecord;
         foreach (ObjectId entityId in blockTableRecord)
           entityList.Add(transaction.GetObject(entityId, OpenMode.ForRead) as Entity);
-      }
-      foreach (Entity entity in entityList)
-      {
-        List<NetTopologySuite.Geometries.Geometry> entityGeometries = entity.ToGeometries(null, false, null);
-        foreach (NetTopologySuite.Geometries.Geometry geometry in entityGeometries)
+        foreach (Entity entity in entityList)
         {
-          if (geometry == null)
-            continue;
-          foreach (Coordinate coordinate in geometry.Coordinates)
+          // copies, whose rings close on a point of their own, so that no point is moved twice
+          List<NetTopologySuite.Geometries.Geometry> entityGeometries = entity.ToGeometries(null, false, null).ConvertAll(geometry => geometry?.Copy());
+          foreach (NetTopologySuite.Geometries.Geometry geometry in entityGeometries)
           {
-            coordinate.X = blockReference.Position.X + coordinate.X * blockReference.ScaleFactors.X;
-            coordinate.Y = blockReference.Position.Y + coordinate.Y * blockReference.ScaleFactors.Y;
-            Coordinate rotated = GeometryMath.TrigHelpers.EG9daCjn2I(blockReference.Position, coordinate, -blockReference.Rotation);
-            coordinate.X = rotated.X;
-            coordinate.Y = rotated.Y;
+            if (geometry == null)
+              continue;
+            foreach (Coordinate coordinate in geometry.Coordinates)
+            {
+              coordinate.X = blockReference.Position.X + (coordinate.X - blockTableRecord.Origin.X) * blockReference.ScaleFactors.X;
+              coordinate.Y = blockReference.Position.Y + (coordinate.Y - blockTableRecord.Origin.Y) * blockReference.ScaleFactors.Y;
+              Coordinate rotated = GeometryMath.TrigHelpers.EG9daCjn2I(blockReference.Position, coordinate, -blockReference.Rotation);
+              coordinate.X = rotated.X;
+              coordinate.Y = rotated.Y;
+            }
+            geometry.GeometryChanged();
           }
+          iGeometryList.AddRange(entityGeometries);
         }
-        iGeometryList.AddRange(entityGeometries);
       }
       return iGeometryList;
     }
@@ -365,7 +367,8 @@ namespace CadGeometryConversion
       if (curve is Arc)
       {
         Arc arc = curve as Arc;
-        return Convert.ToInt32(Math.Abs(GeometryMath.TrigHelpers.xq8dwvgSIk(arc.EndAngle) - GeometryMath.TrigHelpers.xq8dwvgSIk(arc.StartAngle)) * 0.5);
+        double sweep = GeometryMath.TrigHelpers.xq8dwvgSIk(arc.EndAngle) - GeometryMath.TrigHelpers.xq8dwvgSIk(arc.StartAngle);
+        return Math.Max(2, Convert.ToInt32((sweep < 0.0 ? sweep + 360.0 : sweep) * 0.5));
       }
       double unit = 1.0;
       double length = curve.GetDistanceAtParameter(curve.EndParam);
@@ -492,7 +495,7 @@ namespace CadGeometryConversion
       List<Coordinate> coordinates = new List<Coordinate>();
       for (short i = 0; i < 4; i++)
       {
-        Point3d point = solid.GetPointAt(i);
+        Point3d point = solid.GetPointAt(i < 2 ? i : (short) (5 - i));
         coordinates.Add(new CoordinateZ(point.X, point.Y, point.Z));
       }
       if (!coordinates[0].Equals2D(coordinates[coordinates.Count - 1]))
