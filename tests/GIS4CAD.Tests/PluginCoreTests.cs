@@ -5,6 +5,7 @@ using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
+using App.Geometry;
 using AutoCadExtensions;
 using CadEntityFactory;
 using CadGeometryConversion;
@@ -14,9 +15,13 @@ using CadModels;
 using CadUtilities;
 using DictionaryStorage;
 using EntityDataAccess;
+using Geometry.Boolean;
 using Geometry.Polygons;
+using Geometry.Segments;
 using GeometryBridge;
 using NetTopologySuite.Geometries;
+using PolygonOverlay;
+using SpatialAlgorithms;
 using Xunit;
 using AcColor = Autodesk.AutoCAD.Colors.Color;
 using AcPolyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
@@ -234,6 +239,29 @@ namespace GIS4CAD.Tests
             }
         }
 
+        static AcPolyline Open(params Point2d[] points)
+        {
+            var pl = new AcPolyline();
+            foreach (var p in points)
+                pl.AddVertexAt(pl.NumberOfVertices, p, 0, 0, 0);
+            return pl;
+        }
+
+        static BlockReference InsertLine(Point3d position, double rotation, double scale)
+        {
+            Database db = HostApplicationServices.WorkingDatabase;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite);
+                var block = new BlockTableRecord { Name = "mark" };
+                ObjectId id = blocks.Add(block);
+                tr.AddNewlyCreatedDBObject(block, true);
+                block.AppendEntity(new Line(new Point3d(0, 0, 0), new Point3d(1, 0, 0)));
+                tr.Commit();
+                return new BlockReference(position, id) { Rotation = rotation, ScaleFactors = new Scale3d(scale) };
+            }
+        }
+
         [Fact]
         public void UnionAsPolylineIsTheOutlineOfOnePolygon()
         {
@@ -246,6 +274,148 @@ namespace GIS4CAD.Tests
             var outline = (AcPolyline)u.UnionAsPolyline(Rectangle(0, 25, 30, 35));
             Assert.Equal(30 * 35, outline.ToGeometry().Area, 6);
             Assert.Null(Rectangle(0, 0, 1, 1).UnionAsPolyline(Rectangle(5, 5, 6, 6)));
+        }
+
+        [Fact]
+        public void GeometryConverterPlacesABlockByItsRotationAndScale()
+        {
+            NewDrawing();
+            var line = (LineString)GeometryConverter.ConvertBlockReference(InsertLine(new Point3d(10, 0, 0), Math.PI / 2, 2), HostApplicationServices.WorkingDatabase)[0];
+            Assert.Equal(new Coordinate(10, 2), line.EndPoint.Coordinate);
+        }
+
+        [Fact]
+        public void GeometryConverterCopiesABlockReferenceOfTheSameBlock()
+        {
+            NewDrawing();
+            var block = InsertLine(new Point3d(10, 0, 0), 0, 1);
+            Assert.Equal(block.BlockTableRecord, ((BlockReference)GeometryConverter.CreateEntityOfSameType(block)).BlockTableRecord);
+        }
+
+        [Fact]
+        public void GeometryConverterTakesSolidCornersInAutoCadsOrder()
+        {
+            var solid = new Solid();
+            solid.SetPointAt(0, new Point3d(0, 0, 0));
+            solid.SetPointAt(1, new Point3d(4, 0, 0));
+            solid.SetPointAt(2, new Point3d(0, 4, 0));
+            solid.SetPointAt(3, new Point3d(4, 4, 0));
+            Assert.Equal(16, GeometryConverter.ConvertSolid(solid).Area, 6);
+        }
+
+        [Fact]
+        public void GeometryConverterEndsAnEllipticalArcAtItsEnd()
+        {
+            NewDrawing();
+            var arc = new Ellipse(Point3d.Origin, Vector3d.ZAxis, new Vector3d(2, 0, 0), 0.5, 0, Math.PI / 2);
+            var line = (LineString)GeometryConverter.ConvertEntityToGeometries(arc, HostApplicationServices.WorkingDatabase)[0];
+            Assert.Equal(new Coordinate(2, 0), line.StartPoint.Coordinate);
+            Assert.Equal(new Coordinate(0, 1), line.EndPoint.Coordinate);
+        }
+
+        [Fact]
+        public void GeometryConverterTrimsALineAgainstACircle()
+        {
+            NewDrawing();
+            bool buffered = false;
+            var line = Open(new Point2d(5, 0), new Point2d(8, 0), new Point2d(8, 8), new Point2d(0, 8), new Point2d(0, 5));
+            var ring = GeometryConverter.ComputeTrimCoordinates(line, new Circle(Point3d.Origin, Vector3d.ZAxis, 5), ref buffered);
+            Assert.Equal(64 - 25 * Math.PI / 4, new Polygon(new LinearRing(ring)).Area, 0.1);
+        }
+
+        [Fact]
+        public void GeometryConverterTrimsALineAroundACornerOfTheBoundary()
+        {
+            NewDrawing();
+            bool buffered = false;
+            var line = Open(new Point2d(5, 0), new Point2d(5, -5), new Point2d(15, -5), new Point2d(15, 5), new Point2d(10, 5));
+            var ring = GeometryConverter.ComputeTrimCoordinates(line, Rectangle(0, 0, 10, 10), ref buffered);
+            Assert.Equal(75, new Polygon(new LinearRing(ring)).Area, 6);
+        }
+
+        [Fact]
+        public void GeometryConverterMergeKeepsAClosingArc()
+        {
+            NewDrawing();
+            var pl = new AcPolyline();
+            pl.AddVertexAt(0, new Point2d(0, 0), 1, 0, 0);
+            pl.AddVertexAt(1, new Point2d(10, 0), 0, 0, 0);
+            pl.AddVertexAt(2, new Point2d(10, 10), 0, 0, 0);
+            pl.AddVertexAt(3, new Point2d(0, 10), 1, 0, 0);
+            pl.Closed = true;
+            var merged = (AcPolyline)GeometryConverter.MergeEntities(new System.Collections.Generic.List<Entity> { pl }).Single();
+            Assert.Equal(100 + 25 * Math.PI, merged.ToGeometry().Area, 0.1);
+        }
+
+        [Fact]
+        public void GeometryAlgorithmsTellCrossingSegments()
+        {
+            Assert.True(GeometryAlgorithms.SegmentPairIntersects(new Segment(new Coordinate(0, 0), new Coordinate(2, 2)), new Segment(new Coordinate(0, 2), new Coordinate(2, 0))));
+            Assert.False(GeometryAlgorithms.SegmentPairIntersects(new Segment(new Coordinate(0, 0), new Coordinate(2, 0)), new Segment(new Coordinate(0, 1), new Coordinate(2, 1))));
+        }
+
+        [Fact]
+        public void GeometryAlgorithmsFindASegmentCrossingAConcaveRingOutside()
+        {
+            var u = new CoordinateList(new[] { new Coordinate(0, 0), new Coordinate(10, 0), new Coordinate(10, 10), new Coordinate(7, 10),
+                new Coordinate(7, 3), new Coordinate(3, 3), new Coordinate(3, 10), new Coordinate(0, 10) });
+            Assert.False(GeometryAlgorithms.IsSegmentInsideRing(new Coordinate(1, 8), new Coordinate(9, 8), u));
+        }
+
+        [Fact]
+        public void GeometryAlgorithmsSplitOnlyASelfIntersectingRing()
+        {
+            IList<CoordinateList> parts = new List<CoordinateList>();
+            Assert.False(GeometryAlgorithms.SplitSelfIntersectingRing(new CoordinateList(new[] { new Coordinate(0, 0), new Coordinate(4, 0), new Coordinate(4, 4), new Coordinate(0, 4) }), ref parts));
+            Assert.Single(parts);
+            parts.Clear();
+            Assert.True(GeometryAlgorithms.SplitSelfIntersectingRing(new CoordinateList(new[] { new Coordinate(0, 0), new Coordinate(4, 4), new Coordinate(4, 0), new Coordinate(0, 4) }), ref parts));
+            Assert.Equal(new[] { 4.0, 4.0 }, parts.Select(p => new Polygon(new LinearRing(p.ToCoordinateArray().Concat(new[] { p[0] }).ToArray())).Area));
+        }
+
+        [Fact]
+        public void GeometryAlgorithmsInterpolateTowardsTheSecondPoint()
+        {
+            Assert.Equal(new Coordinate(2.5, 0), GeometryAlgorithms.InterpolateCoordinate(new Coordinate(0, 0), new Coordinate(10, 0), 0.25f));
+        }
+
+        [Fact]
+        public void RoundCoordinatesKeepsThePolygonsHoles()
+        {
+            var polygon = new Polygon(new LinearRing(new[] { new Coordinate(0, 0), new Coordinate(10, 0), new Coordinate(10, 10), new Coordinate(0, 10), new Coordinate(0, 0) }),
+                new[] { new LinearRing(new[] { new Coordinate(2, 2), new Coordinate(4, 2), new Coordinate(4, 4), new Coordinate(2, 4), new Coordinate(2, 2) }) });
+            Assert.Equal(96, GeometryRounding.GeometryExtensions.RoundCoordinates(polygon, 3).Area, 6);
+        }
+
+        static CoordinateList Square(double x0, double y0, double x1, double y1)
+        {
+            return new CoordinateList(new[] { new Coordinate(x0, y0), new Coordinate(x1, y0), new Coordinate(x1, y1), new Coordinate(x0, y1) });
+        }
+
+        static double Area(IList<CoordinateList> rings)
+        {
+            return rings.Sum(r => GeometryAlgorithms.ComputeRingArea(r));
+        }
+
+        [Fact]
+        public void RingOverlayGivesTheSameDifferenceWhenRunAgain()
+        {
+            var overlay = new RingOverlay(Square(0, 0, 4, 4), Square(2, 2, 6, 6), BooleanOperation.Difference);
+            Assert.Equal(12, Area(overlay.Compute()), 6);
+            overlay.SetOperation(BooleanOperation.Difference);
+            Assert.Equal(12, Area(overlay.Compute()), 6);
+        }
+
+        [Fact]
+        public void RingOverlayIntersectsRingsOfShortEdges()
+        {
+            Assert.Equal(0.04, Area(new RingOverlay(Square(0, 0, 0.4, 0.4), Square(0.2, 0.2, 0.6, 0.6), BooleanOperation.Intersection).Compute()), 9);
+        }
+
+        [Fact]
+        public void RingOverlayLeavesNothingOfASubjectInsideTheClip()
+        {
+            Assert.Empty(new RingOverlay(Square(2, 2, 4, 4), Square(0, 0, 10, 10), BooleanOperation.Difference).Compute());
         }
 
         [Fact]

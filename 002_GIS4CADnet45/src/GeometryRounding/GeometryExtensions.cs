@@ -31,7 +31,17 @@ namespace GeometryRounding
                 {
                     list2.Add(new Coordinate(Math.Round(coordinate2.X, digits), Math.Round(coordinate2.Y, digits)));
                 }
-                geometry = new Polygon(new LinearRing(list2.ToArray()));
+                List<LinearRing> holes = new List<LinearRing>();
+                foreach (LinearRing hole in (geometry as Polygon).Holes)
+                {
+                    List<Coordinate> list3 = new List<Coordinate>();
+                    foreach (Coordinate coordinate3 in hole.Coordinates)
+                    {
+                        list3.Add(new Coordinate(Math.Round(coordinate3.X, digits), Math.Round(coordinate3.Y, digits)));
+                    }
+                    holes.Add(new LinearRing(list3.ToArray()));
+                }
+                geometry = new Polygon(new LinearRing(list2.ToArray()), holes.ToArray());
             }
             return geometry;
         }

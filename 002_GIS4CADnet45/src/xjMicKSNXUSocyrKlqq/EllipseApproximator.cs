@@ -14,23 +14,32 @@ namespace xjMicKSNXUSocyrKlqq
 
         private readonly Vector3d minorAxis;
 
-        public EllipseApproximator(Point3d center, Vector3d majorAxis, Vector3d minorAxis)
+        private readonly double startParam;
+
+        private readonly double endParam;
+
+        public EllipseApproximator(Point3d center, Vector3d majorAxis, Vector3d minorAxis, double startParam = 0.0, double endParam = 2.0 * Math.PI)
         {
             this.center = center;
             this.majorAxis = majorAxis;
             this.minorAxis = minorAxis;
+            this.startParam = startParam;
+            this.endParam = endParam;
         }
 
         /// <summary>
-        /// segments points of the whole ellipse from the end of its major axis towards its minor axis, without the closing point.
+        /// segments points from the start parameter towards the minor axis: of a whole ellipse without the closing point,
+        /// of an elliptical arc with the point at its end parameter as well.
         /// </summary>
         public List<Coordinate> vHgXxKjlhY(int segments)
         {
+            double sweep = this.endParam - this.startParam;
+            int count = sweep < 2.0 * Math.PI - 1e-9 ? segments + 1 : segments;
             List<Coordinate> list = new List<Coordinate>();
-            for (int i = 0; i < segments; i++)
+            for (int i = 0; i < count; i++)
             {
-                double cos = Math.Cos(2.0 * Math.PI * i / segments);
-                double sin = Math.Sin(2.0 * Math.PI * i / segments);
+                double cos = Math.Cos(this.startParam + sweep * i / segments);
+                double sin = Math.Sin(this.startParam + sweep * i / segments);
                 list.Add(new Coordinate(this.center.X + this.majorAxis.X * cos + this.minorAxis.X * sin, this.center.Y + this.majorAxis.Y * cos + this.minorAxis.Y * sin));
             }
             return list;

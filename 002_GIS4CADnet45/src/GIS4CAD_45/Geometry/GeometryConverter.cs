@@ -72,7 +72,7 @@ namespace App.Geometry
                     }
                 case "BlockReference":  // 块参照
                     {
-                        result = new BlockReference(GeometryBridge.GeometryExtensions.GetCentroid(a), a.LayerId);
+                        result = new BlockReference(GeometryBridge.GeometryExtensions.GetCentroid(a), ((BlockReference)a).BlockTableRecord);
                         break;
                     }
                 case "Hatch":  // 填充
@@ -230,19 +230,20 @@ namespace App.Geometry
                     Entity entity = (Entity)transaction.GetObject(oId, OpenMode.ForRead);
                     list2.Add(entity);
                 }
-            }
-            foreach (Entity entity2 in list2)
-            {
-                List<NetTopologySuite.Geometries.Geometry> list3 = CadGeometryConverter.ToGeometries(entity2, null, false, null);
-                foreach (NetTopologySuite.Geometries.Geometry geometry in list3)
+                foreach (Entity entity2 in list2)
                 {
-                    foreach (Coordinate coordinate in geometry.Coordinates)
+                    List<NetTopologySuite.Geometries.Geometry> list3 = CadGeometryConverter.ToGeometries(entity2, null, false, null);
+                    foreach (NetTopologySuite.Geometries.Geometry geometry in list3)
                     {
-                        coordinate.X = System.Math.Round(a.Position.X + coordinate.X, e);
-                        coordinate.Y = System.Math.Round(a.Position.Y + coordinate.Y, e);
+                        foreach (Coordinate coordinate in geometry.Coordinates)
+                        {
+                            Point3d point = new Point3d(coordinate.X, coordinate.Y, 0.0).TransformBy(a.BlockTransform);
+                            coordinate.X = System.Math.Round(point.X, e);
+                            coordinate.Y = System.Math.Round(point.Y, e);
+                        }
                     }
+                    list.AddRange(list3);
                 }
-                list.AddRange(list3);
             }
             return list;
         }
@@ -480,7 +481,7 @@ namespace App.Geometry
 
         private static NetTopologySuite.Geometries.Geometry ConvertEllipse(Ellipse a, int b = 7)
         {
-            EllipseApproximator ellipseApproximator = new EllipseApproximator(a.Center, a.MajorAxis, a.MinorAxis);
+            EllipseApproximator ellipseApproximator = new EllipseApproximator(a.Center, a.MajorAxis, a.MinorAxis, a.StartParam, a.EndParam);
             List<Coordinate> list = new List<Coordinate>();
             foreach (Coordinate coordinate in ellipseApproximator.vHgXxKjlhY(72))
             {
@@ -525,11 +526,11 @@ namespace App.Geometry
             List<Coordinate> list = new List<Coordinate>();
             list.Add(new CoordinateZ(pointAt.X, pointAt.Y, pointAt.Z));
             list.Add(new CoordinateZ(pointAt2.X, pointAt2.Y, pointAt2.Z));
-            list.Add(new CoordinateZ(pointAt3.X, pointAt3.Y, pointAt3.Z));
             if (pointAt4 != pointAt3)
             {
                 list.Add(new CoordinateZ(pointAt4.X, pointAt4.Y, pointAt4.Z));
             }
+            list.Add(new CoordinateZ(pointAt3.X, pointAt3.Y, pointAt3.Z));
             if (!list[0].Equals(list[list.Count - 1]))
             {
                 list.Add(new CoordinateZ(list[0].X, list[0].Y, list[0].Z));
@@ -632,11 +633,11 @@ namespace App.Geometry
         {
             e = false;
             LineString geometry = (CadGeometryConverter.ToGeometry(a, null, false, null) as LineString);
-            var geometry_ = (CadGeometryConverter.ToGeometry(b, null, false, null) as NetTopologySuite.Geometries.Polygon);
+            var geometry_ = (CadGeometryConverter.ToGeometry(b, null, true, null) as NetTopologySuite.Geometries.Polygon);
             NetTopologySuite.Geometries.Geometry bufferPolygonb = geometry_.Buffer(GeometryConverter.BufferDistance);
             bufferPolygonb = DouglasPeuckerSimplifier.Simplify(bufferPolygonb, GeometryConverter.SimplifyTolerance);
             geometry = (DouglasPeuckerSimplifier.Simplify(geometry, GeometryConverter.SimplifyTolerance) as LineString);
-            if (geometry.Intersects(bufferPolygonb) && geometry.GeometryType == "LineString" && (b as Polyline).Closed)
+            if (geometry.Intersects(bufferPolygonb) && geometry.GeometryType == "LineString" && (b as Curve).Closed)
             {
                 var lineb = geometry;
                 var poly_exta = geometry_.Shell as LineString;
@@ -695,7 +696,7 @@ namespace App.Geometry
                                         re1.Insert(0, vv);
                                     }
                                 }
-                                for (int j = mulLastIndex + 1; j <= geometry_.Coordinates.Length + mulIndex; j++)
+                                for (int j = mulLastIndex + 1; j <= (mulLastIndex > mulIndex ? geometry_.Coordinates.Length : 0) + mulIndex; j++)
                                 {
                                     var ii = j % geometry_.Coordinates.Length;
                                     if (linEndIndex > 0 && j == mulLastIndex + 1)
@@ -721,13 +722,9 @@ namespace App.Geometry
                                             re2.Insert(0, vv);
                                         }
                                     }
-                                    for (int j = mulLastIndex + 1; j <= mulIndex; j++)
+                                    for (int j = mulLastIndex + geometry_.Coordinates.Length; j > (mulLastIndex > mulIndex ? geometry_.Coordinates.Length : 0) + mulIndex; j--)
                                     {
                                         var ii = j % geometry_.Coordinates.Length;
-                                        if (linEndIndex > 0 && j == mulLastIndex + 1)
-                                        {
-                                            continue;
-                                        }
                                         re2.Add(geometry_.Coordinates[ii]);
                                     }
                                     if (GeometryConverter.IsValidRingOutside(re2, geometry_))
@@ -834,7 +831,7 @@ namespace App.Geometry
                     {
                         bool isArc = false;
                         List<Entity> list3 = new List<Entity>();
-                        for (int i = 0; i < polyline.NumberOfVertices - 1; i++)
+                        for (int i = 0; i < (polyline.Closed ? polyline.NumberOfVertices : polyline.NumberOfVertices - 1); i++)
                         {
                             if (polyline.GetSegmentType(i) == SegmentType.Arc)
                             {
@@ -1035,7 +1032,7 @@ namespace App.Geometry
                 NetTopologySuite.Geometries.Geometry geometry = null;
                 if (a)
                 {                   
-                     geometry = CadGeometryConverter.ToGeometry(entity, null, false, null);
+                     geometry = CadGeometryConverter.ToGeometry(entity, null, true, null);
                      if (closedLine.IndexOf(entity) == 0)
                      {
                          geometry= geometry.Buffer(GeometryConverter.BufferDistance);
@@ -1044,7 +1041,7 @@ namespace App.Geometry
                 }
                 else
                 {
-                    geometry= CadGeometryConverter.ToGeometry(entity, PluginSettings.GetWorkingDatabase(), false, null);
+                    geometry= CadGeometryConverter.ToGeometry(entity, PluginSettings.GetWorkingDatabase(), true, null);
                 }
                 geometry = DouglasPeuckerSimplifier.Simplify(geometry, GeometryConverter.SimplifyTolerance);
                 stack2.Push(geometry);

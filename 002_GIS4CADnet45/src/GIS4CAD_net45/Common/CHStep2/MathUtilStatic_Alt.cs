@@ -97,7 +97,7 @@ public static bool EndSegmentsIntersect(LineString line1, LineString line2)
 public static bool SegmentPairIntersects(Segment segment1, Segment segment2)
         {
 
-            return LinesDoNotIntersect(
+            return !LinesDoNotIntersect(
                 segment1.Start,
                 segment1.End,
                 segment2.Start,
@@ -160,7 +160,7 @@ public static bool ComputeLineIntersection(Coordinate a, Coordinate b, Coordinat
                 resultY = y1 + (point1rate1 * (y2 - y1));
 
                 Coordinate resultPoint = new Coordinate(resultX, resultY);
-                if (resultPoint.Distance(a) > 10000000)
+                if (fm == 0 || resultPoint.Distance(a) > 10000000)
                     return false;
                 return true;
             }
@@ -363,10 +363,9 @@ public static double AngleBetweenDegrees(Coordinate center, Coordinate point)
             double dy = point.X - center.X;
             double yl = point.Y - center.Y;
 
-            float sk = (float)dy;
             float sk2 = (float)yl;
             //角度 得先计算出弧度
-            double hudu = RadiansToDegrees(Math.Acos(sk / zj));
+            double hudu = RadiansToDegrees(Math.Acos(dy / zj));
             if (sk2 < 0)
             {
                 hudu = 360 - hudu;
@@ -773,14 +772,14 @@ public static bool IsPointInRing(Coordinate point, CoordinateList ring)
         {
             if (IsPointInRing(start, ring) && IsPointInRing(end, ring))
             {
-                bool bl = false;
+                bool bl = true;
                 for (int i = 1; i < ring.Count; i++)
                 {
 
                     bool bl2 = SegmentsIntersect(start, end, ring[i - 1], ring[i]);
-                    if (!bl2)
+                    if (bl2)
                     {
-                        bl = true;
+                        bl = false;
                         break;
                     }
                 }
@@ -892,7 +891,7 @@ public static bool IsPointInRing(Coordinate point, CoordinateList ring)
         //两点相减
         public static Coordinate SubtractCoordinates(Coordinate p1, Coordinate p2)
         {
-            return new Coordinate(p2.X - p1.X, p2.Y - p1.Y);
+            return new Coordinate(p1.X - p2.X, p1.Y - p2.Y);
         }
 
         //获取端点
@@ -1277,7 +1276,7 @@ public static bool IsPointInRing(Coordinate point, CoordinateList ring)
             CoordinateList newPointList = new CoordinateList(ring);
             for (int i = 1; i < pointNumber + 1; i++)
             {
-                for (int j = i + 2; j < pointNumber + 1; j++)
+                for (int j = i + 2; j < (i == 1 ? pointNumber : pointNumber + 1); j++)
                 {
 
                     if (ComputeLineIntersection(ring[(i - 1) % pointNumber], ring[i % pointNumber],
@@ -1285,13 +1284,13 @@ public static bool IsPointInRing(Coordinate point, CoordinateList ring)
                         ref in_x, ref in_y, false, false))
                     {
                         Coordinate intersection = new Coordinate(in_x, in_y);
-                        newPointList.Insert(j - 1, intersection);
-                        newPointList.Insert(i - 1, intersection);
+                        newPointList.Insert(j, intersection);
+                        newPointList.Insert(i, intersection);
                         CoordinateList newPointList1 = new CoordinateList();
                         CoordinateList newPointList2 = new CoordinateList();
                         for (int m = 0; m < newPointList.Count; m++)
                         {
-                            if (m < j - 1 && m >= i - 1)
+                            if (m < j + 1 && m >= i)
                             {
                                 newPointList1.Add(newPointList[m]);
                             }

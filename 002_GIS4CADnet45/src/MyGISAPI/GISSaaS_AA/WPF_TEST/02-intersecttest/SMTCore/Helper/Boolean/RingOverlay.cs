@@ -149,7 +149,7 @@ namespace PolygonOverlay
             {
                 this.clipSegments = new System.Collections.Generic.List<Geometry.Segments.Segment>();
                 CoordinateList sPg5D = new CoordinateList(this.clipRing);
-                if (this.GetOperation() == Geometry.Boolean.BooleanOperation.Difference)
+                if (SpatialAlgorithms.GeometryAlgorithms.IsClockwise(sPg5D) == (this.GetOperation() == Geometry.Boolean.BooleanOperation.Difference))
                 {
                     SpatialAlgorithms.GeometryAlgorithms.ReverseCoordinates(ref sPg5D);
                 }
@@ -427,8 +427,7 @@ namespace PolygonOverlay
 
                     if (this.GetOperation() == Geometry.Boolean.BooleanOperation.Difference)
                     {
-                        arr.Add(this.GetSubjectRing());
-                        arr.Add(this.GetClipRing());
+                        // The clip covers the whole subject: nothing is left.
                     }
 
                     if (this.GetOperation() == Geometry.Boolean.BooleanOperation.Intersection)
