@@ -56,31 +56,31 @@ namespace CadTools
             {
                 try
                 {
-                    string version = ((string)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable(StringResources.StringResources.keRtjbXjaG(25698))).Substring(0, 4);
-                    if (version == StringResources.StringResources.keRtjbXjaG(25716))
-                        productCode = StringResources.StringResources.keRtjbXjaG(25848);
-                    else if (version == StringResources.StringResources.keRtjbXjaG(25728))
-                        productCode = StringResources.StringResources.keRtjbXjaG(25860);
-                    else if (version == StringResources.StringResources.keRtjbXjaG(25740))
-                        productCode = StringResources.StringResources.keRtjbXjaG(25872);
-                    else if (version == StringResources.StringResources.keRtjbXjaG(25752))
-                        productCode = StringResources.StringResources.keRtjbXjaG(25884);
-                    else if (version == StringResources.StringResources.keRtjbXjaG(25764))
-                        productCode = StringResources.StringResources.keRtjbXjaG(25896);
-                    else if (version == StringResources.StringResources.keRtjbXjaG(25776))
-                        productCode = StringResources.StringResources.keRtjbXjaG(25908);
-                    else if (version == StringResources.StringResources.keRtjbXjaG(25788))
-                        productCode = StringResources.StringResources.keRtjbXjaG(25920);
-                    else if (version == StringResources.StringResources.keRtjbXjaG(25800))
-                        productCode = StringResources.StringResources.keRtjbXjaG(25932);
-                    else if (version == StringResources.StringResources.keRtjbXjaG(25812))
-                        productCode = StringResources.StringResources.keRtjbXjaG(25944);
-                    else if (version == StringResources.StringResources.keRtjbXjaG(25824))
-                        productCode = StringResources.StringResources.keRtjbXjaG(25956);
-                    else if (version == StringResources.StringResources.keRtjbXjaG(25836))
-                        productCode = StringResources.StringResources.keRtjbXjaG(25968);
+                    string version = ((string)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable(StringResources.StringResources.GetString(25698))).Substring(0, 4);
+                    if (version == StringResources.StringResources.GetString(25716))
+                        productCode = StringResources.StringResources.GetString(25848);
+                    else if (version == StringResources.StringResources.GetString(25728))
+                        productCode = StringResources.StringResources.GetString(25860);
+                    else if (version == StringResources.StringResources.GetString(25740))
+                        productCode = StringResources.StringResources.GetString(25872);
+                    else if (version == StringResources.StringResources.GetString(25752))
+                        productCode = StringResources.StringResources.GetString(25884);
+                    else if (version == StringResources.StringResources.GetString(25764))
+                        productCode = StringResources.StringResources.GetString(25896);
+                    else if (version == StringResources.StringResources.GetString(25776))
+                        productCode = StringResources.StringResources.GetString(25908);
+                    else if (version == StringResources.StringResources.GetString(25788))
+                        productCode = StringResources.StringResources.GetString(25920);
+                    else if (version == StringResources.StringResources.GetString(25800))
+                        productCode = StringResources.StringResources.GetString(25932);
+                    else if (version == StringResources.StringResources.GetString(25812))
+                        productCode = StringResources.StringResources.GetString(25944);
+                    else if (version == StringResources.StringResources.GetString(25824))
+                        productCode = StringResources.StringResources.GetString(25956);
+                    else if (version == StringResources.StringResources.GetString(25836))
+                        productCode = StringResources.StringResources.GetString(25968);
                     else
-                        productCode = StringResources.StringResources.keRtjbXjaG(25980);
+                        productCode = StringResources.StringResources.GetString(25980);
                 }
                 catch { }
             }
@@ -123,13 +123,13 @@ namespace CadTools
         public static void InvokeAcadMethod()
         {
             var acadApp = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
-            acadApp.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(26010), BindingFlags.InvokeMethod, null, acadApp, null);
+            acadApp.GetType().InvokeMember(StringResources.StringResources.GetString(26010), BindingFlags.InvokeMethod, null, acadApp, null);
         }
 
         public static void SaveDwgWithPassword(string filePath, string password)
         {
             if (!File.Exists(filePath)) return;
-            var providerName = StringResources.StringResources.keRtjbXjaG(26036);
+            var providerName = StringResources.StringResources.GetString(26036);
             String certSubject = null;
             String certIssuer = null;
             String certSerialNumber = null;
@@ -181,8 +181,8 @@ namespace CadTools
         {
             var textStyle = new TextStyleTableRecord
             {
-                Name = StringResources.StringResources.keRtjbXjaG(26124),
-                Font = new Autodesk.AutoCAD.GraphicsInterface.FontDescriptor(StringResources.StringResources.keRtjbXjaG(26132), false,
+                Name = StringResources.StringResources.GetString(26124),
+                Font = new Autodesk.AutoCAD.GraphicsInterface.FontDescriptor(StringResources.StringResources.GetString(26132), false,
                         false, 0, 34)
             };
             return textStyle;
@@ -191,7 +191,7 @@ namespace CadTools
         public static void CreateAndActivateDocument()
         {
             // New document.
-            String str = StringResources.StringResources.keRtjbXjaG(26140);
+            String str = StringResources.StringResources.GetString(26140);
 
             DocumentCollection acDocMgr = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager;
 
@@ -211,7 +211,7 @@ namespace CadTools
         /// <returns></returns>
         public static Extents2d GetScreenExtents()
         {
-            var clientSzieObj = (Point2d)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable(StringResources.StringResources.keRtjbXjaG(26160));
+            var clientSzieObj = (Point2d)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable(StringResources.StringResources.GetString(26160));
             //获取绘图区域的大小
             System.Drawing.Point bottomLeftPoint = new System.Drawing.Point(0, 0);
             System.Drawing.Point topRightPoint = new System.Drawing.Point((int)clientSzieObj.X, (int)clientSzieObj.Y);
@@ -265,7 +265,7 @@ namespace CadTools
             // 创建一个过滤条件来选择所有的 BlockReference 对象
             SelectionFilter filter = new SelectionFilter(new TypedValue[]
             {
-                new TypedValue((int)DxfCode.Start, StringResources.StringResources.keRtjbXjaG(26184))
+                new TypedValue((int)DxfCode.Start, StringResources.StringResources.GetString(26184))
             });
 
             // 执行选择操作
@@ -320,7 +320,7 @@ namespace CadTools
                     }
                     catch (Exception e)
                     {
-                        Host.PluginSettings.GetActiveEditor().WriteMessage(StringResources.StringResources.keRtjbXjaG(26200) + e.Message + StringResources.StringResources.keRtjbXjaG(26218));
+                        Host.PluginSettings.GetActiveEditor().WriteMessage(StringResources.StringResources.GetString(26200) + e.Message + StringResources.StringResources.GetString(26218));
                     }
                 }
 
@@ -370,7 +370,7 @@ namespace CadTools
         {
             var textBuilder = new StringBuilder(1256);
             GetWindowText(Autodesk.AutoCAD.ApplicationServices.Core.Application.MainWindow.Handle, textBuilder, 1257);
-            textBuilder.Replace(StringResources.StringResources.keRtjbXjaG(26224) + GetWindowTitle() + StringResources.StringResources.keRtjbXjaG(26230), "");
+            textBuilder.Replace(StringResources.StringResources.GetString(26224) + GetWindowTitle() + StringResources.StringResources.GetString(26230), "");
             return textBuilder.ToString();
         }
 

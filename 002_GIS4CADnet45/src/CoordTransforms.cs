@@ -14,7 +14,7 @@ namespace CoordTransforms
         public string SchemeName
         {
             get { return schemeName; }
-            set { schemeName = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20812)); }
+            set { schemeName = value; RaisePropertyChanged(StringResources.StringResources.GetString(20812)); }
         }
 
         public CoordTransParamType CoordTransParamType
@@ -33,14 +33,14 @@ namespace CoordTransforms
                     FourParamVisibility = System.Windows.Visibility.Collapsed;
                     SevenParamVisibility = System.Windows.Visibility.Visible;
                 }
-                RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20836));
+                RaisePropertyChanged(StringResources.StringResources.GetString(20836));
             }
         }
 
         public ObservableCollection<PointModels.SamePointItem> SamePoints
         {
             get { return samePoints; }
-            set { samePoints = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20878)); }
+            set { samePoints = value; RaisePropertyChanged(StringResources.StringResources.GetString(20878)); }
         }
 
         public Dictionary<Point, Point> GetSamePointPairs()
@@ -61,43 +61,43 @@ namespace CoordTransforms
         public FourParameter FourParameter
         {
             get { return fourParameter; }
-            set { fourParameter = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20902)); }
+            set { fourParameter = value; RaisePropertyChanged(StringResources.StringResources.GetString(20902)); }
         }
 
         public SevenParameter SevenParameter
         {
             get { return sevenParameter; }
-            set { sevenParameter = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20932)); }
+            set { sevenParameter = value; RaisePropertyChanged(StringResources.StringResources.GetString(20932)); }
         }
 
         public Visibility FourParamVisibility
         {
             get { return fourParamVisibility; }
-            set { fourParamVisibility = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20964)); }
+            set { fourParamVisibility = value; RaisePropertyChanged(StringResources.StringResources.GetString(20964)); }
         }
 
         public Visibility SevenParamVisibility
         {
             get { return sevenParamVisibility; }
-            set { sevenParamVisibility = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(21006)); }
+            set { sevenParamVisibility = value; RaisePropertyChanged(StringResources.StringResources.GetString(21006)); }
         }
 
         public Models.ProjectInfo SourceProjectInfo
         {
             get { return sourceProjectInfo; }
-            set { sourceProjectInfo = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(21050)); }
+            set { sourceProjectInfo = value; RaisePropertyChanged(StringResources.StringResources.GetString(21050)); }
         }
 
         public Models.ProjectInfo TargetProjectInfo
         {
             get { return targetProjectInfo; }
-            set { targetProjectInfo = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(21088)); }
+            set { targetProjectInfo = value; RaisePropertyChanged(StringResources.StringResources.GetString(21088)); }
         }
 
         public bool IsSwitchXY
         {
             get { return isSwitchXY; }
-            set { isSwitchXY = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(21126)); }
+            set { isSwitchXY = value; RaisePropertyChanged(StringResources.StringResources.GetString(21126)); }
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -140,7 +140,7 @@ namespace CoordTransforms
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message, StringResources.StringResources.keRtjbXjaG(21150));
+                MessageBox.Show(ex.Message, StringResources.StringResources.GetString(21150));
             }
         }
 
@@ -152,7 +152,7 @@ namespace CoordTransforms
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message, StringResources.StringResources.keRtjbXjaG(21158));
+                MessageBox.Show(ex.Message, StringResources.StringResources.GetString(21158));
             }
         }
         private string schemeName;

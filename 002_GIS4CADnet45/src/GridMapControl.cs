@@ -16,7 +16,7 @@ namespace MapHost
             mapControl = new MapControl();
             Controls.Add(mapControl);
             mapControl.Dock = DockStyle.Fill;
-            mapControl.LoadBaseMap(StringResources.StringResources.keRtjbXjaG(8446));
+            mapControl.LoadBaseMap(StringResources.StringResources.GetString(8446));
         }
 
         /// <summary> 
@@ -51,7 +51,7 @@ namespace MapHost
             // 
             AutoScaleDimensions = new System.Drawing.SizeF(12F, 24F);
             AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            Name = StringResources.StringResources.keRtjbXjaG(8458);
+            Name = StringResources.StringResources.GetString(8458);
             Size = new System.Drawing.Size(768, 696);
             Load += MapHostControl_Load;
             ResumeLayout(false);

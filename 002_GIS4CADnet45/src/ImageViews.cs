@@ -15,7 +15,7 @@ namespace ImageViews
         {
             this.InitializeComponent();
             Host.PluginSettings.ResultWindow = this;
-            BitmapImage image = new BitmapImage(new System.Uri(StringResources.StringResources.keRtjbXjaG(20522), System.UriKind.Relative));
+            BitmapImage image = new BitmapImage(new System.Uri(StringResources.StringResources.GetString(20522), System.UriKind.Relative));
             img.Source = image;
         }
 

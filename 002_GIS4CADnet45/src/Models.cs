@@ -11,7 +11,7 @@ namespace Models
             get { return zoneWide; }
             set
             {
-                zoneWide = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20666));
+                zoneWide = value; RaisePropertyChanged(StringResources.StringResources.GetString(20666));
             }
         }
         public int? ProjNo
@@ -19,7 +19,7 @@ namespace Models
             get { return projNo; }
             set
             {
-                projNo = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20686));
+                projNo = value; RaisePropertyChanged(StringResources.StringResources.GetString(20686));
             }
         }
         public double? Meridian
@@ -27,13 +27,13 @@ namespace Models
             get { return meridian; }
             set
             {
-                meridian = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20702));
+                meridian = value; RaisePropertyChanged(StringResources.StringResources.GetString(20702));
             }
         }
         public bool IsContianProjNO
         {
             get { return isContainProjNo; }
-            set { isContainProjNo = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20722)); }
+            set { isContainProjNo = value; RaisePropertyChanged(StringResources.StringResources.GetString(20722)); }
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

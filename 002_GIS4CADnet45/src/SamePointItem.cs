@@ -7,37 +7,37 @@ namespace PointModels
         public int PointNumber
         {
             get { return pointNumber; }
-            set { pointNumber = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20756)); }
+            set { pointNumber = value; RaisePropertyChanged(StringResources.StringResources.GetString(20756)); }
         }
         public double X1
         {
             get { return x1; }
-            set { x1 = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20764)); }
+            set { x1 = value; RaisePropertyChanged(StringResources.StringResources.GetString(20764)); }
         }
         public double Y1
         {
             get { return y1; }
-            set { y1 = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20772)); }
+            set { y1 = value; RaisePropertyChanged(StringResources.StringResources.GetString(20772)); }
         }
         public double H1
         {
             get { return h1; }
-            set { h1 = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20780)); }
+            set { h1 = value; RaisePropertyChanged(StringResources.StringResources.GetString(20780)); }
         }
         public double X2
         {
             get { return x2; }
-            set { x2 = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20788)); }
+            set { x2 = value; RaisePropertyChanged(StringResources.StringResources.GetString(20788)); }
         }
         public double Y2
         {
             get { return y2; }
-            set { y2 = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20796)); }
+            set { y2 = value; RaisePropertyChanged(StringResources.StringResources.GetString(20796)); }
         }
         public double H2
         {
             get { return h2; }
-            set { h2 = value; RaisePropertyChanged(StringResources.StringResources.keRtjbXjaG(20804)); }
+            set { h2 = value; RaisePropertyChanged(StringResources.StringResources.GetString(20804)); }
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

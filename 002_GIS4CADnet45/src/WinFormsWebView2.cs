@@ -20,18 +20,18 @@ namespace WebViewHost
                 await webView.EnsureCoreWebView2Async(null, null);
             }
             webView.NavigationCompleted += WebView_NavigationCompleted;
-            webView.Source = new Uri(System.IO.Path.Combine(Host.PluginSettings.GetCallingDirectory(), StringResources.StringResources.keRtjbXjaG(29610)));
+            webView.Source = new Uri(System.IO.Path.Combine(Host.PluginSettings.GetCallingDirectory(), StringResources.StringResources.GetString(29610)));
             Host.PluginSettings.WebView = webView;
         }
 
         private void WebView_CoreWebView2InitializationCompleted(object sender, CoreWebView2InitializationCompletedEventArgs e)
         {
-            webView.CoreWebView2.AddHostObjectToScript(StringResources.StringResources.keRtjbXjaG(8290), new GIS4CAD.CustomWebView2HostObject());
+            webView.CoreWebView2.AddHostObjectToScript(StringResources.StringResources.GetString(8290), new GIS4CAD.CustomWebView2HostObject());
         }
 
         private void WebView_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
-            webView.ExecuteScriptAsync(StringResources.StringResources.keRtjbXjaG(8342));
+            webView.ExecuteScriptAsync(StringResources.StringResources.GetString(8342));
         }
 
         protected override void OnHandleDestroyed(EventArgs e)
@@ -79,7 +79,7 @@ namespace WebViewHost
             webView.DefaultBackgroundColor = System.Drawing.Color.White;
             webView.Dock = System.Windows.Forms.DockStyle.Fill;
             webView.Location = new System.Drawing.Point(0, 0);
-            webView.Name = StringResources.StringResources.keRtjbXjaG(8400);
+            webView.Name = StringResources.StringResources.GetString(8400);
             webView.Size = new System.Drawing.Size(654, 638);
             webView.TabIndex = 0;
             webView.ZoomFactor = 1D;
@@ -89,7 +89,7 @@ namespace WebViewHost
             AutoScaleDimensions = new System.Drawing.SizeF(12F, 24F);
             AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             Controls.Add(webView);
-            Name = StringResources.StringResources.keRtjbXjaG(8422);
+            Name = StringResources.StringResources.GetString(8422);
             Size = new System.Drawing.Size(654, 638);
             Load += WebViewHostPanel_Load;
             ((System.ComponentModel.ISupportInitialize)webView).EndInit();

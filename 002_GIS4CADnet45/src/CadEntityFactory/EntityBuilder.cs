@@ -503,7 +503,7 @@ namespace CadEntityFactory
         {
             Database db = HostApplicationServices.WorkingDatabase;
             ObjectId id = db.Dimstyle;
-            string text = StringResources.StringResources.keRtjbXjaG(15002) + 
+            string text = StringResources.StringResources.GetString(15002) + 
                 Math.Round(center.DistanceTo(chordPoint), db.Dimdec).ToString();
             return CadUtilities.CadToolkit.AddToModelSpace(new RadialDimension(center, chordPoint, leaderLength, text, id));
         }
@@ -519,7 +519,7 @@ namespace CadEntityFactory
         {
             Database db = HostApplicationServices.WorkingDatabase;
             ObjectId id = db.Dimstyle;
-            string text = StringResources.StringResources.keRtjbXjaG(15008) + 
+            string text = StringResources.StringResources.GetString(15008) + 
                 Math.Round(chordPoint.DistanceTo(farChordPoint), db.Dimdec).ToString();
             return CadUtilities.CadToolkit.AddToModelSpace(new DiametricDimension(chordPoint, farChordPoint, leaderLength, text, id));
         }
@@ -538,7 +538,7 @@ namespace CadEntityFactory
             Vector3d v1 = line1End - line1Start;
             Vector3d v2 = line2End - line2Start;
             string text = Math.Round((v1.GetAngleTo(v2)) * 180 / Math.PI, db.Dimadec)
-                .ToString() + StringResources.StringResources.keRtjbXjaG(15018);
+                .ToString() + StringResources.StringResources.GetString(15018);
             return CadUtilities.CadToolkit.AddToModelSpace(
                 new LineAngularDimension2(line1Start, line1End, line2Start, line2End, arcPoint, text, id));
         }
@@ -559,7 +559,7 @@ namespace CadEntityFactory
             Vector3d v1 = line1Point - center;
             Vector3d v2 = line2Point - center;
             string text = Math.Round((v1.GetAngleTo(v2)) * 180 / Math.PI, db.Dimadec)
-                .ToString() + StringResources.StringResources.keRtjbXjaG(15028);
+                .ToString() + StringResources.StringResources.GetString(15028);
             return CadUtilities.CadToolkit.AddToModelSpace(
                 new Point3AngularDimension(center, line1Point, line2Point, arcPoint, text, id));
         }

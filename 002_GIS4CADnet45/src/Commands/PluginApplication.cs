@@ -10,8 +10,8 @@ namespace Commands
     {
         public void Initialize()
         {
-            RibbonExtension.RibbonBootstrap.DispatchCommand(StringResources.StringResources.keRtjbXjaG(13092));
-            RibbonExtension.RibbonBootstrap.DispatchCommand(StringResources.StringResources.keRtjbXjaG(13106));
+            RibbonExtension.RibbonBootstrap.DispatchCommand(StringResources.StringResources.GetString(13092));
+            RibbonExtension.RibbonBootstrap.DispatchCommand(StringResources.StringResources.GetString(13106));
             AutoCadMenu.ContextMenuRegistrar.RegisterContextMenu();
         }
 

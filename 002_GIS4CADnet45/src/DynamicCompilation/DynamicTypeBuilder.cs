@@ -17,12 +17,12 @@ namespace DynamicCompilation
         private static string BuildPropertyCode(string type, string name, string defaultValue)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(StringResources.StringResources.keRtjbXjaG(12704) + type + StringResources.StringResources.keRtjbXjaG(12726) + name + StringResources.StringResources.keRtjbXjaG(12736) + defaultValue + StringResources.StringResources.keRtjbXjaG(12752));
-            sb.Append(StringResources.StringResources.keRtjbXjaG(12760) + type + StringResources.StringResources.keRtjbXjaG(12780) + name + StringResources.StringResources.keRtjbXjaG(12786));
-            sb.Append(StringResources.StringResources.keRtjbXjaG(12792));
-            sb.Append(StringResources.StringResources.keRtjbXjaG(12802) + name + StringResources.StringResources.keRtjbXjaG(12842));
-            sb.Append(StringResources.StringResources.keRtjbXjaG(12858) + name + StringResources.StringResources.keRtjbXjaG(12880));
-            sb.Append(StringResources.StringResources.keRtjbXjaG(12920));
+            sb.Append(StringResources.StringResources.GetString(12704) + type + StringResources.StringResources.GetString(12726) + name + StringResources.StringResources.GetString(12736) + defaultValue + StringResources.StringResources.GetString(12752));
+            sb.Append(StringResources.StringResources.GetString(12760) + type + StringResources.StringResources.GetString(12780) + name + StringResources.StringResources.GetString(12786));
+            sb.Append(StringResources.StringResources.GetString(12792));
+            sb.Append(StringResources.StringResources.GetString(12802) + name + StringResources.StringResources.GetString(12842));
+            sb.Append(StringResources.StringResources.GetString(12858) + name + StringResources.StringResources.GetString(12880));
+            sb.Append(StringResources.StringResources.GetString(12920));
             return sb.ToString();
         }
 
@@ -32,14 +32,14 @@ namespace DynamicCompilation
         {
             CSharpCodeProvider objCSharpCodePrivoder = new CSharpCodeProvider();
             CompilerParameters objCompilerParameters = new CompilerParameters();
-            objCompilerParameters.TempFiles = new TempFileCollection(StringResources.StringResources.keRtjbXjaG(12930), false);
+            objCompilerParameters.TempFiles = new TempFileCollection(StringResources.StringResources.GetString(12930), false);
             objCompilerParameters.GenerateExecutable = false;
             objCompilerParameters.GenerateInMemory = true;
             StringBuilder sb = new StringBuilder();
-            sb.Append(StringResources.StringResources.keRtjbXjaG(12936));
-            sb.Append(StringResources.StringResources.keRtjbXjaG(12968));
-            sb.Append(StringResources.StringResources.keRtjbXjaG(13040) + ClassName + StringResources.StringResources.keRtjbXjaG(13070));
-            sb.Append(StringResources.StringResources.keRtjbXjaG(13078));
+            sb.Append(StringResources.StringResources.GetString(12936));
+            sb.Append(StringResources.StringResources.GetString(12968));
+            sb.Append(StringResources.StringResources.GetString(13040) + ClassName + StringResources.StringResources.GetString(13070));
+            sb.Append(StringResources.StringResources.GetString(13078));
             try
             {
                 for (int i = 0; i < propertyList.Count; i++)
@@ -51,7 +51,7 @@ namespace DynamicCompilation
                     sb.Append(BuildPropertyCode(propertyList[i][0], propertyList[i][1], propertyList[i][2]));
                 }
 
-                sb.Append(StringResources.StringResources.keRtjbXjaG(13086));
+                sb.Append(StringResources.StringResources.GetString(13086));
                 return objCSharpCodePrivoder.CompileAssemblyFromSource(objCompilerParameters, new string[] { sb.ToString() }).CompiledAssembly;
             }
             catch (Exception)

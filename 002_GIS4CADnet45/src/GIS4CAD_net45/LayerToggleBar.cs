@@ -56,7 +56,7 @@ namespace LayerToggles
 			showAllCheckBox.CheckState = System.Windows.Forms.CheckState.Checked;
 			showAllCheckBox.Location = new System.Drawing.Point(0, 8);
 			showAllCheckBox.Margin = new System.Windows.Forms.Padding(6);
-			showAllCheckBox.Name = StringResources.StringResources.keRtjbXjaG(7324);
+			showAllCheckBox.Name = StringResources.StringResources.GetString(7324);
 			showAllCheckBox.Size = new System.Drawing.Size(28, 27);
 			showAllCheckBox.TabIndex = 0;
 			showAllCheckBox.UseVisualStyleBackColor = true;
@@ -64,16 +64,16 @@ namespace LayerToggles
 			showAllLabel.AutoSize = true;
 			showAllLabel.Location = new System.Drawing.Point(26, 6);
 			showAllLabel.Margin = new System.Windows.Forms.Padding(6, 0, 6, 0);
-			showAllLabel.Name = StringResources.StringResources.keRtjbXjaG(7356);
+			showAllLabel.Name = StringResources.StringResources.GetString(7356);
 			showAllLabel.Size = new System.Drawing.Size(214, 24);
 			showAllLabel.TabIndex = 1;
-			showAllLabel.Text = StringResources.StringResources.keRtjbXjaG(7372);
+			showAllLabel.Text = StringResources.StringResources.GetString(7372);
 			AutoScaleDimensions = new System.Drawing.SizeF(12f, 24f);
 			AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			Controls.Add(showAllLabel);
 			Controls.Add(showAllCheckBox);
 			Margin = new System.Windows.Forms.Padding(6);
-			Name = StringResources.StringResources.keRtjbXjaG(7394);
+			Name = StringResources.StringResources.GetString(7394);
 			Size = new System.Drawing.Size(370, 42);
 			ResumeLayout(false);
 			PerformLayout();

@@ -52,7 +52,7 @@ namespace GisClientUtilities
 
             if (userModel.GIS4CADMachineCode != MachineInfo.MachineCode)
             {
-                System.Windows.Forms.MessageBox.Show(StringResources.StringResources.keRtjbXjaG(11562), ClientCommon.GetSoftCnName(ProductName.GISSaaSForAutoCAD));
+                System.Windows.Forms.MessageBox.Show(StringResources.StringResources.GetString(11562), ClientCommon.GetSoftCnName(ProductName.GISSaaSForAutoCAD));
 
                 ShowLoginWindow();
 
@@ -126,43 +126,43 @@ namespace GisClientUtilities
 
                 var valType = val.GetType().ToString();
 
-                if (valType == StringResources.StringResources.keRtjbXjaG(11600))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12074), name, StringResources.StringResources.keRtjbXjaG(12086) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11632))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12100), name, StringResources.StringResources.keRtjbXjaG(12112) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11658))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12118), name, StringResources.StringResources.keRtjbXjaG(12132) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11686))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12138), name, StringResources.StringResources.keRtjbXjaG(12154) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11716))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12166), name, StringResources.StringResources.keRtjbXjaG(12184) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11748))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12196), name, StringResources.StringResources.keRtjbXjaG(12210) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11776))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12216), name, StringResources.StringResources.keRtjbXjaG(12232) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11806))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12238), name, StringResources.StringResources.keRtjbXjaG(12248) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11834))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12254), name, StringResources.StringResources.keRtjbXjaG(12266) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11864))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12272), name, StringResources.StringResources.keRtjbXjaG(12284) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11892))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12290), name, StringResources.StringResources.keRtjbXjaG(12304) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11922))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12310), name, StringResources.StringResources.keRtjbXjaG(12328) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11954))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12334), name, StringResources.StringResources.keRtjbXjaG(12350) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(11984))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12356), name, StringResources.StringResources.keRtjbXjaG(12370) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(12014))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12376), name, StringResources.StringResources.keRtjbXjaG(12388) });
-                else if (valType == StringResources.StringResources.keRtjbXjaG(12040))
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12396), name, StringResources.StringResources.keRtjbXjaG(12416) });
+                if (valType == StringResources.StringResources.GetString(11600))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12074), name, StringResources.StringResources.GetString(12086) });
+                else if (valType == StringResources.StringResources.GetString(11632))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12100), name, StringResources.StringResources.GetString(12112) });
+                else if (valType == StringResources.StringResources.GetString(11658))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12118), name, StringResources.StringResources.GetString(12132) });
+                else if (valType == StringResources.StringResources.GetString(11686))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12138), name, StringResources.StringResources.GetString(12154) });
+                else if (valType == StringResources.StringResources.GetString(11716))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12166), name, StringResources.StringResources.GetString(12184) });
+                else if (valType == StringResources.StringResources.GetString(11748))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12196), name, StringResources.StringResources.GetString(12210) });
+                else if (valType == StringResources.StringResources.GetString(11776))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12216), name, StringResources.StringResources.GetString(12232) });
+                else if (valType == StringResources.StringResources.GetString(11806))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12238), name, StringResources.StringResources.GetString(12248) });
+                else if (valType == StringResources.StringResources.GetString(11834))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12254), name, StringResources.StringResources.GetString(12266) });
+                else if (valType == StringResources.StringResources.GetString(11864))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12272), name, StringResources.StringResources.GetString(12284) });
+                else if (valType == StringResources.StringResources.GetString(11892))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12290), name, StringResources.StringResources.GetString(12304) });
+                else if (valType == StringResources.StringResources.GetString(11922))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12310), name, StringResources.StringResources.GetString(12328) });
+                else if (valType == StringResources.StringResources.GetString(11954))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12334), name, StringResources.StringResources.GetString(12350) });
+                else if (valType == StringResources.StringResources.GetString(11984))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12356), name, StringResources.StringResources.GetString(12370) });
+                else if (valType == StringResources.StringResources.GetString(12014))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12376), name, StringResources.StringResources.GetString(12388) });
+                else if (valType == StringResources.StringResources.GetString(12040))
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12396), name, StringResources.StringResources.GetString(12416) });
                 else
-                    propertyList.Add(new string[] { StringResources.StringResources.keRtjbXjaG(12448), name, StringResources.StringResources.keRtjbXjaG(12464) });
+                    propertyList.Add(new string[] { StringResources.StringResources.GetString(12448), name, StringResources.StringResources.GetString(12464) });
             }
 
-            var tyname = StringResources.StringResources.keRtjbXjaG(12472);
+            var tyname = StringResources.StringResources.GetString(12472);
             var obj = DynamicCompilation.DynamicTypeBuilder.CompileDynamicAssembly(tyname, propertyList).CreateInstance(tyname);
 
             foreach (string name in nameList)
@@ -187,11 +187,11 @@ namespace GisClientUtilities
         internal static Color GenerateColorInLuminanceRange(int lighting, int darkness)
         {
             if (lighting < 0 || lighting > 255)
-                throw new System.Exception(StringResources.StringResources.keRtjbXjaG(12486));
+                throw new System.Exception(StringResources.StringResources.GetString(12486));
             if (darkness < 0 || darkness > 255)
-                throw new System.Exception(StringResources.StringResources.keRtjbXjaG(12524));
+                throw new System.Exception(StringResources.StringResources.GetString(12524));
             if (lighting > darkness)
-                throw new System.Exception(StringResources.StringResources.keRtjbXjaG(12562));
+                throw new System.Exception(StringResources.StringResources.GetString(12562));
 
             Random ran = new Random(Guid.NewGuid().GetHashCode());
             int red;
@@ -245,7 +245,7 @@ namespace GisClientUtilities
             int i = 0;
             string[] arrayStrs = strVal.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
             // xx.xx
-            if (arrayStrs.Length == 2 && arrayStrs[1].Length > 0 && !arrayStrs[1].ToUpper().Contains(StringResources.StringResources.keRtjbXjaG(12590)))
+            if (arrayStrs.Length == 2 && arrayStrs[1].Length > 0 && !arrayStrs[1].ToUpper().Contains(StringResources.StringResources.GetString(12590)))
             {
                 int iEnd;
                 for (iEnd = arrayStrs[1].Length - 1; iEnd >= 0; iEnd--)
@@ -312,32 +312,32 @@ namespace GisClientUtilities
             List<string> fileNames = new List<string>();
             fileNames.Add(fileName);
 
-            string sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12596));
+            string sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.GetString(12596));
             if (File.Exists(sNewFileName))
             {
                 fileNames.Add(sNewFileName);
             }
-            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12608));
+            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.GetString(12608));
             if (File.Exists(sNewFileName))
             {
                 fileNames.Add(sNewFileName);
             }
-            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12620));
+            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.GetString(12620));
             if (File.Exists(sNewFileName))
             {
                 fileNames.Add(sNewFileName);
             }
-            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12632));
+            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.GetString(12632));
             if (File.Exists(sNewFileName))
             {
                 fileNames.Add(sNewFileName);
             }
-            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12644));
+            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.GetString(12644));
             if (File.Exists(sNewFileName))
             {
                 fileNames.Add(sNewFileName);
             }
-            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.keRtjbXjaG(12656));
+            sNewFileName = Path.ChangeExtension(fileName, StringResources.StringResources.GetString(12656));
             if (File.Exists(sNewFileName))
             {
                 fileNames.Add(sNewFileName);

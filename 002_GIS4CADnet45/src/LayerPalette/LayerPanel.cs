@@ -90,14 +90,14 @@ namespace LayerPalette
             string text = this.layerListBox.Items[this.layerListBox.SelectedIndex].ToString();
             if (PluginSettings.SearchPalette == null)
             {
-                PluginSettings.SearchPalette = new PaletteSet(StringResources.StringResources.keRtjbXjaG(9810));
+                PluginSettings.SearchPalette = new PaletteSet(StringResources.StringResources.GetString(9810));
             }
             else if (LayerPanel.entityTableControl != null && PluginSettings.SearchPalette.Count > 0)
             {
                 PluginSettings.SearchPalette.Remove(0);
             }
             LayerPanel.entityTableControl = new EntityTableControl(text);
-            PluginSettings.SearchPalette.Add(StringResources.StringResources.keRtjbXjaG(9820), LayerPanel.entityTableControl);
+            PluginSettings.SearchPalette.Add(StringResources.StringResources.GetString(9820), LayerPanel.entityTableControl);
             PluginSettings.SearchPalette.Activate(0);
             PluginSettings.SearchPalette.Visible = true;
             PluginSettings.SearchPalette.Size = new System.Drawing.Size(600, 400);
@@ -155,41 +155,41 @@ namespace LayerPalette
             this.layerContextMenu.SuspendLayout();
             this.SuspendLayout();
             this.button7.Location = new System.Drawing.Point(343, 6);
-            this.button7.Name = StringResources.StringResources.keRtjbXjaG(9834);
+            this.button7.Name = StringResources.StringResources.GetString(9834);
             this.button7.Size = new System.Drawing.Size(66, 45);
             this.button7.TabIndex = 12;
-            this.button7.Text = StringResources.StringResources.keRtjbXjaG(9856);
+            this.button7.Text = StringResources.StringResources.GetString(9856);
             this.button7.UseVisualStyleBackColor = true;
             this.button8.Location = new System.Drawing.Point(275, 6);
-            this.button8.Name = StringResources.StringResources.keRtjbXjaG(9864);
+            this.button8.Name = StringResources.StringResources.GetString(9864);
             this.button8.Size = new System.Drawing.Size(66, 45);
             this.button8.TabIndex = 11;
-            this.button8.Text = StringResources.StringResources.keRtjbXjaG(9886);
+            this.button8.Text = StringResources.StringResources.GetString(9886);
             this.button8.UseVisualStyleBackColor = true;
             this.button9.Location = new System.Drawing.Point(208, 6);
-            this.button9.Name = StringResources.StringResources.keRtjbXjaG(9894);
+            this.button9.Name = StringResources.StringResources.GetString(9894);
             this.button9.Size = new System.Drawing.Size(66, 45);
             this.button9.TabIndex = 10;
-            this.button9.Text = StringResources.StringResources.keRtjbXjaG(9924);
+            this.button9.Text = StringResources.StringResources.GetString(9924);
             this.button9.UseVisualStyleBackColor = true;
             this.refreshButton.Location = new System.Drawing.Point(141, 6);
-            this.refreshButton.Name = StringResources.StringResources.keRtjbXjaG(9932);
+            this.refreshButton.Name = StringResources.StringResources.GetString(9932);
             this.refreshButton.Size = new System.Drawing.Size(66, 45);
             this.refreshButton.TabIndex = 9;
-            this.refreshButton.Text = StringResources.StringResources.keRtjbXjaG(9956);
+            this.refreshButton.Text = StringResources.StringResources.GetString(9956);
             this.refreshButton.UseVisualStyleBackColor = true;
             this.refreshButton.Click += new System.EventHandler(this.RefreshButton_Click);
             this.button5.Location = new System.Drawing.Point(7, 6);
-            this.button5.Name = StringResources.StringResources.keRtjbXjaG(9964);
+            this.button5.Name = StringResources.StringResources.GetString(9964);
             this.button5.Size = new System.Drawing.Size(66, 45);
             this.button5.TabIndex = 7;
-            this.button5.Text = StringResources.StringResources.keRtjbXjaG(9994);
+            this.button5.Text = StringResources.StringResources.GetString(9994);
             this.button5.UseVisualStyleBackColor = true;
             this.button4.Location = new System.Drawing.Point(74, 6);
-            this.button4.Name = StringResources.StringResources.keRtjbXjaG(10002);
+            this.button4.Name = StringResources.StringResources.GetString(10002);
             this.button4.Size = new System.Drawing.Size(66, 45);
             this.button4.TabIndex = 8;
-            this.button4.Text = StringResources.StringResources.keRtjbXjaG(10030);
+            this.button4.Text = StringResources.StringResources.GetString(10030);
             this.button4.UseVisualStyleBackColor = true;
             this.layerContextMenu.ImageScalingSize = new System.Drawing.Size(32, 32);
             this.layerContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
@@ -197,12 +197,12 @@ namespace LayerPalette
             this.updateLayerSidesMenuItem,
             this.exportLayerMenuItem,
             this.resetLayerSideMenuItem});
-            this.layerContextMenu.Name = StringResources.StringResources.keRtjbXjaG(10038);
+            this.layerContextMenu.Name = StringResources.StringResources.GetString(10038);
             this.layerContextMenu.Size = new System.Drawing.Size(301, 200);
-            this.showTableMenuItem.Font = new System.Drawing.Font(StringResources.StringResources.keRtjbXjaG(10076), 8F);
-            this.showTableMenuItem.Name = StringResources.StringResources.keRtjbXjaG(10116);
+            this.showTableMenuItem.Font = new System.Drawing.Font(StringResources.StringResources.GetString(10076), 8F);
+            this.showTableMenuItem.Name = StringResources.StringResources.GetString(10116);
             this.showTableMenuItem.Size = new System.Drawing.Size(300, 38);
-            this.showTableMenuItem.Text = StringResources.StringResources.keRtjbXjaG(10164);
+            this.showTableMenuItem.Text = StringResources.StringResources.GetString(10164);
             this.showTableMenuItem.Click += new System.EventHandler(this.ShowTableMenuItem_Click);
             this.layerListBox.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
@@ -210,21 +210,21 @@ namespace LayerPalette
             this.layerListBox.CheckOnClick = true;
             this.layerListBox.FormattingEnabled = true;
             this.layerListBox.Location = new System.Drawing.Point(0, 57);
-            this.layerListBox.Name = StringResources.StringResources.keRtjbXjaG(10178);
+            this.layerListBox.Name = StringResources.StringResources.GetString(10178);
             this.layerListBox.Size = new System.Drawing.Size(485, 996);
             this.layerListBox.TabIndex = 15;
             this.layerListBox.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.LayerListBox_ItemCheck);
             this.layerListBox.MouseDown += new System.Windows.Forms.MouseEventHandler(this.LayerListBox_MouseDown);
-            this.exportLayerMenuItem.Name = StringResources.StringResources.keRtjbXjaG(10200);
+            this.exportLayerMenuItem.Name = StringResources.StringResources.GetString(10200);
             this.exportLayerMenuItem.Size = new System.Drawing.Size(300, 38);
-            this.exportLayerMenuItem.Text = StringResources.StringResources.keRtjbXjaG(10242);
+            this.exportLayerMenuItem.Text = StringResources.StringResources.GetString(10242);
             this.exportLayerMenuItem.Click += new System.EventHandler(this.ExportLayerMenuItem_Click);
-            this.updateLayerSidesMenuItem.Name = StringResources.StringResources.keRtjbXjaG(10250);
+            this.updateLayerSidesMenuItem.Name = StringResources.StringResources.GetString(10250);
             this.updateLayerSidesMenuItem.Size = new System.Drawing.Size(300, 38);
-            this.updateLayerSidesMenuItem.Text = StringResources.StringResources.keRtjbXjaG(10298);
-            this.resetLayerSideMenuItem.Name = StringResources.StringResources.keRtjbXjaG(10312);
+            this.updateLayerSidesMenuItem.Text = StringResources.StringResources.GetString(10298);
+            this.resetLayerSideMenuItem.Name = StringResources.StringResources.GetString(10312);
             this.resetLayerSideMenuItem.Size = new System.Drawing.Size(300, 38);
-            this.resetLayerSideMenuItem.Text = StringResources.StringResources.keRtjbXjaG(10358);
+            this.resetLayerSideMenuItem.Text = StringResources.StringResources.GetString(10358);
             this.AutoScaleDimensions = new System.Drawing.SizeF(12F, 24F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.layerListBox);
@@ -234,7 +234,7 @@ namespace LayerPalette
             this.Controls.Add(this.refreshButton);
             this.Controls.Add(this.button5);
             this.Controls.Add(this.button4);
-            this.Name = StringResources.StringResources.keRtjbXjaG(10370);
+            this.Name = StringResources.StringResources.GetString(10370);
             this.Size = new System.Drawing.Size(485, 1043);
             this.Load += new System.EventHandler(this.LayerPanel_Load);
             this.layerContextMenu.ResumeLayout(false);

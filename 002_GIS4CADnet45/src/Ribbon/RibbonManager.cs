@@ -16,12 +16,12 @@ namespace RibbonExtension
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void DispatchCommand(string command)
 		{
-			if (command == StringResources.StringResources.keRtjbXjaG(13092))
+			if (command == StringResources.StringResources.GetString(13092))
 			{
 				RibbonBootstrap.LoadRibbon();
 				return;
 			}
-			if (command == StringResources.StringResources.keRtjbXjaG(13106))
+			if (command == StringResources.StringResources.GetString(13106))
 			{
 				RibbonBootstrap.RunMenuCommand();
 				return;
@@ -44,11 +44,11 @@ namespace RibbonExtension
 		private static void AddTab(Autodesk.Windows.RibbonControl ribbonControl)
 		{
 			RibbonTab ribbonTab = new RibbonTab();
-			ribbonTab.Title = StringResources.StringResources.keRtjbXjaG(13130);
-			ribbonTab.Id = StringResources.StringResources.keRtjbXjaG(13148);
+			ribbonTab.Title = StringResources.StringResources.GetString(13130);
+			ribbonTab.Id = StringResources.StringResources.GetString(13148);
 			bool flag = false;
 			foreach (RibbonTab ribbonTab2 in ribbonControl.Tabs) {
-				if (ribbonTab2.Id == StringResources.StringResources.keRtjbXjaG(13172)) {
+				if (ribbonTab2.Id == StringResources.StringResources.GetString(13172)) {
 					flag = true;
 					break;
 				}
@@ -62,22 +62,22 @@ namespace RibbonExtension
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void AddPanels(RibbonTab tab)
 		{
-			RibbonPanelSource ribbonPanelSource = RibbonBootstrap.AddPanel(tab, StringResources.StringResources.keRtjbXjaG(13196));
-			RibbonPanelSource ribbonPanelSource2 = RibbonBootstrap.AddPanel(tab, StringResources.StringResources.keRtjbXjaG(13208));
-			RibbonPanelSource ribbonPanelSource3 = RibbonBootstrap.AddPanel(tab, StringResources.StringResources.keRtjbXjaG(13220));
-			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13232), StringResources.StringResources.keRtjbXjaG(13244), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13266), StringResources.StringResources.keRtjbXjaG(13278), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13322), StringResources.StringResources.keRtjbXjaG(13336), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13368), StringResources.StringResources.keRtjbXjaG(13376), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13398), StringResources.StringResources.keRtjbXjaG(13410), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13434), StringResources.StringResources.keRtjbXjaG(13446), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13464), StringResources.StringResources.keRtjbXjaG(13476), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13496), StringResources.StringResources.keRtjbXjaG(13508), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.keRtjbXjaG(13540), StringResources.StringResources.keRtjbXjaG(13548), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource2, StringResources.StringResources.keRtjbXjaG(13572), StringResources.StringResources.keRtjbXjaG(13584), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource2, StringResources.StringResources.keRtjbXjaG(13628), StringResources.StringResources.keRtjbXjaG(13640), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource3, StringResources.StringResources.keRtjbXjaG(13674), StringResources.StringResources.keRtjbXjaG(13682), null, null);
-			RibbonBootstrap.AddButton(ribbonPanelSource3, StringResources.StringResources.keRtjbXjaG(13710), StringResources.StringResources.keRtjbXjaG(13718), null, null);
+			RibbonPanelSource ribbonPanelSource = RibbonBootstrap.AddPanel(tab, StringResources.StringResources.GetString(13196));
+			RibbonPanelSource ribbonPanelSource2 = RibbonBootstrap.AddPanel(tab, StringResources.StringResources.GetString(13208));
+			RibbonPanelSource ribbonPanelSource3 = RibbonBootstrap.AddPanel(tab, StringResources.StringResources.GetString(13220));
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.GetString(13232), StringResources.StringResources.GetString(13244), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.GetString(13266), StringResources.StringResources.GetString(13278), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.GetString(13322), StringResources.StringResources.GetString(13336), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.GetString(13368), StringResources.StringResources.GetString(13376), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.GetString(13398), StringResources.StringResources.GetString(13410), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.GetString(13434), StringResources.StringResources.GetString(13446), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.GetString(13464), StringResources.StringResources.GetString(13476), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.GetString(13496), StringResources.StringResources.GetString(13508), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource, StringResources.StringResources.GetString(13540), StringResources.StringResources.GetString(13548), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource2, StringResources.StringResources.GetString(13572), StringResources.StringResources.GetString(13584), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource2, StringResources.StringResources.GetString(13628), StringResources.StringResources.GetString(13640), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource3, StringResources.StringResources.GetString(13674), StringResources.StringResources.GetString(13682), null, null);
+			RibbonBootstrap.AddButton(ribbonPanelSource3, StringResources.StringResources.GetString(13710), StringResources.StringResources.GetString(13718), null, null);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -115,10 +115,10 @@ namespace RibbonExtension
 			((RibbonItem)ribbonButton).Size = RibbonItemSize.Large;
 			ribbonButton.Orientation = System.Windows.Controls.Orientation.Vertical;
 			((RibbonItem)ribbonButton).Description = description;
-			ribbonButton.CommandParameter = command + StringResources.StringResources.keRtjbXjaG(13746);
+			ribbonButton.CommandParameter = command + StringResources.StringResources.GetString(13746);
 			ribbonButton.CommandHandler = new RibbonCommand();
 			panelSource.Items.Add(ribbonButton);
-			if (command == StringResources.StringResources.keRtjbXjaG(13752)) {
+			if (command == StringResources.StringResources.GetString(13752)) {
 				PluginSettings.RibbonButton = ribbonButton;
 			}
 		}
@@ -126,8 +126,8 @@ namespace RibbonExtension
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static ImageSource LoadImage(string name, int height = 32, int width = 32)
 		{
-			string path = Path.Combine(PluginSettings.GetCallingDirectory(), StringResources.StringResources.keRtjbXjaG(13780), name + StringResources.StringResources.keRtjbXjaG(13794));
-			string path2 = Path.Combine(PluginSettings.GetCallingDirectory(), StringResources.StringResources.keRtjbXjaG(13806), StringResources.StringResources.keRtjbXjaG(13820));
+			string path = Path.Combine(PluginSettings.GetCallingDirectory(), StringResources.StringResources.GetString(13780), name + StringResources.StringResources.GetString(13794));
+			string path2 = Path.Combine(PluginSettings.GetCallingDirectory(), StringResources.StringResources.GetString(13806), StringResources.StringResources.GetString(13820));
 			if (File.Exists(path)) {
 				return RibbonBootstrap.LoadBitmap(path, height, width);
 			}
@@ -160,7 +160,7 @@ namespace RibbonExtension
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void InvokeMenuItem()
 		{
-			RibbonBootstrap.GetPopupMenu().GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13840), BindingFlags.InvokeMethod, null, RibbonBootstrap.GetPopupMenu(), new object[] {
+			RibbonBootstrap.GetPopupMenu().GetType().InvokeMember(StringResources.StringResources.GetString(13840), BindingFlags.InvokeMethod, null, RibbonBootstrap.GetPopupMenu(), new object[] {
 				RibbonBootstrap.GetMenuBarCount() - 2
 			});
 			RibbonBootstrap.MenuInvoked = true;
@@ -173,8 +173,8 @@ namespace RibbonExtension
 				AcadHelpers.CreateAndActivateDocument();
 			}
 			object acadApplication = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
-			object obj = acadApplication.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13874), BindingFlags.GetProperty, null, acadApplication, null);
-			return (int)obj.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13892), BindingFlags.GetProperty, null, obj, null);
+			object obj = acadApplication.GetType().InvokeMember(StringResources.StringResources.GetString(13874), BindingFlags.GetProperty, null, acadApplication, null);
+			return (int)obj.GetType().InvokeMember(StringResources.StringResources.GetString(13892), BindingFlags.GetProperty, null, obj, null);
 		}
 
 		private static object Menus
@@ -184,11 +184,11 @@ namespace RibbonExtension
 			{
 				if (RibbonBootstrap.menus == null) {
 					object acadApplication = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
-					object obj = acadApplication.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13906), BindingFlags.GetProperty, null, acadApplication, null);
-					object obj2 = obj.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13930), BindingFlags.InvokeMethod, null, obj, new object[] {
+					object obj = acadApplication.GetType().InvokeMember(StringResources.StringResources.GetString(13906), BindingFlags.GetProperty, null, acadApplication, null);
+					object obj2 = obj.GetType().InvokeMember(StringResources.StringResources.GetString(13930), BindingFlags.InvokeMethod, null, obj, new object[] {
 						0
 					});
-					RibbonBootstrap.menus = obj2.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13942), BindingFlags.GetProperty, null, obj2, null);
+					RibbonBootstrap.menus = obj2.GetType().InvokeMember(StringResources.StringResources.GetString(13942), BindingFlags.GetProperty, null, obj2, null);
 				}
 				return RibbonBootstrap.menus;
 			}
@@ -198,81 +198,81 @@ namespace RibbonExtension
 		private static object GetPopupMenu()
 		{
 			if (RibbonBootstrap.popupMenu == null) {
-				RibbonBootstrap.popupMenu = RibbonBootstrap.Menus.GetType().InvokeMember(StringResources.StringResources.keRtjbXjaG(13956), BindingFlags.InvokeMethod, null, RibbonBootstrap.Menus, new object[] {
-					StringResources.StringResources.keRtjbXjaG(13966)
+				RibbonBootstrap.popupMenu = RibbonBootstrap.Menus.GetType().InvokeMember(StringResources.StringResources.GetString(13956), BindingFlags.InvokeMethod, null, RibbonBootstrap.Menus, new object[] {
+					StringResources.StringResources.GetString(13966)
 				});
 				Type type = RibbonBootstrap.popupMenu.GetType();
 				int num = 0;
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(13984), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(13984), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14010),
-					StringResources.StringResources.keRtjbXjaG(14022)
+					StringResources.StringResources.GetString(14010),
+					StringResources.StringResources.GetString(14022)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14046), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14046), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14072),
-					StringResources.StringResources.keRtjbXjaG(14084)
+					StringResources.StringResources.GetString(14072),
+					StringResources.StringResources.GetString(14084)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14130), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14130), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14156),
-					StringResources.StringResources.keRtjbXjaG(14170)
+					StringResources.StringResources.GetString(14156),
+					StringResources.StringResources.GetString(14170)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14204), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14204), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14230),
-					StringResources.StringResources.keRtjbXjaG(14238)
+					StringResources.StringResources.GetString(14230),
+					StringResources.StringResources.GetString(14238)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14262), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14262), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14288),
-					StringResources.StringResources.keRtjbXjaG(14300)
+					StringResources.StringResources.GetString(14288),
+					StringResources.StringResources.GetString(14300)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14326), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14326), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14352),
-					StringResources.StringResources.keRtjbXjaG(14364)
+					StringResources.StringResources.GetString(14352),
+					StringResources.StringResources.GetString(14364)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14384), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14384), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14410),
-					StringResources.StringResources.keRtjbXjaG(14422)
+					StringResources.StringResources.GetString(14410),
+					StringResources.StringResources.GetString(14422)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14444), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14444), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14470),
-					StringResources.StringResources.keRtjbXjaG(14482)
+					StringResources.StringResources.GetString(14470),
+					StringResources.StringResources.GetString(14482)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14516), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14516), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14542),
-					StringResources.StringResources.keRtjbXjaG(14550)
+					StringResources.StringResources.GetString(14542),
+					StringResources.StringResources.GetString(14550)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14576), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14576), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14604), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14604), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14630),
-					StringResources.StringResources.keRtjbXjaG(14642)
+					StringResources.StringResources.GetString(14630),
+					StringResources.StringResources.GetString(14642)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14688), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14688), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14714),
-					StringResources.StringResources.keRtjbXjaG(14726)
+					StringResources.StringResources.GetString(14714),
+					StringResources.StringResources.GetString(14726)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14762), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14762), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14790), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14790), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14816),
-					StringResources.StringResources.keRtjbXjaG(14824)
+					StringResources.StringResources.GetString(14816),
+					StringResources.StringResources.GetString(14824)
 				});
-				type.InvokeMember(StringResources.StringResources.keRtjbXjaG(14854), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
+				type.InvokeMember(StringResources.StringResources.GetString(14854), BindingFlags.InvokeMethod, null, RibbonBootstrap.popupMenu, new object[] {
 					num++,
-					StringResources.StringResources.keRtjbXjaG(14880),
-					StringResources.StringResources.keRtjbXjaG(14888)
+					StringResources.StringResources.GetString(14880),
+					StringResources.StringResources.GetString(14888)
 				});
 			}
 			return RibbonBootstrap.popupMenu;
@@ -285,8 +285,8 @@ namespace RibbonExtension
 				return;
 			}
 			RibbonBootstrap.ContextMenu = new Autodesk.AutoCAD.Windows.ContextMenuExtension();
-			RibbonBootstrap.ContextMenu.Title = StringResources.StringResources.keRtjbXjaG(14918);
-			Autodesk.AutoCAD.Windows.MenuItem menuItem = new Autodesk.AutoCAD.Windows.MenuItem(StringResources.StringResources.keRtjbXjaG(14930));
+			RibbonBootstrap.ContextMenu.Title = StringResources.StringResources.GetString(14918);
+			Autodesk.AutoCAD.Windows.MenuItem menuItem = new Autodesk.AutoCAD.Windows.MenuItem(StringResources.StringResources.GetString(14930));
 			try {
 				RibbonBootstrap.ContextMenu.MenuItems.Add(menuItem);
 				menuItem.Click += RibbonBootstrap.OnMenuItemClick;

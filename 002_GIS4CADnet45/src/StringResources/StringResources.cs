@@ -10,11 +10,6 @@ namespace StringResources
             return Strings[id];
         }
 
-        public static string keRtjbXjaG(int id)
-        {
-            return Strings[id];
-        }
-
         private static readonly Dictionary<int, string> Strings = new Dictionary<int, string>
         {
             // GIS4CAD_net45/LayerPanel.cs

@@ -9,7 +9,7 @@ namespace WpfDialogHelpers
     class DialogResultBehavior
     {
         public static readonly DependencyProperty DialogResultProperty =
-           DependencyProperty.RegisterAttached(StringResources.StringResources.keRtjbXjaG(12676), typeof(bool?), typeof(DialogResultBehavior), new PropertyMetadata(DialogResultChanged));
+           DependencyProperty.RegisterAttached(StringResources.StringResources.GetString(12676), typeof(bool?), typeof(DialogResultBehavior), new PropertyMetadata(DialogResultChanged));
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void DialogResultChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -29,7 +29,7 @@ namespace CadUtilities
             Autodesk.AutoCAD.Windows.MenuItem menuItem;
             try
             {
-                var menuItemTitle = StringResources.StringResources.keRtjbXjaG(11362);
+                var menuItemTitle = StringResources.StringResources.GetString(11362);
                 ContextMenuExtension extension = new ContextMenuExtension
                 {
                     Title = title
@@ -304,7 +304,7 @@ namespace CadUtilities
             Editor editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             using (Transaction transaction = workingDatabase.TransactionManager.StartTransaction())
             {
-                var initialFileName = StringResources.StringResources.keRtjbXjaG(11384);
+                var initialFileName = StringResources.StringResources.GetString(11384);
                 PromptSaveFileOptions promptSaveFileOptions = new PromptSaveFileOptions(message);
                 promptSaveFileOptions.Filter = filter;
                 promptSaveFileOptions.InitialFileName = initialFileName;
@@ -745,7 +745,7 @@ namespace CadUtilities
             }
             catch
             {
-                editor.WriteMessage(StringResources.StringResources.keRtjbXjaG(11398));
+                editor.WriteMessage(StringResources.StringResources.GetString(11398));
                 return ObjectId.Null;
             }
             finally
@@ -780,7 +780,7 @@ namespace CadUtilities
             }
             catch
             {
-                editor.WriteMessage(StringResources.StringResources.keRtjbXjaG(11412));
+                editor.WriteMessage(StringResources.StringResources.GetString(11412));
                 return ObjectId.Null;
             }
             finally
@@ -1014,7 +1014,7 @@ namespace CadUtilities
             }
             catch
             {
-                editor.WriteMessage(StringResources.StringResources.keRtjbXjaG(11426));
+                editor.WriteMessage(StringResources.StringResources.GetString(11426));
             }
             finally
             {
@@ -1041,7 +1041,7 @@ namespace CadUtilities
             }
             catch
             {
-                editor.WriteMessage(StringResources.StringResources.keRtjbXjaG(11440));
+                editor.WriteMessage(StringResources.StringResources.GetString(11440));
             }
             finally
             {
@@ -1078,7 +1078,7 @@ namespace CadUtilities
             }
             catch
             {
-                editor.WriteMessage(StringResources.StringResources.keRtjbXjaG(11454));
+                editor.WriteMessage(StringResources.StringResources.GetString(11454));
             }
             finally
             {
@@ -1146,7 +1146,7 @@ namespace CadUtilities
         {
             if (!string.IsNullOrEmpty(message))
             {
-                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage(message + StringResources.StringResources.keRtjbXjaG(11468));
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage(message + StringResources.StringResources.GetString(11468));
             }
         }
 
@@ -1821,7 +1821,7 @@ namespace CadUtilities
                 var layerTableRecord = transaction.GetObject(entity.LayerId, OpenMode.ForRead) as LayerTableRecord;
                 entity2.LayerId = entity.LayerId;
                 entity2.Color = ((entity.EntityColor.ColorMethod == Autodesk.AutoCAD.Colors.ColorMethod.ByLayer) ? layerTableRecord.Color : entity.Color);
-                entity2.LinetypeId = ((entity.Linetype == StringResources.StringResources.keRtjbXjaG(11476)) ? layerTableRecord.LinetypeObjectId : entity.LinetypeId);
+                entity2.LinetypeId = ((entity.Linetype == StringResources.StringResources.GetString(11476)) ? layerTableRecord.LinetypeObjectId : entity.LinetypeId);
                 entity2.TransformBy(transform);
                 var result = record.AppendEntity(entity2);
                 transaction.AddNewlyCreatedDBObject(entity2, add: true);
@@ -1831,7 +1831,7 @@ namespace CadUtilities
                     {
                         var attRef = transaction.GetObject(attributeId, OpenMode.ForWrite) as Entity;
                         attRef.Color = entity2.Color;
-                        attRef.Linetype = StringResources.StringResources.keRtjbXjaG(11494);
+                        attRef.Linetype = StringResources.StringResources.GetString(11494);
                     }
                 }
                 transaction.Commit();
@@ -2060,7 +2060,7 @@ namespace CadUtilities
                     textStyleTableRecord.TextSize = textSize;
                     textStyleTableRecord.XScale = xScale;
                     textStyleTableRecord.FileName = "";
-                    if (text == StringResources.StringResources.keRtjbXjaG(11518))
+                    if (text == StringResources.StringResources.GetString(11518))
                     {
                         textStyleTableRecord.FileName = fontFile;
                     }
