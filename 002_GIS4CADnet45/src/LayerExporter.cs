@@ -20,7 +20,6 @@ using GISSaaS.IO;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Autodesk.AutoCAD.Runtime;
@@ -43,7 +42,6 @@ namespace AutoCadGisExport
     {
         private const int DecimalsMin = 3;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RunExport(List<string> layers)
         {
             StatusWindow w = new StatusWindow();
@@ -206,7 +204,6 @@ namespace AutoCadGisExport
                 }
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteFile(List<string> layers, FileFormatModel format, string filePath, Dictionary<string, List<ObjectId>> objectIds = null)
         {
             var convertService = new LayerExporter();
@@ -231,7 +228,6 @@ namespace AutoCadGisExport
             PluginSettings.ProgressMeter.Stop();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static FeatureLayer FindFeatureLayer(string layerName, List<FeatureLayer> featureLayers)
         {
             foreach (var layer in featureLayers)
@@ -253,13 +249,11 @@ namespace AutoCadGisExport
             }
             return null;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public FeatureLayerCollection ExportAllLayers()
         {
             var layers = LayerCommands.GetLayerNames(PluginSettings.GetWorkingDatabase(), GIS4CAD.Settings.Default.IsExportClosedLayer, true);
             return ReadFeatureLayers(layers);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public FeatureLayerCollection ReadFeatureLayers(List<string> layers, Dictionary<string, List<ObjectId>> objectIds = null)
         {
             PluginSettings.ProgressMeter = new ProgressMeter();
@@ -334,7 +328,6 @@ namespace AutoCadGisExport
             return fCollection;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IAttributesTable BuildAttributes(Entity entity)
         {
             var attTbl = new AttributesTable();
@@ -378,7 +371,6 @@ namespace AutoCadGisExport
             attTbl.Add("图层", entity.Layer);
             return attTbl;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal FeatureLayer CreateFeatureLayer(string layerName, IEnumerable<IFeature> features, LogCollection log)
         {
             var flayer = new FeatureLayer(layerName);
@@ -414,7 +406,6 @@ namespace AutoCadGisExport
             return flayer;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void AddFieldsToAllLayers(FeatureLayerCollection collection)
         {
             foreach (FeatureLayer layer in collection.FeatureLayers)
@@ -428,7 +419,6 @@ namespace AutoCadGisExport
         /// <summary>
         /// 往图层(结果集矢量图层)添加新的字段
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void AddFieldsFromAttributes(FeatureLayer flayer, NetTopologySuite.Features.IAttributesTable atts)
         {
             if (flayer == null || atts == null)
@@ -485,7 +475,6 @@ namespace AutoCadGisExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static NetTopologySuite.IO.DbaseFieldDescriptor CreateField(string name, object value, Type type)
         {
             var fld = NetTopologySuite.IO.DbaseFieldDescriptor.GetDbaseField(name, type);
@@ -501,7 +490,6 @@ namespace AutoCadGisExport
             return fld;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal DbaseFieldDescriptor CreateDefaultField(string name, Type type)
         {
             var fld = new DbaseFieldDescriptor()

@@ -1,11 +1,9 @@
 using System.Drawing;
-using System.Runtime.CompilerServices;
 
 namespace ColorPalette
 {
     class IndexedColorTable
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Color GetIndexedColor(int colorIndex)
         {
             int red = 0, green = 0, blue = 0;

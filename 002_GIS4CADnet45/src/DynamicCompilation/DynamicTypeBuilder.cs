@@ -12,7 +12,6 @@ namespace DynamicCompilation
 {
     static class DynamicTypeBuilder
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         //生成属性
         private static string BuildPropertyCode(string type, string name, string defaultValue)
         {
@@ -26,7 +25,6 @@ namespace DynamicCompilation
             return sb.ToString();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         //类名，属性列表
         public static Assembly CompileDynamicAssembly(string ClassName, List<string[]> propertyList)
         {
@@ -60,7 +58,6 @@ namespace DynamicCompilation
             }
         }
         //对象，属性，值
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void SetPropertyValue(object o, string propertyName, object value)
         {
             var list = o.GetType().GetProperties();
@@ -77,7 +74,6 @@ namespace DynamicCompilation
             catch (Exception ex) { }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static object GetPropertyValue(object o, string propertyName)
         {
             object val = null;

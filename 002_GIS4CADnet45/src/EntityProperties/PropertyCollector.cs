@@ -1,14 +1,12 @@
 using PropertyItems;
 using QD0DkI6opaUP49hBeVC;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.DatabaseServices;
 
 namespace EntityProperties
 {
     internal class PropertyCollector
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntityPropertySet CollectEntityProperties(Entity entity, object data)
         {
             EntityPropertySet propertySet = new EntityPropertySet();

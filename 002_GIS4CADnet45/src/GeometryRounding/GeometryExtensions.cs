@@ -1,13 +1,11 @@
 using NetTopologySuite.Geometries;
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace GeometryRounding
 {
     internal static class GeometryExtensions
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static NetTopologySuite.Geometries.Geometry RoundCoordinates(this NetTopologySuite.Geometries.Geometry geometry, int digits = 7)
         {
             if (geometry is Point)

@@ -6,7 +6,6 @@ using EntityTableTools;
 using Host;
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -23,19 +22,16 @@ namespace LayerPalette
         [DllImport("user32", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall, EntryPoint = "SetCursorPos")]
         public static extern void SetCursorPos(int x, int y);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public LayerPanel()
         {
             this.InitializeComponent();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LayerPanel_Load(object sender, EventArgs e)
         {
             this.LoadLayers();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadLayers()
         {
             using (Transaction transaction = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
@@ -55,20 +51,17 @@ namespace LayerPalette
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RefreshLayers()
         {
             this.layerListBox.Items.Clear();
             this.LoadLayers();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RefreshButton_Click(object sender, EventArgs e)
         {
             this.RefreshLayers();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LayerListBox_MouseDown(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Right)
@@ -80,7 +73,6 @@ namespace LayerPalette
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ShowTableMenuItem_Click(object sender, EventArgs e)
         {
             if (this.layerListBox.SelectedIndex == -1)
@@ -105,14 +97,12 @@ namespace LayerPalette
             PluginSettings.SearchPalette.KeepFocus = true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LayerListBox_ItemCheck(object sender, ItemCheckEventArgs e)
         {
             LayerCommands.SetLayerVisibility(this.layerListBox.Items[e.Index].ToString(), e.NewValue == CheckState.Checked);
             PluginSettings.GetActiveEditor().UpdateScreen();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ExportLayerMenuItem_Click(object sender, EventArgs e)
         {
             if (this.layerListBox.SelectedIndex == -1)
@@ -126,7 +116,6 @@ namespace LayerPalette
             });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             if (disposing && this.components != null)
@@ -136,7 +125,6 @@ namespace LayerPalette
             base.Dispose(disposing);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();

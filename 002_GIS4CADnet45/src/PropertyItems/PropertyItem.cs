@@ -6,42 +6,36 @@ namespace PropertyItems
 {
     internal class PropertyItem
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public string GetPropertyName()
         {
             return this.propertyName;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public void SetPropertyName(string value)
         {
             this.propertyName = value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public string GetCategory()
         {
             return this.category;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public void SetCategory(string value)
         {
             this.category = value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public bool GetReadOnly()
         {
             return this.readOnly;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public void SetReadOnly(bool value)
         {
@@ -50,12 +44,10 @@ namespace PropertyItems
 
         public string Name
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.name;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.name = value;
@@ -64,54 +56,46 @@ namespace PropertyItems
 
         public object Value
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.value;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.value = value;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public string GetDescription()
         {
             return this.description;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public void SetDescription(string value)
         {
             this.description = value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public Type GetValueType()
         {
             return this.valueType;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public void SetValueType(Type value)
         {
             this.valueType = value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public bool GetEnabled()
         {
             return this.enabled;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public void SetEnabled(bool value)
         {
@@ -120,33 +104,28 @@ namespace PropertyItems
 
         public virtual TypeConverter Converter
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.converter;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.converter = value;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public void SetSortOrder(int value)
         {
             this.sortOrder = value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
         public int GetSortOrder()
         {
             return this.sortOrder;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public PropertyItem()
         {
             this.propertyName = "";

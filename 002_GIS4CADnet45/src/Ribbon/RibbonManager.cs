@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Autodesk.Windows;
@@ -13,7 +12,6 @@ namespace RibbonExtension
 {
 	internal class RibbonBootstrap
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void DispatchCommand(string command)
 		{
 			if (command == StringResources.StringResources.GetString(13092))
@@ -28,7 +26,6 @@ namespace RibbonExtension
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void LoadRibbon()
 		{
 			try {
@@ -40,7 +37,6 @@ namespace RibbonExtension
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void AddTab(Autodesk.Windows.RibbonControl ribbonControl)
 		{
 			RibbonTab ribbonTab = new RibbonTab();
@@ -59,7 +55,6 @@ namespace RibbonExtension
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void AddPanels(RibbonTab tab)
 		{
 			RibbonPanelSource ribbonPanelSource = RibbonBootstrap.AddPanel(tab, StringResources.StringResources.GetString(13196));
@@ -80,7 +75,6 @@ namespace RibbonExtension
 			RibbonBootstrap.AddButton(ribbonPanelSource3, StringResources.StringResources.GetString(13710), StringResources.StringResources.GetString(13718), null, null);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static RibbonPanelSource AddPanel(RibbonTab tab, string title)
 		{
 			RibbonPanelSource ribbonPanelSource = new RibbonPanelSource();
@@ -92,7 +86,6 @@ namespace RibbonExtension
 			return ribbonPanelSource;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void AddButton(RibbonPanelSource panelSource, string text, string command, string description = null, string imageName = null)
 		{
 			RibbonButton ribbonButton = new RibbonButton();
@@ -123,7 +116,6 @@ namespace RibbonExtension
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static ImageSource LoadImage(string name, int height = 32, int width = 32)
 		{
 			string path = Path.Combine(PluginSettings.GetCallingDirectory(), StringResources.StringResources.GetString(13780), name + StringResources.StringResources.GetString(13794));
@@ -137,7 +129,6 @@ namespace RibbonExtension
 			return null;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static BitmapImage LoadBitmap(string path, int height, int width)
 		{
 			BitmapImage bitmapImage = new BitmapImage();
@@ -151,13 +142,11 @@ namespace RibbonExtension
 			return bitmapImage;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void RunMenuCommand()
 		{
 			RibbonBootstrap.InvokeMenuItem();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void InvokeMenuItem()
 		{
 			RibbonBootstrap.GetPopupMenu().GetType().InvokeMember(StringResources.StringResources.GetString(13840), BindingFlags.InvokeMethod, null, RibbonBootstrap.GetPopupMenu(), new object[] {
@@ -166,7 +155,6 @@ namespace RibbonExtension
 			RibbonBootstrap.MenuInvoked = true;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static int GetMenuBarCount()
 		{
 			if (PluginSettings.GetActiveDocument() == null) {
@@ -179,7 +167,6 @@ namespace RibbonExtension
 
 		private static object Menus
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				if (RibbonBootstrap.menus == null) {
@@ -194,7 +181,6 @@ namespace RibbonExtension
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static object GetPopupMenu()
 		{
 			if (RibbonBootstrap.popupMenu == null) {
@@ -278,7 +264,6 @@ namespace RibbonExtension
 			return RibbonBootstrap.popupMenu;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void AddContextMenu()
 		{
 			if (RibbonBootstrap.ContextMenuAdded) {
@@ -296,7 +281,6 @@ namespace RibbonExtension
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void OnMenuItemClick(object sender, EventArgs e)
 		{
 		}

@@ -122,7 +122,6 @@ namespace FilterBuilder {
         ///添加按钮的事件。
         /// </summary>
         public event ClauseEventHandler FirstClauseAdded {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             add {
                 ClauseEventHandler current = firstClauseAddedHandler;
                 ClauseEventHandler original;
@@ -133,7 +132,6 @@ namespace FilterBuilder {
                 }
                 while ((current != original));
             }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             remove {
                 ClauseEventHandler current = firstClauseAddedHandler;
                 ClauseEventHandler original;
@@ -152,7 +150,6 @@ namespace FilterBuilder {
         ///删除按钮的事件。
         /// </summary>
         public event ClauseEventHandler ClauseAdded {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             add {
                 ClauseEventHandler current = clauseAddedHandler;
                 ClauseEventHandler original;
@@ -163,7 +160,6 @@ namespace FilterBuilder {
                 }
                 while ((current != original));
             }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             remove {
                 ClauseEventHandler current = clauseAddedHandler;
                 ClauseEventHandler original;

@@ -1,14 +1,12 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 using aPtH986fbcCFQB5oDIQ;
 
 namespace TypeConverters
 {
     internal class ValueTypeConverter<T> : ExpandableObjectConverter where T : vHDhYB60BDqUVYyZ6iZ
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
             if (destinationType == typeof(T))
@@ -18,7 +16,6 @@ namespace TypeConverters
             return base.CanConvertTo(context, destinationType);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
             if (destinationType == typeof(string) && value is T)

@@ -11,7 +11,6 @@ namespace WpfDialogHelpers
         public static readonly DependencyProperty DialogResultProperty =
            DependencyProperty.RegisterAttached(StringResources.StringResources.GetString(12676), typeof(bool?), typeof(DialogResultBehavior), new PropertyMetadata(DialogResultChanged));
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void DialogResultChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             try
@@ -26,13 +25,11 @@ namespace WpfDialogHelpers
             catch { }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static bool? GetDialogResult(DependencyObject dp)
         {
             return (bool?)dp.GetValue(DialogResultProperty);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void SetDialogResult(DependencyObject target, bool? value)
         {
             target.SetValue(DialogResultProperty, value);

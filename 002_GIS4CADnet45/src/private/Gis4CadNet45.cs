@@ -7,7 +7,6 @@ using Autodesk.AutoCAD.Windows;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace CadUtilities
@@ -17,12 +16,10 @@ namespace CadUtilities
         public static Database CurrentDatabase;
         public static Transaction CurrentTransaction;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnContextMenuItemClick(object sender, EventArgs e)
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool AddContextMenu(string title)
         {
             bool added;
@@ -47,7 +44,6 @@ namespace CadUtilities
             return added;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RemoveContextMenu(ContextMenuExtension extension)
         {
             try
@@ -63,7 +59,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool ShowPalette(Palette palette, bool visible)
         {
             try
@@ -92,7 +87,6 @@ namespace CadUtilities
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Palette CreatePaletteSet(string name, Guid id, UserControl control, bool visible, int opacity, PaletteSetTitleBarLocation titleBarLocation, DockSides dock)
         {
             Palette palette;
@@ -117,19 +111,16 @@ namespace CadUtilities
             return palette;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShowModalForm(Form form)
         {
             Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(form);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SendCommand(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand)
         {
             Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.SendStringToExecute(command, activate, wrapUpInactiveDoc, echoCommand);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Autodesk.AutoCAD.ApplicationServices.Document CreateDocument(string templateFileName)
         {
             Autodesk.AutoCAD.ApplicationServices.Document document;
@@ -144,7 +135,6 @@ namespace CadUtilities
             return document;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Autodesk.AutoCAD.ApplicationServices.Document OpenDocument(string fileName, bool forReadOnly, string password)
         {
             try
@@ -161,7 +151,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Database ReadDatabaseFile(string fileName, bool noDocument, string password)
         {
             Database result;
@@ -179,7 +168,6 @@ namespace CadUtilities
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool SaveDocument(Autodesk.AutoCAD.ApplicationServices.Document document, string fileName)
         {
             try
@@ -204,7 +192,6 @@ namespace CadUtilities
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool CloseDocument(Autodesk.AutoCAD.ApplicationServices.Document document, bool save, string fileName)
         {
             try
@@ -229,7 +216,6 @@ namespace CadUtilities
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object GetSystemVariableValue(string name)
         {
             object value;
@@ -244,7 +230,6 @@ namespace CadUtilities
             return value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetSystemVariableValue(string name, object value)
         {
             try
@@ -256,7 +241,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string PromptOpenFileName(string message, string filter)
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -274,7 +258,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string[] ShowOpenFileDialog(string title, string filter, bool allowMultiple)
         {
             try
@@ -297,7 +280,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string PromptSaveFileName(string message, string filter)
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -317,7 +299,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object PromptKeywords(string message, params string[] globalKeywords)
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -333,7 +314,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object PromptValueByKind(string message, PromptKind kind, params string[] globalKeywords)
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -382,7 +362,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object PromptDistanceOrAngle(string message, DistanceOrAngle kind)
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -415,7 +394,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Point3d PromptPointOrEntity(string message, EntityPickMode mode, Point3d basePoint)
         {
             Editor editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
@@ -469,7 +447,6 @@ namespace CadUtilities
             return default(Point3d);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DBDictionary GetNamedDictionary(string name, OpenMode mode)
         {
             CurrentDatabase = HostApplicationServices.WorkingDatabase;
@@ -491,7 +468,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DBDictionary GetSubDictionary(string name, OpenMode mode, DBDictionary parent)
         {
             CurrentDatabase = HostApplicationServices.WorkingDatabase;
@@ -517,7 +493,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void EnsureNamedDictionary(string name)
         {
             CurrentDatabase = HostApplicationServices.WorkingDatabase;
@@ -545,7 +520,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void EnsureSubDictionary(string name, DBDictionary parent)
         {
             CurrentDatabase = HostApplicationServices.WorkingDatabase;
@@ -577,7 +551,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetNamedXrecordValue(string key, object value)
         {
             CurrentDatabase = HostApplicationServices.WorkingDatabase;
@@ -606,7 +579,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetXrecordValueInDictionary(string key, object value, DBDictionary dictionary)
         {
             CurrentDatabase = HostApplicationServices.WorkingDatabase;
@@ -639,13 +611,11 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RegisterAppName(string appName)
         {
             RegisterAppNameInDatabase(null, appName);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RegisterAppNameInDatabase(Database database, string appName)
         {
             if (database == null)
@@ -673,14 +643,12 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object GetXDataValueById(ObjectId id, string appName)
         {
             var dBObject = GetDBObject(id, OpenMode.ForRead);
             return GetXDataValue(dBObject, appName);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object GetXDataValue(DBObject dbObject, string appName)
         {
             CurrentDatabase = HostApplicationServices.WorkingDatabase;
@@ -718,7 +686,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId EnsureLayer(string layerName)
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -754,7 +721,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId EnsureBlockTableRecord(string blockName)
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -789,7 +755,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId InsertBlockReference(Database database, ObjectId blockId, double scale, Point3d position)
         {
             if (database == null)
@@ -820,7 +785,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId InsertBlockFromDatabase(Database database, string blockName, Database source, double scale, Point3d position, bool overwrite)
         {
             if (database == null || source == null)
@@ -860,7 +824,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId InsertScaledBlock(Database database, string blockName, Database source, Scale3d scale, Point3d position, bool overwrite)
         {
             if (database == null || source == null)
@@ -900,7 +863,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId InsertBlockFromFile(Database database, string blockName, string fileName, double scale, Point3d position)
         {
             if (database == null)
@@ -941,7 +903,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId ImportBlockFromFile(Database database, string blockName, string fileName, double scale, Point3d position)
         {
             if (database == null)
@@ -995,7 +956,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId DrawSampleCircle()
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -1023,7 +983,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId DrawOffsetCircle(Database database)
         {
             Editor editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
@@ -1050,7 +1009,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DBObject DrawSquare()
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -1087,13 +1045,11 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static SelectionSet CreateSelectionSet(ObjectId[] ids)
         {
             return SelectionSet.FromObjectIds(ids);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static SelectionSet GetPreviousSelection()
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -1115,7 +1071,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IList<ObjectId> GetPreviousSelectionIds()
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -1141,7 +1096,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteMessageIfAny(string message)
         {
             if (!string.IsNullOrEmpty(message))
@@ -1150,7 +1104,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string PromptStringByKind(string message, PromptKind kind, params string[] globalKeywords)
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -1190,7 +1143,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DBObject GetDBObject(ObjectId id, OpenMode mode)
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -1213,7 +1165,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId PickEntityId(string message, EntityPickMode mode)
         {
             Editor editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
@@ -1242,7 +1193,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DBObject PickEntityObject(string message, EntityPickMode mode)
         {
             Database workingDatabase = HostApplicationServices.WorkingDatabase;
@@ -1281,13 +1231,11 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static SelectionSet SelectItems(PromptSelectionOptions options, SelectionFilter filter, SelectionMode mode, params object[] conditions)
         {
             return SelectWithMode(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument, options, filter, mode, conditions);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static SelectionSet SelectWithMode(Autodesk.AutoCAD.ApplicationServices.Document document, PromptSelectionOptions options, SelectionFilter filter, SelectionMode mode, params object[] conditions)
         {
             try
@@ -1413,7 +1361,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IList<SelectedObject> SelectObjects(PromptSelectionOptions options, SelectionFilter filter, SelectionMode mode, params object[] conditions)
         {
             var editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
@@ -1434,7 +1381,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IList<ObjectId> SelectObjectIds(PromptSelectionOptions options, SelectionFilter filter, SelectionMode mode, params object[] conditions)
         {
             var editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
@@ -1453,7 +1399,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IList<DBObject> SelectDBObjects(PromptSelectionOptions options, SelectionFilter filter, SelectionMode mode, params object[] conditions)
         {
             var dwg = HostApplicationServices.WorkingDatabase;
@@ -1484,7 +1429,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool InsertDatabaseWithMatrix(Database database, Matrix3d transform, Database source)
         {
             if (database == null || source == null)
@@ -1508,7 +1452,6 @@ namespace CadUtilities
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Database WblockSelectedToDatabase(Database database, ObjectIdCollection ids, Point3d basePoint)
         {
             if (database == null)
@@ -1530,7 +1473,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool WblockToDatabase(Database target, Database source, ObjectIdCollection ids, Point3d basePoint)
         {
             try
@@ -1548,7 +1490,6 @@ namespace CadUtilities
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool CloneObjectsToCurrentSpace(Database database, ObjectIdCollection ids)
         {
             try
@@ -1565,7 +1506,6 @@ namespace CadUtilities
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool CloneObjectsWithMode(Database database, ObjectIdCollection ids, DuplicateRecordCloning cloning)
         {
             try
@@ -1582,7 +1522,6 @@ namespace CadUtilities
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IList<Entity> CloneEntities(IList<Entity> entities)
         {
             try
@@ -1604,7 +1543,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectIdCollection CloneEntityIds(IList<Entity> entities)
         {
             try
@@ -1628,7 +1566,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IList<Entity> CloneRotatedEntities(IList<Entity> entities, Line line)
         {
             try
@@ -1652,7 +1589,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IList<Entity> CloneRotatedFromIds(IList<ObjectId> entities, Line line)
         {
             try
@@ -1680,7 +1616,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectIdCollection CloneRotatedEntityIds(IList<Entity> entities, Line line)
         {
             try
@@ -1705,7 +1640,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectIdCollection CloneRotatedIdsToIds(IList<ObjectId> entities, Line line)
         {
             try
@@ -1734,7 +1668,6 @@ namespace CadUtilities
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId CopyEntityById(ObjectId id, Point3d fromPoint, Point3d toPoint)
         {
             var dwg = HostApplicationServices.WorkingDatabase;
@@ -1762,7 +1695,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId CopyEntity(Entity source, Point3d fromPoint, Point3d toPoint)
         {
             if (source == null)
@@ -1794,7 +1726,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId CopyEntityWithLayer(Autodesk.AutoCAD.ApplicationServices.Document document, ObjectId id, Point3d fromPoint, Point3d toPoint)
         {
             if (document == null)
@@ -1847,7 +1778,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool HighlightEntity(Entity entity)
         {
             try
@@ -1864,7 +1794,6 @@ namespace CadUtilities
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void HighlightNestedEntity(PromptNestedEntityResult result)
         {
             var entityId = result.ObjectId;
@@ -1887,34 +1816,29 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void TransformEntity(Entity entity, Matrix3d transform)
         {
             entity.TransformBy(transform);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void MoveEntity(Entity entity, Vector3d offset)
         {
             var transform = Matrix3d.Displacement(offset);
             entity.TransformBy(transform);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void MoveEntityBetweenPoints(Entity entity, Point3d toPoint, Point3d fromPoint)
         {
             var transform = Matrix3d.Displacement(fromPoint.GetVectorTo(toPoint));
             entity.TransformBy(transform);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RotateEntity(Entity entity, double angleDegrees, Vector3d axis, Point3d center)
         {
             var transform = Matrix3d.Rotation(-1.0 * angleDegrees * System.Math.PI / 180.0, axis, center);
             entity.TransformBy(transform);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void AlignEntityToLine(Entity entity, Line line)
         {
             var startPoint = line.StartPoint;
@@ -1923,13 +1847,11 @@ namespace CadUtilities
             entity.TransformBy(transform);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId AddToModelSpace(Entity entity)
         {
             return AddToDatabaseModelSpace(HostApplicationServices.WorkingDatabase, entity);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId AddToDatabaseModelSpace(Database database, Entity entity)
         {
             var result = ObjectId.Null;
@@ -1945,7 +1867,6 @@ namespace CadUtilities
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool AppendEntitiesToModelSpace(Database database, IList<Entity> ents)
         {
             if (ents == null || database == null)
@@ -1966,7 +1887,6 @@ namespace CadUtilities
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool AppendEntityIdsToModelSpace(Database database, ObjectIdCollection ids)
         {
             if (ids == null || database == null)
@@ -1986,7 +1906,6 @@ namespace CadUtilities
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Database CreateDatabaseFromEntities(IList<Entity> ents)
         {
             if (ents == null)
@@ -2008,7 +1927,6 @@ namespace CadUtilities
             return database;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Database CreateDatabaseFromIds(ObjectIdCollection ids)
         {
             if (ids == null)
@@ -2029,13 +1947,11 @@ namespace CadUtilities
             return database;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId EnsureTextStyle(string styleName, string fontFile, string bigFontFile, double textSize, double xScale)
         {
             return EnsureTextStyleWithFont(HostApplicationServices.WorkingDatabase, styleName, fontFile, bigFontFile, textSize, xScale);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId EnsureTextStyleWithFont(Database database, string styleName, string fontFile, string bigFontFile, double textSize, double xScale)
         {
             if (database == null)
@@ -2087,7 +2003,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId GetOrImportTextStyle(Database database, string styleName, string fontFile, string bigFontFile, double textSize, double xScale)
         {
             if (database == null)
@@ -2116,7 +2031,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId AddTextStyleRecord(Database database, TextStyleTableRecord record)
         {
             if (database == null || record == null)
@@ -2147,7 +2061,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId FindTextStyleId(Database database, string styleName)
         {
             if (database == null)
@@ -2175,7 +2088,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId FindSymbolId(Transaction transaction, SymbolTable table, string name)
         {
             if (transaction == null || !table.Has(name))
@@ -2197,7 +2109,6 @@ namespace CadUtilities
             return ObjectId.Null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId FindTextStyle(Database database, string styleName)
         {
             if (database == null)
@@ -2211,7 +2122,6 @@ namespace CadUtilities
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static double AngleFromPoints(Point3d startPoint, Point3d endPoint)
         {
             var point3d = new Point3d(startPoint.X + 10.0, startPoint.Y, startPoint.Z);
@@ -2226,13 +2136,11 @@ namespace CadUtilities
             return angleTo;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static double GetLineAngle(Line line)
         {
             return AngleFromPoints(line.StartPoint, line.EndPoint);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Point3d GetEntityCenter(Entity entity)
         {
             if (!(entity is Line))

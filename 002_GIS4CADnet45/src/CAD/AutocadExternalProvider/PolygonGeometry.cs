@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using NetTopologySuite.Geometries;
@@ -16,7 +15,6 @@ namespace Geometry.Polygons
 		/// <param name="lineEnd"></param>
 		/// <param name="point"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static double Cross(Vector3d lineStart, Vector3d lineEnd, Vector3d point)
 		{
 			return (point.X - lineStart.X) * (lineEnd.Y - lineStart.Y) - (lineEnd.X - lineStart.X) * (point.Y - lineStart.Y);
@@ -29,7 +27,6 @@ namespace Geometry.Polygons
 		/// <param name="lineEnd"></param>
 		/// <param name="point"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static bool IsInBoundingBox(Vector3d lineStart, Vector3d lineEnd, Vector3d point)
 		{
 			return Math.Min(lineStart.X, lineEnd.X) <= point.X && point.X <= Math.Max(lineStart.X, lineEnd.X) && Math.Min(lineStart.Y, lineEnd.Y) <= point.Y && point.Y <= Math.Max(lineStart.Y, lineEnd.Y);
@@ -43,7 +40,6 @@ namespace Geometry.Polygons
 		/// <param name="q1">线段2的1个点</param>
 		/// <param name="q2">线段2的1个点</param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool SegmentsIntersect(Vector3d p1, Vector3d p2, Vector3d q1, Vector3d q2)
 		{
 			double p1Side = PolygonGeometry.Cross(q1, q2, p1);
@@ -83,7 +79,6 @@ namespace Geometry.Polygons
 		/// <param name="lineStart"></param>
 		/// <param name="lineEnd"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double TriangleHeight(Vector3d point, Vector3d lineStart, Vector3d lineEnd)
 		{
 			double lengthToStart = PolygonGeometry.Distance2D(point, lineStart);
@@ -100,7 +95,6 @@ namespace Geometry.Polygons
 		/// <param name="lineStart"></param>
 		/// <param name="lineEnd"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsProjectionOnSegment(Vector3d point, Vector3d lineStart, Vector3d lineEnd)
 		{
 			Vector3d foot = PolygonGeometry.PerpendicularFoot(point, lineStart, lineEnd);
@@ -114,7 +108,6 @@ namespace Geometry.Polygons
 		/// <param name="lineStart"></param>
 		/// <param name="lineEnd"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Coordinate ProjectToLine(Coordinate point, Coordinate lineStart, Coordinate lineEnd)
 		{
 			double dx = lineStart.X - lineEnd.X;
@@ -135,7 +128,6 @@ namespace Geometry.Polygons
 		/// <param name="lineStart">直线</param>
 		/// <param name="lineEnd">直线</param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Vector3d PerpendicularFoot(Vector3d point, Vector3d lineStart, Vector3d lineEnd)
 		{
 			double lineA = lineEnd.Y - lineStart.Y;
@@ -160,7 +152,6 @@ namespace Geometry.Polygons
 		/// <param name="first"></param>
 		/// <param name="second"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double Distance2D(Vector3d first, Vector3d second)
 		{
 			return Math.Sqrt((first.X - second.X) * (first.X - second.X) + (first.Y - second.Y) * (first.Y - second.Y));
@@ -172,7 +163,6 @@ namespace Geometry.Polygons
 		/// <param name="first"></param>
 		/// <param name="second"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double CrossProduct2D(Vector2d first, Vector2d second)
 		{
 			return first.X * second.Y - second.X * first.Y;
@@ -185,7 +175,6 @@ namespace Geometry.Polygons
 		/// <param name="lineEnd"></param>
 		/// <param name="point"></param>
 		/// <returns>返回值大于0 表示落在左侧， 小于0表示落在右侧，等于0表示落在线上</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double Orientation3D(Vector3d lineStart, Vector3d lineEnd, Vector3d point)
 		{
 			return (lineEnd.X - lineStart.X) * (point.Y - lineStart.Y) - (point.X - lineStart.X) * (lineEnd.Y - lineStart.Y);
@@ -198,7 +187,6 @@ namespace Geometry.Polygons
 		/// <param name="lineEnd"></param>
 		/// <param name="point"></param>
 		/// <returns>返回值大于0 表示落在左侧， 小于0表示落在右侧，等于0表示落在线上</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double Orientation2D(Vector2d lineStart, Vector2d lineEnd, Vector2d point)
 		{
 			return (lineEnd.X - lineStart.X) * (point.Y - lineStart.Y) - (point.X - lineStart.X) * (lineEnd.Y - lineStart.Y);
@@ -209,7 +197,6 @@ namespace Geometry.Polygons
 		/// </summary>
 		/// <param name="origin"></param>
 		/// <param name="points"></param>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void SortByAngle(Vector3d origin, ref List<Vector3d> points)
 		{
 			points.Sort((A, B) =>
@@ -233,7 +220,6 @@ namespace Geometry.Polygons
 		/// 计算点集的凸包,即：求一组点（散点）的最外侧的点，然后按照顺时针或者逆时针连接该点集，形成一个最小多变形面
 		/// </summary>
 		/// <param name="points">顺时针或逆时针的Vector3d点集</param>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static List<Vector3d> ConvexHull(List<Vector3d> points)
 		{
 			points.Sort((A, B) =>
@@ -271,7 +257,6 @@ namespace Geometry.Polygons
 		/// <param name="point"></param>
 		/// <param name="PolygonEdge">多边形点 逆时针</param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsPointInPolygon(Vector3d point, List<Vector3d> PolygonEdge)
 		{
 			if (PolygonEdge.Count < 3)
@@ -302,7 +287,6 @@ namespace Geometry.Polygons
 		/// <param name="lineTwoPoint"></param>
 		/// <param name="maxOffset"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsPointOnSegment(Vector3d point, Vector3d lineOnePoint, Vector3d lineTwoPoint, float maxOffset)
 		{
 			bool result = false;
@@ -320,7 +304,6 @@ namespace Geometry.Polygons
 		/// <param name="vectorTwo"></param>
 		/// <param name="PolygonEdge"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsSegmentInside(Vector3d vectorOne, Vector3d vectorTwo, List<Vector3d> PolygonEdge)
 		{
 			if (PolygonGeometry.IsPointInPolygon(vectorOne, PolygonEdge) && PolygonGeometry.IsPointInPolygon(vectorTwo, PolygonEdge))
@@ -350,7 +333,6 @@ namespace Geometry.Polygons
 		/// <param name="vectorTwo"></param>
 		/// <param name="PolygonEdge"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool SegmentTouchesPolygon(Vector3d vectorOne, Vector3d vectorTwo, List<Vector3d> PolygonEdge)
 		{
 			if (PolygonGeometry.IsPointInPolygon(vectorOne, PolygonEdge) || PolygonGeometry.IsPointInPolygon(vectorTwo, PolygonEdge))
@@ -383,7 +365,6 @@ namespace Geometry.Polygons
 		/// <param name="PolygonEdge1">内部面</param>
 		/// <param name="PolygonEdge2">外部面</param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsPolygonInside(List<Vector3d> PolygonEdge1, List<Vector3d> PolygonEdge2)
 		{
 			if (PolygonEdge1.Count < 3)
@@ -414,7 +395,6 @@ namespace Geometry.Polygons
 		/// <param name="PolygonEdge1">面</param>
 		/// <param name="PolygonEdge2"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool PolygonsOverlap(List<Vector3d> PolygonEdge1, List<Vector3d> PolygonEdge2)
 		{
 			if (PolygonEdge1.Count < 3)
@@ -445,7 +425,6 @@ namespace Geometry.Polygons
 		/// <param name="offset"></param>
 		/// <param name="distance"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Vector3d RotatePoint(Vector3d cenPoint, Vector3d newPoint, double offset, double distance)
 		{
 			double offsetX = distance * (newPoint.X - cenPoint.X) * Math.Cos(offset) + distance * (newPoint.Y - cenPoint.Y) * Math.Sin(offset);
@@ -459,7 +438,6 @@ namespace Geometry.Polygons
 		/// <param name="cenPoint"></param>
 		/// <param name="newPoint"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double AbsoluteDistance(Vector3d cenPoint, Vector3d newPoint)
 		{
 			return PolygonGeometry.Distance(cenPoint, newPoint, true);
@@ -472,7 +450,6 @@ namespace Geometry.Polygons
 		/// <param name="newPoint"></param>
 		/// <param name="isAbsolute">是否取坐标差的绝对值</param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double Distance(Vector3d cenPoint, Vector3d newPoint, bool isAbsolute)
 		{
 			double dx = cenPoint.X - newPoint.X;
@@ -499,7 +476,6 @@ namespace Geometry.Polygons
 		/// <param name="cenPoint"></param>
 		/// <param name="newPoint"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double AngleBetween(Vector3d cenPoint, Vector3d newPoint)
 		{
 			double dy = newPoint.Y - cenPoint.Y;
@@ -546,7 +522,6 @@ namespace Geometry.Polygons
 		/// <param name="newPoint"></param>
 		/// <param name="scale"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Vector3d PointAtAngle(Vector3d cenPoint, Vector3d newPoint, double scale)
 		{
 			double angle = PolygonGeometry.AngleBetween(cenPoint, newPoint);
@@ -566,7 +541,6 @@ namespace Geometry.Polygons
 		/// <param name="IsCheckExtOne">是否判断第一条线段延伸</param>
 		/// <param name="IsCheckExtTwo">是否判断第二条线段延伸</param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool TryIntersectLines(Vector3d vectorOne, Vector3d vectorTwo, Vector3d vectorThree, Vector3d vectorFour, ref double cenX, ref double cenY, bool IsCheckExtOne, bool IsCheckExtTwo)
 		{
 			double x1 = vectorOne.X;
@@ -617,7 +591,6 @@ namespace Geometry.Polygons
 		/// <param name="hullVectors"></param>
 		/// <param name="cenVector">交点的中心点</param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool TryComputeCentroid(Vector3d startPoint, Vector3d directionPoint, List<Vector3d> hullVectors, ref Vector3d cenVector)
 		{
 			List<Vector3d> list = new List<Vector3d>();
@@ -664,7 +637,6 @@ namespace Geometry.Polygons
 		/// <param name="midPoint">中间点</param>
 		/// <param name="endPoint">终结点</param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Arc CreateArcFromPoints(Point3d startPoint, Point3d midPoint, Point3d endPoint)
 		{
 			CircularArc3d circularArc3d = new CircularArc3d(startPoint, midPoint, endPoint);
@@ -684,7 +656,6 @@ namespace Geometry.Polygons
 		/// </summary>
 		/// <param name="item"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double ComputeBulge(Arc item)
 		{
 			double sweep = item.EndAngle - item.StartAngle;
@@ -706,7 +677,6 @@ namespace Geometry.Polygons
 		/// <param name="endPoint1"></param>
 		/// <param name="endPoint2"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double AngleAtVertex(Coordinate starPoint, Coordinate endPoint1, Coordinate endPoint2)
 		{
 			double dx1 = endPoint1.X - starPoint.X;

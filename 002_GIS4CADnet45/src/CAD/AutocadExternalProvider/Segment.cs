@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using NetTopologySuite.Geometries;
 
 namespace Geometry.Segments
@@ -9,7 +8,6 @@ namespace Geometry.Segments
 
 		public Coordinate End;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Segment(Coordinate start, Coordinate end)
 		{
 			this.Start = start;

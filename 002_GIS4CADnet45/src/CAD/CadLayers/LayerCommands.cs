@@ -4,7 +4,6 @@ using System.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.ApplicationServices;
-using System.Runtime.CompilerServices;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace CadLayers
@@ -16,7 +15,6 @@ namespace CadLayers
     /// </summary>
     /// <param name="layerName"></param>
     /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public bool HasLayer(string layerName)
     {
         using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -32,7 +30,6 @@ namespace CadLayers
         /// </summary>
         /// <param name="layerName"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public ObjectId EnsureLayer(string layerName, Autodesk.AutoCAD.Colors.Color color = null)
         {
             ObjectId result = ObjectId.Null;
@@ -70,7 +67,6 @@ namespace CadLayers
         /// <param name="trans"></param>
         /// <param name="database"></param>
         /// <param name="color"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public void AddLayerToTable(string layerName, Transaction trans,  Database database, Autodesk.AutoCAD.Colors.Color color = null)
         {
             LayerTable lt = trans.GetObject(database.LayerTableId, OpenMode.ForWrite) as LayerTable;
@@ -90,7 +86,6 @@ namespace CadLayers
              
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public void CreateOrUpdateLayer(string layerName, Database database, Autodesk.AutoCAD.Colors.Color color = null)
         {
             using (Transaction trans = database.TransactionManager.StartTransaction())
@@ -132,7 +127,6 @@ namespace CadLayers
         /// </summary>
         /// <param name="layerName"></param>
         /// <param name="color"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public void SetLayerColor(string layerName, Autodesk.AutoCAD.Colors.Color color)
         {
             DocumentLock docLock = AcadApp.DocumentManager.MdiActiveDocument.LockDocument();
@@ -162,7 +156,6 @@ namespace CadLayers
         /// </summary>
         /// <param name="layerName"></param>
         /// <param name="visible"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public void SetLayerVisibility(string layerName, bool visible)
         {
             DocumentLock docLock = AcadApp.DocumentManager.MdiActiveDocument.LockDocument();
@@ -192,7 +185,6 @@ namespace CadLayers
             docLock.Dispose();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public short GetLayerColorIndex(string layerName)
         {
             short colorIndex = 7;
@@ -215,7 +207,6 @@ namespace CadLayers
         /// </summary>
         /// <param name="layerName"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public ObjectId[] SelectEntitiesOnLayer(string layerName)
         {
             ObjectId[] result = new ObjectId[0];
@@ -246,7 +237,6 @@ namespace CadLayers
         /// </summary>
         /// <param name="ids"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public bool EraseObjects(ObjectId[] ids)
         {
             if (ids == null)
@@ -279,7 +269,6 @@ namespace CadLayers
         /// <param name="onOffFrozen">是否包含关闭、隐藏或冻结的图层</param>
         /// <param name="purgeLayers">为false时去除不含要素的图层</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public List<string> GetLayerNames(Database database = null, bool onOffFrozen = true, bool purgeLayers = true)
         {
             if (database == null)
@@ -317,7 +306,6 @@ namespace CadLayers
         /// </summary>
         /// <param name="layerName"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public ObjectId GetLayerId(string layerName)
         {
             using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -336,7 +324,6 @@ namespace CadLayers
         /// 将图层移到最上面
         /// </summary>
         /// <param name="layerName"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public void BringLayerEntitiesToFront(string layerName)
         {
             ObjectId[] ids = SelectEntitiesOnLayer(layerName);
@@ -360,7 +347,6 @@ namespace CadLayers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public void UnlockAllLayers()
         {
             Database database = HostApplicationServices.WorkingDatabase;
@@ -386,7 +372,6 @@ namespace CadLayers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public void LockAllLayers()
         {
             Database database = HostApplicationServices.WorkingDatabase;
@@ -417,7 +402,6 @@ namespace CadLayers
         /// <param name="layerName"></param>
         /// <param name="database"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static public bool IsLayerUnused(string layerName, Database database = null)
         {
             if (database == null)

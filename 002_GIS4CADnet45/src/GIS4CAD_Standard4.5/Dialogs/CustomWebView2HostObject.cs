@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -12,7 +11,6 @@ namespace GIS4CAD
     {
         private static DateTime lastViewSync;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string TestCalcAddByCsharpMethod(int num1, int num2, string message)
         {
             System.Windows.Forms.MessageBox.Show($"TestCalcAddByCsharpMethod {num1}, {num2} {message}", "TestCalcAddByCsharpMethod", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
@@ -20,7 +18,6 @@ namespace GIS4CAD
             CadTools.AcadHelpers.InvokeAcadMethod();
             return "TestCalcAddByCsharpMethod " + (num1 + num2);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object DrawPolygon(object[] positions)
         {
             Polyline polyline = new Polyline();
@@ -37,7 +34,6 @@ namespace GIS4CAD
             Host.PluginSettings.GetActiveEditor().UpdateScreen();
             return positions;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ViewSync(object viewInfo)
         {
             if (lastViewSync == DateTime.MinValue)

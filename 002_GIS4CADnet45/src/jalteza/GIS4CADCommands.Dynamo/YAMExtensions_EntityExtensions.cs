@@ -1,13 +1,11 @@
 using System;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using System.Runtime.CompilerServices;
 
 namespace BlockInsertion
 {
     internal class BlockReferenceFactory
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static BlockReference InsertBlockReference(string blockName, Entity entity, Point3d position, Database database)
         {
             using (Transaction transaction = database.TransactionManager.StartTransaction())
@@ -33,7 +31,6 @@ namespace BlockInsertion
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ObjectId FindSymbolId<T>(Transaction transaction, T table, string name) where T : SymbolTable
         {
             if (table.Has(name))

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
@@ -15,13 +14,11 @@ namespace CadGeometryConversion
   {
     public static GeometryFactory GeometryFactory = new GeometryFactory();
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static void SetPrecisionScale(int scale)
     {
       CadGeometryConverter.GeometryFactory = new GeometryFactory((PrecisionModel) new PrecisionModel((double) scale));
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static void ConfigureFactoryForCoordinate(Coordinate coordinate)
     {
       if (GisClientUtilities.ClientHelpers.IsValidCoordinate(coordinate.X, coordinate.Y))
@@ -34,7 +31,6 @@ namespace CadGeometryConversion
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static NetTopologySuite.Geometries.Geometry ToGeometry(
       this Entity entity,
       Database database = null,
@@ -98,7 +94,6 @@ namespace CadGeometryConversion
       return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.CurveToCoordinates(entity as Curve, SimplifyTolerance));
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static List<NetTopologySuite.Geometries.Geometry> ToGeometries(
       this Entity entity,
       Database database = null,
@@ -115,19 +110,16 @@ namespace CadGeometryConversion
       };
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate ToCoordinate(this Point3d point)
     {
       return new CoordinateZ(point.X, point.Y, point.Z);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate ToCoordinate2D(this Point2d point)
     {
       return new Coordinate(point.X, point.Y);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static NetTopologySuite.Geometries.Geometry HatchToGeometry(Entity entity, Database database)
     {
       List<Coordinate[]> coordinatesList = CadGeometryConverter.GetHatchLoopCoordinates(entity as Hatch, database);
@@ -172,7 +164,6 @@ namespace CadGeometryConversion
       return (NetTopologySuite.Geometries.Geometry) new MultiPolygon(iPolygonList1.ToArray());
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static NetTopologySuite.Geometries.Geometry HatchToOuterGeometry(Entity entity, Database database)
     {
       List<Coordinate[]> coordinatesList = CadGeometryConverter.GetHatchLoopCoordinates(entity as Hatch, database);
@@ -204,19 +195,16 @@ namespace CadGeometryConversion
       return (NetTopologySuite.Geometries.Geometry) new MultiPolygon(iPolygonList.ToArray());
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate DBPointToCoordinate(DBPoint point)
     {
       return new CoordinateZ(point.Position.X, point.Position.Y, point.Position.Z);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate BlockReferenceToCoordinate(BlockReference blockReference)
     {
       return new CoordinateZ(blockReference.Position.X, blockReference.Position.Y, blockReference.Position.Z);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static List<NetTopologySuite.Geometries.Geometry> BlockReferenceToGeometries(BlockReference blockReference, Database database, int depth = 7)
     {
       List<NetTopologySuite.Geometries.Geometry> iGeometryList = new List<NetTopologySuite.Geometries.Geometry>();
@@ -250,25 +238,21 @@ namespace CadGeometryConversion
       return iGeometryList;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate AttributeToCoordinate(AttributeReference attribute)
     {
       return new CoordinateZ(attribute.Position.X, attribute.Position.Y, attribute.Position.Z);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate DBTextToCoordinate(DBText text)
     {
       return new CoordinateZ(text.Position.X, text.Position.Y, text.Position.Z);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate MTextToCoordinate(MText text)
     {
       return new CoordinateZ(text.Location.X, text.Location.Y, text.Location.Z);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] XlineToCoordinates(Xline xline)
     {
       Point3d secondPoint = xline.SecondPoint;
@@ -279,7 +263,6 @@ namespace CadGeometryConversion
       };
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] RayToCoordinates(Ray ray)
     {
       Point3d secondPoint = ray.SecondPoint;
@@ -290,7 +273,6 @@ namespace CadGeometryConversion
       };
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] CurveEndpointsToCoordinates(Curve curve)
     {
       return new Coordinate[]
@@ -300,7 +282,6 @@ namespace CadGeometryConversion
       };
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] CurveToCoordinates(Curve curve, double? simplifyTolerance = null, Database database = null)
     {
       if (!simplifyTolerance.HasValue)
@@ -359,7 +340,6 @@ namespace CadGeometryConversion
       return coordinates;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static int GetSegmentCount(Curve curve)
     {
       if (curve is Circle || curve is Ellipse)
@@ -377,7 +357,6 @@ namespace CadGeometryConversion
       return (int) (length * 3.0);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] PolylineToCoordinates(Polyline polyline, bool asPolygon = false, double? SimplifyTolerance = null)
     {
       if (!polyline.HasBulges)
@@ -424,7 +403,6 @@ namespace CadGeometryConversion
       return segmentCoordinates.ToArray();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] Polyline2dToCoordinates(Polyline2d polyline, Database database, bool asPolygon = false, double? SimplifyTolerance = null)
     {
       if (polyline.PolyType != Poly2dType.SimplePoly)
@@ -445,7 +423,6 @@ namespace CadGeometryConversion
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] Polyline3dToCoordinates(Polyline3d polyline, Database database, bool asPolygon = false, double? SimplifyTolerance = null)
     {
       if (polyline.PolyType != Poly3dType.SimplePoly || database == null)
@@ -465,7 +442,6 @@ namespace CadGeometryConversion
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] MlineToCoordinates(Mline mline)
     {
       List<Coordinate> coordinates = new List<Coordinate>();
@@ -477,7 +453,6 @@ namespace CadGeometryConversion
       return coordinates.ToArray();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] LeaderToCoordinates(Leader leader)
     {
       List<Coordinate> coordinates = new List<Coordinate>();
@@ -489,7 +464,6 @@ namespace CadGeometryConversion
       return coordinates.ToArray();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] SolidToCoordinates(Solid solid)
     {
       List<Coordinate> coordinates = new List<Coordinate>();
@@ -503,7 +477,6 @@ namespace CadGeometryConversion
       return coordinates.ToArray();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] FaceToCoordinates(Face face)
     {
       List<Coordinate> coordinates = new List<Coordinate>();
@@ -517,7 +490,6 @@ namespace CadGeometryConversion
       return coordinates.ToArray();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Coordinate[] PolygonMeshToCoordinates(PolygonMesh mesh)
     {
       List<Coordinate> coordinates = new List<Coordinate>();
@@ -531,7 +503,6 @@ namespace CadGeometryConversion
       return coordinates.ToArray();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static List<Coordinate[]> GetHatchLoopCoordinates(Hatch hatch, Database database, double? SimplifyTolerance = null)
     {
       List<Coordinate[]> loops = new List<Coordinate[]>();
@@ -617,7 +588,6 @@ namespace CadGeometryConversion
       return loops;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static Coordinate[] SampleCurve(Curve curve, int segmentCount, double? SimplifyTolerance = null)
     {
       List<Coordinate> coordinates = new List<Coordinate>();
@@ -638,7 +608,6 @@ namespace CadGeometryConversion
       return result;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static bool IsGeographicCoordinate(Coordinate coordinate)
     {
       double x = coordinate.X;
@@ -647,7 +616,6 @@ namespace CadGeometryConversion
         || x >= -90.0 && x <= 90.0 && y >= -180.0 && y <= 180.0;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static double GetDefaultTolerance(Coordinate start, Coordinate end)
     {
       if (CadGeometryConverter.IsGeographicCoordinate(new Coordinate(start.X, start.Y)) && CadGeometryConverter.IsGeographicCoordinate(new Coordinate(end.X, end.Y)))

@@ -6,7 +6,6 @@ using NetTopologySuite.Simplify;
 using NetTopologySuite.Geometries;
 using LineString = NetTopologySuite.Geometries.LineString;
 using Geometry.Segments;
-using System.Runtime.CompilerServices;
 namespace SpatialAlgorithms
 {
     static class GeometryAlgorithms
@@ -15,7 +14,6 @@ namespace SpatialAlgorithms
         /// <summary>
         /// 叉积 -- AP与AB
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 private static double CrossProduct(Coordinate a, Coordinate b, Coordinate p)
         {
 
@@ -26,7 +24,6 @@ private static double CrossProduct(Coordinate a, Coordinate b, Coordinate p)
         /// <summary>
         /// 检测点是否在线段的包围框内
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 private static bool IsWithinBounds(Coordinate a, Coordinate b, Coordinate p)
         {
             //得判断下点是否在线段上
@@ -39,7 +36,6 @@ private static bool IsWithinBounds(Coordinate a, Coordinate b, Coordinate p)
 
             return false;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static bool SegmentsIntersect(Coordinate a, Coordinate b, Coordinate c, Coordinate d)
         {
             double d1 = CrossProduct(c, d, a);
@@ -75,7 +71,6 @@ public static bool SegmentsIntersect(Coordinate a, Coordinate b, Coordinate c, C
 
         //主要功能：判别两条线的首段与尾段是否相交
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static bool EndSegmentsIntersect(LineString line1, LineString line2)
         {
 
@@ -93,7 +88,6 @@ public static bool EndSegmentsIntersect(LineString line1, LineString line2)
             bool endsCross = SegmentPairIntersects(ls2, ls4);
             return startsCross && endsCross;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static bool SegmentPairIntersects(Segment segment1, Segment segment2)
         {
 
@@ -103,7 +97,6 @@ public static bool SegmentPairIntersects(Segment segment1, Segment segment2)
                 segment2.Start,
                 segment2.End);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static bool LinesDoNotIntersect(Coordinate a, Coordinate b, Coordinate c, Coordinate d)
         {
             double resultX = 0;
@@ -111,7 +104,6 @@ public static bool LinesDoNotIntersect(Coordinate a, Coordinate b, Coordinate c,
             return !ComputeLineIntersection(a, b, c, d, ref resultX, ref resultY, true, true);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static bool ComputeLineIntersection(Coordinate a, Coordinate b, Coordinate c, Coordinate d, ref double resultX, ref double resultY, bool isExtendMyLine1, bool isExtendMyLine2)
         {
 
@@ -178,7 +170,6 @@ public static bool ComputeLineIntersection(Coordinate a, Coordinate b, Coordinat
         }
 
         //使用向量叉乘方法
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static bool HasLineIntersection(Coordinate a, Coordinate b, Coordinate c, Coordinate d, bool extendLine1, bool extendLine2)
         {
 
@@ -225,7 +216,6 @@ public static bool HasLineIntersection(Coordinate a, Coordinate b, Coordinate c,
         /// <summary>
         /// 通过三个点确定一个圆心,这个圆心到三点的距离相等
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static Coordinate CircumCenter(Coordinate a, Coordinate b, Coordinate c)
         {
 
@@ -260,7 +250,6 @@ public static Coordinate CircumCenter(Coordinate a, Coordinate b, Coordinate c)
         /// <summary>
         /// 将点绕圆心旋转指定角度（度）
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static Coordinate OffsetAlongSegment(Coordinate center, Coordinate point, double deltaAngle)
         {
             if (center == point) return center;
@@ -273,7 +262,6 @@ public static Coordinate OffsetAlongSegment(Coordinate center, Coordinate point,
         /// <summary>
         /// 求两点之间距离（X与Y轴距离取绝对值）
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static double EuclideanDistance(Coordinate a, Coordinate b)
         {
             return ComputeDistanceCore(a, b, true);
@@ -285,7 +273,6 @@ public static double EuclideanDistance(Coordinate a, Coordinate b)
         /// <param name="b"></param>
         /// <param name="isAbs">X、Y轴是否取绝对值，true取绝对值</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static double ComputeDistanceCore(Coordinate a, Coordinate b, bool isAbs)
         {
             double x = a.X - b.X;
@@ -309,14 +296,12 @@ public static double ComputeDistanceCore(Coordinate a, Coordinate b, bool isAbs)
         }
 
         //弧度转角度
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static double RadiansToDegrees(double radians)
         {
             return radians * 57.29577951308232;
         }
 
         //角度转弧度
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static double DegreesToRadians(double degrees)
         {
             return degrees * 0.017453292519943295;
@@ -329,7 +314,6 @@ public static double DegreesToRadians(double degrees)
         /// <param name="length"></param>
         /// <param name="angle"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static Coordinate ProjectByAngle(Coordinate origin, double length, double angle)
         {
             double d2 = DegreesToRadians(angle);
@@ -339,7 +323,6 @@ public static Coordinate ProjectByAngle(Coordinate origin, double length, double
             , (double)((float)(origin.Y + y)));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static Coordinate RotatePoint(Coordinate center, Coordinate point, double radians)
         {
 
@@ -352,7 +335,6 @@ public static Coordinate RotatePoint(Coordinate center, Coordinate point, double
         /// <summary>
         /// 通过两个点，返回这条直线与X轴的夹角（0~360）
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static double AngleBetweenDegrees(Coordinate center, Coordinate point)
         {
             double zj = EuclideanDistance(center, point);
@@ -380,7 +362,6 @@ public static double AngleBetweenDegrees(Coordinate center, Coordinate point)
         /// <param name="prevPos2D">重合点</param>
         /// <param name="orthoPos2D">垂足</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static Coordinate GetAnchorPoint(Coordinate curPos2D, Coordinate prevPos2D, Coordinate orthoPos2D)
         {
             return GetAnchorPointEx(curPos2D, prevPos2D, orthoPos2D, false);
@@ -395,7 +376,6 @@ public static Coordinate GetAnchorPoint(Coordinate curPos2D, Coordinate prevPos2
         /// <param name="orthoPos2D">垂足</param>
         /// <param name="isVertical"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static Coordinate GetAnchorPointEx(Coordinate curPos2D, Coordinate prevPos2D, Coordinate orthoPos2D, bool isVertical)
         {
 
@@ -431,7 +411,6 @@ public static Coordinate GetAnchorPointEx(Coordinate curPos2D, Coordinate prevPo
             }
             return ComputeProjectedPoint(curPos2D, prevPos2D, orthoPos2D, 0);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Coordinate ComputeProjectedPoint(Coordinate a, Coordinate b, Coordinate m, double delta)
         {
             if (a.X == m.X)
@@ -463,7 +442,6 @@ public static Coordinate GetAnchorPointEx(Coordinate curPos2D, Coordinate prevPo
         /// <param name="a"></param>
         /// <param name="b"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static Coordinate Midpoint(Coordinate a, Coordinate b)
         {
             return new Coordinate()
@@ -477,7 +455,6 @@ public static Coordinate Midpoint(Coordinate a, Coordinate b)
         /// <summary>
         /// 通过两个坐标获取直线的方向角（弧度，0~2π），step不为0时按step取整
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static double ComputeSegmentAngle(Coordinate a, Coordinate b, double step)
         {
             if (a.X == b.X)
@@ -529,7 +506,6 @@ public static double ComputeSegmentAngle(Coordinate a, Coordinate b, double step
         /// <param name="endPos2D"></param>
         /// <param name="angle"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static Coordinate OffsetPointDegrees(Coordinate startPos2D, Coordinate endPos2D, double angle)
         {
             return OffsetPointRadians(startPos2D, endPos2D, DegreesToRadians(angle));
@@ -546,7 +522,6 @@ public static Coordinate OffsetPointDegrees(Coordinate startPos2D, Coordinate en
         /// <param name="endPos2D"></param>
         /// <param name="angle"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static Coordinate OffsetPointRadians(Coordinate startPos2D, Coordinate endPos2D, double angle)
         {
             return ComputeProjectedPoint(startPos2D, endPos2D, endPos2D, angle);
@@ -556,7 +531,6 @@ public static Coordinate OffsetPointRadians(Coordinate startPos2D, Coordinate en
         /// <summary>
         /// 计算四边形的四个点
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static CoordinateList ToCoordinateRing(RectangleF rectf)
         {
 
@@ -586,7 +560,6 @@ public static CoordinateList ToCoordinateRing(RectangleF rectf)
         /// <param name="points"></param>
         /// <param name="angle"></param>
         /// <param name="center"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static void OffsetCoordinates(ref CoordinateList points, double angle, Coordinate center)
         {
             for (int i = 0; i < points.Count; i++)
@@ -606,14 +579,12 @@ public static void OffsetCoordinates(ref CoordinateList points, double angle, Co
         /// <param name="shapes"></param>
         /// <param name="angle"></param>
         /// <param name="center"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static void OffsetDictionaryCoordinatesDegrees(ref Dictionary<int, CoordinateList> shapes, double angle, Coordinate center)
         {
             double sAng = RadiansToDegrees(angle);
 
             OffsetDictionaryCoordinatesRadians(ref shapes, sAng, center);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static void OffsetDictionaryCoordinatesRadians(ref Dictionary<int, CoordinateList> shapes, double angle, Coordinate center)
         {
             foreach (KeyValuePair<int, CoordinateList> pair in shapes)
@@ -632,7 +603,6 @@ public static void OffsetDictionaryCoordinatesRadians(ref Dictionary<int, Coordi
         /// <summary>
         /// 判断多边形包含点
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
 public static bool IsPointInRing(Coordinate point, CoordinateList ring)
         {
 

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.Windows;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Runtime;
@@ -11,7 +10,6 @@ namespace AutoCadMenu
         static ContextMenuExtension cm;
 
 
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public static void RegisterContextMenu()
         {
             cm = new Autodesk.AutoCAD.Windows.ContextMenuExtension();
@@ -20,7 +18,6 @@ namespace AutoCadMenu
             cm.MenuItems.Add(MI_DivideGournd);
             Autodesk.AutoCAD.ApplicationServices.Application.AddObjectContextMenuExtension(RXObject.GetClass(typeof(Autodesk.AutoCAD.DatabaseServices.Entity)), cm);
         }
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public static void UnregisterContextMenu()
         {
             Autodesk.AutoCAD.ApplicationServices.Application.RemoveObjectContextMenuExtension(RXObject.GetClass(typeof(Autodesk.AutoCAD.DatabaseServices.Entity)), cm);
@@ -29,7 +26,6 @@ namespace AutoCadMenu
 
 
         //菜单_类型设置
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
         static void MT_EntitySetting_Fun(object s, EventArgs args)
         {
             Application.DocumentManager.MdiActiveDocument.SendStringToExecute("DuyKtdYnar ", true, false, false);

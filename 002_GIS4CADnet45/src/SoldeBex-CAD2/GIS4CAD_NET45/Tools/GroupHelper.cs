@@ -18,7 +18,6 @@ namespace AcadGroups
         /// 添加地图组, 若该组不存在则创建
         /// </summary>
         /// <param name="groupName"></param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void EnsureGroupExists(string groupName)
         {
             using (Transaction aTrans = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
@@ -38,7 +37,6 @@ namespace AcadGroups
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void EnsureGroupInTransaction(string groupName, Transaction transaction)
         {
             DBDictionary aGroup = transaction.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForWrite) as DBDictionary;
@@ -53,7 +51,6 @@ namespace AcadGroups
             aGroup.Dispose();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string GetUniqueGroupName(string groupName, Transaction transaction)
         {
             int num = 1;
@@ -72,7 +69,6 @@ namespace AcadGroups
         /// </summary>
         /// <param name="worker"></param>
         /// <param name="groupName"></param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void AddEntityToGroup(ObjectId worker, string groupName)
         {
             if (string.IsNullOrEmpty(groupName) || worker.IsNull || worker.IsErased)
@@ -115,7 +111,6 @@ namespace AcadGroups
         /// <param name="worker"></param>
         /// <param name="groupName"></param>
         /// <param name="ax"></param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void AddEntityToGroupInTransaction(ObjectId worker, string groupName, Transaction ax)
         {
             if (string.IsNullOrEmpty(groupName) || worker.IsNull || worker.IsErased)
@@ -145,7 +140,6 @@ namespace AcadGroups
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void AddEntityToNewGroup(ObjectId worker, string groupName, Transaction ax)
         {
             if (string.IsNullOrEmpty(groupName) || worker.IsNull || worker.IsErased)
@@ -193,7 +187,6 @@ namespace AcadGroups
         /// </summary>
         /// <param name="worker"></param>
         /// <param name="groupName"></param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void AddEntitiesToGroup(ObjectId[] worker, string groupName)
         {
             if (string.IsNullOrEmpty(groupName))
@@ -244,7 +237,6 @@ namespace AcadGroups
         /// </summary>
         /// <param name="worker"></param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static ObjectId GetFirstGroupId(ObjectId worker)
         {
             Group CFT = null;
@@ -276,7 +268,6 @@ namespace AcadGroups
         /// <summary>
         /// 获取实体具有的pstReactor,即地图组中实体
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static ObjectId[] GetFirstGroupEntityIds(ObjectId worker)
         {
             if (worker.IsNull)
@@ -315,7 +306,6 @@ namespace AcadGroups
             return resultids;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static ObjectId[] GetGroupEntityIdsOfEntity(ObjectId worker, Transaction ax)
         {
             if (worker.IsNull)
@@ -336,7 +326,6 @@ namespace AcadGroups
             }
             return resultids;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static ObjectId[] GetGroupEntityIds(Entity idx, Transaction ax)
         {
             ObjectId[] resultids = null;
@@ -357,7 +346,6 @@ namespace AcadGroups
         /// <summary>
         /// 切换所有地图组的可选择状态
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void ToggleGroupsSelectable()
         {
             string mesg = "";
@@ -408,7 +396,6 @@ namespace AcadGroups
 
             PluginSettings.GetActiveEditor().WriteMessage(mesg);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void MoveEntityToGroup(ObjectId idx, string groupTypeName, Transaction ax)//针对单实体修改地图组名称最新
         {
             Entity CADEnity = ax.GetObject(idx, OpenMode.ForWrite) as Entity;
@@ -447,7 +434,6 @@ namespace AcadGroups
                 }
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void MoveEntityToGroupObject(Entity idx, string instancename, Transaction ax)//针对单实体修改组名称
         {
             ObjectIdCollection refidxs = idx.GetPersistentReactorIds();
@@ -485,7 +471,6 @@ namespace AcadGroups
                 }
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool HasGroup(string groupName, DBDictionary groupDict)
         {
             bool flag = false;
@@ -504,7 +489,6 @@ namespace AcadGroups
         /// </summary>
         /// <param name="worker"></param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string GetGroupName(ObjectId worker)
         {
             Group group = null;
@@ -532,7 +516,6 @@ namespace AcadGroups
             return string.Empty;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetEntityGroupName(Entity entity, Transaction transaction)
         {
             Group group = null;
@@ -556,7 +539,6 @@ namespace AcadGroups
             return string.Empty;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static ObjectId[] GetEntityGroupMemberIds(Entity entity, Database aDb)
         {
             Group group = null;
@@ -587,7 +569,6 @@ namespace AcadGroups
         /// <summary>
         /// 清理空的地图组
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void EraseEmptyGroups()
         {
             using (Transaction trans = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
@@ -606,7 +587,6 @@ namespace AcadGroups
                 trans.Commit();
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static bool IsInGroup(Entity worker, Transaction ax)
         {
             //判断是否属于组

@@ -4,13 +4,11 @@ using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
 using static Autodesk.AutoCAD.ApplicationServices.Core.Application;
-using System.Runtime.CompilerServices;
 
 namespace DictionaryStorage
 {
     class XrecordStore
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool EntryExists(string DictionaryName, string RecordName)
         {
             DBDictionary dbDictObj;
@@ -42,7 +40,6 @@ namespace DictionaryStorage
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ReadValue(string DictionaryName, string RecordName)
         {
             RecordName = RecordName.Replace(@",", "|");
@@ -65,7 +62,6 @@ namespace DictionaryStorage
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteValue(string DictionaryName, string RecordName, string Value)
         {
             if (EntryExists(DictionaryName, RecordName)) { return; }
@@ -105,7 +101,6 @@ namespace DictionaryStorage
             docLock.Dispose();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void UpdateValue(string DictionaryName, string RecordName, string Value)
         {
             if (!EntryExists(DictionaryName, RecordName)) { return; }

@@ -3,12 +3,10 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using NetTopologySuite.Geometries;
-using System.Runtime.CompilerServices;
 namespace AutoCadExtensions
 {
     internal static class AcadExtensions
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string Name(this BlockReference blf)
         {
             string result;
@@ -23,57 +21,48 @@ namespace AutoCadExtensions
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static double GetEllipseRadiusRatio(this Autodesk.AutoCAD.DatabaseServices.Ellipse ellipse)
         {
             return (double)ReflectionExtensions.ObjectExtensions.GetPropertyValue(ellipse.AcadObject, StringResources.StringResources.GetString(9154));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static double GetEllipseStartParam(this Autodesk.AutoCAD.DatabaseServices.Ellipse ellipse)
         {
             return (double)ReflectionExtensions.ObjectExtensions.GetPropertyValue(ellipse.AcadObject, StringResources.StringResources.GetString(9180));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static double GetLineStartParam(this Line line)
         {
             return (double)ReflectionExtensions.ObjectExtensions.GetPropertyValue(line.AcadObject, StringResources.StringResources.GetString(9206));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static double GetLineEndParam(this Line line)
         {
             return (double)ReflectionExtensions.ObjectExtensions.GetPropertyValue(line.AcadObject, StringResources.StringResources.GetString(9220));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static double GetMTextHeight(this MText text)
         {
             return (double)ReflectionExtensions.ObjectExtensions.GetPropertyValue(text.AcadObject, StringResources.StringResources.GetString(9236));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Point3d GetXlineBasePoint(this Xline xline)
         {
             double[] array = (double[])ReflectionExtensions.ObjectExtensions.GetPropertyValue(xline.AcadObject, StringResources.StringResources.GetString(9278));
             return new Point3d(array[0], array[1], array[2]);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Point3d GetRayBasePoint(this Ray ray)
         {
             double[] array = (double[])ReflectionExtensions.ObjectExtensions.GetPropertyValue(ray.AcadObject, StringResources.StringResources.GetString(9304));
             return new Point3d(array[0], array[1], array[2]);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InvokeApplicationMethod(this Application application)
         {
             ReflectionExtensions.ObjectExtensions.InvokeMethod(Application.AcadApplication, StringResources.StringResources.GetString(9330), new object[0]);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetEntityLayer(this Entity entity, Document document, string layerName)
         {
             using (Transaction transaction = document.Database.TransactionManager.StartTransaction())
@@ -85,7 +74,6 @@ namespace AutoCadExtensions
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Point3d IPointToPoint3d(this Point point)
         {
             if (double.IsNaN(point.Z))
@@ -95,7 +83,6 @@ namespace AutoCadExtensions
             return new Point3d(point.X, point.Y, point.Z);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Point3d CoordinateToPoint3d(this Coordinate coordinate)
         {
             if (double.IsNaN(coordinate.Z))
@@ -105,13 +92,11 @@ namespace AutoCadExtensions
             return new Point3d(coordinate.X, coordinate.Y, coordinate.Z);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Point2d IPointToPoint2d(this Point point)
         {
             return new Point2d(point.X, point.Y);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Point2d CoordinateToPoint2d(this Coordinate coordinate)
         {
             return new Point2d(coordinate.X, coordinate.Y);

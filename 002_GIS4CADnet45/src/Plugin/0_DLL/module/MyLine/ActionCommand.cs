@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
@@ -12,19 +11,16 @@ namespace ViewModelCommands
         readonly RelayCommand relayCommand;
         readonly Action completedAction;
         
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public ActionCommand(Action a)
         {
             relayCommand = new RelayCommand(a, false);
         }
         
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public ActionCommand(Action a, Action b): this(a)
         {
             completedAction = b;
         }
         
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public bool CanExecute(object a)
         {
             return relayCommand.CanExecute(a);
@@ -32,7 +28,6 @@ namespace ViewModelCommands
         
         EventHandler canExecuteChanged;
         public event EventHandler CanExecuteChanged {
-            [MethodImplAttribute(MethodImplOptions.NoInlining)]
             add {
                 EventHandler eventHandler = canExecuteChanged;
                 EventHandler eventHandler2;
@@ -44,7 +39,6 @@ namespace ViewModelCommands
                 }
                 while (eventHandler != eventHandler2);
             }
-            [MethodImplAttribute(MethodImplOptions.NoInlining)]
             remove {
                 EventHandler eventHandler = canExecuteChanged;
                 EventHandler eventHandler2;
@@ -58,7 +52,6 @@ namespace ViewModelCommands
             }
         }
         
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public void Execute(object a)
         {
             ExecuteContext context = new ExecuteContext();
@@ -78,17 +71,14 @@ namespace ViewModelCommands
             public ActionCommand owner;
             public object parameter;
 
-            [MethodImplAttribute(MethodImplOptions.NoInlining)]
             internal void RunCommand()
             {
                 owner.relayCommand.Execute(parameter);
             }
-            [MethodImplAttribute(MethodImplOptions.NoInlining)]
             internal void RunCommandAsync()
             {
                 owner.relayCommand.Execute(parameter);
             }
-            [MethodImplAttribute(MethodImplOptions.NoInlining)]
             internal void InvokeExecuteAction(Task tsk)
             {
                 owner.completedAction();

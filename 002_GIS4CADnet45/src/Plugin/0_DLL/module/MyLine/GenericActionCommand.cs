@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
@@ -13,13 +12,11 @@ namespace GenericCommands
         readonly RelayCommand<T> relayCommand;
 
         
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public GenericActionCommand(Action<T> act)
         {
             relayCommand = new RelayCommand<T>(act, false);
         }
 
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public bool CanExecute(object a)
         {
             return relayCommand.CanExecute(a);
@@ -27,7 +24,6 @@ namespace GenericCommands
 
         EventHandler canExecuteChanged;
         public event EventHandler CanExecuteChanged {
-            [MethodImplAttribute(MethodImplOptions.NoInlining)]
             add {
                 EventHandler eventHandler = canExecuteChanged;
                 EventHandler eventHandler2;
@@ -39,7 +35,6 @@ namespace GenericCommands
                 }
                 while (eventHandler != eventHandler2);
             }
-            [MethodImplAttribute(MethodImplOptions.NoInlining)]
             remove {
                 EventHandler eventHandler = canExecuteChanged;
                 EventHandler eventHandler2;
@@ -53,7 +48,6 @@ namespace GenericCommands
             }
         }
 
-        [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public void Execute(object a)
         {
             GenericExecuteContext context = new GenericExecuteContext();
@@ -68,7 +62,6 @@ namespace GenericCommands
             public GenericActionCommand<T> owner;
             public object parameter;
 
-            [MethodImplAttribute(MethodImplOptions.NoInlining)]
             public void RunCommand()
             {
                 owner.relayCommand.Execute(parameter);
