@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Data;
 
@@ -8,7 +7,6 @@ namespace GIS4CAD;
 
 internal class BoolReverse2VisibiltyConventer : IValueConverter
 {
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
         if (value == null)
@@ -19,6 +17,5 @@ internal class BoolReverse2VisibiltyConventer : IValueConverter
         return Visibility.Collapsed;
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => value;
 }

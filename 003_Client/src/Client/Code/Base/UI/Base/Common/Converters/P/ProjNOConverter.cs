@@ -1,13 +1,11 @@
 using System;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 using System.Windows.Data;
 
 namespace GIS4CAD;
 
 internal class ProjNOConverter : IValueConverter
 {
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
         if (value == null)
@@ -25,7 +23,6 @@ internal class ProjNOConverter : IValueConverter
         return null;
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
         if (value == null)

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 using System.Windows.Data;
 using GISSaaS.Coord;
 
@@ -8,7 +7,6 @@ namespace GIS4CAD;
 
 internal class TransParamTypeConverter : IValueConverter
 {
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
         if (value == null)
@@ -25,7 +23,6 @@ internal class TransParamTypeConverter : IValueConverter
         return null;
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
         if (value == null)

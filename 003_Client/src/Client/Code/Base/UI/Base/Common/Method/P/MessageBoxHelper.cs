@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Windows;
 
 namespace Dialogs;
@@ -6,7 +5,6 @@ namespace Dialogs;
 internal class MessageBoxHelper
 {
     // 2022-09-28 增加Asterisk
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static void ShowMessage(Window ctrlOwner, string strMessage, string strCaption = null
         , MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage image = MessageBoxImage.Asterisk)
     {
@@ -29,7 +27,6 @@ internal class MessageBoxHelper
         public MessageBoxButton button;
         public MessageBoxImage image;
 
-        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         internal void ShowOnUiThread() => MessageBox.Show(ctrlOwner, strMessage, strCaption, button, image);
     }
 

@@ -1,14 +1,12 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace ScalingHelpers;
 
 internal static class DpiScaling
 {
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static void ScaleControlsForDpi(Control control)
     {
         // 获取DPI缩放比例
@@ -23,7 +21,6 @@ internal static class DpiScaling
     }
 
     // 处理按钮类控件
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private static void ScaleButtonImage(ButtonBase buttonBase, float scaleFactor)
     {
         if (buttonBase.Image == null)
@@ -33,7 +30,6 @@ internal static class DpiScaling
     }
 
     // 递归处理控件和子控件
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private static void ScaleControls(Control.ControlCollection controls, float scaleFactor)
     {
         foreach (Control control in controls)
@@ -53,7 +49,6 @@ internal static class DpiScaling
     }
 
     // 处理PictureBox控件
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private static void ScalePictureBoxImage(PictureBox pictureBox, float scaleFactor)
     {
         if (pictureBox.Image == null)
@@ -68,11 +63,9 @@ internal static class DpiScaling
     }
 
     // 检查缩放比例是否约等于1.0
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private static bool IsUnitScale(float scaleFactor) => Math.Abs(scaleFactor - 1.0f) < 0.001;
 
     // 获取控件的DPI缩放比例
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private static Lazy<float> GetDpiScale(Control control)
     {
         var context = new DpiContext();
@@ -81,7 +74,6 @@ internal static class DpiScaling
     }
 
     // 缩放图像
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private static Image ScaleImage(Image image, float scaleFactor)
     {
         // 计算新大小
@@ -109,7 +101,6 @@ internal static class DpiScaling
     }
 
     // 计算缩放后的尺寸
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private static Size ScaleSize(Size originalSize, float scaleFactor) =>
         new Size((int)(originalSize.Width * scaleFactor),
             (int)(originalSize.Height * scaleFactor));
@@ -120,7 +111,6 @@ internal static class DpiScaling
     {
         public Control control;
 
-        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         internal float ComputeDpiScale()
         {
             using var g = control.CreateGraphics();
