@@ -9,7 +9,6 @@ namespace GIS4CAD {
 
         public static Settings Default {
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return defaultInstance;
             }
@@ -19,11 +18,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string LastConnectDBType {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["LastConnectDBType"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["LastConnectDBType"] = value;
             }
@@ -33,11 +30,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string LastPostgreSQLPassword {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["LastPostgreSQLPassword"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["LastPostgreSQLPassword"] = value;
             }
@@ -47,11 +42,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string LastMySQLPassword {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["LastMySQLPassword"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["LastMySQLPassword"] = value;
             }
@@ -61,11 +54,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string LastSQLServerPassword {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["LastSQLServerPassword"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["LastSQLServerPassword"] = value;
             }
@@ -74,11 +65,9 @@ namespace GIS4CAD {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
         public global::System.Collections.Specialized.StringCollection PostgreSQLUserList {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((global::System.Collections.Specialized.StringCollection)(this["PostgreSQLUserList"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["PostgreSQLUserList"] = value;
             }
@@ -87,11 +76,9 @@ namespace GIS4CAD {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
         public global::System.Collections.Specialized.StringCollection PostgreSQLIPList {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((global::System.Collections.Specialized.StringCollection)(this["PostgreSQLIPList"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["PostgreSQLIPList"] = value;
             }
@@ -100,11 +87,9 @@ namespace GIS4CAD {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
         public global::System.Collections.Specialized.StringCollection MySQLUserList {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((global::System.Collections.Specialized.StringCollection)(this["MySQLUserList"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["MySQLUserList"] = value;
             }
@@ -113,11 +98,9 @@ namespace GIS4CAD {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
         public global::System.Collections.Specialized.StringCollection MySQLIPList {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((global::System.Collections.Specialized.StringCollection)(this["MySQLIPList"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["MySQLIPList"] = value;
             }
@@ -126,11 +109,9 @@ namespace GIS4CAD {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
         public global::System.Collections.Specialized.StringCollection SQLServerUserList {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((global::System.Collections.Specialized.StringCollection)(this["SQLServerUserList"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["SQLServerUserList"] = value;
             }
@@ -139,11 +120,9 @@ namespace GIS4CAD {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
         public global::System.Collections.Specialized.StringCollection SQLServerIPList {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((global::System.Collections.Specialized.StringCollection)(this["SQLServerIPList"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["SQLServerIPList"] = value;
             }
@@ -153,11 +132,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string Password {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["Password"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["Password"] = value;
             }
@@ -167,11 +144,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string Email {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["Email"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["Email"] = value;
             }
@@ -181,11 +156,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool IsClosedPolylineAsPolygon {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((bool)(this["IsClosedPolylineAsPolygon"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["IsClosedPolylineAsPolygon"] = value;
             }
@@ -195,11 +168,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool ReadInsertAsPoint {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((bool)(this["ReadInsertAsPoint"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["ReadInsertAsPoint"] = value;
             }
@@ -209,11 +180,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("TextString")]
         public string TextStringFieldName {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["TextStringFieldName"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["TextStringFieldName"] = value;
             }
@@ -223,11 +192,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("ELE")]
         public string ElevationFieldName {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["ElevationFieldName"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["ElevationFieldName"] = value;
             }
@@ -237,11 +204,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool IsExportClosedLayer {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((bool)(this["IsExportClosedLayer"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["IsExportClosedLayer"] = value;
             }
@@ -251,11 +216,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string TilePath {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["TilePath"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["TilePath"] = value;
             }
@@ -265,11 +228,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool WritePointAsText {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((bool)(this["WritePointAsText"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["WritePointAsText"] = value;
             }
@@ -279,11 +240,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool IsAutoParseDateTime {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((bool)(this["IsAutoParseDateTime"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["IsAutoParseDateTime"] = value;
             }
@@ -293,11 +252,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool IsAutoParseBool {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((bool)(this["IsAutoParseBool"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["IsAutoParseBool"] = value;
             }
@@ -307,11 +264,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("5")]
         public int BakFileMaxCount {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((int)(this["BakFileMaxCount"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["BakFileMaxCount"] = value;
             }
@@ -320,11 +275,9 @@ namespace GIS4CAD {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
         public global::System.Collections.Specialized.StringCollection Schemes {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((global::System.Collections.Specialized.StringCollection)(this["Schemes"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["Schemes"] = value;
             }
@@ -334,11 +287,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("0")]
         public int Setting_slt_search_engine {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((int)(this["Setting_slt_search_engine"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["Setting_slt_search_engine"] = value;
             }
@@ -348,11 +299,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string Setting_key_word {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["Setting_key_word"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["Setting_key_word"] = value;
             }
@@ -362,11 +311,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string Setting_amap_key {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["Setting_amap_key"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["Setting_amap_key"] = value;
             }
@@ -376,11 +323,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string Defult_amap_key {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["Defult_amap_key"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["Defult_amap_key"] = value;
             }
@@ -390,11 +335,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string Defult_baidu_map_key {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["Defult_baidu_map_key"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["Defult_baidu_map_key"] = value;
             }
@@ -404,11 +347,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string Defult_tencent_map_key {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["Defult_tencent_map_key"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["Defult_tencent_map_key"] = value;
             }
@@ -418,11 +359,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string Setting_baidu_map_key {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["Setting_baidu_map_key"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["Setting_baidu_map_key"] = value;
             }
@@ -432,11 +371,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string Setting_tencent_map_key {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((string)(this["Setting_tencent_map_key"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["Setting_tencent_map_key"] = value;
             }
@@ -446,11 +383,9 @@ namespace GIS4CAD {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool IsCreateWhenImportPolygon {
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return ((bool)(this["IsCreateWhenImportPolygon"]));
             }
-            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this["IsCreateWhenImportPolygon"] = value;
             }
