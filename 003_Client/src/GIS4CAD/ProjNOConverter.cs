@@ -13,11 +13,11 @@ internal class ProjNOConverter : IValueConverter
 
         if (double.TryParse(value.ToString(), out var no))
         {
-            if (no == 1.5) return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5216));
+            if (no == 1.5) return StringTable.GetString(5216);
 
-            if (no == 3) return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5230));
+            if (no == 3) return StringTable.GetString(5230);
 
-            if (no == 6) return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5244));
+            if (no == 6) return StringTable.GetString(5244);
         }
 
         return null;

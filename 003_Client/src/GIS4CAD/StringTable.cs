@@ -3,29 +3,21 @@ using System.Collections.Generic;
 
 namespace GIS4CAD;
 
-internal static class DtL5mHRdLJnm
+internal static class StringTable
 {
     private static readonly Dictionary<int, string> Strings = new Dictionary<int, string>
     {
-        // Converters/P/ProjNOConverter.cs
+        // ProjNOConverter.cs
         { 5216, "1.5带分度" },
         { 5230, "3带分度" },
         { 5244, "6带" },
-        // Converters/T/TransParamTypeConverter.cs
+        // TransParamTypeConverter.cs
         { 5300, "七参数" },
         { 5310, "三参数" },
     };
 
-    public static string cdFih3OWVHbIRZ741ZdQ(int id)
+    public static string GetString(int id)
     {
         return Strings[id];
-    }
-}
-
-internal static class GJJaIRSuKq
-{
-    public static object iTPFbxRPZd007zCBnUV(string value)
-    {
-        return value;
     }
 }

@@ -15,9 +15,9 @@ internal class TransParamTypeConverter : IValueConverter
         if (Enum.TryParse(value.ToString(), out CoordTransParamType type))
         {
             if (type == CoordTransParamType.七参数)
-                return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5300));
+                return StringTable.GetString(5300);
 
-            if (type == CoordTransParamType.四参数) return GJJaIRSuKq.iTPFbxRPZd007zCBnUV(DtL5mHRdLJnm.cdFih3OWVHbIRZ741ZdQ(5310));
+            if (type == CoordTransParamType.四参数) return StringTable.GetString(5310);
         }
 
         return null;
