@@ -78,13 +78,13 @@ namespace NetTopologySuite.GeometryExtension
             }
             else if (geom is LineString)
             {
-                ls.Add(geom as LineString as LineString);
+                ls.Add(geom as LineString);
             }
             else if (geom is Polygon)
             {
                 ConvertGeomToLineString((geom as Polygon).Shell, ls);
                 foreach (LinearRing r in (geom as Polygon).Holes)
-                    ConvertGeomToLineString((r as LineString), ls);
+                    ConvertGeomToLineString(r, ls);
             }
         }
 

@@ -41,7 +41,7 @@ namespace NetTopologySuite.GeometryExtension
                     pts.Add(item.EndPoint);
                 }
                 List<Geometry> geoms = new List<Geometry>();
-                ls.Split(pts).ForEach(l => geoms.Add(l as LineString));
+                ls.Split(pts).ForEach(l => geoms.Add(l));
                 return new GeometryFactory().BuildGeometry(geoms);
             }
             return ls;
@@ -101,7 +101,7 @@ namespace NetTopologySuite.GeometryExtension
             {
                 if (start != null)
                 {
-                    results.Add((LineString)(LineString)straightTree.Extract(start, item));
+                    results.Add((LineString)straightTree.Extract(start, item));
                 }
                 start = item;
             }
@@ -371,7 +371,7 @@ namespace NetTopologySuite.GeometryExtension
                             Points.Add(ig as Point);
                         }
                     }
-                    line.Split(Points).ForEach(l => output.Add(l as LineString));
+                    line.Split(Points).ForEach(l => output.Add(l));
                 }
                 else
                 {
