@@ -614,7 +614,7 @@ namespace GIS4CAD.Tests
         }
 
         [Fact]
-        public void AlignDuplicateBlocksKeepsARotatedReferenceAndItsAttributeInPlace()
+        public void RecenterBlockDefinitionsKeepsARotatedReferenceAndItsAttributeInPlace()
         {
             NewDrawing();
             ObjectId id = AddBlockReference("B", Math.PI / 2, new Line(new Point3d(10, 10, 0), new Point3d(20, 10, 0)));
@@ -626,18 +626,18 @@ namespace GIS4CAD.Tests
                 tr.Commit();
             }
             Extents3d before = ExtentsOf(id);
-            CadTools.AcadHelpers.AlignDuplicateBlocks();
+            CadTools.AcadHelpers.RecenterBlockDefinitions();
             Assert.Equal(new[] { before.MinPoint, before.MaxPoint }, new[] { ExtentsOf(id).MinPoint, ExtentsOf(id).MaxPoint });
         }
 
         [Fact]
-        public void AlignDuplicateBlocksChangesNothingWhenABlockFails()
+        public void RecenterBlockDefinitionsChangesNothingWhenABlockFails()
         {
             NewDrawing();
             var line = new Line(new Point3d(10, 10, 0), new Point3d(20, 10, 0));
             AddBlockReference("A", 0, line);
             AddBlockReference("Empty", 0);
-            CadTools.AcadHelpers.AlignDuplicateBlocks();
+            CadTools.AcadHelpers.RecenterBlockDefinitions();
             Assert.Equal(new Point3d(10, 10, 0), line.StartPoint);
         }
 

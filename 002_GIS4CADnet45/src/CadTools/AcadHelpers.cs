@@ -43,9 +43,9 @@ namespace CadTools
             int intNum = 0;
             foreach (var layerName in layers)
             {
-                var blkrefs = CadLayers.LayerCommands.SelectEntitiesOnLayer(layerName);
+                var entityIds = CadLayers.LayerCommands.SelectEntitiesOnLayer(layerName);
 
-                intNum += blkrefs.Length;
+                intNum += entityIds.Length;
             }
             return intNum;
         }
@@ -107,8 +107,8 @@ namespace CadTools
 
         public static void CloseChosenDocument()
         {
-            var telePath = Host.PluginSettings.GetActiveEditor().GetString("").StringResult;
-            var doc = FindDocumentByName(telePath);
+            var documentName = Host.PluginSettings.GetActiveEditor().GetString("").StringResult;
+            var doc = FindDocumentByName(documentName);
             if (doc != null)
             {
                 try
@@ -120,7 +120,7 @@ namespace CadTools
             }
         }
 
-        public static void InvokeAcadMethod()
+        public static void ZoomExtents()
         {
             var acadApp = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
             acadApp.GetType().InvokeMember(StringResources.StringResources.GetString(26010), BindingFlags.InvokeMethod, null, acadApp, null);
@@ -211,10 +211,10 @@ namespace CadTools
         /// <returns></returns>
         public static Extents2d GetScreenExtents()
         {
-            var clientSzieObj = (Point2d)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable(StringResources.StringResources.GetString(26160));
+            var clientSize = (Point2d)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable(StringResources.StringResources.GetString(26160));
             //获取绘图区域的大小
             System.Drawing.Point bottomLeftPoint = new System.Drawing.Point(0, 0);
-            System.Drawing.Point topRightPoint = new System.Drawing.Point((int)clientSzieObj.X, (int)clientSzieObj.Y);
+            System.Drawing.Point topRightPoint = new System.Drawing.Point((int)clientSize.X, (int)clientSize.Y);
 
             var bottomleftWorldObj = Host.PluginSettings.GetActiveEditor().PointToWorld(bottomLeftPoint, 0);
             var toprightWorldObj = Host.PluginSettings.GetActiveEditor().PointToWorld(topRightPoint, 0);
@@ -260,7 +260,7 @@ namespace CadTools
 
 
         // 将块定义的中心移到基点，并平移块参照使其位置不变
-        public static void AlignDuplicateBlocks()
+        public static void RecenterBlockDefinitions()
         {
             // 创建一个过滤条件来选择所有的 BlockReference 对象
             SelectionFilter filter = new SelectionFilter(new TypedValue[]
@@ -301,7 +301,7 @@ namespace CadTools
 
                             var firstBlockRef = blkrefs.FirstOrDefault();
 
-                            var transPoint = GetBlockCenter(firstBlockRef, transaction);
+                            var transPoint = CenterBlockDefinition(firstBlockRef, transaction);
 
                             // 将对象移动到指定位置
                             firstBlockRef.Position = firstBlockRef.Position.Add(
@@ -328,7 +328,7 @@ namespace CadTools
             }
         }
 
-        public static Point3d GetBlockCenter(BlockReference blockref, Transaction transaction)
+        public static Point3d CenterBlockDefinition(BlockReference blockref, Transaction transaction)
         {
             var ext = GetBlockExtents(blockref, transaction);
 

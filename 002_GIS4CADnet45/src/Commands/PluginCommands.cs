@@ -180,7 +180,7 @@ namespace Commands
                 }
                 tr.Commit();
             }
-            CadTools.AcadHelpers.InvokeAcadMethod();
+            CadTools.AcadHelpers.ZoomExtents();
         }
 
         // 导入数据: the input format, then a file of it, drawn into model space (the layer palette refreshes).

@@ -28,7 +28,7 @@ namespace DrawingReprojection
 
         private double ComputeScale(CoordTrans trans)
         {
-            AcadHelpers.InvokeAcadMethod();
+            AcadHelpers.ZoomExtents();
             Extents2d ext = AcadHelpers.GetScreenExtents();
             double w0 = ext.MaxPoint.X - ext.MinPoint.X;
             double x0 = 0, y0 = 0, z = 0;

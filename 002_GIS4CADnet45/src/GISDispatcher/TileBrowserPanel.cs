@@ -210,7 +210,7 @@ namespace TileBrowser
                             {
                                 oMapInfo.SetEntityId(oIds[0]);
 
-                                CadTools.AcadHelpers.InvokeAcadMethod();
+                                CadTools.AcadHelpers.ZoomExtents();
                             }
                         }
                     }

@@ -396,7 +396,7 @@ MessageBox.Show(message);
 else
 {
 ImportImages(list.ToArray());
-CadTools.AcadHelpers.InvokeAcadMethod();
+CadTools.AcadHelpers.ZoomExtents();
 }
 }
 }

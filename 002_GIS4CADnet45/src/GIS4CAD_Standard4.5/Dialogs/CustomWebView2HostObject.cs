@@ -15,7 +15,7 @@ namespace GIS4CAD
         {
             System.Windows.Forms.MessageBox.Show($"TestCalcAddByCsharpMethod {num1}, {num2} {message}", "TestCalcAddByCsharpMethod", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
 
-            CadTools.AcadHelpers.InvokeAcadMethod();
+            CadTools.AcadHelpers.ZoomExtents();
             return "TestCalcAddByCsharpMethod " + (num1 + num2);
         }
         public object DrawPolygon(object[] positions)
