@@ -625,9 +625,8 @@ namespace CadUtilities
             CurrentTransaction = database.TransactionManager.StartTransaction();
             try
             {
-                var regAppTableRecord = new RegAppTableRecord();
-                regAppTableRecord.Name = appName;
-                RegAppTableRecord registeredApplication = regAppTableRecord;
+                var registeredApplication = new RegAppTableRecord();
+                registeredApplication.Name = appName;
                 SymbolTable symbolTable =
                     (SymbolTable)CurrentTransaction.GetObject(database.RegAppTableId, OpenMode.ForWrite, false);
                 if (!symbolTable.Has(appName))
@@ -677,8 +676,7 @@ namespace CadUtilities
                 {
                     typedValue = originalValueArray[1];
                 }
-                var value = typedValue.Value;
-                return value;
+                return typedValue.Value;
             }
             finally
             {
@@ -701,9 +699,8 @@ namespace CadUtilities
                     transaction.Commit();
                     return result;
                 }
-                var layerTableRecord = new LayerTableRecord();
-                layerTableRecord.Name = layerName;
-                LayerTableRecord newLayer = layerTableRecord;
+                var newLayer = new LayerTableRecord();
+                newLayer.Name = layerName;
                 newLayer.Color = Autodesk.AutoCAD.Colors.Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci, 2);
                 result = layerTable.Add(newLayer);
                 transaction.AddNewlyCreatedDBObject(newLayer, add: true);
@@ -736,9 +733,8 @@ namespace CadUtilities
                     transaction.Commit();
                     return result;
                 }
-                var blockTableRecord = new BlockTableRecord();
-                blockTableRecord.Name = blockName;
-                BlockTableRecord record = blockTableRecord;
+                var record = new BlockTableRecord();
+                record.Name = blockName;
                 result = blockTable.Add(record);
                 transaction.AddNewlyCreatedDBObject(record, add: true);
                 transaction.Commit();
@@ -768,12 +764,12 @@ namespace CadUtilities
                 var record = transaction.GetObject(block[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                 var blockReference = new BlockReference(position, blockId);
                 blockReference.ScaleFactors = new Scale3d(scale);
-                var num = record.AppendEntity(blockReference);
+                var result = record.AppendEntity(blockReference);
                 transaction.AddNewlyCreatedDBObject(blockReference, add: true);
                 record.DowngradeOpen();
                 transaction.Commit();
                 database.UpdateExt(true);
-                return num;
+                return result;
             }
             catch
             {
@@ -1170,7 +1166,7 @@ namespace CadUtilities
             Editor editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             try
             {
-                if (mode != 0 && mode == EntityPickMode.Nested)
+                if (mode == EntityPickMode.Nested)
                 {
                     var nestedEntity = editor.GetNestedEntity(message);
                     if (nestedEntity != null && nestedEntity.Status == PromptStatus.OK)
@@ -1200,7 +1196,7 @@ namespace CadUtilities
             Transaction transaction = workingDatabase.TransactionManager.StartTransaction();
             try
             {
-                if (mode != 0 && mode == EntityPickMode.Nested)
+                if (mode == EntityPickMode.Nested)
                 {
                     var nestedEntity = editor.GetNestedEntity(message);
                     if (nestedEntity != null && nestedEntity.Status == PromptStatus.OK)
@@ -1806,8 +1802,8 @@ namespace CadUtilities
                 array.SetValue(value, i);
             }
             array.SetValue(entityId, num);
-            var entityId2 = new SubentityId(SubentityType.Null, new IntPtr(0));
-            var subentityPath = new FullSubentityPath(array, entityId2);
+            var subentityId = new SubentityId(SubentityType.Null, new IntPtr(0));
+            var subentityPath = new FullSubentityPath(array, subentityId);
             var value2 = (ObjectId)array.GetValue(0);
             var entity = value2.GetObject(OpenMode.ForRead) as Entity;
             if (entity != null)
