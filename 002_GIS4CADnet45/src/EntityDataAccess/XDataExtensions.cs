@@ -153,19 +153,18 @@ namespace EntityDataAccess
         // 图元添加xdata
         public static ResultBuffer BuildXDataBuffer(string strRegApp, object value)
         {
-            TypedValue typedValue2;
+            TypedValue item;
             if (value is int || value is uint || value is long || value is ulong)
-                typedValue2 = new TypedValue(1071, (object)Convert.ToInt32(value));
+                item = new TypedValue(1071, Convert.ToInt32(value));
             else if (value is short || value is ushort || value is byte || value is sbyte)
-                typedValue2 = new TypedValue(1070, (object)Convert.ToInt16(value));
+                item = new TypedValue(1070, Convert.ToInt16(value));
             else if (value is double || value is float || value is Decimal)
-                typedValue2 = new TypedValue(1040, (object)Convert.ToDouble(value));
+                item = new TypedValue(1040, Convert.ToDouble(value));
             else if (value is byte[] || value is sbyte[])
-                typedValue2 = new TypedValue(1004, value);
+                item = new TypedValue(1004, value);
             else
-                typedValue2 = new TypedValue(1000, (object)value.ToString());
-            TypedValue item = typedValue2;
-            TypedValue typedValue1 = new TypedValue(1001, (object)strRegApp);
+                item = new TypedValue(1000, value.ToString());
+            TypedValue typedValue1 = new TypedValue(1001, strRegApp);
             return new ResultBuffer(new TypedValue[2]
             {
         typedValue1,
@@ -246,8 +245,8 @@ namespace EntityDataAccess
                         ResultBuffer xdataForApplication = dbo.GetXDataForApplication(value);
                         if (xdataForApplication != null)
                         {
-                            short typeCode = (short)Enumerable.FirstOrDefault<TypedValue>(xdataForApplication.AsArray(), (Func<TypedValue, bool>)(tv => tv.TypeCode != 1001)).TypeCode;
-                            typedValueList.Add(new TypedValue((int)typeCode, (object)value));
+                            short typeCode = xdataForApplication.AsArray().FirstOrDefault(tv => tv.TypeCode != 1001).TypeCode;
+                            typedValueList.Add(new TypedValue(typeCode, value));
                         }
                     }
                 }
@@ -325,7 +324,7 @@ namespace EntityDataAccess
         {
             if (rb != null)
             {
-                object obj = rb.AsArray().FirstOrDefault((Func<TypedValue, bool>)(m => m.TypeCode != 1001)).Value;
+                object obj = rb.AsArray().FirstOrDefault(m => m.TypeCode != 1001).Value;
                 if (obj != null)
                     return obj;
                 return null;
@@ -382,7 +381,7 @@ namespace EntityDataAccess
                 @object.UpgradeOpen();
                 @object.XData = new ResultBuffer(new TypedValue[1]
                 {
-                    new TypedValue(1001, (object) strRegApp)
+                    new TypedValue(1001, strRegApp)
                 });
                 @object.DowngradeOpen();
             }
@@ -405,7 +404,7 @@ namespace EntityDataAccess
         public static void RemoveXDataAppFromEntity(this DBObject dbo, string strRegApp)
         {
             if (dbo.Id.IsErased) return;
-            ObjectId objectId = ((Autodesk.AutoCAD.GraphicsInterface.Drawable)dbo).Id;
+            ObjectId objectId = dbo.Id;
             objectId.RemoveXDataApp(strRegApp);
         }
 
@@ -421,7 +420,7 @@ namespace EntityDataAccess
                     using (Transaction transaction = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
                     {
                         object obj = (transaction.GetObject(entity.ObjectId, OpenMode.ForRead) as Entity).GetXDataValueParsed(stringResult);
-                        PluginSettings.GetActiveEditor().WriteMessage("\n" + stringResult + "的值 = " + (obj != null ? obj.ToString() : (string)null));
+                        PluginSettings.GetActiveEditor().WriteMessage("\n" + stringResult + "的值 = " + (obj != null ? obj.ToString() : null));
                     }
                 }
                 else
@@ -448,9 +447,9 @@ namespace EntityDataAccess
             try
             {
                 objectIdArray = null;
-                editor.SelectionAdded += new SelectionAddedEventHandler(FilterSelectionByXDataValue);
+                editor.SelectionAdded += FilterSelectionByXDataValue;
                 PromptSelectionResult selectionResult = editor.SelectAll(new SelectionFilter(typedValueList.ToArray()));
-                editor.SelectionAdded -= new SelectionAddedEventHandler(FilterSelectionByXDataValue);
+                editor.SelectionAdded -= FilterSelectionByXDataValue;
                 if (selectionResult.Status == PromptStatus.OK)
                     objectIdArray = selectionResult.Value.GetObjectIds();
                 transaction.Commit();
@@ -487,7 +486,7 @@ namespace EntityDataAccess
         {
             PromptSelectionResult selectionResult = PluginSettings.GetActiveEditor().SelectAll(new SelectionFilter(new TypedValue[1]
             {
-                new TypedValue(1001, (object) name)
+                new TypedValue(1001, name)
             }));
             if (selectionResult.Status == PromptStatus.OK)
                 return selectionResult.Value.GetObjectIds();
@@ -545,7 +544,7 @@ namespace EntityDataAccess
                         }
                     }
                 }
-                row[dataTable.Columns.Count - 1] = ((DBObject)entity).Handle.Value;
+                row[dataTable.Columns.Count - 1] = entity.Handle.Value;
                 dataTable.Rows.Add(row);
             }
             PluginSettings.ProgressMeter.Stop();
