@@ -267,9 +267,9 @@ namespace CadLayers
         /// </summary>
         /// <param name="database"></param>
         /// <param name="onOffFrozen">是否包含关闭、隐藏或冻结的图层</param>
-        /// <param name="purgeLayers">为false时去除不含要素的图层</param>
+        /// <param name="includeEmptyLayers">为false时去除不含要素的图层</param>
         /// <returns></returns>
-        static public List<string> GetLayerNames(Database database = null, bool onOffFrozen = true, bool purgeLayers = true)
+        static public List<string> GetLayerNames(Database database = null, bool onOffFrozen = true, bool includeEmptyLayers = true)
         {
             if (database == null)
                 database = Host.PluginSettings.GetWorkingDatabase();
@@ -279,14 +279,14 @@ namespace CadLayers
             {
                 foreach (ObjectId layerId in trans.GetObject(database.LayerTableId, OpenMode.ForRead) as LayerTable)
                 {
-                    LayerTableRecord layerTable = trans.GetObject(layerId, OpenMode.ForRead) as LayerTableRecord;
-                    if (onOffFrozen || !(layerTable.IsOff || layerTable.IsHidden || layerTable.IsFrozen))
+                    LayerTableRecord layerTableRecord = trans.GetObject(layerId, OpenMode.ForRead) as LayerTableRecord;
+                    if (onOffFrozen || !(layerTableRecord.IsOff || layerTableRecord.IsHidden || layerTableRecord.IsFrozen))
                     {
-                        allLayers.Add(layerTable.Name);
+                        allLayers.Add(layerTableRecord.Name);
                     }
                 }
             }
-            if (purgeLayers)
+            if (includeEmptyLayers)
             {
                 return allLayers;
             }
