@@ -86,10 +86,10 @@ double pixelSizeY = worldValues[3];
 double originX = worldValues[4];
 double originY = worldValues[5];
 Point2d point2d = new Point2d(0.0, rasterImage.ImageHeight);
-Point3d point3d = new Point3d(point2d.X * pixelSizeX + point2d.Y * rotationX + originX, point2d.X * rotationY + point2d.Y * pixelSizeY + originY, 0.0);
-Vector3d vector3d = new Vector3d(rasterImage.ImageWidth * pixelSizeX, 0.0, 0.0);
-Vector3d vector3d2 = new Vector3d(0.0, rasterImage.ImageHeight * -pixelSizeY, 0.0);
-CoordinateSystem3d orientation = new CoordinateSystem3d(point3d, vector3d, vector3d2);
+Point3d lowerLeft = new Point3d(point2d.X * pixelSizeX + point2d.Y * rotationX + originX, point2d.X * rotationY + point2d.Y * pixelSizeY + originY, 0.0);
+Vector3d widthVector = new Vector3d(rasterImage.ImageWidth * pixelSizeX, 0.0, 0.0);
+Vector3d heightVector = new Vector3d(0.0, rasterImage.ImageHeight * -pixelSizeY, 0.0);
+CoordinateSystem3d orientation = new CoordinateSystem3d(lowerLeft, widthVector, heightVector);
 rasterImage.Orientation = orientation;
 rasterImage.Rotation = 0.0;
 string boundaryFilePath = Path.ChangeExtension(filePath, StringResources.StringResources.GetString(15174));
@@ -139,7 +139,7 @@ catch
 {
 }
 }
-rasterImage.Color = Color.FromRgb((byte)255, (byte)0, (byte)0);
+rasterImage.Color = Color.FromRgb(255, 0, 0);
 rasterImage.ImageTransparency = true;
 ObjectId imageId = blockTableRecord.AppendEntity(rasterImage);
 transaction.AddNewlyCreatedDBObject(rasterImage, true);
