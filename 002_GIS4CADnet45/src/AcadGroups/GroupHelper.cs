@@ -67,11 +67,11 @@ namespace AcadGroups
         /// <summary>
         /// 将实体添加到指定地图组
         /// </summary>
-        /// <param name="worker"></param>
+        /// <param name="entityId"></param>
         /// <param name="groupName"></param>
-        public static void AddEntityToGroup(ObjectId worker, string groupName)
+        public static void AddEntityToGroup(ObjectId entityId, string groupName)
         {
-            if (string.IsNullOrEmpty(groupName) || worker.IsNull || worker.IsErased)
+            if (string.IsNullOrEmpty(groupName) || entityId.IsNull || entityId.IsErased)
                 return;
 
             DocumentLock aDocLock = PluginSettings.GetActiveDocument().LockDocument();
@@ -83,7 +83,7 @@ namespace AcadGroups
                 using (Transaction aTrans = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
                 {
 
-                    Entity aEntity = aTrans.GetObject(worker, OpenMode.ForWrite) as Entity;
+                    Entity aEntity = aTrans.GetObject(entityId, OpenMode.ForWrite) as Entity;
 
                     ObjectId aGroupId = (aTrans.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForWrite) as DBDictionary).GetAt(groupName);
 
@@ -108,24 +108,24 @@ namespace AcadGroups
         /// <summary>
         /// 在给定事务中将实体添加到指定地图组
         /// </summary>
-        /// <param name="worker"></param>
+        /// <param name="entityId"></param>
         /// <param name="groupName"></param>
-        /// <param name="ax"></param>
-        public static void AddEntityToGroupInTransaction(ObjectId worker, string groupName, Transaction ax)
+        /// <param name="transaction"></param>
+        public static void AddEntityToGroupInTransaction(ObjectId entityId, string groupName, Transaction transaction)
         {
-            if (string.IsNullOrEmpty(groupName) || worker.IsNull || worker.IsErased)
+            if (string.IsNullOrEmpty(groupName) || entityId.IsNull || entityId.IsErased)
                 return;
 
             try
             {
                 // 添加组名
-                EnsureGroupInTransaction(groupName, ax);
+                EnsureGroupInTransaction(groupName, transaction);
 
-                Entity aEntity = ax.GetObject(worker, OpenMode.ForWrite) as Entity;
+                Entity aEntity = transaction.GetObject(entityId, OpenMode.ForWrite) as Entity;
 
-                ObjectId aGroupId = (ax.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForWrite) as DBDictionary).GetAt(groupName);
+                ObjectId aGroupId = (transaction.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForWrite) as DBDictionary).GetAt(groupName);
 
-                Group aGroup = ax.GetObject(aGroupId, OpenMode.ForWrite) as Group;
+                Group aGroup = transaction.GetObject(aGroupId, OpenMode.ForWrite) as Group;
 
                 if (!aGroup.Has(aEntity))
                 {
@@ -140,15 +140,15 @@ namespace AcadGroups
             }
         }
 
-        public static void AddEntityToNewGroup(ObjectId worker, string groupName, Transaction ax)
+        public static void AddEntityToNewGroup(ObjectId entityId, string groupName, Transaction transaction)
         {
-            if (string.IsNullOrEmpty(groupName) || worker.IsNull || worker.IsErased)
+            if (string.IsNullOrEmpty(groupName) || entityId.IsNull || entityId.IsErased)
                 return;
 
             try
             {
                 int num = 1;
-                DBDictionary aGroup = ax.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForWrite) as DBDictionary;
+                DBDictionary aGroup = transaction.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForWrite) as DBDictionary;
                 while (aGroup.Contains(groupName))
                 {
                     num++;
@@ -163,11 +163,11 @@ namespace AcadGroups
                 }
                 aGroup.Dispose();
 
-                Entity aEntity = ax.GetObject(worker, OpenMode.ForWrite) as Entity;
+                Entity aEntity = transaction.GetObject(entityId, OpenMode.ForWrite) as Entity;
 
-                ObjectId aGroupId = (ax.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForWrite) as DBDictionary).GetAt(groupName);
+                ObjectId aGroupId = (transaction.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForWrite) as DBDictionary).GetAt(groupName);
 
-                Group aGroup2 = ax.GetObject(aGroupId, OpenMode.ForWrite) as Group;
+                Group aGroup2 = transaction.GetObject(aGroupId, OpenMode.ForWrite) as Group;
 
                 if (!aGroup2.Has(aEntity))
                 {
@@ -185,9 +185,9 @@ namespace AcadGroups
         /// <summary>
         /// 将实体组添加到指定组的方法
         /// </summary>
-        /// <param name="worker"></param>
+        /// <param name="entityIds"></param>
         /// <param name="groupName"></param>
-        public static void AddEntitiesToGroup(ObjectId[] worker, string groupName)
+        public static void AddEntitiesToGroup(ObjectId[] entityIds, string groupName)
         {
             if (string.IsNullOrEmpty(groupName))
                 return;
@@ -207,7 +207,7 @@ namespace AcadGroups
                     Group aGroup = aTrans.GetObject(aGroupId, OpenMode.ForWrite) as Group;
 
 
-                    foreach (ObjectId item in worker)
+                    foreach (ObjectId item in entityIds)
                     {
                         Entity aEntity = aTrans.GetObject(item, OpenMode.ForWrite) as Entity;
 
@@ -235,14 +235,14 @@ namespace AcadGroups
         /// <summary>
         /// 获取实体具有的pstReactor,即地图组的ObjectId
         /// </summary>
-        /// <param name="worker"></param>
+        /// <param name="entityId"></param>
         /// <returns></returns>
-        public static ObjectId GetFirstGroupId(ObjectId worker)
+        public static ObjectId GetFirstGroupId(ObjectId entityId)
         {
-            Group CFT = null;
+            Group firstGroup = null;
             using (Transaction aTrans = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
             {
-                Entity aent = aTrans.GetObject(worker, OpenMode.ForWrite) as Entity;
+                Entity aent = aTrans.GetObject(entityId, OpenMode.ForWrite) as Entity;
                 ObjectIdCollection persref = aent.GetPersistentReactorIds();
 
                 if ((persref != null) && (persref.Count > 0))
@@ -252,14 +252,14 @@ namespace AcadGroups
                         Group aGroup = aTrans.GetObject(pid, OpenMode.ForWrite) as Group;
                         if (aGroup != null)
                         {
-                            CFT = aGroup;
+                            firstGroup = aGroup;
                             break;
                         }
                     }
                 }
-                if (CFT != null)
+                if (firstGroup != null)
                 {
-                    return CFT.Id;
+                    return firstGroup.Id;
                 }
             }
             return ObjectId.Null;
@@ -268,12 +268,12 @@ namespace AcadGroups
         /// <summary>
         /// 获取实体具有的pstReactor,即地图组中实体
         /// </summary>
-        public static ObjectId[] GetFirstGroupEntityIds(ObjectId worker)
+        public static ObjectId[] GetFirstGroupEntityIds(ObjectId entityId)
         {
-            if (worker.IsNull)
+            if (entityId.IsNull)
                 return null;
 
-            Group CFT = null;
+            Group firstGroup = null;
             ObjectId[] resultids = null;
 
             if (PluginSettings.GetWorkingDatabase().TransactionManager.NumberOfActiveTransactions >= 1)   //返回当前事务的数量，仅当当前事务计数为零时调用此方法才是安全的
@@ -282,7 +282,7 @@ namespace AcadGroups
             DocumentLock aDocLock = PluginSettings.GetActiveDocument().LockDocument();
             using (Transaction aTrans = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
             {
-                Entity aent = aTrans.GetObject(worker, OpenMode.ForRead) as Entity;
+                Entity aent = aTrans.GetObject(entityId, OpenMode.ForRead) as Entity;
                 ObjectIdCollection persref = aent.GetPersistentReactorIds();
                 if ((persref != null) && (persref.Count > 0))
                 {
@@ -291,34 +291,34 @@ namespace AcadGroups
                         Group aGroup = aTrans.GetObject(pid, OpenMode.ForRead) as Group;
                         if (aGroup != null)
                         {
-                            CFT = aGroup;
-                            resultids = CFT.GetAllEntityIds();
+                            firstGroup = aGroup;
+                            resultids = firstGroup.GetAllEntityIds();
                             break;
                         }
                     }
                 }
-                if (CFT != null)
+                if (firstGroup != null)
                 {
-                    CFT.Dispose();
+                    firstGroup.Dispose();
                 }
             }
             aDocLock.Dispose();
             return resultids;
         }
 
-        public static ObjectId[] GetGroupEntityIdsOfEntity(ObjectId worker, Transaction ax)
+        public static ObjectId[] GetGroupEntityIdsOfEntity(ObjectId entityId, Transaction transaction)
         {
-            if (worker.IsNull)
+            if (entityId.IsNull)
                 return null;
 
 
             ObjectId[] resultids = null;
 
-            ObjectIdCollection disidx = (ax.GetObject(worker, OpenMode.ForWrite) as Entity).GetPersistentReactorIds();
-            if ((disidx != null) && (disidx.Count > 0))
+            ObjectIdCollection reactorIds = (transaction.GetObject(entityId, OpenMode.ForWrite) as Entity).GetPersistentReactorIds();
+            if ((reactorIds != null) && (reactorIds.Count > 0))
             {
-                ObjectId rid = disidx[0];
-                Group aGroup = ax.GetObject(rid, OpenMode.ForWrite) as Group;
+                ObjectId rid = reactorIds[0];
+                Group aGroup = transaction.GetObject(rid, OpenMode.ForWrite) as Group;
                 if (aGroup != null)
                 {
                     resultids = aGroup.GetAllEntityIds();
@@ -326,14 +326,14 @@ namespace AcadGroups
             }
             return resultids;
         }
-        public static ObjectId[] GetGroupEntityIds(Entity idx, Transaction ax)
+        public static ObjectId[] GetGroupEntityIds(Entity entity, Transaction transaction)
         {
             ObjectId[] resultids = null;
-            ObjectIdCollection disidx = idx.GetPersistentReactorIds();
-            if ((disidx != null) && (disidx.Count > 0))
+            ObjectIdCollection reactorIds = entity.GetPersistentReactorIds();
+            if ((reactorIds != null) && (reactorIds.Count > 0))
             {
-                ObjectId rid = disidx[0];
-                Group aGroup = ax.GetObject(rid, OpenMode.ForRead) as Group;
+                ObjectId rid = reactorIds[0];
+                Group aGroup = transaction.GetObject(rid, OpenMode.ForRead) as Group;
                 if (aGroup != null)
                 {
                     resultids = aGroup.GetAllEntityIds();
@@ -396,19 +396,19 @@ namespace AcadGroups
 
             PluginSettings.GetActiveEditor().WriteMessage(mesg);
         }
-        public static void MoveEntityToGroup(ObjectId idx, string groupTypeName, Transaction ax)//针对单实体修改地图组名称最新
+        public static void MoveEntityToGroup(ObjectId entityId, string groupTypeName, Transaction transaction)//针对单实体修改地图组名称最新
         {
-            Entity CADEnity = ax.GetObject(idx, OpenMode.ForWrite) as Entity;
-            ObjectIdCollection refidxs = CADEnity.GetPersistentReactorIds();
-            if ((refidxs != null) && (refidxs.Count > 0))
+            Entity entity = transaction.GetObject(entityId, OpenMode.ForWrite) as Entity;
+            ObjectIdCollection reactorIds = entity.GetPersistentReactorIds();
+            if ((reactorIds != null) && (reactorIds.Count > 0))
             {
-                DBDictionary groupDict = ax.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForRead) as DBDictionary;
+                DBDictionary groupDict = transaction.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForRead) as DBDictionary;
 
                 if (!HasGroup(groupTypeName, groupDict))  //不存在需要修改的图组名称
                 {
-                    foreach (ObjectId refidx in refidxs)
+                    foreach (ObjectId reactorId in reactorIds)
                     {
-                        DBObject dref = ax.GetObject(refidx, OpenMode.ForWrite);
+                        DBObject dref = transaction.GetObject(reactorId, OpenMode.ForWrite);
                         if (dref is Group)
                         {
                             (dref as Group).Name = groupTypeName;
@@ -418,34 +418,34 @@ namespace AcadGroups
                 }
                 else//存在需要修改的图组名称
                 {
-                    foreach (ObjectId refidx in refidxs)
+                    foreach (ObjectId reactorId in reactorIds)
                     {
-                        DBObject dref = ax.GetObject(refidx, OpenMode.ForWrite);
+                        DBObject dref = transaction.GetObject(reactorId, OpenMode.ForWrite);
                         if (dref is Group)
                         {
                             Group g = dref as Group;
-                            if (g.Has(CADEnity))
+                            if (g.Has(entity))
                             {
-                                g.Remove(CADEnity.Id);
+                                g.Remove(entity.Id);
                             }
                         }
                     }
-                    (ax.GetObject(groupDict.GetAt(groupTypeName), OpenMode.ForWrite) as Group).Append(CADEnity.Id);
+                    (transaction.GetObject(groupDict.GetAt(groupTypeName), OpenMode.ForWrite) as Group).Append(entity.Id);
                 }
             }
         }
-        public static void MoveEntityToGroupObject(Entity idx, string instancename, Transaction ax)//针对单实体修改组名称
+        public static void MoveEntityToGroupObject(Entity entity, string instancename, Transaction transaction)//针对单实体修改组名称
         {
-            ObjectIdCollection refidxs = idx.GetPersistentReactorIds();
-            if ((refidxs != null) && (refidxs.Count > 0))
+            ObjectIdCollection reactorIds = entity.GetPersistentReactorIds();
+            if ((reactorIds != null) && (reactorIds.Count > 0))
             {
-                DBDictionary groupDict = ax.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForRead) as DBDictionary;
+                DBDictionary groupDict = transaction.GetObject(PluginSettings.GetWorkingDatabase().GroupDictionaryId, OpenMode.ForRead) as DBDictionary;
 
                 if (!HasGroup(instancename, groupDict))  //不存在需要修改的图组名称
                 {
-                    foreach (ObjectId refidx in refidxs)
+                    foreach (ObjectId reactorId in reactorIds)
                     {
-                        DBObject dref = ax.GetObject(refidx, OpenMode.ForWrite);
+                        DBObject dref = transaction.GetObject(reactorId, OpenMode.ForWrite);
                         if (dref is Group)
                         {
                             (dref as Group).Name = instancename;
@@ -455,19 +455,19 @@ namespace AcadGroups
                 }
                 else//存在需要修改的图组名称
                 {
-                    foreach (ObjectId refidx in refidxs)
+                    foreach (ObjectId reactorId in reactorIds)
                     {
-                        DBObject dref = ax.GetObject(refidx, OpenMode.ForWrite);
+                        DBObject dref = transaction.GetObject(reactorId, OpenMode.ForWrite);
                         if (dref is Group)
                         {
                             Group g = dref as Group;
-                            if (g.Has(idx))
+                            if (g.Has(entity))
                             {
-                                g.Remove(idx.Id);
+                                g.Remove(entity.Id);
                             }
                         }
                     }
-                    (ax.GetObject(groupDict.GetAt(instancename), OpenMode.ForWrite) as Group).Append(idx.Id);
+                    (transaction.GetObject(groupDict.GetAt(instancename), OpenMode.ForWrite) as Group).Append(entity.Id);
                 }
             }
         }
@@ -487,14 +487,14 @@ namespace AcadGroups
         /// <summary>
         /// 返回选择实体的图组名称，若不存在则返回空字符串
         /// </summary>
-        /// <param name="worker"></param>
+        /// <param name="entityId"></param>
         /// <returns></returns>
-        public static string GetGroupName(ObjectId worker)
+        public static string GetGroupName(ObjectId entityId)
         {
             Group group = null;
             using (Transaction aTrans = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
             {
-                Entity aent = aTrans.GetObject(worker, OpenMode.ForRead) as Entity;
+                Entity aent = aTrans.GetObject(entityId, OpenMode.ForRead) as Entity;
                 ObjectIdCollection persref = aent.GetPersistentReactorIds();
                 if ((persref != null) && (persref.Count > 0))
                 {
@@ -587,10 +587,10 @@ namespace AcadGroups
                 trans.Commit();
             }
         }
-        internal static bool IsInGroup(Entity worker, Transaction ax)
+        internal static bool IsInGroup(Entity entity, Transaction transaction)
         {
             //判断是否属于组
-            ObjectIdCollection persref = worker.GetPersistentReactorIds();
+            ObjectIdCollection persref = entity.GetPersistentReactorIds();
             if ((persref != null) && (persref.Count > 0))
             {
                 return true;
