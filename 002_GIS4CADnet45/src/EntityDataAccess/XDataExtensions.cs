@@ -107,22 +107,22 @@ namespace EntityDataAccess
           Transaction tr)
         {
             if (objId.IsErased) return;
-            RegAppTable object1 = tr.GetObject(HostApplicationServices.WorkingDatabase.RegAppTableId, OpenMode.ForWrite) as RegAppTable;
-            if (!object1.Has(strRegApp))
+            RegAppTable regAppTable = tr.GetObject(HostApplicationServices.WorkingDatabase.RegAppTableId, OpenMode.ForWrite) as RegAppTable;
+            if (!regAppTable.Has(strRegApp))
             {
                 RegAppTableRecord appTableRecord = new RegAppTableRecord()
                 {
                     Name = strRegApp
                 };
-                object1.Add(appTableRecord);
+                regAppTable.Add(appTableRecord);
                 tr.AddNewlyCreatedDBObject(appTableRecord, true);
             }
-            DBObject object2 = tr.GetObject(objId, OpenMode.ForRead);
-            if (object2 != null)
+            DBObject dbObject = tr.GetObject(objId, OpenMode.ForRead);
+            if (dbObject != null)
             {
-                object2.UpgradeOpen();
-                object2.XData = xRb;
-                object2.DowngradeOpen();
+                dbObject.UpgradeOpen();
+                dbObject.XData = xRb;
+                dbObject.DowngradeOpen();
             }
         }
 
@@ -190,9 +190,9 @@ namespace EntityDataAccess
         {
             ResultBuffer result = new ResultBuffer();
             if (objId.IsErased) return result;
-            DBObject @object = tr.GetObject(objId, OpenMode.ForRead);
-            if (@object != null)
-                result = @object.GetXDataForApplication(strRegApp);
+            DBObject dbObject = tr.GetObject(objId, OpenMode.ForRead);
+            if (dbObject != null)
+                result = dbObject.GetXDataForApplication(strRegApp);
             return result;
         }
 
@@ -206,9 +206,9 @@ namespace EntityDataAccess
                 return null;
             using (Transaction transaction = workingDatabase.TransactionManager.StartTransaction())
             {
-                DBObject @object = transaction.GetObject(objId, OpenMode.ForRead);
-                if (@object != null)
-                    result = @object.GetXDataForApplication(strRegApp);
+                DBObject dbObject = transaction.GetObject(objId, OpenMode.ForRead);
+                if (dbObject != null)
+                    result = dbObject.GetXDataForApplication(strRegApp);
                 transaction.Commit();
             }
             return result;
@@ -261,9 +261,9 @@ namespace EntityDataAccess
 
             using (Transaction transaction = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
             {
-                DBObject @object = transaction.GetObject(objId, OpenMode.ForRead);
-                if (@object != null)
-                    return @object.GetXDataValueParsed(strRegApp);
+                DBObject dbObject = transaction.GetObject(objId, OpenMode.ForRead);
+                if (dbObject != null)
+                    return dbObject.GetXDataValueParsed(strRegApp);
                 return null;
             }
         }
@@ -373,17 +373,17 @@ namespace EntityDataAccess
         {
             if (objId.IsErased) return;
             if (string.IsNullOrEmpty(strRegApp)) return;
-            DBObject @object = tr.GetObject(objId, OpenMode.ForRead);
-            if (@object.XData == null)
+            DBObject dbObject = tr.GetObject(objId, OpenMode.ForRead);
+            if (dbObject.XData == null)
                 return;
-            if (@object.GetXDataForApplication(strRegApp) != null)
+            if (dbObject.GetXDataForApplication(strRegApp) != null)
             {
-                @object.UpgradeOpen();
-                @object.XData = new ResultBuffer(new TypedValue[1]
+                dbObject.UpgradeOpen();
+                dbObject.XData = new ResultBuffer(new TypedValue[1]
                 {
                     new TypedValue(1001, strRegApp)
                 });
-                @object.DowngradeOpen();
+                dbObject.DowngradeOpen();
             }
         }
 
@@ -413,10 +413,10 @@ namespace EntityDataAccess
             PromptEntityResult entity = PluginSettings.GetActiveEditor().GetEntity("\n选择查询实体");
             if (entity.Status == PromptStatus.OK)
             {
-                PromptResult @string = PluginSettings.GetActiveEditor().GetString("\n输入查询的字段");
-                if (@string.Status == PromptStatus.OK)
+                PromptResult fieldResult = PluginSettings.GetActiveEditor().GetString("\n输入查询的字段");
+                if (fieldResult.Status == PromptStatus.OK)
                 {
-                    string stringResult = @string.StringResult;
+                    string stringResult = fieldResult.StringResult;
                     using (Transaction transaction = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction())
                     {
                         object obj = (transaction.GetObject(entity.ObjectId, OpenMode.ForRead) as Entity).GetXDataValueParsed(stringResult);
