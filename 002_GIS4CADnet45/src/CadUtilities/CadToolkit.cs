@@ -342,12 +342,12 @@ namespace CadUtilities
                     }
                     case PromptKind.Double:
                     {
-                        PromptDoubleResult @double = editor.GetDouble(message);
-                        if (@double.Status != PromptStatus.OK)
+                        PromptDoubleResult doubleResult = editor.GetDouble(message);
+                        if (doubleResult.Status != PromptStatus.OK)
                         {
                             return double.NaN;
                         }
-                        return @double.Value;
+                        return doubleResult.Value;
                     }
                     default:
                     {
@@ -500,16 +500,16 @@ namespace CadUtilities
             try
             {
                 DBDictionary dBDictionary = null;
-                var dBDictionary2 = CurrentTransaction.GetObject(CurrentDatabase.NamedObjectsDictionaryId, OpenMode.ForWrite) as DBDictionary;
+                var namedObjectsDictionary = CurrentTransaction.GetObject(CurrentDatabase.NamedObjectsDictionaryId, OpenMode.ForWrite) as DBDictionary;
                 try
                 {
-                    var at = dBDictionary2.GetAt(name);
+                    var at = namedObjectsDictionary.GetAt(name);
                     dBDictionary = (CurrentTransaction.GetObject(at, OpenMode.ForRead) as DBDictionary);
                 }
                 catch
                 {
                     dBDictionary = new DBDictionary();
-                    dBDictionary2.SetAt(name, dBDictionary);
+                    namedObjectsDictionary.SetAt(name, dBDictionary);
                     CurrentTransaction.AddNewlyCreatedDBObject(dBDictionary, add: true);
                 }
                 CurrentTransaction.Commit();
@@ -1804,8 +1804,8 @@ namespace CadUtilities
             array.SetValue(entityId, num);
             var subentityId = new SubentityId(SubentityType.Null, new IntPtr(0));
             var subentityPath = new FullSubentityPath(array, subentityId);
-            var value2 = (ObjectId)array.GetValue(0);
-            var entity = value2.GetObject(OpenMode.ForRead) as Entity;
+            var outermostId = array[0];
+            var entity = outermostId.GetObject(OpenMode.ForRead) as Entity;
             if (entity != null)
             {
                 entity.Highlight(subentityPath, false);
