@@ -1015,14 +1015,14 @@ namespace CadUtilities
                 transaction.GetObject(workingDatabase.BlockTableId, OpenMode.ForRead);
                 var record = transaction.GetObject(HostApplicationServices.WorkingDatabase.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
                 var origin = Point3d.Origin;
-                var point3d = new Point3d(1.0, 0.0, 0.0);
-                var point3d2 = new Point3d(1.0, 2.0, 0.0);
-                var point3d3 = new Point3d(0.0, 2.0, 0.0);
+                var bottomRight = new Point3d(1.0, 0.0, 0.0);
+                var topRight = new Point3d(1.0, 2.0, 0.0);
+                var topLeft = new Point3d(0.0, 2.0, 0.0);
                 var list = new List<Line>();
-                list.Add(new Line(origin, point3d));
-                list.Add(new Line(point3d, point3d2));
-                list.Add(new Line(point3d2, point3d3));
-                list.Add(new Line(point3d3, origin));
+                list.Add(new Line(origin, bottomRight));
+                list.Add(new Line(bottomRight, topRight));
+                list.Add(new Line(topRight, topLeft));
+                list.Add(new Line(topLeft, origin));
                 foreach (var item in list)
                 {
                     record.AppendEntity(item);
