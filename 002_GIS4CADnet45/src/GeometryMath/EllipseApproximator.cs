@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Autodesk.AutoCAD.Geometry;
 using NetTopologySuite.Geometries;
 
-namespace xjMicKSNXUSocyrKlqq
+namespace GeometryMath
 {
     internal class EllipseApproximator
     {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Autodesk.AutoCAD.Geometry;
 using NetTopologySuite.Geometries;
 
-namespace ct42suSpC7EZf98q97v
+namespace GeometryMath
 {
     internal class ArcApproximator
     {
