@@ -226,7 +226,7 @@ namespace CadGeometryConversion
             {
               coordinate.X = blockReference.Position.X + (coordinate.X - blockTableRecord.Origin.X) * blockReference.ScaleFactors.X;
               coordinate.Y = blockReference.Position.Y + (coordinate.Y - blockTableRecord.Origin.Y) * blockReference.ScaleFactors.Y;
-              Coordinate rotated = GeometryMath.TrigHelpers.EG9daCjn2I(blockReference.Position, coordinate, -blockReference.Rotation);
+              Coordinate rotated = GeometryMath.TrigHelpers.RotatePoint(blockReference.Position, coordinate, -blockReference.Rotation);
               coordinate.X = rotated.X;
               coordinate.Y = rotated.Y;
             }
@@ -347,7 +347,7 @@ namespace CadGeometryConversion
       if (curve is Arc)
       {
         Arc arc = curve as Arc;
-        double sweep = GeometryMath.TrigHelpers.xq8dwvgSIk(arc.EndAngle) - GeometryMath.TrigHelpers.xq8dwvgSIk(arc.StartAngle);
+        double sweep = GeometryMath.TrigHelpers.RadiansToDegrees(arc.EndAngle) - GeometryMath.TrigHelpers.RadiansToDegrees(arc.StartAngle);
         return Math.Max(2, Convert.ToInt32((sweep < 0.0 ? sweep + 360.0 : sweep) * 0.5));
       }
       double unit = 1.0;

@@ -27,7 +27,7 @@ namespace GeometryMath
         /// <summary>
         /// segments + 1 points, counter-clockwise from the start angle to the end angle (radians from the X axis).
         /// </summary>
-        public List<Coordinate> thIXIVVAOI(int segments)
+        public List<Coordinate> GetPoints(int segments)
         {
             double sweep = this.endAngle - this.startAngle;
             if (sweep < 0.0)

@@ -31,7 +31,7 @@ namespace GeometryMath
         /// segments points from the start parameter towards the minor axis: of a whole ellipse without the closing point,
         /// of an elliptical arc with the point at its end parameter as well.
         /// </summary>
-        public List<Coordinate> vHgXxKjlhY(int segments)
+        public List<Coordinate> GetPoints(int segments)
         {
             double sweep = this.endParam - this.startParam;
             int count = sweep < 2.0 * Math.PI - 1e-9 ? segments + 1 : segments;

@@ -10,7 +10,7 @@ namespace GeometryMath
         /// <summary>
         /// Rotates a point about a centre by an angle in radians, clockwise for a positive angle.
         /// </summary>
-        public static Coordinate EG9daCjn2I(Point3d center, Coordinate point, double angle)
+        public static Coordinate RotatePoint(Point3d center, Coordinate point, double angle)
         {
             double dx = point.X - center.X;
             double dy = point.Y - center.Y;
@@ -20,7 +20,7 @@ namespace GeometryMath
         /// <summary>
         /// Radians to degrees.
         /// </summary>
-        public static double xq8dwvgSIk(double radians)
+        public static double RadiansToDegrees(double radians)
         {
             return radians * 180.0 / Math.PI;
         }

@@ -471,7 +471,7 @@ namespace App.Geometry
         {
             ArcApproximator arcApproximator = new ArcApproximator(a.Center, (float)a.Radius, (float)a.StartAngle, (float)a.EndAngle);
             List<Coordinate> list = new List<Coordinate>();
-            foreach (Coordinate coordinate in arcApproximator.thIXIVVAOI(72))
+            foreach (Coordinate coordinate in arcApproximator.GetPoints(72))
             {
                 list.Add(new Coordinate(System.Math.Round(coordinate.X, b), System.Math.Round(coordinate.Y, b)));
             }
@@ -482,7 +482,7 @@ namespace App.Geometry
         {
             EllipseApproximator ellipseApproximator = new EllipseApproximator(a.Center, a.MajorAxis, a.MinorAxis, a.StartParam, a.EndParam);
             List<Coordinate> list = new List<Coordinate>();
-            foreach (Coordinate coordinate in ellipseApproximator.vHgXxKjlhY(72))
+            foreach (Coordinate coordinate in ellipseApproximator.GetPoints(72))
             {
                 list.Add(new Coordinate(System.Math.Round(coordinate.X, b), System.Math.Round(coordinate.Y, b)));
             }
@@ -959,7 +959,7 @@ namespace App.Geometry
             }
             ArcApproximator arcApproximator = new ArcApproximator(new Point3d(a.Center.X, a.Center.Y, 0.0), a.Radius, startAngle, startAngle2);
             Polyline polyline = new Polyline();
-            List<Coordinate> list2 = arcApproximator.thIXIVVAOI(48);
+            List<Coordinate> list2 = arcApproximator.GetPoints(48);
             if (a.IsClockWise)
             {
                 list2.Reverse();
