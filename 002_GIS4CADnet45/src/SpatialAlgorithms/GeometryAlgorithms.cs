@@ -250,7 +250,7 @@ public static Coordinate CircumCenter(Coordinate a, Coordinate b, Coordinate c)
         /// <summary>
         /// 将点绕圆心旋转指定角度（度）
         /// </summary>
-public static Coordinate OffsetAlongSegment(Coordinate center, Coordinate point, double deltaAngle)
+public static Coordinate RotatePointDegrees(Coordinate center, Coordinate point, double deltaAngle)
         {
             if (center == point) return center;
             double hudu = AngleBetweenDegrees(center, point) + deltaAngle;
@@ -560,7 +560,7 @@ public static CoordinateList ToCoordinateRing(RectangleF rectf)
         /// <param name="points"></param>
         /// <param name="angle"></param>
         /// <param name="center"></param>
-public static void OffsetCoordinates(ref CoordinateList points, double angle, Coordinate center)
+public static void RotateCoordinatesDegrees(ref CoordinateList points, double angle, Coordinate center)
         {
             for (int i = 0; i < points.Count; i++)
             {
@@ -568,7 +568,7 @@ public static void OffsetCoordinates(ref CoordinateList points, double angle, Co
                 p.X = points[i].X;
                 p.Y = points[i].Y;
 
-                points[i] = OffsetAlongSegment(center, p, angle);
+                points[i] = RotatePointDegrees(center, p, angle);
             }
         }
 
@@ -579,13 +579,13 @@ public static void OffsetCoordinates(ref CoordinateList points, double angle, Co
         /// <param name="shapes"></param>
         /// <param name="angle"></param>
         /// <param name="center"></param>
-public static void OffsetDictionaryCoordinatesDegrees(ref Dictionary<int, CoordinateList> shapes, double angle, Coordinate center)
+public static void RotateShapesRadians(ref Dictionary<int, CoordinateList> shapes, double angle, Coordinate center)
         {
             double sAng = RadiansToDegrees(angle);
 
-            OffsetDictionaryCoordinatesRadians(ref shapes, sAng, center);
+            RotateShapesDegrees(ref shapes, sAng, center);
         }
-public static void OffsetDictionaryCoordinatesRadians(ref Dictionary<int, CoordinateList> shapes, double angle, Coordinate center)
+public static void RotateShapesDegrees(ref Dictionary<int, CoordinateList> shapes, double angle, Coordinate center)
         {
             foreach (KeyValuePair<int, CoordinateList> pair in shapes)
             {
@@ -594,7 +594,7 @@ public static void OffsetDictionaryCoordinatesRadians(ref Dictionary<int, Coordi
                     Coordinate p = new Coordinate();
                     p.X = pair.Value[i].X;
                     p.Y = pair.Value[i].Y;
-                    p = OffsetAlongSegment(center, p, angle);
+                    p = RotatePointDegrees(center, p, angle);
                     pair.Value[i] = p;
                 }
             }
