@@ -61,24 +61,24 @@ namespace PolygonOverlay
         /// <summary>
         /// Copies both rings and brings them into clockwise order.
         /// </summary>
-        /// <param name="a">Subject ring.</param>
-        /// <param name="b">Clip ring.</param>
-        private void SetRings(CoordinateList a, CoordinateList b)
+        /// <param name="subject">Subject ring.</param>
+        /// <param name="clip">Clip ring.</param>
+        private void SetRings(CoordinateList subject, CoordinateList clip)
         {
-            CoordinateList ss = new CoordinateList(a);
-            CoordinateList of21 = new CoordinateList(b);
-            if (!SpatialAlgorithms.GeometryAlgorithms.IsClockwise(ss))
+            CoordinateList subjectRing = new CoordinateList(subject);
+            CoordinateList clipRing = new CoordinateList(clip);
+            if (!SpatialAlgorithms.GeometryAlgorithms.IsClockwise(subjectRing))
             {
-                SpatialAlgorithms.GeometryAlgorithms.ReverseCoordinates(ref ss);
+                SpatialAlgorithms.GeometryAlgorithms.ReverseCoordinates(ref subjectRing);
             }
 
-            if (!SpatialAlgorithms.GeometryAlgorithms.IsClockwise(of21))
+            if (!SpatialAlgorithms.GeometryAlgorithms.IsClockwise(clipRing))
             {
-                SpatialAlgorithms.GeometryAlgorithms.ReverseCoordinates(ref of21);
+                SpatialAlgorithms.GeometryAlgorithms.ReverseCoordinates(ref clipRing);
             }
 
-            this.subjectRing = ss;
-            this.clipRing = of21;
+            this.subjectRing = subjectRing;
+            this.clipRing = clipRing;
         }
 
         /// <summary>
@@ -148,13 +148,13 @@ namespace PolygonOverlay
             if (this.clipSegments == null)
             {
                 this.clipSegments = new System.Collections.Generic.List<Geometry.Segments.Segment>();
-                CoordinateList sPg5D = new CoordinateList(this.clipRing);
-                if (SpatialAlgorithms.GeometryAlgorithms.IsClockwise(sPg5D) == (this.GetOperation() == Geometry.Boolean.BooleanOperation.Difference))
+                CoordinateList clip = new CoordinateList(this.clipRing);
+                if (SpatialAlgorithms.GeometryAlgorithms.IsClockwise(clip) == (this.GetOperation() == Geometry.Boolean.BooleanOperation.Difference))
                 {
-                    SpatialAlgorithms.GeometryAlgorithms.ReverseCoordinates(ref sPg5D);
+                    SpatialAlgorithms.GeometryAlgorithms.ReverseCoordinates(ref clip);
                 }
 
-                this.clipRing = sPg5D;
+                this.clipRing = clip;
                 int legth = this.GetClipRing().Count;
                 for (int i = 1; i < legth; i++)
                 {
@@ -182,18 +182,18 @@ namespace PolygonOverlay
 
             Geometry.Segments.Segment st = null;
             Geometry.Segments.Segment dP = null;
-            RingNode stV = new RingNode();
-            RingNode dPD = new RingNode();
+            RingNode startNode = new RingNode();
+            RingNode endNode = new RingNode();
             NetTopologySuite.Geometries.Coordinate op = new NetTopologySuite.Geometries.Coordinate();
             double num1 = 0, num2 = 0;
             System.Collections.Generic.List<RingNode> iss = new System.Collections.Generic.List<RingNode>();
             for (int i = 0; i < legth; i++)
             {
                 st = this.GetSubjectSegments()[i];
-                stV.SetCoordinate(this.GetSubjectSegments()[i].Start);
-                stV.SetLocation(SpatialAlgorithms.GeometryAlgorithms.ClassifyPointInRing(this.GetSubjectSegments()[i].Start, this.GetClipRing()));
-                dPD.SetCoordinate(this.GetSubjectSegments()[i].End);
-                dPD.SetLocation(SpatialAlgorithms.GeometryAlgorithms.ClassifyPointInRing(this.GetSubjectSegments()[i].End, this.GetClipRing()));
+                startNode.SetCoordinate(this.GetSubjectSegments()[i].Start);
+                startNode.SetLocation(SpatialAlgorithms.GeometryAlgorithms.ClassifyPointInRing(this.GetSubjectSegments()[i].Start, this.GetClipRing()));
+                endNode.SetCoordinate(this.GetSubjectSegments()[i].End);
+                endNode.SetLocation(SpatialAlgorithms.GeometryAlgorithms.ClassifyPointInRing(this.GetSubjectSegments()[i].End, this.GetClipRing()));
                 for (int j = 0; j < legth2; j++)
                 {
                     dP = this.GetClipSegments()[j];
@@ -278,8 +278,8 @@ namespace PolygonOverlay
                         }
                         else
                         {
-                            if (stV.GetLocation() != 2 ||
-                                dPD.GetLocation() != 2)
+                            if (startNode.GetLocation() != 2 ||
+                                endNode.GetLocation() != 2)
                             {
                                 SpatialAlgorithms.GeometryAlgorithms.ComputeLineIntersection(st.Start, st.End, dP.Start, dP.End, ref num1, ref num2, false, false);
                                 op = new NetTopologySuite.Geometries.Coordinate(num1, num2);
@@ -319,13 +319,13 @@ namespace PolygonOverlay
         /// <param name="m">Index of the clip segment.</param>
         private void AddIntersection(int a, NetTopologySuite.Geometries.Coordinate b, System.Collections.Generic.IList<RingNode> ls, int e, int m)
         {
-            RingNode ss = new RingNode();
-            ss.SetCoordinate(new NetTopologySuite.Geometries.Coordinate(b.X, b.Y));
-            ss.SetLocation(3);
-            ss.SetSubjectIndex(e);
-            ss.SetClipIndex(m);
-            ss.SetVisited(false);
-            ls.Add(ss);
+            RingNode node = new RingNode();
+            node.SetCoordinate(new NetTopologySuite.Geometries.Coordinate(b.X, b.Y));
+            node.SetLocation(3);
+            node.SetSubjectIndex(e);
+            node.SetClipIndex(m);
+            node.SetVisited(false);
+            ls.Add(node);
         }
 
         /// <summary>
@@ -479,9 +479,9 @@ namespace PolygonOverlay
                     // Not visited yet.
                     if (ipS[i].IsVisited() == false)
                     {
-                        CoordinateList Blgss = new CoordinateList();
-                        this.TraceFrom(ipS[i], ipS, ref  Blgss, false, ipS[i]);
-                        arr.Add(Blgss);
+                        CoordinateList ring = new CoordinateList();
+                        this.TraceFrom(ipS[i], ipS, ref  ring, false, ipS[i]);
+                        arr.Add(ring);
                     }
                 }
 
@@ -529,11 +529,11 @@ namespace PolygonOverlay
             }
 
             a.SetVisited(true);
-            bool tion = this.IsEntering(a, e);
+            bool entering = this.IsEntering(a, e);
             b.Add(a.GetCoordinate());
             if (this.GetOperation() == Geometry.Boolean.BooleanOperation.Intersection || this.GetOperation() == Geometry.Boolean.BooleanOperation.Difference)
             {
-                if (!tion)
+                if (!entering)
                 {
                     if (!e)
                     {
@@ -558,7 +558,7 @@ namespace PolygonOverlay
             }
             else
             {
-                if (tion)
+                if (entering)
                 {
                     if (!e)
                     {
@@ -614,21 +614,21 @@ namespace PolygonOverlay
                     var num = SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(this.GetSubjectSegments()[index].Start, this.GetSubjectSegments()[index].End);
 
                     bool same = false;
-                    foreach (RingNode Blg in dd)
+                    foreach (RingNode node in dd)
                     {
-                        if (Math.Abs((SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(b[b.Count - 1], Blg.GetCoordinate()) - num) % 360) < 0.01)
+                        if (Math.Abs((SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(b[b.Count - 1], node.GetCoordinate()) - num) % 360) < 0.01)
                         {
                             // 未访问的获取相同角度或相同方向
-                            if (Blg.IsVisited() == false)
+                            if (node.IsVisited() == false)
                             {
-                                if (currentPt != e && SpatialAlgorithms.GeometryAlgorithms.IsPointNearSegment(e.GetCoordinate(), b[b.Count - 1], Blg.GetCoordinate(), 1E-01) == true)
+                                if (currentPt != e && SpatialAlgorithms.GeometryAlgorithms.IsPointNearSegment(e.GetCoordinate(), b[b.Count - 1], node.GetCoordinate(), 1E-01) == true)
                                 {
                                     // Ring closed.
                                     same = true;
                                     break;
                                 }
 
-                                this.TraceFrom(Blg, IntersectPoints, ref b, false, e);
+                                this.TraceFrom(node, IntersectPoints, ref b, false, e);
                                 same = true;
                                 break;
                             }
@@ -683,21 +683,21 @@ namespace PolygonOverlay
                 else
                 {
                     var num = SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(this.GetClipSegments()[index].Start, this.GetClipSegments()[index].End);
-                    foreach (RingNode Blg in dd)
+                    foreach (RingNode node in dd)
                     {
-                        if (Math.Abs((SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(b[b.Count - 1], Blg.GetCoordinate()) - num) % 360) < 0.01)
+                        if (Math.Abs((SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(b[b.Count - 1], node.GetCoordinate()) - num) % 360) < 0.01)
                         {
                             // 未访问的获取相同角度或相同方向
-                            if (Blg.IsVisited() == false)
+                            if (node.IsVisited() == false)
                             {
-                                if (currentPt != e && SpatialAlgorithms.GeometryAlgorithms.IsPointNearSegment(e.GetCoordinate(), b[b.Count - 1], Blg.GetCoordinate(), 1E-01) == true)
+                                if (currentPt != e && SpatialAlgorithms.GeometryAlgorithms.IsPointNearSegment(e.GetCoordinate(), b[b.Count - 1], node.GetCoordinate(), 1E-01) == true)
                                 {
                                     // Ring closed.
                                     same = true;
                                     break;
                                 }
 
-                                this.TraceFrom(Blg, IntersectPoints, ref b, true, e);
+                                this.TraceFrom(node, IntersectPoints, ref b, true, e);
                                 same = true;
                                 break;
                             }
@@ -730,10 +730,10 @@ namespace PolygonOverlay
         private bool IsEntering(RingNode a, bool b)
         {
             a.SetVisited(true);
-            Geometry.Segments.Segment of21 = this.GetClipSegments()[a.GetClipIndex()];
-            Geometry.Segments.Segment st = this.GetSubjectSegments()[a.GetSubjectIndex()];
-            double num1 = SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(of21.Start, of21.End);
-            double num2 = SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(st.Start, st.End);
+            Geometry.Segments.Segment clipSegment = this.GetClipSegments()[a.GetClipIndex()];
+            Geometry.Segments.Segment subjectSegment = this.GetSubjectSegments()[a.GetSubjectIndex()];
+            double num1 = SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(clipSegment.Start, clipSegment.End);
+            double num2 = SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(subjectSegment.Start, subjectSegment.End);
             double num3 = 0;
             if (b == false)
             {
