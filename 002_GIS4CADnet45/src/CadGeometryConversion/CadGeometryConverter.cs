@@ -7,7 +7,6 @@ using NetTopologySuite.Geometries;
 using NetTopologySuite.GeometryExtension;
 using NetTopologySuite.Simplify;
 
-#nullable disable
 namespace CadGeometryConversion
 {
   internal static partial class CadGeometryConverter
@@ -16,18 +15,18 @@ namespace CadGeometryConversion
 
     public static void SetPrecisionScale(int scale)
     {
-      CadGeometryConverter.GeometryFactory = new GeometryFactory((PrecisionModel) new PrecisionModel((double) scale));
+      CadGeometryConverter.GeometryFactory = new GeometryFactory(new PrecisionModel(scale));
     }
 
     public static void ConfigureFactoryForCoordinate(Coordinate coordinate)
     {
       if (GisClientUtilities.ClientHelpers.IsValidCoordinate(coordinate.X, coordinate.Y))
       {
-        CadGeometryConverter.GeometryFactory = new GeometryFactory((PrecisionModel) new PrecisionModel((double) Host.PluginSettings.MinThreshold));
+        CadGeometryConverter.GeometryFactory = new GeometryFactory(new PrecisionModel(Host.PluginSettings.MinThreshold));
       }
       else
       {
-        CadGeometryConverter.GeometryFactory = new GeometryFactory((PrecisionModel) new PrecisionModel((double) Host.PluginSettings.MaxThreshold));
+        CadGeometryConverter.GeometryFactory = new GeometryFactory(new PrecisionModel(Host.PluginSettings.MaxThreshold));
       }
     }
 
@@ -39,59 +38,59 @@ namespace CadGeometryConversion
     {
       if (!closedAsPolygon)
         closedAsPolygon = GIS4CAD.Settings.Default.IsClosedPolylineAsPolygon;
-      if ((DisposableWrapper) database == (DisposableWrapper) null)
+      if (database == null)
         database = Host.PluginSettings.GetWorkingDatabase();
       if (entity is Hatch)
         return CadGeometryConverter.HatchToGeometry(entity, database);
       if (entity is DBPoint)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.DBPointToCoordinate((object) entity as DBPoint));
+        return CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.DBPointToCoordinate(entity as DBPoint));
       if (entity is BlockReference)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.BlockReferenceToCoordinate((object) entity as BlockReference));
+        return CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.BlockReferenceToCoordinate(entity as BlockReference));
       if (entity is AttributeReference)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.AttributeToCoordinate((object) entity as AttributeReference));
+        return CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.AttributeToCoordinate(entity as AttributeReference));
       if (entity is DBText)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.DBTextToCoordinate((object) entity as DBText));
+        return CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.DBTextToCoordinate(entity as DBText));
       if (entity is MText)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.MTextToCoordinate((object) entity as MText));
+        return CadGeometryConverter.GeometryFactory.CreatePoint(CadGeometryConverter.MTextToCoordinate(entity as MText));
       if (entity is Mline)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.MlineToCoordinates(entity as Mline));
+        return CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.MlineToCoordinates(entity as Mline));
       if (entity is Leader)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.LeaderToCoordinates((object) entity as Leader));
+        return CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.LeaderToCoordinates(entity as Leader));
       if (entity is Solid)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.SolidToCoordinates(entity as Solid)));
+        return CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.SolidToCoordinates(entity as Solid)));
       if (entity is Face)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.FaceToCoordinates(entity as Face)));
+        return CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.FaceToCoordinates(entity as Face)));
       if (entity is PolygonMesh)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.PolygonMeshToCoordinates(entity as PolygonMesh)));
+        return CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.PolygonMeshToCoordinates(entity as PolygonMesh)));
       if (entity is Line)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.CurveEndpointsToCoordinates((object) entity as Line));
+        return CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.CurveEndpointsToCoordinates(entity as Line));
       if (entity is Xline)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.XlineToCoordinates((object) entity as Xline));
+        return CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.XlineToCoordinates(entity as Xline));
       if (entity is Ray)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.RayToCoordinates((object) entity as Ray));
+        return CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.RayToCoordinates(entity as Ray));
       if (entity is Polyline)
       {
         if (closedAsPolygon && (entity as Polyline).Closed)
-          return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.PolylineToCoordinates(entity as Polyline, false)));
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.PolylineToCoordinates(entity as Polyline, false));
+          return CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.PolylineToCoordinates(entity as Polyline, false)));
+        return CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.PolylineToCoordinates(entity as Polyline, false));
       }
       if (entity is Polyline2d)
       {
         if (closedAsPolygon && (entity as Polyline2d).Closed)
-          return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.Polyline2dToCoordinates(entity as Polyline2d, database)));
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.Polyline2dToCoordinates(entity as Polyline2d, database));
+          return CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.Polyline2dToCoordinates(entity as Polyline2d, database)));
+        return CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.Polyline2dToCoordinates(entity as Polyline2d, database));
       }
       if (entity is Polyline3d)
       {
         if (closedAsPolygon && (entity as Polyline3d).Closed)
-          return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.Polyline3dToCoordinates(entity as Polyline3d, database)));
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.Polyline3dToCoordinates(entity as Polyline3d, database));
+          return CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.Polyline3dToCoordinates(entity as Polyline3d, database)));
+        return CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.Polyline3dToCoordinates(entity as Polyline3d, database));
       }
       if (!(entity is Circle) && !(entity is Ellipse) && !(entity is Arc) && !(entity is Spline))
-        return (NetTopologySuite.Geometries.Geometry) null;
+        return null;
       if (closedAsPolygon && (entity as Curve).Closed)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.CurveToCoordinates(entity as Curve, SimplifyTolerance)));
-      return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.CurveToCoordinates(entity as Curve, SimplifyTolerance));
+        return CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(CadGeometryConverter.CurveToCoordinates(entity as Curve, SimplifyTolerance)));
+      return CadGeometryConverter.GeometryFactory.CreateLineString(CadGeometryConverter.CurveToCoordinates(entity as Curve, SimplifyTolerance));
     }
 
     public static List<NetTopologySuite.Geometries.Geometry> ToGeometries(
@@ -100,7 +99,7 @@ namespace CadGeometryConversion
       bool closedAsPolygon = false,
       double? SimplifyTolerance = null)
     {
-      if ((DisposableWrapper) database == (DisposableWrapper) null)
+      if (database == null)
         database = Host.PluginSettings.GetWorkingDatabase();
       if (entity is BlockReference && !GIS4CAD.Settings.Default.ReadInsertAsPoint)
         return CadGeometryConverter.BlockReferenceToGeometries(entity as BlockReference, database);
@@ -127,17 +126,17 @@ namespace CadGeometryConversion
       foreach (Coordinate[] coordinates in coordinatesList)
       {
         if (coordinates.Length > 3)
-          iPolygonList.Add((Polygon) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
+          iPolygonList.Add(CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
       }
       if (iPolygonList.Count == 1)
-        return (NetTopologySuite.Geometries.Geometry) iPolygonList[0];
+        return iPolygonList[0];
       List<Polygon> polygonList = new List<Polygon>();
       foreach (Polygon polygon1 in iPolygonList)
       {
         bool flag = true;
         foreach (Polygon polygon2 in iPolygonList)
         {
-          if (polygon1 != (NetTopologySuite.Geometries.Geometry) polygon2 && polygon2.Contains((NetTopologySuite.Geometries.Geometry) polygon1))
+          if (polygon1 != polygon2 && polygon2.Contains(polygon1))
           {
             flag = false;
             break;
@@ -147,21 +146,21 @@ namespace CadGeometryConversion
           polygonList.Add(polygon1);
       }
       if (polygonList.Count == 0)
-        return (NetTopologySuite.Geometries.Geometry) new MultiPolygon(iPolygonList.ToArray());
+        return new MultiPolygon(iPolygonList.ToArray());
       if (polygonList.Count == 1)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.BuildPolygonWithHoles(polygonList[0], iPolygonList);
+        return CadGeometryConverter.BuildPolygonWithHoles(polygonList[0], iPolygonList);
       List<Polygon> iPolygonList1 = new List<Polygon>();
       foreach (Polygon polygon1 in polygonList)
       {
         List<Polygon> iPolygonList2 = new List<Polygon>();
         foreach (Polygon iPolygon in iPolygonList)
         {
-          if (polygon1 != (NetTopologySuite.Geometries.Geometry) iPolygon && polygon1.Contains((NetTopologySuite.Geometries.Geometry) iPolygon))
+          if (polygon1 != iPolygon && polygon1.Contains(iPolygon))
             iPolygonList2.Add(iPolygon);
         }
-        iPolygonList1.Add((Polygon) CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList2));
+        iPolygonList1.Add(CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList2));
       }
-      return (NetTopologySuite.Geometries.Geometry) new MultiPolygon(iPolygonList1.ToArray());
+      return new MultiPolygon(iPolygonList1.ToArray());
     }
 
     public static NetTopologySuite.Geometries.Geometry HatchToOuterGeometry(Entity entity, Database database)
@@ -171,17 +170,17 @@ namespace CadGeometryConversion
       foreach (Coordinate[] coordinates in coordinatesList)
       {
         if (coordinates.Length > 3)
-          iPolygonList.Add((Polygon) CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
+          iPolygonList.Add(CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
       }
       if (iPolygonList.Count == 1)
-        return (NetTopologySuite.Geometries.Geometry) iPolygonList[0];
-      Polygon polygon1 = (Polygon) null;
+        return iPolygonList[0];
+      Polygon polygon1 = null;
       foreach (Polygon polygon2 in iPolygonList)
       {
         bool flag = true;
         foreach (Polygon polygon3 in iPolygonList)
         {
-          if (polygon2 != (NetTopologySuite.Geometries.Geometry) polygon3 && !polygon2.Contains((NetTopologySuite.Geometries.Geometry) polygon3))
+          if (polygon2 != polygon3 && !polygon2.Contains(polygon3))
             flag = false;
         }
         if (flag)
@@ -190,9 +189,9 @@ namespace CadGeometryConversion
           break;
         }
       }
-      if (polygon1 != (NetTopologySuite.Geometries.Geometry) null)
-        return (NetTopologySuite.Geometries.Geometry) CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList);
-      return (NetTopologySuite.Geometries.Geometry) new MultiPolygon(iPolygonList.ToArray());
+      if (polygon1 != null)
+        return CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList);
+      return new MultiPolygon(iPolygonList.ToArray());
     }
 
     public static Coordinate DBPointToCoordinate(DBPoint point)
