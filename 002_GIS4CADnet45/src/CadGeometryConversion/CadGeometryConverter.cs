@@ -122,19 +122,19 @@ namespace CadGeometryConversion
     public static NetTopologySuite.Geometries.Geometry HatchToGeometry(Entity entity, Database database)
     {
       List<Coordinate[]> coordinatesList = CadGeometryConverter.GetHatchLoopCoordinates(entity as Hatch, database);
-      List<Polygon> iPolygonList = new List<Polygon>();
+      List<Polygon> polygons = new List<Polygon>();
       foreach (Coordinate[] coordinates in coordinatesList)
       {
         if (coordinates.Length > 3)
-          iPolygonList.Add(CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
+          polygons.Add(CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
       }
-      if (iPolygonList.Count == 1)
-        return iPolygonList[0];
+      if (polygons.Count == 1)
+        return polygons[0];
       List<Polygon> polygonList = new List<Polygon>();
-      foreach (Polygon polygon1 in iPolygonList)
+      foreach (Polygon polygon1 in polygons)
       {
         bool flag = true;
-        foreach (Polygon polygon2 in iPolygonList)
+        foreach (Polygon polygon2 in polygons)
         {
           if (polygon1 != polygon2 && polygon2.Contains(polygon1))
           {
@@ -146,39 +146,39 @@ namespace CadGeometryConversion
           polygonList.Add(polygon1);
       }
       if (polygonList.Count == 0)
-        return new MultiPolygon(iPolygonList.ToArray());
+        return new MultiPolygon(polygons.ToArray());
       if (polygonList.Count == 1)
-        return CadGeometryConverter.BuildPolygonWithHoles(polygonList[0], iPolygonList);
-      List<Polygon> iPolygonList1 = new List<Polygon>();
+        return CadGeometryConverter.BuildPolygonWithHoles(polygonList[0], polygons);
+      List<Polygon> polygonsWithHoles = new List<Polygon>();
       foreach (Polygon polygon1 in polygonList)
       {
-        List<Polygon> iPolygonList2 = new List<Polygon>();
-        foreach (Polygon iPolygon in iPolygonList)
+        List<Polygon> containedPolygons = new List<Polygon>();
+        foreach (Polygon polygon in polygons)
         {
-          if (polygon1 != iPolygon && polygon1.Contains(iPolygon))
-            iPolygonList2.Add(iPolygon);
+          if (polygon1 != polygon && polygon1.Contains(polygon))
+            containedPolygons.Add(polygon);
         }
-        iPolygonList1.Add(CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList2));
+        polygonsWithHoles.Add(CadGeometryConverter.BuildPolygonWithHoles(polygon1, containedPolygons));
       }
-      return new MultiPolygon(iPolygonList1.ToArray());
+      return new MultiPolygon(polygonsWithHoles.ToArray());
     }
 
     public static NetTopologySuite.Geometries.Geometry HatchToOuterGeometry(Entity entity, Database database)
     {
       List<Coordinate[]> coordinatesList = CadGeometryConverter.GetHatchLoopCoordinates(entity as Hatch, database);
-      List<Polygon> iPolygonList = new List<Polygon>();
+      List<Polygon> polygons = new List<Polygon>();
       foreach (Coordinate[] coordinates in coordinatesList)
       {
         if (coordinates.Length > 3)
-          iPolygonList.Add(CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
+          polygons.Add(CadGeometryConverter.GeometryFactory.CreatePolygon(CadGeometryConverter.GeometryFactory.CreateLinearRing(coordinates)));
       }
-      if (iPolygonList.Count == 1)
-        return iPolygonList[0];
+      if (polygons.Count == 1)
+        return polygons[0];
       Polygon polygon1 = null;
-      foreach (Polygon polygon2 in iPolygonList)
+      foreach (Polygon polygon2 in polygons)
       {
         bool flag = true;
-        foreach (Polygon polygon3 in iPolygonList)
+        foreach (Polygon polygon3 in polygons)
         {
           if (polygon2 != polygon3 && !polygon2.Contains(polygon3))
             flag = false;
@@ -190,8 +190,8 @@ namespace CadGeometryConversion
         }
       }
       if (polygon1 != null)
-        return CadGeometryConverter.BuildPolygonWithHoles(polygon1, iPolygonList);
-      return new MultiPolygon(iPolygonList.ToArray());
+        return CadGeometryConverter.BuildPolygonWithHoles(polygon1, polygons);
+      return new MultiPolygon(polygons.ToArray());
     }
 
     public static Coordinate DBPointToCoordinate(DBPoint point)
@@ -206,7 +206,7 @@ namespace CadGeometryConversion
 
     public static List<NetTopologySuite.Geometries.Geometry> BlockReferenceToGeometries(BlockReference blockReference, Database database, int depth = 7)
     {
-      List<NetTopologySuite.Geometries.Geometry> iGeometryList = new List<NetTopologySuite.Geometries.Geometry>();
+      List<NetTopologySuite.Geometries.Geometry> geometries = new List<NetTopologySuite.Geometries.Geometry>();
       List<Entity> entityList = new List<Entity>();
       using (Transaction transaction = database.TransactionManager.StartTransaction())
       {
@@ -231,10 +231,10 @@ namespace CadGeometryConversion
             }
             geometry.GeometryChanged();
           }
-          iGeometryList.AddRange(entityGeometries);
+          geometries.AddRange(entityGeometries);
         }
       }
-      return iGeometryList;
+      return geometries;
     }
 
     public static Coordinate AttributeToCoordinate(AttributeReference attribute)
