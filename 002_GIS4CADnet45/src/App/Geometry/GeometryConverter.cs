@@ -24,10 +24,10 @@ namespace App.Geometry
         /// <summary>
         /// <strong>CreateEntityOfSameType</strong> 根据Entity的类型创建一个同类型的新Entity
         /// </summary>
-        public static Entity CreateEntityOfSameType(Entity a)
+        public static Entity CreateEntityOfSameType(Entity entity)
         {
             Entity result;
-            switch (a.GetType().Name)
+            switch (entity.GetType().Name)
             {
                 case "DBText":    // 单行文本
                     {
@@ -71,7 +71,7 @@ namespace App.Geometry
                     }
                 case "BlockReference":  // 块参照
                     {
-                        result = new BlockReference(GeometryBridge.GeometryExtensions.GetCentroid(a), ((BlockReference)a).BlockTableRecord);
+                        result = new BlockReference(GeometryBridge.GeometryExtensions.GetCentroid(entity), ((BlockReference)entity).BlockTableRecord);
                         break;
                     }
                 case "Hatch":  // 填充
@@ -91,16 +91,16 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertPolyline2dToPolyline</strong> 提取Polyline2d中的顶点重新构建Polyline
         /// </summary>
-        public static Polyline ConvertPolyline2dToPolyline(Polyline2d a, Transaction b)
+        public static Polyline ConvertPolyline2dToPolyline(Polyline2d polyline2d, Transaction transaction)
         {
             Polyline result;
-            if (a != null)
+            if (polyline2d != null)
             {
                 Polyline polyline = new Polyline();
                 int num = 0;
-                foreach (object obj in a)
+                foreach (object obj in polyline2d)
                 {
-                    if (a.PolyType != Poly2dType.SimplePoly)
+                    if (polyline2d.PolyType != Poly2dType.SimplePoly)
                     {
                         break;
                     }
@@ -111,7 +111,7 @@ namespace App.Geometry
                     }
                     if (obj is ObjectId)
                     {
-                        DBObject dBObject = b.GetObject((ObjectId)obj, OpenMode.ForRead);
+                        DBObject dBObject = transaction.GetObject((ObjectId)obj, OpenMode.ForRead);
                         if (dBObject is Vertex2d)
                         {
                             Vertex2d vertex2d = (Vertex2d)dBObject;
@@ -123,7 +123,7 @@ namespace App.Geometry
                     }
                     num++;
                 }
-                if (a.Closed)
+                if (polyline2d.Closed)
                 {
                     polyline.Closed = true;
                 }
@@ -139,74 +139,74 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertEntityToGeometries</strong> 提取图形特征
         /// </summary>
-        public static List<NetTopologySuite.Geometries.Geometry> ConvertEntityToGeometries(Entity a, Database b, bool e = false, int m = 7)
+        public static List<NetTopologySuite.Geometries.Geometry> ConvertEntityToGeometries(Entity entity, Database database, bool asLine = false, int digits = 7)
         {
-            NetTopologySuite.Geometries.Geometry iGeometry = null;
+            NetTopologySuite.Geometries.Geometry geometry = null;
             List<NetTopologySuite.Geometries.Geometry> list = new List<NetTopologySuite.Geometries.Geometry>();
             List<NetTopologySuite.Geometries.Geometry> result;
-            switch (a.GetType().Name)
+            switch (entity.GetType().Name)
             {
                 case "Line":
                     {
-                        iGeometry = GeometryConverter.ConvertLine(a as Line, m);
-                        list.Add(iGeometry);
+                        geometry = GeometryConverter.ConvertLine(entity as Line, digits);
+                        list.Add(geometry);
                         break;
                     }
                 case "Polyline":
                     {
-                        iGeometry = GeometryConverter.ConvertPolyline(a as Polyline, e, m);
-                        list.Add(iGeometry);
+                        geometry = GeometryConverter.ConvertPolyline(entity as Polyline, asLine, digits);
+                        list.Add(geometry);
                         break;
                     }
                 case "Polyline2d":
                     {
-                        iGeometry = GeometryConverter.ConvertPolyline2d(a as Polyline2d, e, m);
-                        if (iGeometry != null)
+                        geometry = GeometryConverter.ConvertPolyline2d(entity as Polyline2d, asLine, digits);
+                        if (geometry != null)
                         {
-                            list.Add(iGeometry);
+                            list.Add(geometry);
                         }
                         break;
                     }
                 case "DBPoint":
                     {
-                        iGeometry = GeometryConverter.ConvertPoint(a as DBPoint, m);
-                        list.Add(iGeometry);
+                        geometry = GeometryConverter.ConvertPoint(entity as DBPoint, digits);
+                        list.Add(geometry);
                         break;
                     }
                 case "Circle":
                     {
-                        iGeometry = GeometryConverter.ConvertCircle(a as Circle);
-                        list.Add(iGeometry);
+                        geometry = GeometryConverter.ConvertCircle(entity as Circle);
+                        list.Add(geometry);
                         break;
                     }
                 case "Arc":
                     {
-                        iGeometry = GeometryConverter.ConvertArc(a as Arc, 7);
-                        list.Add(iGeometry);
+                        geometry = GeometryConverter.ConvertArc(entity as Arc, 7);
+                        list.Add(geometry);
                         break;
                     }
                 case "Ellipse":
                     {
-                        iGeometry = GeometryConverter.ConvertEllipse(a as Ellipse, m);
-                        list.Add(iGeometry);
+                        geometry = GeometryConverter.ConvertEllipse(entity as Ellipse, digits);
+                        list.Add(geometry);
                         break;
                     }
                 case "BlockReference":
                     {
-                        List<NetTopologySuite.Geometries.Geometry> collection = GeometryConverter.ConvertBlockReference(a as BlockReference, b, m);
+                        List<NetTopologySuite.Geometries.Geometry> collection = GeometryConverter.ConvertBlockReference(entity as BlockReference, database, digits);
                         list.AddRange(collection);
                         break;
                     }
                 case "DBText":
                     {
-                        iGeometry = GeometryConverter.ConvertText(a as DBText, m);
-                        list.Add(iGeometry);
+                        geometry = GeometryConverter.ConvertText(entity as DBText, digits);
+                        list.Add(geometry);
                         break;
                     }
                 case "MText":
                     {
-                        iGeometry = GeometryConverter.ConvertMText(a as MText, m);
-                        list.Add(iGeometry);
+                        geometry = GeometryConverter.ConvertMText(entity as MText, digits);
+                        list.Add(geometry);
                         break;
                     }
             }
@@ -217,13 +217,13 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertBlockReference</strong> 用于提取图块参照的特征
         /// </summary>
-        public static List<NetTopologySuite.Geometries.Geometry> ConvertBlockReference(BlockReference a, Database b, int e = 7)
+        public static List<NetTopologySuite.Geometries.Geometry> ConvertBlockReference(BlockReference blockReference, Database database, int digits = 7)
         {
             List<NetTopologySuite.Geometries.Geometry> list = new List<NetTopologySuite.Geometries.Geometry>();
             List<Entity> list2 = new List<Entity>();
-            using (Transaction transaction = b.TransactionManager.StartTransaction())
+            using (Transaction transaction = database.TransactionManager.StartTransaction())
             {
-                foreach (object obj in ((BlockTableRecord)transaction.GetObject(a.BlockTableRecord, OpenMode.ForRead)))
+                foreach (object obj in ((BlockTableRecord)transaction.GetObject(blockReference.BlockTableRecord, OpenMode.ForRead)))
                 {
                     ObjectId oId = (ObjectId)obj;
                     Entity entity = (Entity)transaction.GetObject(oId, OpenMode.ForRead);
@@ -236,9 +236,9 @@ namespace App.Geometry
                     {
                         foreach (Coordinate coordinate in geometry.Coordinates)
                         {
-                            Point3d point = new Point3d(coordinate.X, coordinate.Y, 0.0).TransformBy(a.BlockTransform);
-                            coordinate.X = System.Math.Round(point.X, e);
-                            coordinate.Y = System.Math.Round(point.Y, e);
+                            Point3d point = new Point3d(coordinate.X, coordinate.Y, 0.0).TransformBy(blockReference.BlockTransform);
+                            coordinate.X = System.Math.Round(point.X, digits);
+                            coordinate.Y = System.Math.Round(point.Y, digits);
                         }
                     }
                     list.AddRange(list3);
@@ -247,25 +247,25 @@ namespace App.Geometry
             return list;
         }
 
-        private static LineString ConvertLine(Line a, int b = 7)
+        private static LineString ConvertLine(Line line, int digits = 7)
         {
-            Coordinate c = new Coordinate(System.Math.Round(a.StartPoint.X, b), System.Math.Round(a.StartPoint.Y, b));
-            Coordinate e = new Coordinate(System.Math.Round(a.EndPoint.X, b), System.Math.Round(a.EndPoint.Y, b));
+            Coordinate start = new Coordinate(System.Math.Round(line.StartPoint.X, digits), System.Math.Round(line.StartPoint.Y, digits));
+            Coordinate end = new Coordinate(System.Math.Round(line.EndPoint.X, digits), System.Math.Round(line.EndPoint.Y, digits));
             return new LineString(new List<Coordinate>
             {
-                c,
-                e
+                start,
+                end
             }.ToArray());
         }
 
-        private static NetTopologySuite.Geometries.Point ConvertPoint(DBPoint a, int b = 7)
+        private static NetTopologySuite.Geometries.Point ConvertPoint(DBPoint point, int digits = 7)
         {
-            return new NetTopologySuite.Geometries.Point(new Coordinate(System.Math.Round(a.Position.X, b), System.Math.Round(a.Position.Y, b)));
+            return new NetTopologySuite.Geometries.Point(new Coordinate(System.Math.Round(point.Position.X, digits), System.Math.Round(point.Position.Y, digits)));
         }
 
-        private static NetTopologySuite.Geometries.Geometry ConvertCircle(Circle a)
+        private static NetTopologySuite.Geometries.Geometry ConvertCircle(Circle circle)
         {
-            return new NetTopologySuite.Geometries.Point(new Coordinate(a.Center.X, a.Center.Y)).Buffer(a.Radius);
+            return new NetTopologySuite.Geometries.Point(new Coordinate(circle.Center.X, circle.Center.Y)).Buffer(circle.Radius);
         }
 
         /// <summary>
@@ -467,26 +467,26 @@ namespace App.Geometry
             return new LineString(list.ToArray());
         }
 
-        private static NetTopologySuite.Geometries.Geometry ConvertArc(Arc a, int b = 7)
+        private static NetTopologySuite.Geometries.Geometry ConvertArc(Arc arc, int digits = 7)
         {
-            ArcApproximator arcApproximator = new ArcApproximator(a.Center, (float)a.Radius, (float)a.StartAngle, (float)a.EndAngle);
+            ArcApproximator arcApproximator = new ArcApproximator(arc.Center, (float)arc.Radius, (float)arc.StartAngle, (float)arc.EndAngle);
             List<Coordinate> list = new List<Coordinate>();
             foreach (Coordinate coordinate in arcApproximator.GetPoints(72))
             {
-                list.Add(new Coordinate(System.Math.Round(coordinate.X, b), System.Math.Round(coordinate.Y, b)));
+                list.Add(new Coordinate(System.Math.Round(coordinate.X, digits), System.Math.Round(coordinate.Y, digits)));
             }
             return new LineString(list.ToArray());
         }
 
-        private static NetTopologySuite.Geometries.Geometry ConvertEllipse(Ellipse a, int b = 7)
+        private static NetTopologySuite.Geometries.Geometry ConvertEllipse(Ellipse ellipse, int digits = 7)
         {
-            EllipseApproximator ellipseApproximator = new EllipseApproximator(a.Center, a.MajorAxis, a.MinorAxis, a.StartParam, a.EndParam);
+            EllipseApproximator ellipseApproximator = new EllipseApproximator(ellipse.Center, ellipse.MajorAxis, ellipse.MinorAxis, ellipse.StartParam, ellipse.EndParam);
             List<Coordinate> list = new List<Coordinate>();
             foreach (Coordinate coordinate in ellipseApproximator.GetPoints(72))
             {
-                list.Add(new Coordinate(System.Math.Round(coordinate.X, b), System.Math.Round(coordinate.Y, b)));
+                list.Add(new Coordinate(System.Math.Round(coordinate.X, digits), System.Math.Round(coordinate.Y, digits)));
             }
-            if (System.Math.Round(System.Math.Abs(a.EndAngle - a.StartAngle), 5) == System.Math.Round(6.2831852000000002, 5))
+            if (System.Math.Round(System.Math.Abs(ellipse.EndAngle - ellipse.StartAngle), 5) == System.Math.Round(6.2831852000000002, 5))
             {
                 list.Add(list.FirstOrDefault<Coordinate>());
             }
@@ -500,17 +500,17 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertText</strong> 提取DBText的信息
         /// </summary>
-        public static NetTopologySuite.Geometries.Point ConvertText(DBText a, int b = 7)
+        public static NetTopologySuite.Geometries.Point ConvertText(DBText text, int digits = 7)
         {
-            return new NetTopologySuite.Geometries.Point(new Coordinate(System.Math.Round(a.Position.X, b), System.Math.Round(a.Position.Y, b)));
+            return new NetTopologySuite.Geometries.Point(new Coordinate(System.Math.Round(text.Position.X, digits), System.Math.Round(text.Position.Y, digits)));
         }
 
         /// <summary>
         /// <strong>ConvertMText</strong> 提取MText的信息
         /// </summary>
-        public static NetTopologySuite.Geometries.Point ConvertMText(MText a, int b = 7)
+        public static NetTopologySuite.Geometries.Point ConvertMText(MText text, int digits = 7)
         {
-            return new NetTopologySuite.Geometries.Point(new Coordinate(System.Math.Round(a.Location.X, b), System.Math.Round(a.Location.Y, b)));
+            return new NetTopologySuite.Geometries.Point(new Coordinate(System.Math.Round(text.Location.X, digits), System.Math.Round(text.Location.Y, digits)));
         }
 
         /// <summary>
@@ -628,22 +628,22 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ComputeTrimCoordinates</strong> 选取的两个曲线实体的求交计算
         /// </summary>
-        public static Coordinate[] ComputeTrimCoordinates(Entity a, Entity b, ref bool e)
+        public static Coordinate[] ComputeTrimCoordinates(Entity line, Entity boundary, ref bool usedBuffer)
         {
-            e = false;
-            LineString geometry = (CadGeometryConverter.ToGeometry(a, null, false, null) as LineString);
-            var geometry_ = (CadGeometryConverter.ToGeometry(b, null, true, null) as NetTopologySuite.Geometries.Polygon);
+            usedBuffer = false;
+            LineString geometry = (CadGeometryConverter.ToGeometry(line, null, false, null) as LineString);
+            var geometry_ = (CadGeometryConverter.ToGeometry(boundary, null, true, null) as NetTopologySuite.Geometries.Polygon);
             NetTopologySuite.Geometries.Geometry bufferPolygonb = geometry_.Buffer(GeometryConverter.BufferDistance);
             bufferPolygonb = DouglasPeuckerSimplifier.Simplify(bufferPolygonb, GeometryConverter.SimplifyTolerance);
             geometry = (DouglasPeuckerSimplifier.Simplify(geometry, GeometryConverter.SimplifyTolerance) as LineString);
-            if (geometry.Intersects(bufferPolygonb) && geometry.GeometryType == "LineString" && (b as Curve).Closed)
+            if (geometry.Intersects(bufferPolygonb) && geometry.GeometryType == "LineString" && (boundary as Curve).Closed)
             {
                 var lineb = geometry;
                 var poly_exta = geometry_.Shell as LineString;
                 var mul = lineb.Intersection(poly_exta);
                 if (!(mul is MultiPoint))
                 {
-                    e = true;
+                    usedBuffer = true;
                     var coors = new List<Coordinate>(bufferPolygonb.Coordinates);
                     var lineTmp = new LineString(coors.ToArray());
                     mul = geometry.Intersection(lineTmp);
@@ -743,7 +743,7 @@ namespace App.Geometry
             return null;
         }
 
-        public static bool IsValidRingOutside(List<Coordinate> coors, NetTopologySuite.Geometries.Geometry a)
+        public static bool IsValidRingOutside(List<Coordinate> coors, NetTopologySuite.Geometries.Geometry boundary)
         {
             if (!coors[0].Equals(coors[coors.Count - 1]))
             {
@@ -754,15 +754,15 @@ namespace App.Geometry
                 return false;
             }
             NetTopologySuite.Geometries.Geometry b2 = new NetTopologySuite.Geometries.Polygon(new LinearRing(coors.ToArray()));
-            return !b2.Intersects(a.Buffer(-0.001));
+            return !b2.Intersects(boundary.Buffer(-0.001));
         }
 
         /// <summary>
         /// <strong>CreateTrimmedPolyline</strong> 切割Entity
         /// </summary>
-        public static Entity CreateTrimmedPolyline(Entity a, Entity b, ref bool e)
+        public static Entity CreateTrimmedPolyline(Entity line, Entity boundary, ref bool usedBuffer)
         {
-            Coordinate[] array = GeometryConverter.ComputeTrimCoordinates(a, b, ref e);
+            Coordinate[] array = GeometryConverter.ComputeTrimCoordinates(line, boundary, ref usedBuffer);
             Entity result;
             if (array != null)
             {
@@ -788,14 +788,14 @@ namespace App.Geometry
         /// <summary>
         /// <strong>FindIntersectingBoundary</strong> 根据闭合曲线切合实体
         /// </summary>
-        public static Entity FindIntersectingBoundary(Entity a, List<Entity> closedLines)
+        public static Entity FindIntersectingBoundary(Entity line, List<Entity> closedLines)
         {
             List<Entity> list = GeometryConverter.UnionClosedPolygons(closedLines, false);
-            Entity entity = a;
+            Entity entity = line;
             foreach (Entity entity2 in list)
             {
                 bool flag = false;
-                Entity entity3 = GeometryConverter.CreateTrimmedPolyline(a, entity2, ref flag);
+                Entity entity3 = GeometryConverter.CreateTrimmedPolyline(line, entity2, ref flag);
                 if (entity3 != null)
                 {
                     entity = entity3;
@@ -913,7 +913,7 @@ namespace App.Geometry
             return result;
         }
 
-        private static Polyline JoinPolylines(List<Entity> multiLines, bool a = false)
+        private static Polyline JoinPolylines(List<Entity> multiLines, bool closed = false)
         {
             Polyline polyline = new Polyline();
             int num = 0;
@@ -930,44 +930,44 @@ namespace App.Geometry
                     }
                 }
             }
-            if (polyline.NumberOfVertices >= 3 && a)
+            if (polyline.NumberOfVertices >= 3 && closed)
             {
-                polyline.Closed = a;
+                polyline.Closed = closed;
             }
             return polyline;
         }
 
-        private static Polyline ArcToPolyline(CircularArc2d a, int b = 7)
+        private static Polyline ArcToPolyline(CircularArc2d arc, int digits = 7)
         {
             double startAngle = 0.0;
             double startAngle2 = 0.0;
-            if (a.IsClockWise)
+            if (arc.IsClockWise)
             {
-                startAngle = a.ReferenceVector.Angle - a.StartAngle;
-                startAngle2 = a.ReferenceVector.Angle - a.EndAngle;
+                startAngle = arc.ReferenceVector.Angle - arc.StartAngle;
+                startAngle2 = arc.ReferenceVector.Angle - arc.EndAngle;
             }
             else
             {
-                startAngle = a.ReferenceVector.Angle + a.StartAngle;
-                startAngle2 = a.ReferenceVector.Angle + a.EndAngle;
+                startAngle = arc.ReferenceVector.Angle + arc.StartAngle;
+                startAngle2 = arc.ReferenceVector.Angle + arc.EndAngle;
             }
-            if (a.IsClockWise)
+            if (arc.IsClockWise)
             {
                 double startAngle3 = startAngle;
                 startAngle = startAngle2;
                 startAngle2 = startAngle3;
             }
-            ArcApproximator arcApproximator = new ArcApproximator(new Point3d(a.Center.X, a.Center.Y, 0.0), a.Radius, startAngle, startAngle2);
+            ArcApproximator arcApproximator = new ArcApproximator(new Point3d(arc.Center.X, arc.Center.Y, 0.0), arc.Radius, startAngle, startAngle2);
             Polyline polyline = new Polyline();
             List<Coordinate> list2 = arcApproximator.GetPoints(48);
-            if (a.IsClockWise)
+            if (arc.IsClockWise)
             {
                 list2.Reverse();
             }
             foreach (Coordinate coordinate in list2)
             {
                 int index = list2.IndexOf(coordinate);
-                polyline.AddVertexAt(index, new Point2d(System.Math.Round(coordinate.X, b), System.Math.Round(coordinate.Y, b)), 0.0, 0.0, 0.0);
+                polyline.AddVertexAt(index, new Point2d(System.Math.Round(coordinate.X, digits), System.Math.Round(coordinate.Y, digits)), 0.0, 0.0, 0.0);
             }
             return polyline;
         }
@@ -1016,7 +1016,7 @@ namespace App.Geometry
         /// <summary>
         /// <strong>UnionClosedPolygons</strong> 将单个的闭合曲线融合为一个，并进行简化
         /// </summary>
-        public static List<Entity> UnionClosedPolygons(List<Entity> closedLine, bool a = false)
+        public static List<Entity> UnionClosedPolygons(List<Entity> closedLine, bool bufferFirst = false)
         {
             if (closedLine.Count == 1 || closedLine.Count == 0)
             {
@@ -1029,7 +1029,7 @@ namespace App.Geometry
             foreach (Entity entity in closedLine)
             {
                 NetTopologySuite.Geometries.Geometry geometry = null;
-                if (a)
+                if (bufferFirst)
                 {                   
                      geometry = CadGeometryConverter.ToGeometry(entity, null, true, null);
                      if (closedLine.IndexOf(entity) == 0)
@@ -1109,24 +1109,24 @@ namespace App.Geometry
             return list2;
         }
 
-        private static int FindSegmentIndex(Coordinate[] a, Coordinate b, ref int e)
+        private static int FindSegmentIndex(Coordinate[] coordinates, Coordinate point, ref int vertexIndex)
         {
             int result = -1;
-            e = -1;
-            for (int i = 0; i < a.Length - 1; i++)
+            vertexIndex = -1;
+            for (int i = 0; i < coordinates.Length - 1; i++)
             {
-                if (GeometryAlgorithms.IsPointWithinTolerance(a[i], a[i + 1], b, 0.02f))
+                if (GeometryAlgorithms.IsPointWithinTolerance(coordinates[i], coordinates[i + 1], point, 0.02f))
                 {
                     result = i;
-                    if (a[i].Equals(b))
+                    if (coordinates[i].Equals(point))
                     {
-                        e = i;
+                        vertexIndex = i;
                     }
-                    if (!a[i + 1].Equals(b))
+                    if (!coordinates[i + 1].Equals(point))
                     {
                         break;
                     }
-                    e = i + 1;
+                    vertexIndex = i + 1;
                     break;
                 }
             }
