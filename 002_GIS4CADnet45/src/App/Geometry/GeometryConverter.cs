@@ -271,37 +271,37 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertPolyline</strong> 提取Polyline中的信息构建Geometry
         /// </summary>
-        public static NetTopologySuite.Geometries.Geometry ConvertPolyline(Polyline a, bool b = false, int e = 7)
+        public static NetTopologySuite.Geometries.Geometry ConvertPolyline(Polyline polyline, bool asLine = false, int digits = 7)
         {
             NetTopologySuite.Geometries.Geometry result;
             try
             {
                 List<Coordinate> list = new List<Coordinate>();
-                if (a.HasBulges)
+                if (polyline.HasBulges)
                 {
-                    for (int i = 0; i < a.NumberOfVertices; i++)
+                    for (int i = 0; i < polyline.NumberOfVertices; i++)
                     {
-                        if (a.GetSegmentType(i) == SegmentType.Arc)
+                        if (polyline.GetSegmentType(i) == SegmentType.Arc)
                         {
-                            Polyline polyline = GeometryConverter.ArcToPolyline(a.GetArcSegment2dAt(i), 7);
-                            for (int j = 0; j < polyline.NumberOfVertices; j++)
+                            Polyline arcPolyline = GeometryConverter.ArcToPolyline(polyline.GetArcSegment2dAt(i), 7);
+                            for (int j = 0; j < arcPolyline.NumberOfVertices; j++)
                             {
-                                Point2d point2dAt = polyline.GetPoint2dAt(j);
-                                list.Add(new Coordinate(System.Math.Round(point2dAt.X, e), System.Math.Round(point2dAt.Y, e)));
+                                Point2d point2dAt = arcPolyline.GetPoint2dAt(j);
+                                list.Add(new Coordinate(System.Math.Round(point2dAt.X, digits), System.Math.Round(point2dAt.Y, digits)));
                             }
                         }
                         else
                         {
                             try
                             {
-                                LineSegment2d lineSegment2dAt = a.GetLineSegment2dAt(i);
+                                LineSegment2d lineSegment2dAt = polyline.GetLineSegment2dAt(i);
                                 Polyline polyline2 = new Polyline();
                                 polyline2.AddVertexAt(0, new Point2d(lineSegment2dAt.StartPoint.X, lineSegment2dAt.StartPoint.Y), 0.0, 0.0, 0.0);
                                 polyline2.AddVertexAt(1, new Point2d(lineSegment2dAt.EndPoint.X, lineSegment2dAt.EndPoint.Y), 0.0, 0.0, 0.0);
                                 for (int k = 0; k < polyline2.NumberOfVertices; k++)
                                 {
                                     Point2d point2dAt2 = polyline2.GetPoint2dAt(k);
-                                    list.Add(new Coordinate(System.Math.Round(point2dAt2.X, e), System.Math.Round(point2dAt2.Y, e)));
+                                    list.Add(new Coordinate(System.Math.Round(point2dAt2.X, digits), System.Math.Round(point2dAt2.Y, digits)));
                                 }
                             }
                             catch (System.Exception)
@@ -312,25 +312,25 @@ namespace App.Geometry
                 }
                 else
                 {
-                    for (int l = 0; l < a.NumberOfVertices; l++)
+                    for (int l = 0; l < polyline.NumberOfVertices; l++)
                     {
-                        Point2d point2dAt3 = a.GetPoint2dAt(l);
-                        list.Add(new Coordinate(System.Math.Round(point2dAt3.X, e), System.Math.Round(point2dAt3.Y, e)));
+                        Point2d point2dAt3 = polyline.GetPoint2dAt(l);
+                        list.Add(new Coordinate(System.Math.Round(point2dAt3.X, digits), System.Math.Round(point2dAt3.Y, digits)));
                     }
                 }
                 bool flag = false;
-                if (a.Closed)
+                if (polyline.Closed)
                 {
-                    if (a.NumberOfVertices > 2 || a.HasBulges)
+                    if (polyline.NumberOfVertices > 2 || polyline.HasBulges)
                     {
                         flag = true;
-                        Coordinate item = new Coordinate(System.Math.Round(list[0].X, e), System.Math.Round(list[0].Y, e));
+                        Coordinate item = new Coordinate(System.Math.Round(list[0].X, digits), System.Math.Round(list[0].Y, digits));
                         list.Add(item);
                     }
                 }
                 if (flag)
                 {
-                    if (!b)
+                    if (!asLine)
                     {
                         result = new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
                     }
@@ -354,15 +354,15 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertPolyline2d</strong> 提取Polyline2d中的信息构建Geometry
         /// </summary>
-        public static NetTopologySuite.Geometries.Geometry ConvertPolyline2d(Polyline2d a, bool b = false, int e = 7)
+        public static NetTopologySuite.Geometries.Geometry ConvertPolyline2d(Polyline2d polyline2d, bool asLine = false, int digits = 7)
         {
             int num = 1;
-            int num2 = (int)a.EndParam;
+            int num2 = (int)polyline2d.EndParam;
             List<Coordinate> list = new List<Coordinate>();
             bool flag = false;
-            foreach (object obj in a)
+            foreach (object obj in polyline2d)
             {
-                if (a.PolyType != Poly2dType.SimplePoly && num > num2 && num2 > 1)
+                if (polyline2d.PolyType != Poly2dType.SimplePoly && num > num2 && num2 > 1)
                 {
                     flag = true;
                     break;
@@ -372,7 +372,7 @@ namespace App.Geometry
                     Point2d point2d = (Point2d)obj;
                     if (obj != null)
                     {
-                        list.Add(new Coordinate(System.Math.Round(point2d.X, e), System.Math.Round(point2d.Y, e)));
+                        list.Add(new Coordinate(System.Math.Round(point2d.X, digits), System.Math.Round(point2d.Y, digits)));
                     }
                 }
                 if (obj is ObjectId)
@@ -383,7 +383,7 @@ namespace App.Geometry
                         Vertex2d vertex2d = (Vertex2d)dBObject;
                         if (obj != null)
                         {
-                            list.Add(new Coordinate(System.Math.Round(vertex2d.Position.X, e), System.Math.Round(vertex2d.Position.Y, e)));
+                            list.Add(new Coordinate(System.Math.Round(vertex2d.Position.X, digits), System.Math.Round(vertex2d.Position.Y, digits)));
                         }
                     }
                 }
@@ -393,16 +393,16 @@ namespace App.Geometry
             {
                 return new LineString(list.ToArray());
             }
-            if (a.Closed)
+            if (polyline2d.Closed)
             {
-                Coordinate item = new Coordinate(System.Math.Round(list[0].X, e), System.Math.Round(list[0].Y, e));
+                Coordinate item = new Coordinate(System.Math.Round(list[0].X, digits), System.Math.Round(list[0].Y, digits));
                 list.Add(item);
             }
             if (!list.First<Coordinate>().Equals(list.Last<Coordinate>()))
             {
                 return new LineString(list.ToArray());
             }
-            if (!b && list.Count > 3)
+            if (!asLine && list.Count > 3)
             {
                 return new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
             }
@@ -412,15 +412,15 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertPolyline3d</strong> 提取Polyline3d中的信息构建Geometry
         /// </summary>
-        public static NetTopologySuite.Geometries.Geometry ConvertPolyline3d(Polyline3d a, bool b = false, int e = 7)
+        public static NetTopologySuite.Geometries.Geometry ConvertPolyline3d(Polyline3d polyline3d, bool asLine = false, int digits = 7)
         {
             int num = 1;
-            int num2 = (int)a.EndParam;
+            int num2 = (int)polyline3d.EndParam;
             List<Coordinate> list = new List<Coordinate>();
             bool flag = false;
-            foreach (object obj in a)
+            foreach (object obj in polyline3d)
             {
-                if (a.PolyType != Poly3dType.SimplePoly && num > num2 && num2 > 1)
+                if (polyline3d.PolyType != Poly3dType.SimplePoly && num > num2 && num2 > 1)
                 {
                     flag = true;
                     break;
@@ -430,7 +430,7 @@ namespace App.Geometry
                     Point3d point3d = (Point3d)obj;
                     if (obj != null)
                     {
-                        list.Add(new CoordinateZ(System.Math.Round(point3d.X, e), System.Math.Round(point3d.Y, e), System.Math.Round(point3d.Z, e)));
+                        list.Add(new CoordinateZ(System.Math.Round(point3d.X, digits), System.Math.Round(point3d.Y, digits), System.Math.Round(point3d.Z, digits)));
                     }
                 }
                 if (obj is ObjectId)
@@ -441,7 +441,7 @@ namespace App.Geometry
                         PolylineVertex3d vertex3d = (PolylineVertex3d)dBObject;
                         if (obj != null)
                         {
-                            list.Add(new CoordinateZ(System.Math.Round(vertex3d.Position.X, e), System.Math.Round(vertex3d.Position.Y, e), System.Math.Round(vertex3d.Position.Z, e)));
+                            list.Add(new CoordinateZ(System.Math.Round(vertex3d.Position.X, digits), System.Math.Round(vertex3d.Position.Y, digits), System.Math.Round(vertex3d.Position.Z, digits)));
                         }
                     }
                 }
@@ -451,16 +451,16 @@ namespace App.Geometry
             {
                 return new LineString(list.ToArray());
             }
-            if (a.Closed)
+            if (polyline3d.Closed)
             {
-                Coordinate item = new CoordinateZ(System.Math.Round(list[0].X, e), System.Math.Round(list[0].Y, e), System.Math.Round(list[0].Z, e));
+                Coordinate item = new CoordinateZ(System.Math.Round(list[0].X, digits), System.Math.Round(list[0].Y, digits), System.Math.Round(list[0].Z, digits));
                 list.Add(item);
             }
             if (!list.First<Coordinate>().Equals(list.Last<Coordinate>()))
             {
                 return new LineString(list.ToArray());
             }
-            if (!b && list.Count > 3)
+            if (!asLine && list.Count > 3)
             {
                 return new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
             }
@@ -516,12 +516,12 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertSolid</strong>  提取Solid的信息构建Geometry
         /// </summary>
-        public static NetTopologySuite.Geometries.Polygon ConvertSolid(Solid a, int b = 7)
+        public static NetTopologySuite.Geometries.Polygon ConvertSolid(Solid solid, int digits = 7)
         {
-            Point3d pointAt = a.GetPointAt(0);
-            Point3d pointAt2 = a.GetPointAt(1);
-            Point3d pointAt3 = a.GetPointAt(2);
-            Point3d pointAt4 = a.GetPointAt(3);
+            Point3d pointAt = solid.GetPointAt(0);
+            Point3d pointAt2 = solid.GetPointAt(1);
+            Point3d pointAt3 = solid.GetPointAt(2);
+            Point3d pointAt4 = solid.GetPointAt(3);
             List<Coordinate> list = new List<Coordinate>();
             list.Add(new CoordinateZ(pointAt.X, pointAt.Y, pointAt.Z));
             list.Add(new CoordinateZ(pointAt2.X, pointAt2.Y, pointAt2.Z));
@@ -541,12 +541,12 @@ namespace App.Geometry
         /// <strong>ConvertFace</strong> 提取Face的信息构建Geometry
         /// <para>该函数返回构建的Polygon</para>
         /// </summary>
-        public static NetTopologySuite.Geometries.Polygon ConvertFace(Face a, int b = 7)
+        public static NetTopologySuite.Geometries.Polygon ConvertFace(Face face, int digits = 7)
         {
-            Point3d vertexAt = a.GetVertexAt(0);
-            Point3d vertexAt2 = a.GetVertexAt(1);
-            Point3d vertexAt3 = a.GetVertexAt(2);
-            Point3d vertexAt4 = a.GetVertexAt(3);
+            Point3d vertexAt = face.GetVertexAt(0);
+            Point3d vertexAt2 = face.GetVertexAt(1);
+            Point3d vertexAt3 = face.GetVertexAt(2);
+            Point3d vertexAt4 = face.GetVertexAt(3);
             List<Coordinate> list = new List<Coordinate>();
             list.Add(new CoordinateZ(vertexAt.X, vertexAt.Y, vertexAt.Z));
             list.Add(new CoordinateZ(vertexAt2.X, vertexAt2.Y, vertexAt2.Z));
@@ -566,11 +566,11 @@ namespace App.Geometry
         /// <strong>ConvertXline</strong> 提取Xline的信息构建Geometry
         /// <para>该函数返回构建的LineString</para>
         /// </summary>
-        public static LineString ConvertXline(Xline a, int b = 7)
+        public static LineString ConvertXline(Xline xline, int digits = 7)
         {
             List<Coordinate> list = new List<Coordinate>();
-            list.Add(new CoordinateZ(a.StartPoint.X, a.StartPoint.Y, a.StartPoint.Z));
-            list.Add(new CoordinateZ(a.SecondPoint.X, a.SecondPoint.Y, a.SecondPoint.Z));
+            list.Add(new CoordinateZ(xline.StartPoint.X, xline.StartPoint.Y, xline.StartPoint.Z));
+            list.Add(new CoordinateZ(xline.SecondPoint.X, xline.SecondPoint.Y, xline.SecondPoint.Z));
             return new LineString(list.ToArray());
         }
 
@@ -578,11 +578,11 @@ namespace App.Geometry
         /// <strong>ConvertRay</strong> 提取Ray的信息构建Geometry
         /// <para>该函数返回构建的LineString</para>
         /// </summary>
-        public static LineString ConvertRay(Ray a, int b = 7)
+        public static LineString ConvertRay(Ray ray, int digits = 7)
         {
             List<Coordinate> list = new List<Coordinate>();
-            list.Add(new CoordinateZ(a.StartPoint.X, a.StartPoint.Y, a.StartPoint.Z));
-            list.Add(new CoordinateZ(a.SecondPoint.X, a.SecondPoint.Y, a.SecondPoint.Z));
+            list.Add(new CoordinateZ(ray.StartPoint.X, ray.StartPoint.Y, ray.StartPoint.Z));
+            list.Add(new CoordinateZ(ray.SecondPoint.X, ray.SecondPoint.Y, ray.SecondPoint.Z));
             return new LineString(list.ToArray());
         }
 
@@ -590,16 +590,16 @@ namespace App.Geometry
         /// <strong>ConvertMline</strong> 提取Mline的信息构建Geometry
         /// <para>该函数返回构建的Geometry</para>
         /// </summary>
-        public static NetTopologySuite.Geometries.Geometry ConvertMline(Mline a, int b = 7)
+        public static NetTopologySuite.Geometries.Geometry ConvertMline(Mline mline, int digits = 7)
         {
             List<Coordinate> list = new List<Coordinate>();
-            for (int i = 0; i < a.NumberOfVertices; i++)
+            for (int i = 0; i < mline.NumberOfVertices; i++)
             {
-                Point3d vertex = a.VertexAt(i);
+                Point3d vertex = mline.VertexAt(i);
                 list.Add(new CoordinateZ(vertex.X, vertex.Y, vertex.Z));
             }
             NetTopologySuite.Geometries.Geometry result;
-            if (list.Count > 2 && a.IsClosed)
+            if (list.Count > 2 && mline.IsClosed)
             {
                 list.Add(new CoordinateZ(list[0].X, list[0].Y, list[0].Z));
                 result = new NetTopologySuite.Geometries.Polygon(new LinearRing(list.ToArray()));
@@ -614,12 +614,12 @@ namespace App.Geometry
         /// <summary>
         /// <strong>ConvertLeader</strong> 提取leader信息
         /// </summary>
-        public static LineString ConvertLeader(Leader a, int b = 7)
+        public static LineString ConvertLeader(Leader leader, int digits = 7)
         {
             List<Coordinate> list = new List<Coordinate>();
-            for (int i = 0; i < a.NumVertices; i++)
+            for (int i = 0; i < leader.NumVertices; i++)
             {
-                Point3d vertex = a.VertexAt(i);
+                Point3d vertex = leader.VertexAt(i);
                 list.Add(new CoordinateZ(vertex.X, vertex.Y, vertex.Z));
             }
             return new LineString(list.ToArray());
