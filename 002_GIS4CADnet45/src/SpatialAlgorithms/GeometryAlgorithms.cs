@@ -319,8 +319,8 @@ public static Coordinate ProjectByAngle(Coordinate origin, double length, double
             double d2 = DegreesToRadians(angle);
             double x = Math.Cos(d2) * length;
             double y = Math.Sin(d2) * length;
-            return new Coordinate((double)((float)(origin.X + x))
-            , (double)((float)(origin.Y + y)));
+            return new Coordinate((float)(origin.X + x)
+            , (float)(origin.Y + y));
         }
 
 public static Coordinate RotatePoint(Coordinate center, Coordinate point, double radians)
@@ -328,8 +328,8 @@ public static Coordinate RotatePoint(Coordinate center, Coordinate point, double
 
             double x = (point.X - center.X) * Math.Cos(radians) + (point.Y - center.Y) * Math.Sin(radians);
             double y = -(point.X - center.X) * Math.Sin(radians) + (point.Y - center.Y) * Math.Cos(radians);
-            return new Coordinate((double)((float)(center.X + x))
-                            , (double)((float)(center.Y + y)));
+            return new Coordinate((float)(center.X + x)
+                            , (float)(center.Y + y));
         }
 
         /// <summary>
@@ -431,8 +431,8 @@ public static Coordinate GetAnchorPointEx(Coordinate curPos2D, Coordinate prevPo
 
             new_x = a.X - new_x;
             new_y = a.Y - new_y;
-            return new Coordinate((double)((float)new_x)
-              , (double)((float)new_y));
+            return new Coordinate((float)new_x
+              , (float)new_y);
 
         }
 
