@@ -74,7 +74,7 @@ namespace AutoCadExtensions
             }
         }
 
-        public static Point3d IPointToPoint3d(this Point point)
+        public static Point3d PointToPoint3d(this Point point)
         {
             if (double.IsNaN(point.Z))
             {
@@ -92,7 +92,7 @@ namespace AutoCadExtensions
             return new Point3d(coordinate.X, coordinate.Y, coordinate.Z);
         }
 
-        public static Point2d IPointToPoint2d(this Point point)
+        public static Point2d PointToPoint2d(this Point point)
         {
             return new Point2d(point.X, point.Y);
         }
