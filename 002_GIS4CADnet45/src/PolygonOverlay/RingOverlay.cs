@@ -37,23 +37,23 @@ namespace PolygonOverlay
         /// <summary>
         /// Creates an overlay with the default operation.
         /// </summary>
-        /// <param name="a">Subject ring.</param>
-        /// <param name="b">Clip ring.</param>
-        public RingOverlay(CoordinateList a, CoordinateList b)
-            : this(a, b, Geometry.Boolean.BooleanOperation.Union)
+        /// <param name="subject">Subject ring.</param>
+        /// <param name="clip">Clip ring.</param>
+        public RingOverlay(CoordinateList subject, CoordinateList clip)
+            : this(subject, clip, Geometry.Boolean.BooleanOperation.Union)
         {
         }
 
         /// <summary>
         /// Creates an overlay.
         /// </summary>
-        /// <param name="a">Subject ring.</param>
-        /// <param name="b">Clip ring.</param>
-        /// <param name="e">Operation.</param>
-        public RingOverlay(CoordinateList a, CoordinateList b, Geometry.Boolean.BooleanOperation e)
+        /// <param name="subject">Subject ring.</param>
+        /// <param name="clip">Clip ring.</param>
+        /// <param name="operation">Operation.</param>
+        public RingOverlay(CoordinateList subject, CoordinateList clip, Geometry.Boolean.BooleanOperation operation)
         {
-            this.SetRings(a, b);
-            this.operation = e;
+            this.SetRings(subject, clip);
+            this.operation = operation;
             this.subjectSegments = null;
             this.clipSegments = null;
         }
@@ -111,9 +111,9 @@ namespace PolygonOverlay
         /// <summary>
         /// Sets the operation.
         /// </summary>
-        public void SetOperation(Geometry.Boolean.BooleanOperation a)
+        public void SetOperation(Geometry.Boolean.BooleanOperation operation)
         {
-            this.operation = a;
+            this.operation = operation;
             this.subjectSegments = null;
             this.clipSegments = null;
         }
