@@ -725,17 +725,17 @@ namespace PolygonOverlay
         /// <summary>
         /// Decides from the angles of the two crossing segments which ring to follow.
         /// </summary>
-        /// <param name="a">Intersection point.</param>
-        /// <param name="b">True when coming from the clip ring.</param>
-        private bool IsEntering(RingNode a, bool b)
+        /// <param name="node">Intersection point.</param>
+        /// <param name="fromClip">True when coming from the clip ring.</param>
+        private bool IsEntering(RingNode node, bool fromClip)
         {
-            a.SetVisited(true);
-            Geometry.Segments.Segment clipSegment = this.GetClipSegments()[a.GetClipIndex()];
-            Geometry.Segments.Segment subjectSegment = this.GetSubjectSegments()[a.GetSubjectIndex()];
+            node.SetVisited(true);
+            Geometry.Segments.Segment clipSegment = this.GetClipSegments()[node.GetClipIndex()];
+            Geometry.Segments.Segment subjectSegment = this.GetSubjectSegments()[node.GetSubjectIndex()];
             double num1 = SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(clipSegment.Start, clipSegment.End);
             double num2 = SpatialAlgorithms.GeometryAlgorithms.AngleBetweenDegrees(subjectSegment.Start, subjectSegment.End);
             double num3 = 0;
-            if (b == false)
+            if (fromClip == false)
             {
                 num3 = (num2 - num1) % 360;
             }
