@@ -7,12 +7,12 @@ namespace AutoCadExtensions
 {
     internal static class AcadExtensions
     {
-        public static string Name(this BlockReference blf)
+        public static string Name(this BlockReference blockReference)
         {
             string result;
             try
             {
-                result = ReflectionExtensions.ObjectExtensions.GetPropertyValue(blf.AcadObject, StringResources.StringResources.GetString(9142)).ToString();
+                result = ReflectionExtensions.ObjectExtensions.GetPropertyValue(blockReference.AcadObject, StringResources.StringResources.GetString(9142)).ToString();
             }
             catch
             {
