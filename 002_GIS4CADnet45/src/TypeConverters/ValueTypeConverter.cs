@@ -1,11 +1,10 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
-using aPtH986fbcCFQB5oDIQ;
 
 namespace TypeConverters
 {
-    internal class ValueTypeConverter<T> : ExpandableObjectConverter where T : vHDhYB60BDqUVYyZ6iZ
+    internal class ValueTypeConverter<T> : ExpandableObjectConverter where T : DisplayValue
     {
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
@@ -20,7 +19,7 @@ namespace TypeConverters
         {
             if (destinationType == typeof(string) && value is T)
             {
-                return (value as vHDhYB60BDqUVYyZ6iZ).o4gwruLMdu();
+                return (value as DisplayValue).GetDisplayText();
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }

@@ -1,10 +1,10 @@
 // Base of the values that ValueTypeConverter shows in the property grid.
-namespace aPtH986fbcCFQB5oDIQ
+namespace TypeConverters
 {
-    internal class vHDhYB60BDqUVYyZ6iZ
+    internal class DisplayValue
     {
         // The text the property grid shows for the value.
-        public virtual string o4gwruLMdu()
+        public virtual string GetDisplayText()
         {
             return ToString();
         }
