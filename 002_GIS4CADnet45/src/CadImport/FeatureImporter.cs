@@ -126,7 +126,7 @@ namespace CadImport
             }
             if (vector.FeatureLayers.Count > 0)
             {
-                ClientHelpers.DisposeActiveSession();
+                ClientHelpers.RefreshLayerPalette();
             }
         }
 

@@ -17,7 +17,7 @@ namespace GisClientUtilities
 {
     static class ClientHelpers
     {
-        internal static void DisposeActiveSession()
+        internal static void RefreshLayerPalette()
         {
             if (Host.PluginSettings.InfoPalette != null && Host.PluginSettings.InfoPalette.Count > 0)
             {
