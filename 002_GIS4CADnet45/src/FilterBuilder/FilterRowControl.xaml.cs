@@ -144,29 +144,29 @@ namespace FilterBuilder {
             }
         }
         
-        private ClauseEventHandler clauseAddedHandler;
+        private ClauseEventHandler clauseRemovedHandler;
         
         /// <summary>
         ///删除按钮的事件。
         /// </summary>
-        public event ClauseEventHandler ClauseAdded {
+        public event ClauseEventHandler ClauseRemoved {
             add {
-                ClauseEventHandler current = clauseAddedHandler;
+                ClauseEventHandler current = clauseRemovedHandler;
                 ClauseEventHandler original;
                 do {
                     original = current;
                     ClauseEventHandler combined = ((ClauseEventHandler)(System.Delegate.Combine(original, value)));
-                    current = System.Threading.Interlocked.CompareExchange(ref clauseAddedHandler, combined, original);
+                    current = System.Threading.Interlocked.CompareExchange(ref clauseRemovedHandler, combined, original);
                 }
                 while ((current != original));
             }
             remove {
-                ClauseEventHandler current = clauseAddedHandler;
+                ClauseEventHandler current = clauseRemovedHandler;
                 ClauseEventHandler original;
                 do {
                     original = current;
                     ClauseEventHandler combined = ((ClauseEventHandler)(System.Delegate.Remove(original, value)));
-                    current = System.Threading.Interlocked.CompareExchange(ref clauseAddedHandler, combined, original);
+                    current = System.Threading.Interlocked.CompareExchange(ref clauseRemovedHandler, combined, original);
                 }
                 while ((current != original));
             }
@@ -185,8 +185,8 @@ namespace FilterBuilder {
                 btnAdd.Content = "删除";
             }
             else {
-                if ((clauseAddedHandler != null)) {
-                    clauseAddedHandler(sender, e);
+                if ((clauseRemovedHandler != null)) {
+                    clauseRemovedHandler(sender, e);
                 }
             }
         }

@@ -40,7 +40,7 @@ namespace FilterDialogs
         {
             FilterRowControl conditionUserControl1 = new FilterRowControl(_DataSource);
             conditionUserControl1.FirstClauseAdded += ConditionUserControl1_AddClicked;
-            conditionUserControl1.ClauseAdded += ConditionUserControl1_RemoveClicked;
+            conditionUserControl1.ClauseRemoved += ConditionUserControl1_RemoveClicked;
             spConditions.Children.Add(conditionUserControl1);
         }
 
