@@ -85,8 +85,7 @@ namespace LayerExport
         {
             get
             {
-                bool flag = this.outputFormatOptions == null;
-                if (flag)
+                if (this.outputFormatOptions == null)
                 {
                     this.outputFormatOptions = new ObservableCollection<IFileFormat>(FileFormatModel.FileFormats.Where(m =>
                         m.IsOutputEnabled
@@ -143,7 +142,7 @@ namespace LayerExport
         {
             get
             {
-                return new RelayCommand(new Action(this.OnLoaded), false);
+                return new RelayCommand(this.OnLoaded, false);
             }
         }
 
@@ -151,7 +150,7 @@ namespace LayerExport
         {
             get
             {
-                return new RelayCommand(new Action(this.OnOk), false);
+                return new RelayCommand(this.OnOk, false);
             }
         }
 
@@ -159,7 +158,7 @@ namespace LayerExport
         {
             get
             {
-                return new RelayCommand(new Action(this.OnCancel), false);
+                return new RelayCommand(this.OnCancel, false);
             }
         }
 
@@ -178,18 +177,17 @@ namespace LayerExport
 
         private void OnOk()
         {
-            bool flag = GIS4CAD.Settings.Default.IsExportClosedLayer != this.IsExportClosedLayer;
-            if (flag)
+            if (GIS4CAD.Settings.Default.IsExportClosedLayer != this.IsExportClosedLayer)
             {
                 GIS4CAD.Settings.Default.IsExportClosedLayer = this.IsExportClosedLayer;
                 GIS4CAD.Settings.Default.Save();
             }
-            this.DialogResult = new bool?(true);
+            this.DialogResult = true;
         }
 
         private void OnCancel()
         {
-            this.DialogResult = new bool?(false);
+            this.DialogResult = false;
         }
     }
 }
