@@ -428,7 +428,7 @@ namespace AutoCadGisExport
             for (int i = 0; i < atts.Count; i++)
             {
                 var name = atts.GetNames()[i];
-                var value = (atts.GetValues() as object[])[i];
+                var value = atts.GetValues()[i];
                 if (value != null && !String.IsNullOrEmpty(value.ToString()))
                 {
                     if (value is DateTime && ((DateTime)value) < new DateTime(1000, 1, 1))
@@ -499,7 +499,7 @@ namespace AutoCadGisExport
             };
             if (type.ToString() == DecimalTypeNames.Name1 || type.ToString() == DecimalTypeNames.Name2 || type.ToString() == DecimalTypeNames.Name3)
             {
-                fld.DecimalCount = 3;
+                fld.DecimalCount = DecimalsMin;
             }
             return fld;
         }
