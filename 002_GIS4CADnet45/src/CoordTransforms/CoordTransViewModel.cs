@@ -136,7 +136,7 @@ namespace CoordTransforms
         {
             try
             {
-                (FourParameter as CoordTransParamBase).CalculateTransParam(GetSamePointPairs());
+                FourParameter.CalculateTransParam(GetSamePointPairs());
             }
             catch (Exception ex)
             {
@@ -148,7 +148,7 @@ namespace CoordTransforms
         {
             try
             {
-                (SevenParameter as CoordTransParamBase).CalculateTransParam(GetSamePointPairs());
+                SevenParameter.CalculateTransParam(GetSamePointPairs());
             }
             catch (Exception ex)
             {
