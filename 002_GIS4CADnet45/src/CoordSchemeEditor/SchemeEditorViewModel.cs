@@ -57,7 +57,7 @@ namespace CoordSchemeEditor
         /// <summary>
         /// 目标坐标投影信息是否启用
         /// </summary>
-        private bool _targetSourceProjectParamEnabled;
+        private bool _isTargetProjectParamEnabled;
 
         /// <summary>
         /// 使用方案时，窗口高度
@@ -279,12 +279,12 @@ namespace CoordSchemeEditor
         {
             get
             {
-                return _targetSourceProjectParamEnabled;
+                return _isTargetProjectParamEnabled;
             }
 
             set
             {
-                _targetSourceProjectParamEnabled = value;
+                _isTargetProjectParamEnabled = value;
                 this.NotifyPropertyChanged((m => m.IsTargetProjectParamEnabled));
             }
         }
@@ -503,7 +503,7 @@ namespace CoordSchemeEditor
         {
             get
             {
-                return new RelayCommand(ReadSetting);
+                return new RelayCommand(ReadSamePoints);
             }
         }
 
@@ -572,7 +572,7 @@ namespace CoordSchemeEditor
         {
             get
             {
-                return new RelayCommand(WriteSetting);
+                return new RelayCommand(WriteSamePoints);
             }
         }
         /// <summary>
@@ -837,7 +837,7 @@ namespace CoordSchemeEditor
             SamePointH2 = null;
         }
 
-        private void ReadSetting()
+        private void ReadSamePoints()
         {
             var openFileDialog = new System.Windows.Forms.OpenFileDialog();
             openFileDialog.Filter = "转换控制参数文件|*.txt";
@@ -877,7 +877,7 @@ namespace CoordSchemeEditor
             }
         }
 
-        private void WriteSetting()
+        private void WriteSamePoints()
         {
             var saveFileDialog = new System.Windows.Forms.SaveFileDialog();
             saveFileDialog.Filter = "转换控制参数文件|*.txt";
