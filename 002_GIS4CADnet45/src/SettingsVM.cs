@@ -39,13 +39,13 @@ internal class SettingsViewModel : ViewModelBase<SettingsViewModel>
         }
     }
 
-    public bool ReadInsertAsPoint
+    public bool ExplodeInserts
     {
         get => !Settings.Default.ReadInsertAsPoint;
         set
         {
             Settings.Default.ReadInsertAsPoint = !value;
-            NotifyPropertyChanged(vm => vm.ReadInsertAsPoint);
+            NotifyPropertyChanged(vm => vm.ExplodeInserts);
         }
     }
 
