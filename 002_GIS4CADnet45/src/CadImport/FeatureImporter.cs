@@ -72,8 +72,8 @@ namespace CadImport
                             layerName = layer.LayerName + i.ToString();
                             i++;
                         }
-                        System.Drawing.Color color1 = ClientHelpers.GenerateColorInLuminanceRange(150, 255);
-                        ObjectId layerId = LayerCommands.EnsureLayer(layerName, Autodesk.AutoCAD.Colors.Color.FromColor(color1));
+                        System.Drawing.Color layerColor = ClientHelpers.GenerateColorInLuminanceRange(150, 255);
+                        ObjectId layerId = LayerCommands.EnsureLayer(layerName, Autodesk.AutoCAD.Colors.Color.FromColor(layerColor));
                         DbaseFieldDescriptor descriptor = layer.Fields.FirstOrDefault(it => it.IsPrimaryKey);
                         if (descriptor != null)
                         {
@@ -275,17 +275,17 @@ namespace CadImport
             {
                 return null;
             }
-            double double_1 = 1d;
+            double textHeight = 1d;
             if (Math.Abs(p.X) <= 360.0 && Math.Abs(p.Y) <= 90.0 || Math.Abs(p.Y) <= 360.0 &&
                 Math.Abs(p.X) <= 90.0)
             {
-                double_1 = 0.00001;
+                textHeight = 0.00001;
             }
             Point3d point = new Point3d(p.X, p.Y, double.IsNaN(p.Z) ? 0d : p.Z);
             DbText dbText = new DbText();
             dbText.TextString = s;
             dbText.Position = point;
-            dbText.Height = double_1;
+            dbText.Height = textHeight;
             if (_textStyleId != ObjectId.Null)
             {
                 dbText.TextStyleId = _textStyleId;
