@@ -264,7 +264,7 @@ namespace CoordTransConfiguration
         {
             get
             {
-                return new RelayCommand(new Action(() =>
+                return new RelayCommand(() =>
                 {
                     //获取坐标系集合
                     SourceCSs = GetDictCSs();
@@ -283,7 +283,7 @@ namespace CoordTransConfiguration
                     LayerNames = new ObservableCollection<string>(LayerCommands.GetLayerNames(PluginSettings.GetWorkingDatabase(), true, true));
                     LayerNames.Insert(0, PluginSettings.FooterText);
                     LayerName = LayerNames[0];
-                }));
+                });
             }
         }
 
@@ -294,10 +294,10 @@ namespace CoordTransConfiguration
         {
             get
             {
-                return new RelayCommand(new Action(() =>
+                return new RelayCommand(() =>
                 {
                     this.DialogResult = true;
-                }));
+                });
             }
         }
 
@@ -308,10 +308,10 @@ namespace CoordTransConfiguration
         {
             get
             {
-                return new RelayCommand(new Action(() =>
+                return new RelayCommand(() =>
                 {
                     this.DialogResult = false;
-                }));
+                });
             }
         }
 
@@ -320,7 +320,7 @@ namespace CoordTransConfiguration
         /// </summary>
         public ICommand CreateRefreshTargetsCommand()
         {
-            return new RelayCommand(new Action(() =>
+            return new RelayCommand(() =>
             {
                 this.selectedScheme = null;
                 Dictionary<string, string> tempTargetCSs = new Dictionary<string, string>();
@@ -363,7 +363,7 @@ namespace CoordTransConfiguration
                     }
                 }
                 TargetCSs = tempTargetCSs;
-            }));
+            });
         }
 
         private void OnSourceCSChanged()
@@ -414,12 +414,12 @@ namespace CoordTransConfiguration
         /// </summary>
         public ICommand CreateResetProjectCommand()
         {
-            return new RelayCommand(new Action(() =>
+            return new RelayCommand(() =>
             {
                 if (selectedScheme != null)
                     selectedScheme.TargetProjectInfo = null;
                 OnSourceCSChanged();
-            }));
+            });
         }
 
         /// <summary>
@@ -429,7 +429,7 @@ namespace CoordTransConfiguration
         {
             get
             {
-                return new RelayCommand(new Action(() =>
+                return new RelayCommand(() =>
                 {
                     PreviewWindow alertWindow = new PreviewWindow();
                     alertWindow.Owner = PluginSettings.ResultWindow;
@@ -446,7 +446,7 @@ namespace CoordTransConfiguration
                             }
                         }
                     }
-                }));
+                });
             }
         }
     }
