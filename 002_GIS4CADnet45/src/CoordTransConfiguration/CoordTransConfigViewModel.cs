@@ -431,11 +431,11 @@ namespace CoordTransConfiguration
             {
                 return new RelayCommand(() =>
                 {
-                    PreviewWindow alertWindow = new PreviewWindow();
-                    alertWindow.Owner = PluginSettings.ResultWindow;
+                    PreviewWindow editorWindow = new PreviewWindow();
+                    editorWindow.Owner = PluginSettings.ResultWindow;
                     SchemeEditorViewModel viewModel = new SchemeEditorViewModel(this.interlSouceCS, this.interlTargetCS, selectedScheme);
-                    alertWindow.DataContext = viewModel;
-                    alertWindow.ShowDialog();
+                    editorWindow.DataContext = viewModel;
+                    editorWindow.ShowDialog();
                     if (viewModel != null)
                     {
                         if (viewModel.DialogResult.HasValue)
