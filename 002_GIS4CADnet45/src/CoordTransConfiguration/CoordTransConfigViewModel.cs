@@ -110,7 +110,7 @@ namespace CoordTransConfiguration
         /// <summary>
         /// 内部源坐标系
         /// </summary>
-        CoordinateSystemName interlSouceCS
+        CoordinateSystemName sourceSystem
         {
             get
             {
@@ -123,7 +123,7 @@ namespace CoordTransConfiguration
         /// <summary>
         /// 内部目标坐标系
         /// </summary>
-        CoordinateSystemName interlTargetCS
+        CoordinateSystemName targetSystem
         {
             get
             {
@@ -222,21 +222,21 @@ namespace CoordTransConfiguration
             CoordTrans coordTrans = null;
             if (SourceCS != null && TargetCS != null)
             {
-                CoordinateSystemName interlSouceCS = (CoordinateSystemName)Enum.Parse(typeof(CoordinateSystemName), SourceCS.Value.Key);
-                CoordinateSystemName interlTargetCS = (CoordinateSystemName)Enum.Parse(typeof(CoordinateSystemName), TargetCS.Value.Key);
-                if (interlSouceCS != CoordinateSystemName.None && interlTargetCS != CoordinateSystemName.None)
+                CoordinateSystemName sourceSystem = (CoordinateSystemName)Enum.Parse(typeof(CoordinateSystemName), SourceCS.Value.Key);
+                CoordinateSystemName targetSystem = (CoordinateSystemName)Enum.Parse(typeof(CoordinateSystemName), TargetCS.Value.Key);
+                if (sourceSystem != CoordinateSystemName.None && targetSystem != CoordinateSystemName.None)
                 {
                     if (coordTransSystemScheme != null)
                     {
                         if (coordTransSystemScheme.SourceProjectInfo != null)
                         {
                             if (coordTransSystemScheme.TargetProjectInfo != null)
-                                coordTrans = new CoordTrans(interlSouceCS, coordTransSystemScheme.SourceProjectInfo.ZoneWide, coordTransSystemScheme.SourceProjectInfo.Meridian,
-                                    interlTargetCS, coordTransSystemScheme.TargetProjectInfo.ZoneWide, coordTransSystemScheme.TargetProjectInfo.Meridian,
+                                coordTrans = new CoordTrans(sourceSystem, coordTransSystemScheme.SourceProjectInfo.ZoneWide, coordTransSystemScheme.SourceProjectInfo.Meridian,
+                                    targetSystem, coordTransSystemScheme.TargetProjectInfo.ZoneWide, coordTransSystemScheme.TargetProjectInfo.Meridian,
                                     coordTransSystemScheme.SourceProjectInfo.IsContianProjNO, coordTransSystemScheme.TargetProjectInfo.IsContianProjNO,
                                     coordTransSystemScheme.IsSwitchXY);
                             else
-                                coordTrans = new CoordTrans(interlSouceCS, coordTransSystemScheme.SourceProjectInfo.ZoneWide, coordTransSystemScheme.SourceProjectInfo.Meridian, interlTargetCS,
+                                coordTrans = new CoordTrans(sourceSystem, coordTransSystemScheme.SourceProjectInfo.ZoneWide, coordTransSystemScheme.SourceProjectInfo.Meridian, targetSystem,
                                    coordTransSystemScheme.SourceProjectInfo.IsContianProjNO, coordTransSystemScheme.IsSwitchXY);
                         }
                         if (coordTrans != null)
@@ -251,7 +251,7 @@ namespace CoordTransConfiguration
                         }
                     }
                     if (coordTrans == null)
-                        coordTrans = new CoordTrans(interlSouceCS, interlTargetCS);
+                        coordTrans = new CoordTrans(sourceSystem, targetSystem);
                 }
             }
             return coordTrans;
@@ -331,27 +331,27 @@ namespace CoordTransConfiguration
                         foreach (var item in SourceCSs)
                         {
                             //源坐标系不是地理坐标系时，排除西安80地理坐标系
-                            if (interlSouceCS != CoordinateSystemName.Geographic)
+                            if (sourceSystem != CoordinateSystemName.Geographic)
                             {
                                 if (item.Key == CoordinateSystemName.XiAn80Geographic.ToString())
                                     continue;
                             }
                             //源坐标系是西安80地理坐标系时，目标坐标系只能是地理坐标系
-                            if (interlSouceCS == CoordinateSystemName.XiAn80Geographic)
+                            if (sourceSystem == CoordinateSystemName.XiAn80Geographic)
                             {
                                 if (item.Key != CoordinateSystemName.Geographic.ToString())
                                     continue;
                             }
 
                             //源坐标系是北京54地理坐标系时，目标坐标系只能是CGCS2000高斯3度带坐标系
-                            if (interlSouceCS == CoordinateSystemName.Beijing54Geographic)
+                            if (sourceSystem == CoordinateSystemName.Beijing54Geographic)
                             {
                                 if (item.Key != CoordinateSystemName.CGCS2000GaoSiZone3Degree.ToString())
                                     continue;
                             }
 
                             //如果源坐标系是投影坐标系，则目标坐标系不能是北京54地理坐标系
-                            if (CoordTrans.IsProjectedCoordinateSystem(interlSouceCS))
+                            if (CoordTrans.IsProjectedCoordinateSystem(sourceSystem))
                             {
                                 if (item.Key == CoordinateSystemName.Beijing54Geographic.ToString())
                                     continue;
@@ -368,24 +368,24 @@ namespace CoordTransConfiguration
 
         private void OnSourceCSChanged()
         {
-            if (SourceCS == null || interlSouceCS == CoordinateSystemName.None || TargetCS == null || interlTargetCS == CoordinateSystemName.None)
+            if (SourceCS == null || sourceSystem == CoordinateSystemName.None || TargetCS == null || targetSystem == CoordinateSystemName.None)
             {
                 IsCoordTransConfigVisibility = Visibility.Collapsed;
                 return;
             }
 
             //源坐标系和目标坐标系都属于此组时，不需要配置参数
-            if (interlSouceCS == CoordinateSystemName.CGCS2000GaoSiZone3Degree ||
-                interlSouceCS == CoordinateSystemName.CGCS2000GaoSiZone1Point5Degree ||
-                interlSouceCS == CoordinateSystemName.BeiJing54GaoSiZone3Degree ||
-                interlSouceCS == CoordinateSystemName.Geographic ||
-                interlSouceCS == CoordinateSystemName.Beijing54Geographic)
+            if (sourceSystem == CoordinateSystemName.CGCS2000GaoSiZone3Degree ||
+                sourceSystem == CoordinateSystemName.CGCS2000GaoSiZone1Point5Degree ||
+                sourceSystem == CoordinateSystemName.BeiJing54GaoSiZone3Degree ||
+                sourceSystem == CoordinateSystemName.Geographic ||
+                sourceSystem == CoordinateSystemName.Beijing54Geographic)
             {
-                if (interlTargetCS == CoordinateSystemName.CGCS2000GaoSiZone3Degree ||
-                    interlTargetCS == CoordinateSystemName.CGCS2000GaoSiZone1Point5Degree ||
-                    interlTargetCS == CoordinateSystemName.BeiJing54GaoSiZone3Degree ||
-                    interlTargetCS == CoordinateSystemName.Geographic ||
-                    interlTargetCS == CoordinateSystemName.Beijing54Geographic)
+                if (targetSystem == CoordinateSystemName.CGCS2000GaoSiZone3Degree ||
+                    targetSystem == CoordinateSystemName.CGCS2000GaoSiZone1Point5Degree ||
+                    targetSystem == CoordinateSystemName.BeiJing54GaoSiZone3Degree ||
+                    targetSystem == CoordinateSystemName.Geographic ||
+                    targetSystem == CoordinateSystemName.Beijing54Geographic)
                 {
                     IsCoordTransConfigVisibility = Visibility.Collapsed;
                     return;
@@ -393,9 +393,9 @@ namespace CoordTransConfiguration
             }
 
             //如果源和目的坐标系都是地理坐标系，则不能配置参数
-            if (interlSouceCS == CoordinateSystemName.Geographic || interlSouceCS == CoordinateSystemName.XiAn80Geographic)
+            if (sourceSystem == CoordinateSystemName.Geographic || sourceSystem == CoordinateSystemName.XiAn80Geographic)
             {
-                if (interlTargetCS == CoordinateSystemName.Geographic || interlTargetCS == CoordinateSystemName.XiAn80Geographic)
+                if (targetSystem == CoordinateSystemName.Geographic || targetSystem == CoordinateSystemName.XiAn80Geographic)
                 {
                     IsCoordTransConfigVisibility = Visibility.Collapsed;
                     return;
@@ -403,8 +403,8 @@ namespace CoordTransConfiguration
             }
 
             //相同坐标系之间，仅投影坐标系要配置坐标变换参数
-            if (interlSouceCS == interlTargetCS)
-                IsCoordTransConfigVisibility = CoordTrans.IsProjectedCoordinateSystem(interlSouceCS) ? Visibility.Visible : Visibility.Collapsed;
+            if (sourceSystem == targetSystem)
+                IsCoordTransConfigVisibility = CoordTrans.IsProjectedCoordinateSystem(sourceSystem) ? Visibility.Visible : Visibility.Collapsed;
             else
                 IsCoordTransConfigVisibility = Visibility.Visible;
         }
@@ -433,7 +433,7 @@ namespace CoordTransConfiguration
                 {
                     PreviewWindow editorWindow = new PreviewWindow();
                     editorWindow.Owner = PluginSettings.ResultWindow;
-                    SchemeEditorViewModel viewModel = new SchemeEditorViewModel(this.interlSouceCS, this.interlTargetCS, selectedScheme);
+                    SchemeEditorViewModel viewModel = new SchemeEditorViewModel(this.sourceSystem, this.targetSystem, selectedScheme);
                     editorWindow.DataContext = viewModel;
                     editorWindow.ShowDialog();
                     if (viewModel != null)
