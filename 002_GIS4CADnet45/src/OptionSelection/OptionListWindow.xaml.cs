@@ -3,7 +3,7 @@ using System.Windows;
 namespace OptionSelection
 {
 	/// <summary>
-	/// Interaction logic for AccessDBView.xaml
+	/// Interaction logic for OptionListWindow.xaml
 	/// </summary>
 	internal partial class OptionListWindow : Window
 	{
