@@ -333,21 +333,21 @@ namespace GisClientUtilities
 
         public static void CreateZipArchive(List<string> fileNames, int? compresssionLevel, string zipFileName, string pwdString = "", string comment = "")
         {
-            using (ICSharpCode.SharpZipLib.Zip.ZipOutputStream vInStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Open(zipFileName, FileMode.Create)))
+            using (ICSharpCode.SharpZipLib.Zip.ZipOutputStream zipStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Open(zipFileName, FileMode.Create)))
             {
                 if (compresssionLevel != null)
                 {
-                    vInStream.SetLevel((int)compresssionLevel);
+                    zipStream.SetLevel((int)compresssionLevel);
                 }
 
                 if (!string.IsNullOrEmpty(pwdString))
                 {
-                    vInStream.Password = pwdString;
+                    zipStream.Password = pwdString;
                 }
 
                 if (!string.IsNullOrEmpty(comment))
                 {
-                    vInStream.SetComment(comment);
+                    zipStream.SetComment(comment);
                 }
 
                 foreach (var fileName in fileNames)
@@ -360,12 +360,12 @@ namespace GisClientUtilities
                         fs.Read(b, 0, b.Length);
 
                         ICSharpCode.SharpZipLib.Zip.ZipEntry ze = new ICSharpCode.SharpZipLib.Zip.ZipEntry(fi.Name);
-                        vInStream.PutNextEntry(ze);
-                        vInStream.Write(b, 0, b.Length);
+                        zipStream.PutNextEntry(ze);
+                        zipStream.Write(b, 0, b.Length);
                         fs.Close();
                     }
                 }
-                vInStream.Close();
+                zipStream.Close();
             }
         }
     }
