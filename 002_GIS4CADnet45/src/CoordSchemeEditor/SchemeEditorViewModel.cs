@@ -851,18 +851,18 @@ namespace CoordSchemeEditor
                         string text;
                         while ((text = streamReader.ReadLine()) != null)
                         {
-                            string[] array = text.Split(new char[]{':'});
-                            string[] array2 = array[0].Split(new char[]{','});
-                            string[] array3 = array[1].Split(new char[]{','});
+                            string[] pair = text.Split(new char[]{':'});
+                            string[] sourceValues = pair[0].Split(new char[]{','});
+                            string[] targetValues = pair[1].Split(new char[]{','});
                             SamePointItem o = new SamePointItem
                             {
                                 PointNumber = (SelectedScheme.SamePoints.Count + 1),
-                                X1 = double.Parse(array2[0], CultureInfo.InvariantCulture),
-                                Y1 = double.Parse(array2[1], CultureInfo.InvariantCulture),
-                                H1 = double.Parse(array2[2], CultureInfo.InvariantCulture),
-                                X2 = double.Parse(array3[0], CultureInfo.InvariantCulture),
-                                Y2 = double.Parse(array3[1], CultureInfo.InvariantCulture),
-                                H2 = double.Parse(array3[2], CultureInfo.InvariantCulture)
+                                X1 = double.Parse(sourceValues[0], CultureInfo.InvariantCulture),
+                                Y1 = double.Parse(sourceValues[1], CultureInfo.InvariantCulture),
+                                H1 = double.Parse(sourceValues[2], CultureInfo.InvariantCulture),
+                                X2 = double.Parse(targetValues[0], CultureInfo.InvariantCulture),
+                                Y2 = double.Parse(targetValues[1], CultureInfo.InvariantCulture),
+                                H2 = double.Parse(targetValues[2], CultureInfo.InvariantCulture)
                             };
                             SelectedScheme.SamePoints.Add(o);
                         }
