@@ -213,7 +213,7 @@ namespace CoordSchemeEditor
             set
             {
                 _schemes = value;
-                this.NotifyPropertyChanged((m => m.Schemes));
+                this.NotifyPropertyChanged(m => m.Schemes);
             }
         }
 
@@ -230,7 +230,7 @@ namespace CoordSchemeEditor
             set
             {
                 _selectedScheme = value;
-                this.NotifyPropertyChanged((m => m.SelectedScheme));
+                this.NotifyPropertyChanged(m => m.SelectedScheme);
                 if (SelectedScheme != null)
                 {
                     ClearSamePointCoord();
@@ -251,7 +251,7 @@ namespace CoordSchemeEditor
             set
             {
                 _isSamePointsEnabled = value;
-                this.NotifyPropertyChanged((m => m.IsSamePointsEnabled));
+                this.NotifyPropertyChanged(m => m.IsSamePointsEnabled);
             }
         }
 
@@ -268,7 +268,7 @@ namespace CoordSchemeEditor
             set
             {
                 _isSourceProjectParamEnabled = value;
-                this.NotifyPropertyChanged((m => m.IsSourceProjectParamEnabled));
+                this.NotifyPropertyChanged(m => m.IsSourceProjectParamEnabled);
             }
         }
 
@@ -285,7 +285,7 @@ namespace CoordSchemeEditor
             set
             {
                 _isTargetProjectParamEnabled = value;
-                this.NotifyPropertyChanged((m => m.IsTargetProjectParamEnabled));
+                this.NotifyPropertyChanged(m => m.IsTargetProjectParamEnabled);
             }
         }
 
@@ -302,7 +302,7 @@ namespace CoordSchemeEditor
             set
             {
                 _windowHeight = value;
-                this.NotifyPropertyChanged((m => m.WindowHeight));
+                this.NotifyPropertyChanged(m => m.WindowHeight);
             }
         }
 
@@ -319,7 +319,7 @@ namespace CoordSchemeEditor
             set
             {
                 _schemeHeight = value;
-                this.NotifyPropertyChanged((m => m.SchemeHeight));
+                this.NotifyPropertyChanged(m => m.SchemeHeight);
             }
         }
 
@@ -336,7 +336,7 @@ namespace CoordSchemeEditor
             set
             {
                 _samePointHeight = value;
-                this.NotifyPropertyChanged((m => m.SamePointHeight));
+                this.NotifyPropertyChanged(m => m.SamePointHeight);
             }
         }
 
@@ -353,7 +353,7 @@ namespace CoordSchemeEditor
             set
             {
                 _dialogResult = value;
-                this.NotifyPropertyChanged((m => m.DialogResult));
+                this.NotifyPropertyChanged(m => m.DialogResult);
             }
         }
 
@@ -370,7 +370,7 @@ namespace CoordSchemeEditor
             set
             {
                 _selectedSamePoint = value;
-                this.NotifyPropertyChanged((m => m.SelectedSamePoint));
+                this.NotifyPropertyChanged(m => m.SelectedSamePoint);
                 if (SelectedSamePoint != null)
                 {
                     SamePointX1 = SelectedSamePoint.X1;
@@ -396,7 +396,7 @@ namespace CoordSchemeEditor
             set
             {
                 _samePointX1 = value;
-                this.NotifyPropertyChanged((m => m.SamePointX1));
+                this.NotifyPropertyChanged(m => m.SamePointX1);
             }
         }
 
@@ -413,7 +413,7 @@ namespace CoordSchemeEditor
             set
             {
                 _samePointY1 = value;
-                this.NotifyPropertyChanged((m => m.SamePointY1));
+                this.NotifyPropertyChanged(m => m.SamePointY1);
             }
         }
 
@@ -430,7 +430,7 @@ namespace CoordSchemeEditor
             set
             {
                 _samePointH1 = value;
-                this.NotifyPropertyChanged((m => m.SamePointH1));
+                this.NotifyPropertyChanged(m => m.SamePointH1);
             }
         }
 
@@ -447,7 +447,7 @@ namespace CoordSchemeEditor
             set
             {
                 _samePointX2 = value;
-                this.NotifyPropertyChanged((m => m.SamePointX2));
+                this.NotifyPropertyChanged(m => m.SamePointX2);
             }
         }
 
@@ -464,7 +464,7 @@ namespace CoordSchemeEditor
             set
             {
                 _samePointY2 = value;
-                this.NotifyPropertyChanged((m => m.SamePointY2));
+                this.NotifyPropertyChanged(m => m.SamePointY2);
             }
         }
 
@@ -481,7 +481,7 @@ namespace CoordSchemeEditor
             set
             {
                 _samePointH2 = value;
-                this.NotifyPropertyChanged((m => m.SamePointH2));
+                this.NotifyPropertyChanged(m => m.SamePointH2);
             }
         }
 
