@@ -182,7 +182,7 @@ namespace LayerFieldPicker
 
                 if (Ents.Count == 0)
                     return fs;
-                object entLayer = XDataExtensions.GetXDataValue(Ents[0].LayerId, PluginSettings.TitleText);
+                object keyField = XDataExtensions.GetXDataValue(Ents[0].LayerId, PluginSettings.TitleText);
                 foreach (var enti in Ents)
                 {
                     var tmps = XDataExtensions.GetXDataAppNames(enti);
@@ -190,7 +190,7 @@ namespace LayerFieldPicker
                     {
                         foreach (string t in tmps)
                         {
-                            if (entLayer == null || t != entLayer.ToString())
+                            if (keyField == null || t != keyField.ToString())
                             {
                                 if (!fs.Contains(t))
                                     fs.Add(t);
