@@ -176,13 +176,13 @@ namespace GisClientUtilities
             }
             return list;
         }
-        internal static Color GenerateColorInLuminanceRange(int lighting, int darkness)
+        internal static Color GenerateColorInLuminanceRange(int minLuminance, int maxLuminance)
         {
-            if (lighting < 0 || lighting > 255)
+            if (minLuminance < 0 || minLuminance > 255)
                 throw new System.Exception(StringResources.StringResources.GetString(12486));
-            if (darkness < 0 || darkness > 255)
+            if (maxLuminance < 0 || maxLuminance > 255)
                 throw new System.Exception(StringResources.StringResources.GetString(12524));
-            if (lighting > darkness)
+            if (minLuminance > maxLuminance)
                 throw new System.Exception(StringResources.StringResources.GetString(12562));
 
             Random ran = new Random(Guid.NewGuid().GetHashCode());
@@ -199,7 +199,7 @@ namespace GisClientUtilities
 
                 grayleve = red * 0.299 + green * 0.587 + blue * 0.114;
 
-            } while (!(grayleve >= lighting && grayleve <= darkness));
+            } while (!(grayleve >= minLuminance && grayleve <= maxLuminance));
 
             return Color.FromArgb(red, green, blue);
         }
