@@ -359,14 +359,14 @@ namespace CoordTransConfiguration
 
                             tempTargetCSs.Add(item.Key, item.Value);
                         }
-                        OnSourceCSChanged();
+                        UpdateCoordTransConfigVisibility();
                     }
                 }
                 TargetCSs = tempTargetCSs;
             });
         }
 
-        private void OnSourceCSChanged()
+        private void UpdateCoordTransConfigVisibility()
         {
             if (SourceCS == null || sourceSystem == CoordinateSystemName.None || TargetCS == null || targetSystem == CoordinateSystemName.None)
             {
@@ -418,7 +418,7 @@ namespace CoordTransConfiguration
             {
                 if (selectedScheme != null)
                     selectedScheme.TargetProjectInfo = null;
-                OnSourceCSChanged();
+                UpdateCoordTransConfigVisibility();
             });
         }
 
