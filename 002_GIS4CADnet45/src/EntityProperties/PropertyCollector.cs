@@ -1,5 +1,4 @@
 using PropertyItems;
-using QD0DkI6opaUP49hBeVC;
 using System.ComponentModel;
 using Autodesk.AutoCAD.DatabaseServices;
 
@@ -10,7 +9,7 @@ namespace EntityProperties
         public static EntityPropertySet CollectEntityProperties(Entity entity, object data)
         {
             EntityPropertySet propertySet = new EntityPropertySet();
-            propertySet.I4uIGiQvfR(entity);
+            propertySet.SetEntity(entity);
             propertySet.Model = data;
             foreach (System.Reflection.PropertyInfo propertyInfo in data.GetType().GetProperties())
             {

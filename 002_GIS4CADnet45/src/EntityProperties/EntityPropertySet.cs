@@ -7,7 +7,7 @@ using DynamicCompilation;
 using EntityDataAccess;
 using PropertyItems;
 
-namespace QD0DkI6opaUP49hBeVC
+namespace EntityProperties
 {
     internal class EntityPropertySet : ICustomTypeDescriptor
     {
@@ -18,7 +18,7 @@ namespace QD0DkI6opaUP49hBeVC
         public object Model { get; set; }
 
         // Sets the entity whose XData the items edit.
-        public void I4uIGiQvfR(Entity value)
+        public void SetEntity(Entity value)
         {
             entity = value;
         }
