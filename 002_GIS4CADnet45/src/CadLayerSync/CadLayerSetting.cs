@@ -150,13 +150,13 @@ namespace CadLayerSync
         public static void SaveLayerModels(List<CadLayerModel> cadLayerModels)
         {
             var cadLayerModelJson = JsonConvert.SerializeObject(cadLayerModels);
-            if (XrecordStore.EntryExists(PluginSettings.PromptText, PluginSettings.HintText))
+            if (XrecordStore.EntryExists(PluginSettings.DictionaryName, PluginSettings.LayerSettingsKey))
             {
-                XrecordStore.UpdateValue(PluginSettings.PromptText, PluginSettings.HintText, cadLayerModelJson);
+                XrecordStore.UpdateValue(PluginSettings.DictionaryName, PluginSettings.LayerSettingsKey, cadLayerModelJson);
             }
             else
             {
-                XrecordStore.WriteValue(PluginSettings.PromptText, PluginSettings.HintText, cadLayerModelJson);
+                XrecordStore.WriteValue(PluginSettings.DictionaryName, PluginSettings.LayerSettingsKey, cadLayerModelJson);
             }
         }
 
@@ -166,7 +166,7 @@ namespace CadLayerSync
         /// <returns></returns>
         public static List<CadLayerModel> LoadLayerModels()
         {
-            var cadLayerModelJson= XrecordStore.ReadValue(PluginSettings.PromptText, PluginSettings.HintText);
+            var cadLayerModelJson= XrecordStore.ReadValue(PluginSettings.DictionaryName, PluginSettings.LayerSettingsKey);
             if (string.IsNullOrWhiteSpace(cadLayerModelJson))
             {
                 return null;
@@ -179,9 +179,9 @@ namespace CadLayerSync
         /// </summary>
         public static void ClearLayerModels()
         {
-            if (XrecordStore.EntryExists(PluginSettings.PromptText, PluginSettings.HintText))
+            if (XrecordStore.EntryExists(PluginSettings.DictionaryName, PluginSettings.LayerSettingsKey))
             {
-                XrecordStore.UpdateValue(PluginSettings.PromptText, PluginSettings.HintText, null);
+                XrecordStore.UpdateValue(PluginSettings.DictionaryName, PluginSettings.LayerSettingsKey, null);
             }
         }
 
@@ -192,7 +192,7 @@ namespace CadLayerSync
         public static void MergeLayerModels(List<CadLayerModel> cadLayerModels)
         {
             var cadLayerModelJson = JsonConvert.SerializeObject(cadLayerModels);
-            if (XrecordStore.EntryExists(PluginSettings.PromptText, PluginSettings.HintText))
+            if (XrecordStore.EntryExists(PluginSettings.DictionaryName, PluginSettings.LayerSettingsKey))
             {
                 var currentCadLayerModels = LoadLayerModels();
                 if (currentCadLayerModels != null)
@@ -210,11 +210,11 @@ namespace CadLayerSync
                     cadLayerModelJson = JsonConvert.SerializeObject(currentCadLayerModels);
                 }
           
-                XrecordStore.UpdateValue(PluginSettings.PromptText, PluginSettings.HintText, cadLayerModelJson);
+                XrecordStore.UpdateValue(PluginSettings.DictionaryName, PluginSettings.LayerSettingsKey, cadLayerModelJson);
             }
             else
             {
-                XrecordStore.WriteValue(PluginSettings.PromptText, PluginSettings.HintText, cadLayerModelJson);
+                XrecordStore.WriteValue(PluginSettings.DictionaryName, PluginSettings.LayerSettingsKey, cadLayerModelJson);
             }
         }
 
@@ -252,13 +252,13 @@ namespace CadLayerSync
         public static void SaveLayerNames(List<string> cadLayerNames)
         {
             var cadLayerNamesJson = JsonConvert.SerializeObject(cadLayerNames);
-            if (XrecordStore.EntryExists(PluginSettings.PromptText, SourceLayerNamesKey))
+            if (XrecordStore.EntryExists(PluginSettings.DictionaryName, SourceLayerNamesKey))
             {
-                XrecordStore.UpdateValue(PluginSettings.PromptText, SourceLayerNamesKey, cadLayerNamesJson);
+                XrecordStore.UpdateValue(PluginSettings.DictionaryName, SourceLayerNamesKey, cadLayerNamesJson);
             }
             else
             {
-                XrecordStore.WriteValue(PluginSettings.PromptText, SourceLayerNamesKey, cadLayerNamesJson);
+                XrecordStore.WriteValue(PluginSettings.DictionaryName, SourceLayerNamesKey, cadLayerNamesJson);
             }
         }
 
@@ -268,7 +268,7 @@ namespace CadLayerSync
         /// <returns></returns>
         public static List<string> LoadLayerNames()
         {
-            var cadLayerNamesJson = XrecordStore.ReadValue(PluginSettings.PromptText, SourceLayerNamesKey);
+            var cadLayerNamesJson = XrecordStore.ReadValue(PluginSettings.DictionaryName, SourceLayerNamesKey);
             if (string.IsNullOrWhiteSpace(cadLayerNamesJson))
             {
                 return null;
@@ -283,7 +283,7 @@ namespace CadLayerSync
         public static void MergeLayerNames(List<string> cadLayerNames)
         {
             var cadLayerNamesJson = JsonConvert.SerializeObject(cadLayerNames);
-            if (XrecordStore.EntryExists(PluginSettings.PromptText, SourceLayerNamesKey))
+            if (XrecordStore.EntryExists(PluginSettings.DictionaryName, SourceLayerNamesKey))
             {
                 var currentSourceCadLayerNames = LoadLayerNames();
                 if (currentSourceCadLayerNames != null)
@@ -301,11 +301,11 @@ namespace CadLayerSync
                     cadLayerNamesJson = JsonConvert.SerializeObject(currentSourceCadLayerNames);
                 }
                
-                XrecordStore.UpdateValue(PluginSettings.PromptText, SourceLayerNamesKey, cadLayerNamesJson);
+                XrecordStore.UpdateValue(PluginSettings.DictionaryName, SourceLayerNamesKey, cadLayerNamesJson);
             }
             else
             {
-                XrecordStore.WriteValue(PluginSettings.PromptText, SourceLayerNamesKey, cadLayerNamesJson);
+                XrecordStore.WriteValue(PluginSettings.DictionaryName, SourceLayerNamesKey, cadLayerNamesJson);
             }
         }
 

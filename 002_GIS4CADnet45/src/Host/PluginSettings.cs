@@ -21,8 +21,8 @@ namespace Host
         internal static int MaxThreshold = 10000;
 
         // Named-objects dictionary and Xrecord key of the layer settings.
-        internal static string PromptText = "GIS4CAD";
-        internal static string HintText = "LayerSettings";
+        internal static string DictionaryName = "GIS4CAD";
+        internal static string LayerSettingsKey = "LayerSettings";
         // RegApp whose value on a layer record is the layer's key field.
         internal static string TitleText = "GIS4CAD_KEYFIELD";
         // The "all layers" entry of the layer lists.
