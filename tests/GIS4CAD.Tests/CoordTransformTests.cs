@@ -149,7 +149,7 @@ namespace GIS4CAD.Tests
             Editor.Input = new StringReader(ids["other"].Handle.ToString() + "\n");
             try
             {
-                Commands.PluginCommands.ReprojectEntities(new CoordTrans(CoordinateSystemName.Geographic, CoordinateSystemName.CGCS2000GaoSiZone3Degree), Host.PluginSettings.FooterText, true);
+                Commands.PluginCommands.ReprojectEntities(new CoordTrans(CoordinateSystemName.Geographic, CoordinateSystemName.CGCS2000GaoSiZone3Degree), Host.PluginSettings.AllLayersName, true);
             }
             finally
             {

@@ -25,7 +25,7 @@ namespace GIS4CAD.Tests
             Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument = doc;
             LayerCommands.EnsureLayer("roads", Color.FromColorIndex(ColorMethod.ByAci, 1));
             LayerCommands.EnsureLayer("parks", Color.FromColorIndex(ColorMethod.ByAci, 3));
-            LayerCommands.GetLayerId("roads").SetXDataValue(Host.PluginSettings.TitleText, "fid");
+            LayerCommands.GetLayerId("roads").SetXDataValue(Host.PluginSettings.KeyFieldRegApp, "fid");
             AddEntity(new Line(new Point3d(0, 0, 0), new Point3d(100, 0, 0)), "roads", "fid", 1, "name", "Main St", "lanes", 4);
             AddEntity(new Line(new Point3d(0, 0, 0), new Point3d(0, 50, 0)), "roads", "fid", 2, "name", "Side St");
             Polyline park = new Polyline();

@@ -43,7 +43,7 @@ namespace GIS4CAD.Tests
                 }
                 tr.Commit();
             }
-            lines[0].LayerId.SetXDataValue(PluginSettings.TitleText, "ID");
+            lines[0].LayerId.SetXDataValue(PluginSettings.KeyFieldRegApp, "ID");
             lines[0].Id.SetXDataValue("ID", 17);
             lines[0].Id.SetXDataValue("NAME", "Main St");
             lines[0].Id.SetXDataValue("LANES", 4);

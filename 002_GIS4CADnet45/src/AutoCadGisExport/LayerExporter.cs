@@ -66,7 +66,7 @@ namespace AutoCadGisExport
             {
                 return;
             }
-            if (vm.LayerName != PluginSettings.FooterText)
+            if (vm.LayerName != PluginSettings.AllLayersName)
             {
                 layers = new List<string> { vm.LayerName };
             }
@@ -74,7 +74,7 @@ namespace AutoCadGisExport
             if (vm.IsOnlyExportSelected)
             {
                 PromptSelectionResult pr;
-                if (vm.LayerName != PluginSettings.FooterText && layers.Count == 1)
+                if (vm.LayerName != PluginSettings.AllLayersName && layers.Count == 1)
                 {
                     var filters = new SelectionFilter(new TypedValue[] {
                         new TypedValue((int)DxfCode.LayerName,layers[0]),

@@ -77,7 +77,7 @@ namespace CadImport
                         DbaseFieldDescriptor descriptor = layer.Fields.FirstOrDefault(it => it.IsPrimaryKey);
                         if (descriptor != null)
                         {
-                            XDataExtensions.SetXDataValue(layerId, PluginSettings.TitleText, descriptor.Name);
+                            XDataExtensions.SetXDataValue(layerId, PluginSettings.KeyFieldRegApp, descriptor.Name);
                         }
 
 

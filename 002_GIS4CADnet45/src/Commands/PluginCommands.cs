@@ -155,12 +155,12 @@ namespace Commands
             ReprojectEntities(trans, viewModel.LayerName, viewModel.IsOnlyTransSelected);
         }
 
-        // The entities of a layer (of every layer for PluginSettings.FooterText), or those selected among them, reprojected in one transaction.
+        // The entities of a layer (of every layer for PluginSettings.AllLayersName), or those selected among them, reprojected in one transaction.
         internal static void ReprojectEntities(GISSaaS.Coord.CoordTrans trans, string layerName, bool onlySelected)
         {
             var doc = PluginSettings.GetActiveDocument();
             PromptSelectionResult selection;
-            if (layerName == PluginSettings.FooterText)
+            if (layerName == PluginSettings.AllLayersName)
             {
                 selection = onlySelected ? doc.Editor.GetSelection() : doc.Editor.SelectAll();
             }

@@ -281,7 +281,7 @@ namespace CoordTransConfiguration
                     }
                     //获取有效图层
                     LayerNames = new ObservableCollection<string>(LayerCommands.GetLayerNames(PluginSettings.GetWorkingDatabase(), true, true));
-                    LayerNames.Insert(0, PluginSettings.FooterText);
+                    LayerNames.Insert(0, PluginSettings.AllLayersName);
                     LayerName = LayerNames[0];
                 });
             }

@@ -24,7 +24,7 @@ namespace EntityTableTools
         {
             InitializeComponent();
             List<Entity> entities = new List<Entity>();
-            object keyField = XDataExtensions.GetXDataValue(LayerCommands.GetLayerId(layerName), PluginSettings.TitleText);
+            object keyField = XDataExtensions.GetXDataValue(LayerCommands.GetLayerId(layerName), PluginSettings.KeyFieldRegApp);
             Database database = PluginSettings.GetWorkingDatabase();
             using (Transaction transaction = database.TransactionManager.StartTransaction())
             {

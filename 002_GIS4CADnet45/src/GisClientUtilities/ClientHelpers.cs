@@ -109,7 +109,7 @@ namespace GisClientUtilities
                 return null;
             }
 
-            var noFieldVal = EntityDataAccess.XDataExtensions.GetXDataValue(entity.LayerId, Host.PluginSettings.TitleText);
+            var noFieldVal = EntityDataAccess.XDataExtensions.GetXDataValue(entity.LayerId, Host.PluginSettings.KeyFieldRegApp);
 
 
             foreach (string name in nameList)

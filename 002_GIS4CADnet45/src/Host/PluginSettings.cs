@@ -24,9 +24,9 @@ namespace Host
         internal static string DictionaryName = "GIS4CAD";
         internal static string LayerSettingsKey = "LayerSettings";
         // RegApp whose value on a layer record is the layer's key field.
-        internal static string TitleText = "GIS4CAD_KEYFIELD";
+        internal static string KeyFieldRegApp = "GIS4CAD_KEYFIELD";
         // The "all layers" entry of the layer lists.
-        internal static string FooterText = "全部图层";
+        internal static string AllLayersName = "全部图层";
         // What CheckOnline asks the service about.
         internal static string DisplayName = "GIS4CAD";
 

@@ -170,7 +170,7 @@ namespace LayerExport
         {
             this.OutputFormats = this.OutputFormatOptions;
             this.LayerNames = new ObservableCollection<string>(LayerCommands.GetLayerNames(PluginSettings.GetWorkingDatabase(), true, true));
-            this.LayerNames.Insert(0, PluginSettings.FooterText);
+            this.LayerNames.Insert(0, PluginSettings.AllLayersName);
             this.LayerName = this.LayerNames[0];
             this.IsExportClosedLayer = GIS4CAD.Settings.Default.IsExportClosedLayer;
         }

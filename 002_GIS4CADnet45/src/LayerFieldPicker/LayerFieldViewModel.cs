@@ -182,7 +182,7 @@ namespace LayerFieldPicker
 
                 if (Ents.Count == 0)
                     return fs;
-                object keyField = XDataExtensions.GetXDataValue(Ents[0].LayerId, PluginSettings.TitleText);
+                object keyField = XDataExtensions.GetXDataValue(Ents[0].LayerId, PluginSettings.KeyFieldRegApp);
                 foreach (var enti in Ents)
                 {
                     var tmps = XDataExtensions.GetXDataAppNames(enti);
