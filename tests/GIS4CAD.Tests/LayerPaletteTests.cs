@@ -57,7 +57,7 @@ namespace GIS4CAD.Tests
         private static List<LayerToggleControl> ShowPalette()
         {
             new Commands.PluginCommands().ShowLayerPalette();
-            return Host.PluginSettings.Settings.GetLayerListPanel().Controls.Cast<LayerToggleControl>().ToList();
+            return Host.PluginSettings.LayerPanel.GetLayerListPanel().Controls.Cast<LayerToggleControl>().ToList();
         }
 
         private static bool IsOff(Document doc, string layer)
@@ -87,7 +87,7 @@ namespace GIS4CAD.Tests
             Field<CheckBox>(rows[2], "visibilityCheckBox").Checked = false;
             Assert.True(IsOff(doc, "roads"));
             Assert.False(IsOff(doc, "parks"));
-            CheckBox showAll = Field<CheckBox>(Field<LayerToggles.LayerToggleBar>(Host.PluginSettings.Settings, "layerToggleBar"), "showAllCheckBox");
+            CheckBox showAll = Field<CheckBox>(Field<LayerToggles.LayerToggleBar>(Host.PluginSettings.LayerPanel, "layerToggleBar"), "showAllCheckBox");
             showAll.Checked = false;
             Assert.True(new[] { "0", "parks", "roads" }.All(l => IsOff(doc, l)));
             showAll.Checked = true;
@@ -135,7 +135,7 @@ namespace GIS4CAD.Tests
             Host.PluginSettings.SearchPalette = null;
             LayerToggleControl roads = ShowPalette()[2];
             Field<ToolStripMenuItem>(roads, "openLayerManagerMenuItem").PerformClick();
-            TabPage page = Field<TabControl>(Host.PluginSettings.ActiveState, "tabPages").SelectedTab;
+            TabPage page = Field<TabControl>(Host.PluginSettings.AttributeTables, "tabPages").SelectedTab;
             Assert.Equal("roads", page.Text);
             DataTable table = (DataTable)Field<DataGridView>(page.Controls[0], "grid").DataSource;
             Assert.Equal(new[] { "name", "lanes" }, table.Columns.Cast<DataColumn>().Take(2).Select(c => c.ColumnName));

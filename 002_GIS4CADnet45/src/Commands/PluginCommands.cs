@@ -95,15 +95,15 @@ namespace Commands
         [CommandMethod("GISLYRS")]
         public void ShowLayerPalette()
         {
-            if (PluginSettings.InfoPalette == null)
+            if (PluginSettings.LayerPaletteSet == null)
             {
-                PluginSettings.Settings = new LayerPanels.LayerPanel();
-                PluginSettings.InfoPalette = CadToolkit.CreatePaletteSet("图层管理", Guid.NewGuid(), PluginSettings.Settings, true, 100, PaletteSetTitleBarLocation.Left, DockSides.Left).PaletteSet;
+                PluginSettings.LayerPanel = new LayerPanels.LayerPanel();
+                PluginSettings.LayerPaletteSet = CadToolkit.CreatePaletteSet("图层管理", Guid.NewGuid(), PluginSettings.LayerPanel, true, 100, PaletteSetTitleBarLocation.Left, DockSides.Left).PaletteSet;
             }
             else
             {
-                PluginSettings.Settings.RefreshLayers();
-                PluginSettings.InfoPalette.Visible = true;
+                PluginSettings.LayerPanel.RefreshLayers();
+                PluginSettings.LayerPaletteSet.Visible = true;
             }
         }
 

@@ -57,9 +57,9 @@ namespace EntityTableTools
         private static void Database_ObjectErased(object sender, ObjectErasedEventArgs e)
         {
             Entity entity = e.DBObject as Entity;
-            if (e.Erased && entity != null && PluginSettings.ActiveState != null)
+            if (e.Erased && entity != null && PluginSettings.AttributeTables != null)
             {
-                PluginSettings.ActiveState.HandleErasedEntities(new List<Entity> { entity });
+                PluginSettings.AttributeTables.HandleErasedEntities(new List<Entity> { entity });
             }
         }
 

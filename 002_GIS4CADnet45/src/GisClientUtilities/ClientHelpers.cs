@@ -19,11 +19,11 @@ namespace GisClientUtilities
     {
         internal static void RefreshLayerPalette()
         {
-            if (Host.PluginSettings.InfoPalette != null && Host.PluginSettings.InfoPalette.Count > 0)
+            if (Host.PluginSettings.LayerPaletteSet != null && Host.PluginSettings.LayerPaletteSet.Count > 0)
             {
-                if (Host.PluginSettings.Settings != null)
+                if (Host.PluginSettings.LayerPanel != null)
                 {
-                    Host.PluginSettings.Settings.RefreshLayers();
+                    Host.PluginSettings.LayerPanel.RefreshLayers();
                 }
             }
         }

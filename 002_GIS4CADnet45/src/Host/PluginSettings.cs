@@ -37,11 +37,11 @@ namespace Host
         internal static List<TypedValue> FilterValues;
         internal static ProgressMeter ProgressMeter;
 
-        // Palettes: the layer palette (InfoPalette with its LayerPanel) and the attribute tables at the bottom.
-        internal static PaletteSet InfoPalette;
-        internal static LayerPanels.LayerPanel Settings;
+        // Palettes: the layer palette (LayerPaletteSet with its LayerPanel) and the attribute tables at the bottom.
+        internal static PaletteSet LayerPaletteSet;
+        internal static LayerPanels.LayerPanel LayerPanel;
         internal static PaletteSet SearchPalette;
-        internal static LayerTabs.LayerTabsControl ActiveState;
+        internal static LayerTabs.LayerTabsControl AttributeTables;
         private static object ribbonButton;
         internal static Autodesk.Windows.RibbonButton RibbonButton { get { return (Autodesk.Windows.RibbonButton)ribbonButton; } set { ribbonButton = value; } }
         internal static Microsoft.Web.WebView2.WinForms.WebView2 WebView;

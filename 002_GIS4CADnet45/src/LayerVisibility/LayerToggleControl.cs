@@ -351,22 +351,22 @@ namespace LayerVisibility
 			if (Host.PluginSettings.SearchPalette == null)
 			{
 				Host.PluginSettings.SearchPalette = new Autodesk.AutoCAD.Windows.PaletteSet("图层管理器");
-				Host.PluginSettings.ActiveState = new LayerTabs.LayerTabsControl();
-				Host.PluginSettings.ActiveState.ShowLayer(LayerRecord);
-				Host.PluginSettings.SearchPalette.Add("图层管理器", Host.PluginSettings.ActiveState);
+				Host.PluginSettings.AttributeTables = new LayerTabs.LayerTabsControl();
+				Host.PluginSettings.AttributeTables.ShowLayer(LayerRecord);
+				Host.PluginSettings.SearchPalette.Add("图层管理器", Host.PluginSettings.AttributeTables);
 				Host.PluginSettings.SearchPalette.Activate(0);
 				Host.PluginSettings.SearchPalette.Visible = true;
 				Host.PluginSettings.SearchPalette.Size = new Size(600, 400);
 				Host.PluginSettings.SearchPalette.Dock = Autodesk.AutoCAD.Windows.DockSides.Bottom;
 				Host.PluginSettings.SearchPalette.KeepFocus = true;
 			}
-			else if (Host.PluginSettings.ActiveState != null && Host.PluginSettings.SearchPalette.Count > 0)
+			else if (Host.PluginSettings.AttributeTables != null && Host.PluginSettings.SearchPalette.Count > 0)
 			{
 				if (!Host.PluginSettings.SearchPalette.Visible)
 				{
 					Host.PluginSettings.SearchPalette.Visible = true;
 				}
-				Host.PluginSettings.ActiveState.ShowLayer(LayerRecord);
+				Host.PluginSettings.AttributeTables.ShowLayer(LayerRecord);
 			}
 		}
 
