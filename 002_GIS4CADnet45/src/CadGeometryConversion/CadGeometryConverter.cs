@@ -22,11 +22,11 @@ namespace CadGeometryConversion
     {
       if (GisClientUtilities.ClientHelpers.IsValidCoordinate(coordinate.X, coordinate.Y))
       {
-        CadGeometryConverter.GeometryFactory = new GeometryFactory(new PrecisionModel(Host.PluginSettings.MinThreshold));
+        CadGeometryConverter.GeometryFactory = new GeometryFactory(new PrecisionModel(Host.PluginSettings.GeographicScale));
       }
       else
       {
-        CadGeometryConverter.GeometryFactory = new GeometryFactory(new PrecisionModel(Host.PluginSettings.MaxThreshold));
+        CadGeometryConverter.GeometryFactory = new GeometryFactory(new PrecisionModel(Host.PluginSettings.ProjectedScale));
       }
     }
 

@@ -17,8 +17,8 @@ namespace Host
         // Features that may be exported without an active VIP.
         internal static int PendingCount = 1000;
         // Scales of the precision model: geographic and projected coordinates.
-        internal static int MinThreshold = 100000000;
-        internal static int MaxThreshold = 10000;
+        internal static int GeographicScale = 100000000;
+        internal static int ProjectedScale = 10000;
 
         // Named-objects dictionary and Xrecord key of the layer settings.
         internal static string DictionaryName = "GIS4CAD";
