@@ -660,7 +660,7 @@ namespace CoordSchemeEditor
                     {
                         //输入方案名称
                         var schemeName = new SchemeName();
-                        schemeName.Owner = PluginSettings.LoadingWindow;
+                        schemeName.Owner = PluginSettings.SchemeEditorWindow;
                         schemeName.ShowDialog();
                         if (schemeName.DialogResult.HasValue)
                         {
@@ -670,14 +670,14 @@ namespace CoordSchemeEditor
                                 var name = schemeName.txtName.Text;
                                 if (string.IsNullOrWhiteSpace(name))
                                 {
-                                    MessageBoxHelper.ShowMessage(PluginSettings.LoadingWindow, "方案名称不可为空!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                                    MessageBoxHelper.ShowMessage(PluginSettings.SchemeEditorWindow, "方案名称不可为空!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                                     return;
                                 }
 
                                 //判断是否已存在相同名称的方案
                                 if (Schemes.Any(m => m != null && !string.IsNullOrWhiteSpace(m.SchemeName) && m.SchemeName.Equals(name, StringComparison.OrdinalIgnoreCase)))
                                 {
-                                    MessageBoxHelper.ShowMessage(PluginSettings.LoadingWindow, "方案名称已存在，请修改!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                                    MessageBoxHelper.ShowMessage(PluginSettings.SchemeEditorWindow, "方案名称已存在，请修改!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                                     return;
                                 }
 
@@ -705,7 +705,7 @@ namespace CoordSchemeEditor
                                 var i = Schemes.FirstOrDefault(m => m != null && !string.IsNullOrWhiteSpace(m.SchemeName) && m.SchemeName.Equals(name, StringComparison.OrdinalIgnoreCase));
                                 if(i!=null)
                                     SelectedScheme = i;
-                                MessageBoxHelper.ShowMessage(PluginSettings.LoadingWindow, "方案已保存!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                                MessageBoxHelper.ShowMessage(PluginSettings.SchemeEditorWindow, "方案已保存!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                                 return;
                             }
                         }
@@ -714,7 +714,7 @@ namespace CoordSchemeEditor
                     {
                         //直接保存为当前方案
                         SaveSchemeSettings();
-                        MessageBoxHelper.ShowMessage(PluginSettings.LoadingWindow, "方案已保存!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                        MessageBoxHelper.ShowMessage(PluginSettings.SchemeEditorWindow, "方案已保存!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                     }
                 });
             }
@@ -800,25 +800,25 @@ namespace CoordSchemeEditor
         {
             if (!SamePointX1.HasValue)
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.LoadingWindow, "请录入源同名点X1大小!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                MessageBoxHelper.ShowMessage(PluginSettings.SchemeEditorWindow, "请录入源同名点X1大小!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 return false;
             }
 
             if (!SamePointY1.HasValue)
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.LoadingWindow, "请录入源同名点Y1大小!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                MessageBoxHelper.ShowMessage(PluginSettings.SchemeEditorWindow, "请录入源同名点Y1大小!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 return false;
             }
 
             if (!SamePointX2.HasValue)
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.LoadingWindow, "请录入目标同名点X2大小!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                MessageBoxHelper.ShowMessage(PluginSettings.SchemeEditorWindow, "请录入目标同名点X2大小!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 return false;
             }
 
             if (!SamePointY2.HasValue)
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.LoadingWindow, "请录入目标同名点Y2大小!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                MessageBoxHelper.ShowMessage(PluginSettings.SchemeEditorWindow, "请录入目标同名点Y2大小!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 return false;
             }
             return true;
@@ -872,7 +872,7 @@ namespace CoordSchemeEditor
                 }
                 catch
                 {
-                    MessageBoxHelper.ShowMessage(PluginSettings.LoadingWindow, "源点文件格式不正确!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                    MessageBoxHelper.ShowMessage(PluginSettings.SchemeEditorWindow, "源点文件格式不正确!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 }
             }
         }
@@ -921,7 +921,7 @@ namespace CoordSchemeEditor
                 {
                     if (v.X1 == this.SamePointX1.Value && v.Y1 == this.SamePointY1.Value && v.H1 == h1 && v.X2 == this.SamePointX2.Value && v.Y2 == this.SamePointY2.Value && v.H2 == h2)
                     {
-                        MessageBoxHelper.ShowMessage(PluginSettings.LoadingWindow, "相同坐标点已存在，不可重复添加!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                        MessageBoxHelper.ShowMessage(PluginSettings.SchemeEditorWindow, "相同坐标点已存在，不可重复添加!", null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                         return;
                     }
                 }

@@ -432,7 +432,7 @@ namespace CoordTransConfiguration
                 return new RelayCommand(() =>
                 {
                     PreviewWindow editorWindow = new PreviewWindow();
-                    editorWindow.Owner = PluginSettings.ResultWindow;
+                    editorWindow.Owner = PluginSettings.CoordTransWindow;
                     SchemeEditorViewModel viewModel = new SchemeEditorViewModel(this.sourceSystem, this.targetSystem, selectedScheme);
                     editorWindow.DataContext = viewModel;
                     editorWindow.ShowDialog();

@@ -459,7 +459,7 @@ namespace DatabaseConnection
             }
             else
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, error, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, error, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
         }
 
@@ -831,31 +831,31 @@ namespace DatabaseConnection
         {
             if (string.IsNullOrWhiteSpace(Host))
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, Resources.Localized.PleaseInputIP, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, Resources.Localized.PleaseInputIP, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(UserName))
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, Resources.Localized.PleaseInputUserName, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, Resources.Localized.PleaseInputUserName, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(Password))
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, Resources.Localized.PleaseInputPwd, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, Resources.Localized.PleaseInputPwd, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(DatabaseName))
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, Resources.Localized.PleaseInputName, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, Resources.Localized.PleaseInputName, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
 
             if (DBType == DatabaseType.PostgreSql && string.IsNullOrWhiteSpace(SchemaName))
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, Resources.Localized.PleaseInputSchemaName, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, Resources.Localized.PleaseInputSchemaName, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
 
@@ -869,7 +869,7 @@ namespace DatabaseConnection
             {
 
                 connectionSucceeded = false;
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, error, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, error, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
             else
             {
@@ -884,19 +884,19 @@ namespace DatabaseConnection
         {
             if (string.IsNullOrWhiteSpace(Host))
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, "暂不支持其他数据库的连接测试", null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, "暂不支持其他数据库的连接测试", null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(UserName))
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, "密码不能为空", null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, "密码不能为空", null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(Password))
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, "密码不能为空", null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, "密码不能为空", null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
 
@@ -909,11 +909,11 @@ namespace DatabaseConnection
 
             if (canConnect == false)
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, error, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, error, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
             else
             {
-                MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, Resources.Localized.TestConnectSuccess, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, Resources.Localized.TestConnectSuccess, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
         }
 
@@ -953,7 +953,7 @@ namespace DatabaseConnection
                 }
                 else
                 {
-                    MessageBoxHelper.ShowMessage(PluginSettings.MainWindow, error, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    MessageBoxHelper.ShowMessage(PluginSettings.ConnectionWindow, error, null, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }
             }
         }

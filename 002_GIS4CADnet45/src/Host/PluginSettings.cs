@@ -60,12 +60,12 @@ namespace Host
         internal static System.Windows.Window ProgressWindow { get { return (System.Windows.Window)progressWindow; } set { progressWindow = value; } }
         private static object previewWindow;
         internal static System.Windows.Window PreviewWindow { get { return (System.Windows.Window)previewWindow; } set { previewWindow = value; } }
-        private static object mainWindow;
-        internal static System.Windows.Window MainWindow { get { return (System.Windows.Window)mainWindow; } set { mainWindow = value; } }
-        private static object loadingWindow;
-        internal static System.Windows.Window LoadingWindow { get { return (System.Windows.Window)loadingWindow; } set { loadingWindow = value; } }
-        private static object resultWindow;
-        internal static System.Windows.Window ResultWindow { get { return (System.Windows.Window)resultWindow; } set { resultWindow = value; } }
+        private static object connectionWindow;
+        internal static System.Windows.Window ConnectionWindow { get { return (System.Windows.Window)connectionWindow; } set { connectionWindow = value; } }
+        private static object schemeEditorWindow;
+        internal static System.Windows.Window SchemeEditorWindow { get { return (System.Windows.Window)schemeEditorWindow; } set { schemeEditorWindow = value; } }
+        private static object coordTransWindow;
+        internal static System.Windows.Window CoordTransWindow { get { return (System.Windows.Window)coordTransWindow; } set { coordTransWindow = value; } }
 
         internal static Document GetActiveDocument()
         {

@@ -14,7 +14,7 @@ namespace ImageViews
         public ImageWindow()
         {
             this.InitializeComponent();
-            Host.PluginSettings.ResultWindow = this;
+            Host.PluginSettings.CoordTransWindow = this;
             BitmapImage image = new BitmapImage(new System.Uri(StringResources.StringResources.GetString(20522), System.UriKind.Relative));
             img.Source = image;
         }

@@ -12,7 +12,7 @@ namespace PreviewWindows
         public PreviewWindow()
         {
             InitializeComponent();
-            PluginSettings.LoadingWindow = this;
+            PluginSettings.SchemeEditorWindow = this;
             Messenger.Default.Register<double>(this, Messages.DialogHeightToken, height => Height = height, false);
         }
 

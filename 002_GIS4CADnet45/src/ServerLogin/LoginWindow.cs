@@ -43,7 +43,7 @@ namespace ServerLogin
 		public LoginWindow()
 		{
 			this.InitializeComponent();
-			PluginSettings.MainWindow = this;
+			PluginSettings.ConnectionWindow = this;
 			base.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(this.FocusIpComboBox));
 			Messenger.Default.Register<string>(this, Messages.UpdatePWDEvent, new Action<string>(this.MessageReceivedHandler), false);
 		}
