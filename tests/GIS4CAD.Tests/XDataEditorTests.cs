@@ -26,7 +26,7 @@ namespace GIS4CAD.Tests
         {
             Document doc = Application.DocumentManager.Add(null);
             Application.DocumentManager.MdiActiveDocument = doc;
-            PluginSettings.FilterValues = null;
+            PluginSettings.XDataFields = null;
             var lines = new Entity[2];
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {

@@ -26,12 +26,12 @@ namespace EntityDataAccess
                     item
                 });
                 objId.SetXData(strRegApp, xdata);
-                if (PluginSettings.FilterValues != null)
+                if (PluginSettings.XDataFields != null)
                 {
                     TypedValue item2 = new TypedValue((int)typeCode, strRegApp);
-                    if (!PluginSettings.FilterValues.Contains(item2))
+                    if (!PluginSettings.XDataFields.Contains(item2))
                     {
-                        PluginSettings.FilterValues.Add(item2);
+                        PluginSettings.XDataFields.Add(item2);
                     }
                 }
             }
@@ -55,11 +55,11 @@ namespace EntityDataAccess
                     item
                 });
                 objId.SetXDataInTransaction(strRegApp, xdata, tr);
-                if (PluginSettings.FilterValues != null)
+                if (PluginSettings.XDataFields != null)
                 {
                     TypedValue item2 = new TypedValue((int)typeCode, strRegApp);
-                    if (!PluginSettings.FilterValues.Contains(item2))
-                        PluginSettings.FilterValues.Add(item2);
+                    if (!PluginSettings.XDataFields.Contains(item2))
+                        PluginSettings.XDataFields.Add(item2);
                 }
             }
         }

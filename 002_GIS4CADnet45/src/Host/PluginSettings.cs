@@ -34,7 +34,7 @@ namespace Host
         // False while the web map drives the drawing's view.
         internal static bool IsReady = true;
 
-        internal static List<TypedValue> FilterValues;
+        internal static List<TypedValue> XDataFields;
         internal static ProgressMeter ProgressMeter;
 
         // Palettes: the layer palette (LayerPaletteSet with its LayerPanel) and the attribute tables at the bottom.

@@ -161,8 +161,8 @@ namespace XDataPropertyEditor {
         }
 
         private void synchronizeLayerToolStripMenuItem_Click(object sender, EventArgs e) {
-            if (PluginSettings.FilterValues == null) {
-                PluginSettings.FilterValues = new List<TypedValue>();
+            if (PluginSettings.XDataFields == null) {
+                PluginSettings.XDataFields = new List<TypedValue>();
                 var ids = LayerCommands.SelectEntitiesOnLayer(TargetEntity.Layer);
 
                 using (Transaction trans = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction()) {
@@ -175,8 +175,8 @@ namespace XDataPropertyEditor {
 
                         if (exdFeatureInfo != null) {
                             foreach (var item in exdFeatureInfo) {
-                                if (!PluginSettings.FilterValues.Contains(item)) {
-                                    PluginSettings.FilterValues.Add(item);
+                                if (!PluginSettings.XDataFields.Contains(item)) {
+                                    PluginSettings.XDataFields.Add(item);
                                 }
                             }
                         }
@@ -188,7 +188,7 @@ namespace XDataPropertyEditor {
             Document doc = PluginSettings.GetActiveDocument();
             using (DocumentLock docLock = doc.LockDocument())
             using (Transaction trans = PluginSettings.GetWorkingDatabase().TransactionManager.StartTransaction()) {
-                foreach (var item in PluginSettings.FilterValues) {
+                foreach (var item in PluginSettings.XDataFields) {
                     XDataExtensions.SetXDataCodeInTransaction(TargetEntity.Id, item.Value.ToString(), (Autodesk.AutoCAD.DatabaseServices.DxfCode)item.TypeCode, trans);
                 }
                 trans.Commit();
