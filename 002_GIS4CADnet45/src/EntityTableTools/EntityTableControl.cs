@@ -42,7 +42,7 @@ namespace EntityTableTools
         }
 
         // Drops the rows of the given (erased) entities.
-        public void RemoveAttributeForm(List<ObjectId> ids)
+        public void RemoveRows(List<ObjectId> ids)
         {
             DataColumn handleColumn = table.Columns[table.Columns.Count - 1];
             foreach (ObjectId id in ids)

@@ -76,7 +76,7 @@ namespace LayerTabs
                             needRemoveIds.Add(myEntity.Id);
                         }
 
-                        (pg.Controls[0] as EntityTableControl).RemoveAttributeForm(needRemoveIds);
+                        (pg.Controls[0] as EntityTableControl).RemoveRows(needRemoveIds);
 
                         break;
                     }
