@@ -21,7 +21,7 @@ namespace RibbonExtension
 			}
 			if (command == StringResources.StringResources.GetString(13106))
 			{
-				RibbonBootstrap.RunMenuCommand();
+				RibbonBootstrap.LoadMenu();
 				return;
 			}
 		}
@@ -142,17 +142,17 @@ namespace RibbonExtension
 			return bitmapImage;
 		}
 
-		private static void RunMenuCommand()
+		private static void LoadMenu()
 		{
-			RibbonBootstrap.InvokeMenuItem();
+			RibbonBootstrap.InsertMenu();
 		}
 
-		public static void InvokeMenuItem()
+		public static void InsertMenu()
 		{
 			RibbonBootstrap.GetPopupMenu().GetType().InvokeMember(StringResources.StringResources.GetString(13840), BindingFlags.InvokeMethod, null, RibbonBootstrap.GetPopupMenu(), new object[] {
 				RibbonBootstrap.GetMenuBarCount() - 2
 			});
-			RibbonBootstrap.MenuInvoked = true;
+			RibbonBootstrap.MenuInserted = true;
 		}
 
 		private static int GetMenuBarCount()
@@ -285,7 +285,7 @@ namespace RibbonExtension
 		{
 		}
 
-		public static bool MenuInvoked;
+		public static bool MenuInserted;
 
 		private static object menus;
 
