@@ -34,7 +34,7 @@ namespace Login {
             set { _IsBusy = value; NotifyPropertyChanged(m => m.IsBusy); }
         }
 
-        public ICommand RegisterCommand
+        public ICommand ResetPasswordCommand
         {
             get
             {
