@@ -15,7 +15,7 @@ return true;
 public void Execute(object parameter)
 {
 RibbonButton ribbonButton = parameter as RibbonButton;
-if ((object)ribbonButton != null)
+if (ribbonButton != null)
 {
 if (CoreApplication.DocumentManager.MdiActiveDocument == null)
 {

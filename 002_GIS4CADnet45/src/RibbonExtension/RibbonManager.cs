@@ -89,25 +89,25 @@ namespace RibbonExtension
 		private static void AddButton(RibbonPanelSource panelSource, string text, string command, string description = null, string imageName = null)
 		{
 			RibbonButton ribbonButton = new RibbonButton();
-			((RibbonItem)ribbonButton).Text = text;
-			((RibbonItem)ribbonButton).ShowText = true;
+			ribbonButton.Text = text;
+			ribbonButton.ShowText = true;
 			try {
 				if (string.IsNullOrEmpty(imageName)) {
-					((RibbonItem)ribbonButton).LargeImage = RibbonBootstrap.LoadImage(command, 32, 32);
+					ribbonButton.LargeImage = RibbonBootstrap.LoadImage(command, 32, 32);
 				} else {
-					((RibbonItem)ribbonButton).LargeImage = RibbonBootstrap.LoadImage(imageName, 32, 32);
+					ribbonButton.LargeImage = RibbonBootstrap.LoadImage(imageName, 32, 32);
 				}
 				if (string.IsNullOrEmpty(imageName)) {
-					((RibbonItem)ribbonButton).Image = RibbonBootstrap.LoadImage(command, 32, 32);
+					ribbonButton.Image = RibbonBootstrap.LoadImage(command, 32, 32);
 				} else {
-					((RibbonItem)ribbonButton).Image = RibbonBootstrap.LoadImage(imageName, 32, 32);
+					ribbonButton.Image = RibbonBootstrap.LoadImage(imageName, 32, 32);
 				}
 			} catch {
 			}
-			((RibbonItem)ribbonButton).ShowImage = true;
-			((RibbonItem)ribbonButton).Size = RibbonItemSize.Large;
+			ribbonButton.ShowImage = true;
+			ribbonButton.Size = RibbonItemSize.Large;
 			ribbonButton.Orientation = System.Windows.Controls.Orientation.Vertical;
-			((RibbonItem)ribbonButton).Description = description;
+			ribbonButton.Description = description;
 			ribbonButton.CommandParameter = command + StringResources.StringResources.GetString(13746);
 			ribbonButton.CommandHandler = new RibbonCommand();
 			panelSource.Items.Add(ribbonButton);
