@@ -100,7 +100,7 @@ namespace FieldEditing
         {
             get
             {
-                return new ActionCommand(new Action(LoadFieldTypes));
+                return new ActionCommand(LoadFieldTypes);
             }
         }
 

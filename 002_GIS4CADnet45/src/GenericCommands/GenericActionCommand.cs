@@ -53,8 +53,7 @@ namespace GenericCommands
             GenericExecuteContext context = new GenericExecuteContext();
             context.owner = this;
             context.parameter = a;
-            Action action = new Action(context.RunCommand);
-            Task.Factory.StartNew(action);
+            Task.Factory.StartNew(context.RunCommand);
         }
 
         private sealed class GenericExecuteContext

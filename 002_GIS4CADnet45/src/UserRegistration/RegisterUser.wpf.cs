@@ -78,12 +78,12 @@ namespace UserRegistration
         #region " Commands "
         public ICommand SendValideCodeCommand
         {
-            get { return new ActionCommand(new Action(SendValideCode)); }
+            get { return new ActionCommand(SendValideCode); }
         }
 
         public ICommand RegisterCommand
         {
-            get { return new ActionCommand(new Action(Register)); }
+            get { return new ActionCommand(Register); }
         }
         #endregion
 
