@@ -1,42 +1,35 @@
 using System;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace PropertyItems
 {
     internal class PropertyItem
     {
-        [SpecialName]
         public string GetPropertyName()
         {
             return this.propertyName;
         }
 
-        [SpecialName]
         public void SetPropertyName(string value)
         {
             this.propertyName = value;
         }
 
-        [SpecialName]
         public string GetCategory()
         {
             return this.category;
         }
 
-        [SpecialName]
         public void SetCategory(string value)
         {
             this.category = value;
         }
 
-        [SpecialName]
         public bool GetReadOnly()
         {
             return this.readOnly;
         }
 
-        [SpecialName]
         public void SetReadOnly(bool value)
         {
             this.readOnly = value;
@@ -66,37 +59,31 @@ namespace PropertyItems
             }
         }
 
-        [SpecialName]
         public string GetDescription()
         {
             return this.description;
         }
 
-        [SpecialName]
         public void SetDescription(string value)
         {
             this.description = value;
         }
 
-        [SpecialName]
         public Type GetValueType()
         {
             return this.valueType;
         }
 
-        [SpecialName]
         public void SetValueType(Type value)
         {
             this.valueType = value;
         }
 
-        [SpecialName]
         public bool GetEnabled()
         {
             return this.enabled;
         }
 
-        [SpecialName]
         public void SetEnabled(bool value)
         {
             this.enabled = value;
@@ -114,13 +101,11 @@ namespace PropertyItems
             }
         }
 
-        [SpecialName]
         public void SetSortOrder(int value)
         {
             this.sortOrder = value;
         }
 
-        [SpecialName]
         public int GetSortOrder()
         {
             return this.sortOrder;
