@@ -13,9 +13,9 @@ namespace AutoCadMenu
         public static void RegisterContextMenu()
         {
             cm = new Autodesk.AutoCAD.Windows.ContextMenuExtension();
-            Autodesk.AutoCAD.Windows.MenuItem MI_DivideGournd = new Autodesk.AutoCAD.Windows.MenuItem("类型设置");
-            MI_DivideGournd.Click += new EventHandler(MT_EntitySetting_Fun);
-            cm.MenuItems.Add(MI_DivideGournd);
+            Autodesk.AutoCAD.Windows.MenuItem entitySettingItem = new Autodesk.AutoCAD.Windows.MenuItem("类型设置");
+            entitySettingItem.Click += new EventHandler(MT_EntitySetting_Fun);
+            cm.MenuItems.Add(entitySettingItem);
             Autodesk.AutoCAD.ApplicationServices.Application.AddObjectContextMenuExtension(RXObject.GetClass(typeof(Autodesk.AutoCAD.DatabaseServices.Entity)), cm);
         }
         public static void UnregisterContextMenu()
