@@ -88,8 +88,7 @@ namespace ServerLogin
 		[DebuggerNonUserCode]
 		public void InitializeComponent()
 		{
-			bool contentLoaded = this._contentLoaded;
-			if (!contentLoaded)
+			if (!this._contentLoaded)
 			{
 				this._contentLoaded = true;
 				Uri resourceLocator = new Uri("/GIS4CAD;component/ldapsettingwindow.xaml", UriKind.Relative);
