@@ -8,7 +8,7 @@ namespace LayerTabs
 {
     internal class LayerTabsControl : UserControl
     {
-        private List<LayerTableRecord> _owners;
+        private List<LayerTableRecord> _shownLayers;
 
         private System.ComponentModel.IContainer components = null;
 
@@ -19,7 +19,7 @@ namespace LayerTabs
         /// </summary>
         public LayerTabsControl()
         {
-            _owners = new List<LayerTableRecord>();
+            _shownLayers = new List<LayerTableRecord>();
 
             InitializeComponent();
         }
@@ -29,7 +29,7 @@ namespace LayerTabs
         /// </summary>
         internal void ShowLayer(LayerTableRecord selectedLayer)
         {
-            if (_owners.Contains(selectedLayer))
+            if (_shownLayers.Contains(selectedLayer))
             {
                 for (int i = 0; i < tabPages.TabPages.Count; i++)
                 {
@@ -51,7 +51,7 @@ namespace LayerTabs
             pg.Controls.Add(editDlg);
             tabPages.TabPages.Add(pg);
             tabPages.SelectTab(pg);
-            _owners.Add(selectedLayer);
+            _shownLayers.Add(selectedLayer);
         }
 
         /// <summary>
