@@ -21,13 +21,13 @@ namespace GIS4CAD
         public object DrawPolygon(object[] positions)
         {
             Polyline polyline = new Polyline();
-            int num = 0;
+            int vertexIndex = 0;
             for (int i = 0; i < positions.Length; i += 3)
             {
-                double num2 = (double)positions[i];
-                double num3 = (double)positions[i + 1];
-                double num4 = (double)positions[i + 2];
-                polyline.AddVertexAt(num++, new Point2d(num2, num3), 0.0, 0.0, 0.0);
+                double x = (double)positions[i];
+                double y = (double)positions[i + 1];
+                double z = (double)positions[i + 2];
+                polyline.AddVertexAt(vertexIndex++, new Point2d(x, y), 0.0, 0.0, 0.0);
             }
             polyline.Closed = true;
             CadUtilities.CadToolkit.AddToModelSpace(polyline);
