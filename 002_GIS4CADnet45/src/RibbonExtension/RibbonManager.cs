@@ -42,14 +42,14 @@ namespace RibbonExtension
 			RibbonTab ribbonTab = new RibbonTab();
 			ribbonTab.Title = StringResources.StringResources.GetString(13130);
 			ribbonTab.Id = StringResources.StringResources.GetString(13148);
-			bool flag = false;
-			foreach (RibbonTab ribbonTab2 in ribbonControl.Tabs) {
-				if (ribbonTab2.Id == StringResources.StringResources.GetString(13172)) {
-					flag = true;
+			bool tabExists = false;
+			foreach (RibbonTab existingTab in ribbonControl.Tabs) {
+				if (existingTab.Id == StringResources.StringResources.GetString(13172)) {
+					tabExists = true;
 					break;
 				}
 			}
-			if (!flag) {
+			if (!tabExists) {
 				ribbonControl.Tabs.Add(ribbonTab);
 				RibbonBootstrap.AddPanels(ribbonTab);
 			}
