@@ -301,14 +301,14 @@ namespace LayerVisibility
 			DocumentLock documentLock = mdiActiveDocument.LockDocument();
 			using (Transaction transaction = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
 			{
-				LayerTableRecord val = transaction.GetObject(layerRecord.Id, OpenMode.ForWrite) as LayerTableRecord;
+				LayerTableRecord layer = transaction.GetObject(layerRecord.Id, OpenMode.ForWrite) as LayerTableRecord;
 				if (!visibilityCheckBox.Checked)
 				{
-					val.IsOff = true;
+					layer.IsOff = true;
 				}
 				else
 				{
-					val.IsOff = false;
+					layer.IsOff = false;
 				}
 				transaction.Commit();
 				Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.UpdateScreen();
