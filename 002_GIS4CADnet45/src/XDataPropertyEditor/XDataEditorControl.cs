@@ -82,7 +82,7 @@ namespace XDataPropertyEditor {
         private void btnAppAttrValueToLayerObj_Click(object sender, EventArgs e) {
             FieldNameWindow dialog = new FieldNameWindow();
             FieldEditorViewModel model = dialog.DataContext as FieldEditorViewModel;
-            var result = Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(dialog);
+            Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(dialog);
             if (model.DialogResult.HasValue == false || model.DialogResult.Value == false) {
                 return;
             }
