@@ -60,7 +60,7 @@ namespace TileBrowser
             tilePath = GIS4CAD.Settings.Default.TilePath;
             if (Directory.Exists(tilePath))
             {
-                Refresh();
+                LoadRootNode();
             }
         }
 
@@ -120,11 +120,11 @@ namespace TileBrowser
             tvInfo.Nodes.Clear();
             if (Directory.Exists(tilePath))
             {
-                Refresh();
+                LoadRootNode();
             }
         }
 
-        private void Refresh()
+        private void LoadRootNode()
         {
             TreeNode treeNode = new TreeNode(tilePath);
 
