@@ -12,7 +12,7 @@ namespace StringResources
 
         private static readonly Dictionary<int, string> Strings = new Dictionary<int, string>
         {
-            // GIS4CAD_net45/LayerPanel.cs
+            // LayerPanels/LayerPanel.cs
             { 7138, "flowLayoutPanel1" },
             { 7174, "splitContainer1" },
             { 7208, "flowLayoutPanel2" },
@@ -20,20 +20,20 @@ namespace StringResources
             { 7268, "刷新" },
             { 7276, "layerToggles" },
             { 7304, "ucLayers" },
-            // GIS4CAD_net45/LayerToggleBar.cs
+            // LayerToggles/LayerToggleBar.cs
             { 7324, "chkShowAllLyrs" },
             { 7356, "label1" },
             { 7372, "显示/隐藏所有图层" },
             { 7394, "LayerToggleBar" },
-            // WinFormsWebView2.cs
+            // WebViewHost/WinFormsWebView2.cs
             { 8290, "cad" },
             { 8342, "cadReady()" },
             { 8400, "webView21" },
             { 8422, "ucWebView2" },
-            // GridMapControl.cs
+            // MapHost/GridMapControl.cs
             { 8446, "高德地图" },
             { 8458, "MapHostControl" },
-            // jalteza/GIS4CADCommands.Dynamo/YAMExtensions/Extensions.cs
+            // AutoCadExtensions/AcadExtensions.cs
             { 9142, "Name" },
             { 9154, "RadiusRatio" },
             { 9180, "StartParameter" },
@@ -70,7 +70,7 @@ namespace StringResources
             { 10312, "重置图层ToolStripMenuItem" },
             { 10358, "重置图层" },
             { 10370, "LayerPanel" },
-            // SoldeBex-CAD2/GIS4CAD_NET45/Tools/GroupHelper.cs
+            // AcadGroups/GroupHelper.cs
             { 10872, "图组" },
             { 10880, "\n错误：" },
             { 10890, "\n错误：" },
@@ -79,7 +79,7 @@ namespace StringResources
             { 10918, "\n错误：" },
             { 10928, "\n地图组不可选" },
             { 10946, "\n地图组可选择" },
-            // private/Gis4CadNet45.cs
+            // CadUtilities/CadToolkit.cs
             { 11362, "GIS4CAD属性" },
             { 11384, "未命名" },
             { 11398, "\n建层失败" },
@@ -177,7 +177,7 @@ namespace StringResources
             { 13070, "\n" },
             { 13078, "{\n" },
             { 13086, "}" },
-            // Ribbon/RibbonManager.cs
+            // RibbonExtension/RibbonManager.cs
             { 13092, "RIBBON" },
             { 13106, "MENUBAR" },
             { 13130, "GIS4CAD" },
@@ -274,7 +274,7 @@ namespace StringResources
             { 15008, "%%c" },
             { 15018, "%%d" },
             { 15028, "%%d" },
-            // 02AutoCAD__/GIS4CAD/RasterImporter.cs
+            // RasterImport/RasterImporter.cs
             { 15038, "IMAGEFRAME 0\n" },
             { 15068, "REGENAUTO ON\n" },
             { 15098, "IMAGEFRAME 0\n" },
@@ -319,10 +319,10 @@ namespace StringResources
             { 15780, ".jpg" },
             { 15792, ".jpeg" },
             { 15806, ".png" },
-            // 02AutoCAD__/GIS4CAD/Ribbon.cs
+            // Ribbon/Ribbon.cs
             { 15818, "请先打开或新建一个图形" },
             { 15844, "提示" },
-            // GISDispatcher/TileBrowserPanel.cs
+            // TileBrowser/TileBrowserPanel.cs
             { 16684, "" },
             { 17040, "treeView" },
             { 17060, "btnShowImage" },
@@ -338,14 +338,14 @@ namespace StringResources
             { 17226, "btnOpenFolder" },
             { 17256, "目录" },
             { 17264, "TileBrowserPanel" },
-            // ImageViews.cs
+            // ImageViews/ImageWindow.xaml.cs
             { 20522, "/GIS4CAD;component/Images/CoordTrans.png" },
-            // Models.cs
+            // Models/ProjectInfo.cs
             { 20666, "ZoneWide" },
             { 20686, "ProjNo" },
             { 20702, "Meridian" },
             { 20722, "IsContianProjNO" },
-            // SamePointItem.cs
+            // PointModels/SamePointItem.cs
             { 20756, "PointNumber" },
             { 20764, "X1" },
             { 20772, "Y1" },
@@ -353,7 +353,7 @@ namespace StringResources
             { 20788, "X2" },
             { 20796, "Y2" },
             { 20804, "H2" },
-            // CoordTransforms.cs
+            // CoordTransforms/CoordTransViewModel.cs
             { 20812, "SchemeName" },
             { 20836, "CoordTransParamType" },
             { 20878, "SamePoints" },
@@ -366,10 +366,10 @@ namespace StringResources
             { 21126, "IsSwitchXY" },
             { 21150, "错误" },
             { 21158, "错误" },
-            // Class1.cs
+            // CadImport/FeatureImporter.cs
             { 25664, "宋体" },
             { 25684, "SOLID" },
-            // AcadHelpers.cs
+            // CadTools/AcadHelpers.cs
             { 25698, "ACADVER" },
             { 25716, "18.0" },
             { 25728, "18.1" },
@@ -405,13 +405,13 @@ namespace StringResources
             { 26218, "\n" },
             { 26224, "[" },
             { 26230, "]" },
-            // CAD/CadLayers/LayerCommands.cs
+            // CadLayers/LayerCommands.cs
             { 26236, "0" },
             { 26242, "0" },
             { 26248, "0" },
-            // WinFormsWebView2.cs
+            // WebViewHost/WinFormsWebView2.cs
             { 29610, "WebMap.html" },
-            // GIS4CAD_net45/bxd9e6EhJmAAfg2DMBF.cs
+            // LayerExport/LayerExportViewModel.cs
             { 29798, ".dwg" },
             { 29810, ".dxf" },
             { 29822, ".dgn" },
