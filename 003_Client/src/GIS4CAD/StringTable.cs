@@ -1,4 +1,4 @@
-// The string table of part 003: the literals of its converters, looked up by id.
+// The string table of the client converters: their literals, looked up by id.
 using System.Collections.Generic;
 
 namespace GIS4CAD;
